@@ -1,0 +1,12 @@
+using PRIVIVAN;
+using PRIVIVAN.Model;
+using PRIVIVAN.View;
+using System.Collections.Generic;
+
+public interface IHasNeighbours
+{
+    /// <summary>
+    /// Non-generic, so callers must cast each neighbour themselves.
+    /// </summary>
+    System.Collections.IEnumerable Neighbours { get; }
+}

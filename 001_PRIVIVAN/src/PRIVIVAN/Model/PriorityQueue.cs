@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PRIVIVAN.Model
+{
+/// <summary>
+/// Smallest priority comes out first; equal priorities come out in insertion order.
+/// </summary>
+class PriorityQueue<P, V>
+{
+    private SortedDictionary<P, Queue<V>> list = new SortedDictionary<P, Queue<V>>();
+    
+    public void Enqueue(P priority, V value)
+    {
+        Queue<V> q;
+        if (!list.TryGetValue(priority, out q))
+        {
+            q = new Queue<V>();
+            list.Add(priority, q);
+        }
+        q.Enqueue(value);
+    }
+    
+    /// <summary>
+    /// Removing the emptied bucket keeps IsEmpty and First() consistent.
+    /// </summary>
+    public V Dequeue()
+    {
+        // will throw if there isn’t any first element!
+        var pair = list.First();
+        var v = pair.Value.Dequeue();
+        if (pair.Value.Count == 0) // nothing left of the top priority.
+            list.Remove(pair.Key);
+        return v;
+    }
+    
+    public bool IsEmpty
+    {
+        get { return !list.Any(); }
+    }
+}
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+using PRIVIVAN;
+using PRIVIVAN.Model;
+
+public class CraftyDDContainer : MonoBehaviour {
+
+	public Item.EquipType type=Item.EquipType.NONE;
+	public Vector2 itemOffset=Vector2.zero;
+
+	protected UICraftyColorTint cct;
+
+	void Awake(){
+		cct=GetComponent<UICraftyColorTint>();
+	}
+
+	/// <summary>
+	/// Tints a container whose type matches and untints any non-NONE container that is tinted, so
+	/// NONE containers keep their tint.
+	/// </summary>
+	public void HighlightMatchingContainer(Item.EquipType tp){
+		if(cct!=null){
+			if(type == tp){
+				cct.doTint(true);
+			}else{
+				if(type!=Item.EquipType.NONE && cct.isActive){
+					cct.doTint(false);
+				}
+			}
+		}
+	}
+
+	public void UnhighlightContainer(){
+		if(cct!=null && cct.isActive){
+			cct.doTint(false);
+		}
+	}
+}

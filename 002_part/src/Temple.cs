@@ -1,0 +1,53 @@
+using UnityEngine;
+
+public class Temple : BuildingData {
+	
+	public MeshRenderer[] templeFlags;
+	public PRIVIVAN.GodChoice templeGod;
+
+    public void setTempleGod()
+    {
+        // Unknown enum values give null here, which falls back to rahja below.
+        string gs = System.Enum.GetName(typeof(PRIVIVAN.GodChoice), (int)templeGod);
+        string mn;
+        if (!string.IsNullOrEmpty(gs))
+        {
+            // Firun and Ifirn share a single flag material.
+            if (templeGod == PRIVIVAN.GodChoice.firun || templeGod == PRIVIVAN.GodChoice.ifirn)
+            {
+                mn = "godflag/fahne_firun_ifirn";
+            }
+            else
+            {
+                mn = "godflag/fahne_" + gs.ToLower();
+            }
+        }
+        else
+        {
+            //default is rahja
+            mn = "godflag/fahne_rahja";
+            templeGod = PRIVIVAN.GodChoice.rahja;
+        }
+        // Material is looked up in Resources by path; if missing, flags keep their old material
+        // and a warning is logged.
+        Material mat = (Material)Resources.Load(mn, typeof(Material));
+        if (mat != null)
+        {
+            foreach (MeshRenderer mr in templeFlags)
+            {
+                mr.material = mat;
+            }
+        }
+        else
+        {
+            Debug.LogWarning(string.Format("Material {0} for God ID {1} not found!", mn, (int)templeGod));
+        }
+    }
+	
+	protected override string getTooltip ()
+	{
+		CraftyLocalization loc = CraftyLocalization.instance;
+		// God names are localized by their enum number, e.g. text_3.
+		return loc.Get("text_bldtype_temple", loc.Get("text_"+(int)templeGod));
+	}
+}

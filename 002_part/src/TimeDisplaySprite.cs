@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using PRIVIVAN.Model;
+using UnityEngine;
+
+/// <summary>
+/// Picks the frame of a day-time sprite atlas through the UV rect. All enabled instances are
+/// updated together through the static list.
+/// </summary>
+public class TimeDisplaySprite : MonoBehaviour
+{
+	public int width;
+	public int height;
+	public int basewidth;
+	public int baseheight;
+	public float leftoffset = 0f;
+	
+	public static List<TimeDisplaySprite> mInst;
+	
+	public UITexture tgt;
+	
+	private bool ttActive;
+	
+	void OnEnable ()
+	{
+		if (mInst == null) {
+			mInst = new List<TimeDisplaySprite> ();
+		}
+		mInst.Add (this);
+		
+		ttActive = false;
+		if (MCP.partyReady)
+			setTimeInternal (MCP.currentTime);
+	}
+	
+	void OnDisable ()
+	{
+		mInst.Remove (this);
+	}
+	
+	private void setTimeInternal (float t)
+	{
+		int cols = width / basewidth;
+		int rows = height / baseheight;
+		
+		float colfac = 1.0f / cols;
+		float rowfac = 1.0f / rows;
+		
+		PRIVIVANTime dt = new PRIVIVANTime (t);
+		t = dt.timeFraction;
+		
+		// Frame index over all cells, for example t = 0.5 with 4x4 cells gives pos 8, column 0,
+		// row 2.
+		int pos = Mathf.FloorToInt (t * (rows * cols));
+		float leftOffset = (pos % cols) * colfac;
+		float topOffset = (pos / cols) * rowfac;
+		
+		Rect r = tgt.uvRect;
+		
+		// The configured leftoffset is added to the computed column offset.
+		tgt.uvRect = new Rect (leftOffset+leftoffset, topOffset, r.width, r.height);
+		
+	}
+
+	void Update ()
+	{
+		if (ttActive) {
+			PRIVIVANTime dt = MCP.cTime;
+			string t = dt.time;
+			string d = dt.date;
+			UICraftyTooltip.UpdateText (t, d);
+		}
+	}
+	
+	public static void setDayTime (float t)
+	{
+		if (mInst == null)
+			return;
+		
+		foreach (TimeDisplaySprite tdr in mInst) {
+			tdr.setTimeInternal (t);
+		}
+		
+	}
+	
+	void OnTooltip (bool isIn)
+	{
+		if (isIn) {
+			PRIVIVANTime dt = MCP.cp.ctime;
+			string t = dt.time;
+			string d = dt.date;
+			
+			ttActive = true;
+			
+			UICraftyTooltip.ShowText (t, d, (transform.position));
+		} else {
+			ttActive = false;
+			UICraftyTooltip.ShowText (null, string.Empty);
+		}
+	}
+}
