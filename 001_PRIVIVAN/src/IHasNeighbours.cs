@@ -1,6 +1,5 @@
 using PRIVIVAN;
 using PRIVIVAN.Model;
-using PRIVIVAN.View;
 using System.Collections.Generic;
 
 public interface IHasNeighbours

@@ -1,5 +1,4 @@
 using PRIVIVAN;
-using PRIVIVAN.Common;
 using System.Xml.Serialization;
 using UnityEngine;
 using System.Xml.Schema;

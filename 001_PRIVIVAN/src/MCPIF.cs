@@ -1,6 +1,5 @@
 using UnityEngine;
 using PRIVIVAN;
-using PRIVIVAN.Rules;
 using PRIVIVAN.Model;
 
 /// <summary>

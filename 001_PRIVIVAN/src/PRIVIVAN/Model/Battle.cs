@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PRIVIVAN.Rules;
+using System.Collections;
 using System.Xml.Serialization;
 using System;
 using System.Linq;
@@ -63,6 +63,7 @@ namespace PRIVIVAN.Model {
         public int uniqueidcounter;
 
         //battle tile information
+        [XmlIgnore]
         public Point boardsize {get; private set;}  //Xmax and Ymax of the battle board
         private Point startposPC;       //position for party start, not to be saved
         private Point startposNPC;      //position for NPC start, not to be saved
@@ -295,7 +296,7 @@ namespace PRIVIVAN.Model {
         public void calculateAttack(BattleCharacter at, BattleCharacter pa, bool isMelee, bool isThrow = false) {
             // The attack roll happens first. Whether a block is spent is decided independently of
             // that roll.
-            PRIVIVAN.Rules.Dice.RollResult atkresult = at.chara.checkWeapon("AT", 0);
+            PRIVIVAN.Dice.RollResult atkresult = at.chara.checkWeapon("AT", 0);
             // A block applies only to melee and only while the defender has one left. It is spent
             // even when the attack then misses.
             catkDidBlock = pa.blocksLeft <= 0 ? false : isMelee;
@@ -308,12 +309,12 @@ namespace PRIVIVAN.Model {
             } else {
                 at.rangedLeft--;
             }
-            if (atkresult == PRIVIVAN.Rules.Dice.RollResult.success || atkresult == PRIVIVAN.Rules.Dice.RollResult.criticalSuccess) {
+            if (atkresult == PRIVIVAN.Dice.RollResult.success || atkresult == PRIVIVAN.Dice.RollResult.criticalsuccess) {
                 if (isMelee) {
                     Debug.Log("calculateAttack isMelee");
                     if (catkDidBlock) {
-                        PRIVIVAN.Rules.Dice.RollResult defenseaction = pa.chara.checkWeapon("PA", 0);
-                        if (defenseaction == PRIVIVAN.Rules.Dice.RollResult.success || defenseaction == PRIVIVAN.Rules.Dice.RollResult.criticalSuccess) {
+                        PRIVIVAN.Dice.RollResult defenseaction = pa.chara.checkWeapon("PA", 0);
+                        if (defenseaction == PRIVIVAN.Dice.RollResult.success || defenseaction == PRIVIVAN.Dice.RollResult.criticalsuccess) {
                             this.catkResult = "block";
                             this.catkDamage = 0;
                         } else {
@@ -337,7 +338,7 @@ namespace PRIVIVAN.Model {
                 this.catkDamage = 0;
             }
             if (catkDamage == 1) {
-                PRIVIVAN.Rules.Dice rollDamage;
+                PRIVIVAN.Dice rollDamage;
                 if (at.isnpc) {
                     if (isMelee) {
                         // meleeLeft is already decremented here. With numatk 2, the first attack

@@ -88,17 +88,4 @@ namespace PRIVIVAN.Model {
     {
         active, inactive
     }
-
-    public enum LockableState
-    {
-        /// <summary>
-        /// The two broken states are separate from open and closed, keeping damage apart from
-        /// normal state.
-        /// </summary>
-        locked
-        , closed
-        , open
-        , brokenopen
-        , brokenclosed
-    }
 }

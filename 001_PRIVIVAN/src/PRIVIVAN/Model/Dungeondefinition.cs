@@ -103,7 +103,7 @@ namespace PRIVIVAN.Model
 				foreach (XmlNode node in isnodes)
 				{
 					var i = new ItemSet();
-					i.read(node,defaultMode:1);
+					i.read(node,defaultcount:1);
 					String key = XmlTools.tryGetAttribute(node.Attributes["id"],"--none--");
 					if (key == "--none--")
 					{

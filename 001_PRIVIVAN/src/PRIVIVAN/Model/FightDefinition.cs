@@ -126,7 +126,7 @@ namespace PRIVIVAN.Model
 					this.monster.Add(new FightMonster(node));
 				}
 				this.loot = new ItemSet();
-				loot.read(fN.SelectSingleNode("loot"),defaultMode: 1);
+				loot.read(fN.SelectSingleNode("loot"),defaultcount: 1);
 
 				var an = fdata.SelectNodes("arena");
 				if (an.Count > 0)

@@ -81,7 +81,7 @@ namespace PRIVIVAN.Model
 			public string[] roomChoices() {
 				List<string> choices = new List<string> (qualityCount);
 				foreach (Room rm in rooms) {
-					choices.Add (PRIVIVAN.CraftyLocalization.Loca(rm.cap));
+					choices.Add (CraftyLocalization.Loca(rm.cap));
 				}
 				return choices.ToArray ();
 			}

@@ -47,6 +47,7 @@ namespace PRIVIVAN.Model {
 		[XmlIgnore]
 		public string hlpslot; // Used in load/save for deserializing "slot" attribute
 
+		[XmlElement(Order = 3)]
 		public int itemrep {
 			// Lazily assigned a random 0..999 key when first read; keys are not guaranteed unique.
 			get {
@@ -73,13 +74,17 @@ namespace PRIVIVAN.Model {
 			return ""; 
 		}}
 
+		[XmlElement(Order = 4)]
 		public bool isMagical {get {return _magical;} set {_magical=value;}}
+		[XmlElement(Order = 5)]
 		public bool isBroken { get { return _broken; } set {_broken=value;} }
 		public bool isStackable { get { return _base.stackable; } }
 		public bool isPersonal { get { return _base.personal; } }
+		[XmlElement(Order = 6)]
 		public int uses { get { return _uses; } set { _uses=value; }}
 
 		public ItemDefinition baseitem {get {return _base;}}
+		[XmlElement(Order = 7)]
 		public int count {get {return _count;}set{_count=value;}}
 		/// <summary>
 		/// Slot that the item belongs, that is, to which one it can be assigned. Type is converted out of the string in the definition.

@@ -136,7 +136,7 @@ namespace PRIVIVAN.Model {
 		/// An effect is added once per matching condition, so duplicate entries in cond give
 		/// duplicate results.
 		/// </summary>
-		public List<ItemEffect> getByCondition(string[] cond) {
+		public List<ItemEffect> getByCondition(params string[] cond) {
 			List<ItemEffect> retval=new List<ItemEffect>();
 			foreach(ItemEffect e in _effects) {
 				foreach(string c in cond) {

@@ -1,4 +1,4 @@
-using Dice;
+using static PRIVIVAN.Dice;
 using UnityEngine;
 using System;
 using System.Xml;
@@ -103,7 +103,7 @@ namespace PRIVIVAN.Model
         public override RollResult checkWeapon(string which, int mod = 0)
         {
             int sk = attr(which);
-            Dice.SingleRoll d = Dice.Dice.rollBattle(sk, mod);
+            Dice.SingleRoll d = Dice.rollBattle(sk, mod);
             string m = "";
             // Builds a signed modifier for the log, e.g. "+2" or "-3", and nothing for zero.
             if (mod > 0) m = "+" + mod.ToString();
@@ -161,18 +161,18 @@ namespace PRIVIVAN.Model
         public int numatk;
         public int numshot;
         public int numthrow;
-        public Dice.Dice datk1;
-        public Dice.Dice datk2;
-        public Dice.Dice dshot;
-        public Dice.Dice dthrow;
+        public Dice datk1;
+        public Dice datk2;
+        public Dice dshot;
+        public Dice dthrow;
 
-        public Dictionary<string, Dice.Dice> rolledAttribs;
+        public Dictionary<string, Dice> rolledAttribs;
         public Dictionary<string, int> fixedAttribs;
 
         public NPCDefinition() { }
         public NPCDefinition(XmlNode rd)
         {
-            rolledAttribs = new Dictionary<string, Dice.Dice>();
+            rolledAttribs = new Dictionary<string, Dice>();
             fixedAttribs = new Dictionary<string, int>();
             // A missing id falls back to 0, so several id-less monsters collide on key 0 during
             // load.
@@ -207,7 +207,7 @@ namespace PRIVIVAN.Model
             {
                 try
                 {
-                    rolledAttribs[xe.Name] = new Dice.Dice(xe);
+                    rolledAttribs[xe.Name] = new Dice(xe);
                 }
                 catch (FormatException)
                 {
@@ -222,10 +222,10 @@ namespace PRIVIVAN.Model
                 numatk = XmlTools.tryGetAttributeInt(batnode.Attributes["numatk"], 1);
                 numshot = XmlTools.tryGetAttributeInt(batnode.Attributes["numshot"], 0);
                 numthrow = XmlTools.tryGetAttributeInt(batnode.Attributes["numthrow"], 0);
-                datk1 = new Dice.Dice(batnode.SelectSingleNode("dmgatk1"));
-                datk2 = new Dice.Dice(batnode.SelectSingleNode("dmgatk2"));
-                dshot = new Dice.Dice(batnode.SelectSingleNode("dmgshot"));
-                dthrow = new Dice.Dice(batnode.SelectSingleNode("dmgthrow"));
+                datk1 = new Dice(batnode.SelectSingleNode("dmgatk1"));
+                datk2 = new Dice(batnode.SelectSingleNode("dmgatk2"));
+                dshot = new Dice(batnode.SelectSingleNode("dmgshot"));
+                dthrow = new Dice(batnode.SelectSingleNode("dmgthrow"));
             }
         }
 

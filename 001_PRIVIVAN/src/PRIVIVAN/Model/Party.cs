@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml.Serialization;
-using Crafty;
 
 namespace PRIVIVAN.Model
 {

@@ -34,7 +34,7 @@ namespace PRIVIVAN.Model
 		public string campDuty;
 		public int magicUses;
 		public int birthday = 0;
-		public List<string> xplog;
+		public List<string> xplog = new List<string>( );
 		
 		//inventory
 		public SerializableStringDictionary<Item> inventory;
@@ -603,7 +603,7 @@ namespace PRIVIVAN.Model
 			return sr;
 		}
 
-		public Dice.SkillRoll checkSkill( string which, int mod, params Item[] useditems )
+		public Dice.SkillRoll checkSkill( string which, int mod = 0, params Item[] useditems )
 		{
 			StandardSkill skl;
 			if( !skills.TryGetValue( which, out skl ) )
@@ -634,7 +634,7 @@ namespace PRIVIVAN.Model
 		}
 
 
-		public Dice.SkillRoll checkMetaSkill( string metaName, string[] metaSkills, string[] metaAttribs, int mod, params Item[] useditems )
+		public Dice.SkillRoll checkMetaSkill( string metaName, string[] metaSkills, string[] metaAttribs, int mod = 0, params Item[] useditems )
 		{
 			int sklb = 0; // ist leichter als 10 Skills raussuchen
 			int minSkl = 999;

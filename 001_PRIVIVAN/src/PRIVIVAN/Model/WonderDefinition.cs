@@ -140,7 +140,7 @@ namespace PRIVIVAN.Model {
 			this.loctext = XmlTools.tryGetAttribute(x.Attributes["langid"], "wonder_0");
 			this.threshold = XmlTools.tryGetChildInt(x, "threshold", 0, true);
 			this.cost = XmlTools.tryGetChildInt(x, "cost", -1, true);
-			this.affectall = XmlTools.tryGetAttribute(x.Attributes["affectall"], "true") != "true";
+			this.affectall = XmlTools.tryGetAttribute(x.Attributes["affectall"], "true") == "true";
 		}
 
 		/// <summary>
@@ -257,7 +257,7 @@ namespace PRIVIVAN.Model {
 				result = Heal(p); break;
 			case "healsickness":
 				result = healSickness(p); break;
-			case "repairWeapon":
+			case "repairweapon":
 				result = repairWeapon(p); break;
 			case "modifyskillrahja":
 				result = modifySkillRahja(p); break;

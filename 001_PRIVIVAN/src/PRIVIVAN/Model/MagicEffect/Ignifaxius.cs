@@ -1,4 +1,4 @@
-using Dice;
+using static PRIVIVAN.Dice;
 using PRIVIVAN.Model;
 
 
@@ -25,7 +25,7 @@ namespace PRIVIVAN.Model.MagicEffect
 
 			// Rolls setting six-sided dice; the total is both the fire damage and the AsP price,
 			// e.g. setting 3 rolling 2+5+4 gives 11.
-			Dice.Dice d = new Dice.Dice (6, 0, setting);
+			Dice d = new Dice (6, 0, setting);
 			cost = d.roll ();  // number of damage and ASP
 
 			casterDamage = 0; // overcost caster damage

@@ -1,4 +1,4 @@
-using Dice;
+using static PRIVIVAN.Dice;
 using PRIVIVAN.Model;
 
 
