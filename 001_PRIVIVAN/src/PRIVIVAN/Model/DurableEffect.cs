@@ -60,7 +60,17 @@ namespace PRIVIVAN.Model {
 			mods = new SerializableStringDictionary<int>(template.mods);
 			isBattleEffect = template.isBattleEffect;
 			effectDuration = template.duration > 0 ? template.duration : -1f;
-			effectStart = MCPIF.getCurrentTime != null ? MCPIF.currentTime : 0f;
+			effectStart = now(isBattleEffect);
+		}
+
+		/// <summary>
+		/// The current battle round for battle effects, otherwise the current time; 0 while the
+		/// host has not set up the clock or the party.
+		/// </summary>
+		private static float now(bool inrounds) {
+			if (inrounds)
+				return MCPIF.getCurrentParty != null && MCPIF.cp != null && MCPIF.cp.bs != null ? MCPIF.cp.bs.round : 0f;
+			return MCPIF.getCurrentTime != null ? MCPIF.currentTime : 0f;
 		}
 
 		/// <summary>
