@@ -161,7 +161,7 @@ namespace PRIVIVAN.Model
 				if( w != null && w.baseitem is WeaponDefinition )
 				{
 					WeaponDefinition wp = w.baseitem as WeaponDefinition;
-					Dice ret = wp.damage;
+					Dice ret = new Dice(wp.damage.dietype, wp.damage.modifier, wp.damage.count);
 					// KK above kkfrom gives +1 damage, plus one more for each full kkevery step
 					// beyond the first. Example: KK 16, kkfrom 13, kkevery 3 gives remainder 3,
 					// which is not greater than 3, so +1 only; KK 17 gives +2.
