@@ -27,8 +27,8 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		bool playing;
-		float startedAt;
+		[System.NonSerialized] bool playing;
+		[System.NonSerialized] float startedAt;
 
 		public bool isPlaying {
 			get {

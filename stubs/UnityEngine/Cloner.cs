@@ -3,7 +3,7 @@
 //   a script's fields that are public (not [NonSerialized], not readonly) or [SerializeField], of a
 //   serializable type: primitives, enums, strings, structs, engine objects, [Serializable] classes,
 //   and arrays or List<T> of those;
-//   the engine's own components (this assembly) copy all their state;
+//   the engine's own components (this assembly) copy all their state but what is [NonSerialized];
 //   references to objects or components inside the cloned tree point into the clone;
 //   other fields keep the new instance's initial values.
 // The clone is put into the scene and woken (Awake, OnEnable) once it is complete.
@@ -92,7 +92,7 @@ namespace UnityEngine
 				bool engine = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(Declared)) {
 					if (f.IsLiteral) continue;
-					if (engine || IsSerialized(f)) fields.Add(f);
+					if (engine ? !f.IsDefined(typeof(NonSerializedAttribute), false) : IsSerialized(f)) fields.Add(f);
 				}
 			}
 			return fields;

@@ -1,4 +1,5 @@
-// Stand-in for the engine's Debug class: the log goes to standard output.
+// Stand-in for the engine's Debug class: the log goes to standard output. What the engine draws or
+// pauses only in its editor (DrawRay, Break) does nothing in a player, and so nothing here.
 using System;
 
 namespace UnityEngine
@@ -12,5 +13,10 @@ namespace UnityEngine
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
+
+		public static void DrawRay(Vector3 start, Vector3 dir) { DrawRay(start, dir, Color.white, 0f); }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { DrawRay(start, dir, color, 0f); }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { /* editor only */ }
+		public static void Break() { /* pauses the editor only */ }
 	}
 }

@@ -49,6 +49,28 @@ namespace UnityEngine
 		public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
 		public static float MoveTowards(float current, float target, float maxDelta) { return Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta; }
 		public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
+		// gradient noise in 0..1, smooth in x and y, the same for the same point
+		public static float PerlinNoise(float x, float y)
+		{
+			int xi = FloorToInt(x), yi = FloorToInt(y);
+			float xf = x - xi, yf = y - yi;
+			float u = Fade(xf), v = Fade(yf);
+			float n00 = Grad(xi, yi, xf, yf), n10 = Grad(xi + 1, yi, xf - 1f, yf);
+			float n01 = Grad(xi, yi + 1, xf, yf - 1f), n11 = Grad(xi + 1, yi + 1, xf - 1f, yf - 1f);
+			float n = LerpUnclamped(LerpUnclamped(n00, n10, u), LerpUnclamped(n01, n11, u), v);
+			return Clamp01(n * 0.7071f + 0.5f);
+		}
+
+		static float Fade(float t) { return t * t * t * (t * (t * 6f - 15f) + 10f); }
+		static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
+		static float Grad(int x, int y, float dx, float dy)
+		{
+			int h = (x * 73856093) ^ (y * 19349663);
+			h = (h ^ (h >> 13)) * 1274126177;
+			float angle = ((h >> 8) & 0xFFFF) / 65536f * 2f * PI;
+			return (float)Math.Cos(angle) * dx + (float)Math.Sin(angle) * dy;
+		}
+
 		public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
 	}
 }

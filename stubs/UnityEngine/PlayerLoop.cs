@@ -5,7 +5,7 @@
 //   OnDisable  when it is disabled or its object becomes inactive or is destroyed
 //   Start      once, before the first Update of an enabled script of an active object
 //   each frame: Start, FixedUpdate, WaitForFixedUpdate coroutines, Update, the other coroutines,
-//   LateUpdate, WaitForEndOfFrame coroutines, then the destroys that fell due, then a pending level load
+//   the animators, LateUpdate, WaitForEndOfFrame coroutines, then the destroys that fell due, then a pending level load
 //   OnDestroy  when an object or component that was awake is destroyed
 // What a script throws is logged, and the loop goes on, as in the engine.
 using System.Collections.Generic;
@@ -15,6 +15,12 @@ namespace UnityEngine
 {
 	internal static class PlayerLoop
 	{
+		// an engine component that works once a frame, after Update (Animator)
+		internal interface ITicking
+		{
+			void Tick();
+		}
+
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		internal static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
 		internal static bool inFrame;
@@ -172,6 +178,7 @@ namespace UnityEngine
 				Coroutines.Resume(Coroutine.Wait.FixedUpdate);
 				Each(scripts, "Update");
 				Coroutines.Resume(Coroutine.Wait.Frame);
+				TickEngineComponents();
 				Each(scripts, "LateUpdate");
 				Coroutines.Resume(Coroutine.Wait.EndOfFrame);
 				DestroyDue();
@@ -182,6 +189,15 @@ namespace UnityEngine
 				string level = pendingLevel;
 				pendingLevel = null;
 				StandInHook.LoadScene(level);
+			}
+		}
+
+		static void TickEngineComponents()
+		{
+			foreach (GameObject go in objects.ToArray()) {
+				if (!go.activeInHierarchy) continue;
+				foreach (Component c in go.components.ToArray())
+					if (c is ITicking t && c && (!(c is Behaviour b) || b.enabled)) t.Tick();
 			}
 		}
 

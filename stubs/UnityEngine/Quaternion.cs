@@ -96,7 +96,7 @@ namespace UnityEngine
 		{
 			a %= 360f;
 			if (a < 0f) a += 360f;
-			return a >= 359.9999f ? 0f : a;
+			return a >= 359.9999f || a < 1E-4f ? 0f : a;
 		}
 
 		// the rotation that turns forward to the direction, with up kept as near to upwards as it goes

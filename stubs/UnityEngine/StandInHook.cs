@@ -107,7 +107,7 @@ namespace UnityEngine
 					f.SetValue(target, Activator.CreateInstance(t));
 				} else if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t)) {
 					if (depth > PopulateDepth || t.IsAbstract) continue;
-					GameObject child = new GameObject(f.Name);
+					GameObject child = new GameObject(f.Name, owner.gameObject.inScene);
 					child.SetActive(false);
 					child.transform.SetParent(owner, false);
 					Component part = t == typeof(GameObject) || t == typeof(Transform) ? null : child.AddComponent(t);
