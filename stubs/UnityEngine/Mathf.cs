@@ -48,6 +48,13 @@ namespace UnityEngine
 		public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
 		public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
 		public static float MoveTowards(float current, float target, float maxDelta) { return Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta; }
+		// from a towards b the shorter way round, in degrees
+		public static float LerpAngle(float a, float b, float t)
+		{
+			float d = Repeat(b - a, 360f);
+			if (d > 180f) d -= 360f;
+			return a + d * Clamp01(t);
+		}
 		public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
 		// gradient noise in 0..1, smooth in x and y, the same for the same point
 		public static float PerlinNoise(float x, float y)

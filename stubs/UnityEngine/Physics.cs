@@ -7,9 +7,9 @@ namespace UnityEngine
 {
 	public struct RaycastHit
 	{
-		public Collider collider { get; internal set; }
-		public float distance { get; internal set; }
-		public Vector3 point { get; internal set; }
+		public Collider collider { get; set; }
+		public float distance { get; set; }
+		public Vector3 point { get; set; }
 	}
 
 	public static class Physics
