@@ -12,8 +12,6 @@ namespace UnityEngine
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
-		public float depth;
-		public int cullingMask = -1;
 		public RenderTexture targetTexture;
 
 		public static Camera main {
@@ -23,15 +21,6 @@ namespace UnityEngine
 					if (c && c.enabled) return c;
 				}
 				return null;
-			}
-		}
-
-		public static Camera[] allCameras {
-			get {
-				System.Collections.Generic.List<Camera> found = new System.Collections.Generic.List<Camera>();
-				foreach (Object o in FindObjectsOfType(typeof(Camera)))
-					if (((Camera)o).enabled) found.Add((Camera)o);
-				return found.ToArray();
 			}
 		}
 

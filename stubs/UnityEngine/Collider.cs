@@ -25,8 +25,6 @@ namespace UnityEngine
 	public class CharacterController : Collider
 	{
 		public float height = 2f;
-		public float radius = 0.5f;
-		public Vector3 center = Vector3.zero;
 	}
 
 	public class TerrainCollider : Collider

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public Transform transform { get { return _gameObject.transform; } }
 		public override string name { get { return _gameObject.name; } set { _gameObject.name = value; } }
 		public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
-		public bool CompareTag(string tag) { return _gameObject.CompareTag(tag); }
 
 		public T GetComponent<T>() where T : class { return _gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
@@ -61,7 +60,5 @@ namespace UnityEngine
 			}
 		}
 		internal bool enabledFlag { get { return _enabled; } set { _enabled = value; } }
-
-		public bool isActiveAndEnabled { get { return _enabled && _gameObject != null && _gameObject.activeInHierarchy; } }
 	}
 }

@@ -34,7 +34,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public string tag { get { return _tag; } set { _tag = value ?? "Untagged"; } }
 		public int layer { get; set; }
-		public bool CompareTag(string tag) { return _tag == tag; }
 
 		public bool activeSelf { get { return _activeSelf; } }
 		public bool activeInHierarchy {

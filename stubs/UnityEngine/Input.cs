@@ -48,12 +48,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static bool GetKey(KeyCode key) { return down.Contains(key.ToString()); }
-		public static bool GetKey(string name) { return down.Contains(name); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key.ToString()); }
-		public static bool GetKeyDown(string name) { return down.Contains(name); }
-		public static bool GetKeyUp(KeyCode key) { return up.Contains(key.ToString()); }
-		public static bool GetKeyUp(string name) { return up.Contains(name); }
 
 		public static bool GetButton(string buttonName) { return down.Contains(buttonName); }
 		public static bool GetButtonDown(string buttonName) { return down.Contains(buttonName); }
@@ -64,13 +59,7 @@ namespace UnityEngine
 			float v;
 			return axes.TryGetValue(axisName, out v) ? v : 0f;
 		}
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
-		public static bool GetMouseButton(int button) { return down.Contains("Mouse" + button); }
 		public static bool GetMouseButtonDown(int button) { return down.Contains("Mouse" + button); }
-		public static bool GetMouseButtonUp(int button) { return up.Contains("Mouse" + button); }
-
-		public static bool anyKey { get { return down.Count > 0; } }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
 	}
 }

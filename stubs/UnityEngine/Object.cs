@@ -27,8 +27,6 @@ namespace UnityEngine
 		public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
-		public int GetInstanceID() { return GetHashCode(); }
-
 		internal Object CloneShallow() { return (Object)MemberwiseClone(); }
 
 		// destroyed at the end of the frame in which t seconds of game time have passed

@@ -66,11 +66,6 @@ namespace UnityEngine
 			_distance = -Vector3.Dot(_normal, inPoint);
 		}
 
-		public Vector3 normal { get { return _normal; } }
-		public float distance { get { return _distance; } }
-
-		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(_normal, point) + _distance; }
-
 		// where along the ray it meets the plane; false when parallel or behind its origin
 		public bool Raycast(Ray ray, out float enter)
 		{

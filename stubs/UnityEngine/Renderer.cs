@@ -19,8 +19,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Material sharedMaterial { get { return material; } set { material = value; } }
-
 		public Material[] materials {
 			get {
 				return _materials != null ? (Material[])_materials.Clone() : new Material[] { material };

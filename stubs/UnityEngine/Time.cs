@@ -10,8 +10,6 @@ namespace UnityEngine
 
 		public static float time { get { return (float)_time; } }
 		public static float deltaTime { get { return FrameSeconds * _timeScale; } }
-		public static float unscaledDeltaTime { get { return FrameSeconds; } }
-		public static float fixedDeltaTime { get { return deltaTime; } }
 		public static float timeScale { get { return _timeScale; } set { _timeScale = value < 0f ? 0f : value; } }
 		public static float realtimeSinceStartup { get { return (float)_realtime; } }
 		public static float timeSinceLevelLoad { get { return (float)(_time - _levelLoaded); } }

@@ -23,9 +23,7 @@ namespace UnityEngine
 			}
 		}
 
-		public string url { get { return _url; } }
 		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
 		public string error { get { return _error; } }
 		public byte[] bytes { get { return _bytes ?? new byte[0]; } }
 		public string text { get { return _bytes != null ? System.Text.Encoding.UTF8.GetString(_bytes) : ""; } }
