@@ -1,4 +1,5 @@
-// The stand-in hook: how the start (a console program) plays the engine's part. Not an engine type.
+// Stand-in for the engine runtime itself: the hook by which the start (a console program) plays the
+// engine's part. Not an engine type of the scripts.
 //   static void RunFrame()                     one frame of the player loop (PlayerLoop.cs); the destroys
 //                                              that fell due happen at its end, a level load after them
 //   static void RegisterScene(string name, System.Action build)
