@@ -1,0 +1,32 @@
+// Stand-in for the engine's Bounds struct: an axis-aligned box by center and extents (half its size).
+namespace UnityEngine
+{
+	public struct Bounds
+	{
+		Vector3 _center;
+		Vector3 _extents;
+
+		public Bounds(Vector3 center, Vector3 size) { _center = center; _extents = size * 0.5f; }
+
+		public Vector3 center { get { return _center; } set { _center = value; } }
+		public Vector3 extents { get { return _extents; } set { _extents = value; } }
+		public Vector3 size { get { return _extents * 2f; } set { _extents = value * 0.5f; } }
+		public Vector3 min { get { return _center - _extents; } set { SetMinMax(value, max); } }
+		public Vector3 max { get { return _center + _extents; } set { SetMinMax(min, value); } }
+
+		public void SetMinMax(Vector3 min, Vector3 max)
+		{
+			_extents = (max - min) * 0.5f;
+			_center = min + _extents;
+		}
+
+		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
+		public void Encapsulate(Bounds bounds)
+		{
+			Encapsulate(bounds.min);
+			Encapsulate(bounds.max);
+		}
+
+		public override string ToString() { return "Center: " + _center + ", Extents: " + _extents; }
+	}
+}
