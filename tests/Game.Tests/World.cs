@@ -1,0 +1,71 @@
+using System;
+using System.Globalization;
+using System.IO;
+using PRIVIVAN.Model;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The game's data, loaded once as the host loads it: invariant culture, HOME in a temporary
+	/// folder, Application.dataPath at 002_part, the model's callbacks wired to the current party.
+	/// </summary>
+	static class World
+	{
+		public static Party party;
+		static bool loaded;
+
+		public static void Load()
+		{
+			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+			if (loaded)
+				return;
+			loaded = true;
+			Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("privivan-home").FullName);
+			string dir = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "Game.slnx")))
+				dir = Path.GetDirectoryName(dir);
+			Application.dataPath = Path.Combine(dir, "002_part");
+			MCPIF.getCurrentTime = () => party.currentTime;
+			MCPIF.getCurrentParty = () => party;
+
+			new GameObject("localization").AddComponent<CraftyLocalization>();
+			GlobalSettings.load();
+			ItemDefinition.load();
+			SkillDefinition.load();
+			DurableEffect.load();
+			CharacterClass.load();
+			NPCDefinition.load();
+			GlobalFight.load();
+			TraderData.load();
+			WonderDefinition.load();
+			BuildingEvent.load();
+			QuestDefinition.load();
+			TravelRoute.load();
+		}
+
+		/// <summary>
+		/// A hero of a class as the character generator makes one.
+		/// </summary>
+		public static PlayerCharacter Hero(string cls, string name)
+		{
+			CharacterClass cClass = CharacterClass.repo[cls];
+			PlayerCharacter pc = new PlayerCharacter(name, name + " the Bold");
+			pc.klasse = new CharacterClass(cClass);
+			if (cClass.hasschool)
+				foreach (int school in cClass.schools.Keys)
+					pc.klasse.school = school;
+			pc.attribs["LE"].val = cClass.startle.roll();
+			pc.attribs["AE"].val = cClass.candomagic ? cClass.startae.roll() : 0;
+			pc.attribs["Geld"].val = 300;
+			cClass.initSkillsAndSpells(pc);
+			cClass.initInventory(pc);
+			pc.attribs["cLE"].val = pc.attribs["LE"].val;
+			pc.attribs["cAE"].val = pc.attribs["AE"].val;
+			return pc;
+		}
+	}
+}
