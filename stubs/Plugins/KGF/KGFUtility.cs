@@ -1,5 +1,6 @@
 // Replacement for the KGF framework's utility class: the helpers the scripts call.
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class KGFUtility
 {
@@ -14,5 +15,14 @@ public static class KGFUtility
 			if (EqualityComparer<T>.Default.Equals(i, item))
 				return true;
 		return false;
+	}
+
+	// switches every object beneath go (not go itself) on or off
+	public static void SetChildrenActiveRecursively(GameObject go, bool active)
+	{
+		foreach (Transform child in go.transform) {
+			child.gameObject.SetActive(active);
+			SetChildrenActiveRecursively(child.gameObject, active);
+		}
 	}
 }
