@@ -1,4 +1,5 @@
-// The stand-in hook: how the start (a console program) plays the engine's part. Not an engine type.
+// Stand-in for the engine runtime itself: the hook by which the start (a console program) plays the
+// engine's part. Not an engine type of the scripts.
 //   static void RunFrame()                     one frame of the player loop (PlayerLoop.cs); the destroys
 //                                              that fell due happen at its end, a level load after them
 //   static void RegisterScene(string name, System.Action build)
@@ -107,7 +108,7 @@ namespace UnityEngine
 					f.SetValue(target, Activator.CreateInstance(t));
 				} else if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t)) {
 					if (depth > PopulateDepth || t.IsAbstract) continue;
-					GameObject child = new GameObject(f.Name);
+					GameObject child = new GameObject(f.Name, owner.gameObject.inScene);
 					child.SetActive(false);
 					child.transform.SetParent(owner, false);
 					Component part = t == typeof(GameObject) || t == typeof(Transform) ? null : child.AddComponent(t);
