@@ -6,7 +6,7 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
+	public enum Method { Linear, EaseIn, EaseOut }
 
 	public delegate void OnFinished(UITweener tween);
 
@@ -55,7 +55,6 @@ public abstract class UITweener : MonoBehaviour
 		float f = factor;
 		if (method == Method.EaseIn) f = factor * factor;
 		else if (method == Method.EaseOut) f = 1f - (1f - factor) * (1f - factor);
-		else if (method == Method.EaseInOut) f = factor * factor * (3f - 2f * factor);
 		OnUpdate(f);
 	}
 

@@ -41,14 +41,16 @@ public class iTween : MonoBehaviour
 		object path = args.Contains("path") ? args["path"] : null;
 		if (path is string) {
 			Vector3[] named = iTweenPath.GetPath((string)path);
-			if (named == null) Debug.LogWarning("iTween: no path named " + path);
+			if (named == null || named.Length == 0) Debug.LogWarning("iTween: no path named " + path);
 			else points = new List<Vector3>(named);
-		} else if (path is Vector3[]) {
+		} else if (path is Vector3[] && ((Vector3[])path).Length > 0) {
 			points = new List<Vector3>((Vector3[])path);
 		} else if (args.Contains("position")) {
 			points.Add(ToPoint(args["position"]));
 		}
-		// the ends doubled, so the curve passes through every point
+		// with nowhere to go the object stays where it is; the ends doubled, so the curve passes
+		// through every point
+		if (points.Count == 1) points.Add(points[0]);
 		points.Insert(0, points[0]);
 		points.Add(points[points.Count - 1]);
 		mPoints = points.ToArray();
