@@ -1,4 +1,4 @@
-// Stand-in for the NGUI UI toolkit's anchor (UIAnchor, the project's variant with a pixel offset):
+// Stand-in for the NGUI UI toolkit's anchor (UIAnchor, as the scripts use it, with a pixel offset):
 // keeps its object at a side or corner of the screen plus absoluteOffset pixels. UI units are
 // pixels with the origin at the screen's centre, in the parent's space.
 using UnityEngine;
