@@ -10,7 +10,7 @@
 //   static T AddSceneObject<T>(string name, Transform parent = null) where T : Component
 //                                              an object of the scene carrying T, filled as a scene file
 //                                              would (Populate) before its Awake runs
-//   static void Populate(Component c)          each serialized field of c's object's scripts (public or
+//   static void Populate(Component c)          each serialized field of c's object's game scripts (public or
 //                                              [SerializeField]) that is still null gets: a GameObject,
 //                                              Transform or component field a fresh child object named after
 //                                              the field carrying the field's type (itself filled, down to
@@ -96,7 +96,9 @@ namespace UnityEngine
 		static void FillFields(object target, Transform owner, int depth)
 		{
 			foreach (FieldInfo f in Cloner.SerializedFields(target.GetType())) {
-				if (f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+				// only the game's own scripts are filled: the stand-ins' fields stay as their code sets them
+				string asm = f.DeclaringType.Assembly.GetName().Name;
+				if (asm == "UnityEngine" || asm == "Plugins") continue;
 				Type t = f.FieldType;
 				object v = f.GetValue(target);
 				if (v is Object o ? o : v != null) continue;
