@@ -522,7 +522,7 @@ public class BattleController : MonoBehaviour, IBattleController
                 bav.activateActionCam(campos1, campos2);
             }
 
-            if (!currentAttacker.data.isnpc && currentAttacker.data.chosenaction == ActionChoice.spell)
+            if (!currentAttacker.data.isnpc && currentAttacker.data.chosenaction == ActionChoice.magic)
             {
                 currentAttacker.attackCast(currentAttacker.data.selSpell, bs.catkResult);
             }
@@ -703,7 +703,7 @@ public class BattleController : MonoBehaviour, IBattleController
                 return;
             }
 
-            if (MCP.cp.bs.result == BattleResult.won)
+            if (MCP.cp.bs.result == BattleResult.victory)
             {
                 MCP.cp.bs.awardxp(data.name, data.extraAP);
                 if (bs.loot.entry.Count > 0)
@@ -940,7 +940,7 @@ public class BattleController : MonoBehaviour, IBattleController
             // When rangezfw is set, the range is the spell's value instead of its fixed range.
             if (ms.rangezfw) { r = ms.val;}
             if (dist > r) {
-                Messagebox.showWarn(DortenixLocalization.Loca("battletext_targetoutofrange", new object[2] {dist, r}));
+                Messagebox.showWarn(CraftyLocalization.Loca("battletext_targetoutofrange", new object[2] {dist, r}));
                 acting.selSpell = String.Empty;
                 return;
             }
@@ -948,7 +948,7 @@ public class BattleController : MonoBehaviour, IBattleController
 
             if (ms.eff.needSettings && acting.selSpellSetting == -99) {
                 // Cancelling the input box leaves the spell selected but does not cast it.
-                DortenixInputBox.Show(ms.eff.settingsText, ms.eff.setMin, ms.eff.setMax, 1, delegate(bool success, int val) {
+                CraftyInputBox.Show(ms.eff.settingsText, ms.eff.setMin, ms.eff.setMax, 1, delegate(bool success, int val) {
                     if (success) {
                         acting.selSpellSetting = val;
                         HandleCastMagic(bcb);
@@ -960,7 +960,7 @@ public class BattleController : MonoBehaviour, IBattleController
 
         // if we're after here, then cast the spell
         if (acting.selSpell != String.Empty) {
-            acting.chosenaction = ActionChoice.spell;
+            acting.chosenaction = ActionChoice.magic;
             execSpellCharacterAt(bcb.data);
         }
     }
@@ -973,7 +973,7 @@ public class BattleController : MonoBehaviour, IBattleController
     {
         // Sets the action on the target's data, not on the attacker's. VisualTurnDone reads
         // chosenaction from the attacker.
-        bcb.data.chosenaction = ActionChoice.melee;
+        bcb.data.chosenaction = ActionChoice.weapon;
         if (!bcb.data.isnpc)
         {
             // attacking a player character? (dumb... but who knows)

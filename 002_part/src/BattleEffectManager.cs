@@ -143,11 +143,11 @@ public class IniBattleCharView : MonoBehaviour
                 Vector3 wspos = this.gameObject.transform.position;
                 wspos.y += 0.03f;
 
-                UIDortenixTooltip.ShowText(basechar.pc.longname.ToUpper(), tooltip, wspos);
+                UICraftyTooltip.ShowText(basechar.pc.longname.ToUpper(), tooltip, wspos);
             }
             else
             {
-                UIDortenixTooltip.ShowText(null, String.Empty);
+                UICraftyTooltip.ShowText(null, String.Empty);
             }
         }
     }

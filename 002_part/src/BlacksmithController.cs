@@ -373,7 +373,7 @@ public class BlacksmithController : NoSceneController, ITrader
           resulttext = coma.Get("text_okbarter" + textsuffix);
           leave = true;
         }
-        else if (skroll.res == PRIVIVAN.Dice.RollResult.CriticalFailure || tt.barterCount >= bs.maxBarterRetry)
+        else if (skroll.res == PRIVIVAN.Dice.RollResult.criticalfailure || tt.barterCount >= bs.maxBarterRetry)
         {
           Messagebox.show("text_failbarterend" + textsuffix);
           leave = true;

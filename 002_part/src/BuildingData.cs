@@ -27,7 +27,7 @@ public class BuildingData : MonoBehaviour {
         icon = GetComponentInChildren<KGFMapIcon>();
         // Only special-trigger or non-house buildings keep a regular icon; plain houses and
         // quest-only triggers get it disabled.
-        if ((trigger != "quest" && trigger != string.Empty) || (triggertyp != PRIVIVAN.TriggerType.buildingWithEvent && triggertyp != PRIVIVAN.TriggerType.generalBuilding))
+        if ((trigger != "quest" && trigger != string.Empty) || (triggertyp != PRIVIVAN.TriggerType.haus && triggertyp != PRIVIVAN.TriggerType.leereshaus))
         {
             if (icon != null)
             {
@@ -136,36 +136,36 @@ public class BuildingData : MonoBehaviour {
 
         CraftyLocalization loc = CraftyLocalization.instance;
 	switch (triggertyp) {
-	    case TriggerType.hostel:
+	    case TriggerType.herberge:
 		return loc.Get("text_bldtype_hostel");
-	    case TriggerType.tavern:
+	    case TriggerType.taverne:
 		return loc.Get("text_bldtype_tavern");
-	    case TriggerType.healer:
+	    case TriggerType.heiler:
 		return loc.Get("text_bldtype_healer");
-	    case TriggerType.blacksmith:
+	    case TriggerType.schmied:
 		return loc.Get("text_bldtype_blacksmith");
-	    case TriggerType.hosteltavern:
+	    case TriggerType.taverneundherberge:
 		return loc.Get("text_bldtype_hosteltavern");
-	    case TriggerType.traderMixed:
+	    case TriggerType.handel_gemischt:
 		return loc.Get("text_bldtype_tradermixed");
-        case TriggerType.traderWeapons:
+        case TriggerType.handel_waffen:
 		return loc.Get("text_bldtype_traderweapons");
-        case TriggerType.traderHerbs:
+        case TriggerType.handel_kraeuter:
 		return loc.Get("text_bldtype_traderherbs");
-        case TriggerType.marketMixed:
+        case TriggerType.marktplatz_gemischt:
 		return loc.Get("text_bldtype_marketmixed");
-        case TriggerType.marketWeapons:
+        case TriggerType.marktplatz_waffen:
 		return loc.Get("text_bldtype_marketweapons");    
-        case TriggerType.marketHerbs:
+        case TriggerType.marktplatz_kraeuter:
 		return loc.Get("text_bldtype_marketherbs");
-        case TriggerType.temple:
+        case TriggerType.tempel:
 		return loc.Get("text_bldtype_temple");
-	    case TriggerType.harbor:
+	    case TriggerType.hafen:
 		return loc.Get("text_bldtype_harbor");
-	    case TriggerType.signpost:
+	    case TriggerType.wegweiser:
 		return loc.Get("text_bldtype_signpost");
-        case TriggerType.buildingWithEvent:
-	    case TriggerType.generalBuilding:
+        case TriggerType.haus:
+	    case TriggerType.leereshaus:
 		// Houses put the current location's display name into their label.
 		return loc.Get("text_bldtype_house", MCP.mInst.currentLocation.displayname);
 	    default:
@@ -176,13 +176,13 @@ public class BuildingData : MonoBehaviour {
     protected virtual string getTooltip()
     {
         CraftyLocalization loc = CraftyLocalization.instance;
-        // An owner-name event overrides every type label.
+        // A dialog event names the house after its partner, overriding every type label.
         List<BuildingEvent> evlist = BuildingEvent.getEvents(MCP.mInst.currentLocation.intname, ut1);
         if (evlist.Count > 0)
         {
             foreach (BuildingEvent evx in evlist)
             {
-                if (evx.type == BuildingEvent.Type.OwnerName)
+                if (evx.type == BuildingEvent.Type.dialog)
                 {
                     return loc.Get("text_houseof_tooltip", GeneralDialog.getName(evx.data));
                 }
@@ -190,20 +190,20 @@ public class BuildingData : MonoBehaviour {
         }
         switch (triggertyp)
         {
-            case TriggerType.tavern:
-            case TriggerType.healer:
-            case TriggerType.traderMixed:
-            case TriggerType.traderWeapons:
-            case TriggerType.traderHerbs:
-            case TriggerType.hostel:
-            case TriggerType.blacksmith:
-            case TriggerType.hosteltavern:
+            case TriggerType.taverne:
+            case TriggerType.heiler:
+            case TriggerType.handel_gemischt:
+            case TriggerType.handel_waffen:
+            case TriggerType.handel_kraeuter:
+            case TriggerType.herberge:
+            case TriggerType.schmied:
+            case TriggerType.taverneundherberge:
                 return loc.Get("text_namedbld_tooltip", getTranslationType(), getTranslationName());
-            case TriggerType.marketMixed:
-            case TriggerType.signpost:
-            case TriggerType.marketWeapons:
-            case TriggerType.marketHerbs:
-            case TriggerType.harbor:
+            case TriggerType.marktplatz_gemischt:
+            case TriggerType.wegweiser:
+            case TriggerType.marktplatz_waffen:
+            case TriggerType.marktplatz_kraeuter:
+            case TriggerType.hafen:
                 return getTranslationType();
             default:
                 if (ut2 != string.Empty)

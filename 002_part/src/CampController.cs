@@ -1,5 +1,5 @@
 using PRIVIVAN;
-using PRIVIVAN.Dice;
+using static PRIVIVAN.Dice;
 using PRIVIVAN.Model;
 using System;
 using System.Collections.Generic;
@@ -466,11 +466,11 @@ public class CampController : InsideSceneController
 	{
 		switch (lrt)
 		{
-			case LandRouteType.ocean:
+			case LandRouteType.seawater:
 				return getMod("hunt");
 			case LandRouteType.desert:
 				return getMod("hunt");
-			case LandRouteType.mountains:
+			case LandRouteType.mountain:
 				return 2 + getMod("hunt");
 			default:
 				return -2 + getMod("hunt");
@@ -481,13 +481,13 @@ public class CampController : InsideSceneController
 	{
 		switch (lrt)
 		{
-			case LandRouteType.ocean:
+			case LandRouteType.seawater:
 				// 99 marks an ocean route, where water counts as found without any roll.
 				// searchForWater checks for this exact value.
 				return 99;
 			case LandRouteType.desert:
 				return -3 + getMod("water");
-			case LandRouteType.mountains:
+			case LandRouteType.mountain:
 				return -2 + getMod("water");
 			default:
 				return 4 + getMod("water");
@@ -987,7 +987,7 @@ public class CampController : InsideSceneController
 				if (guardout.isSuccess)
 				{
 					fd.awakechars = 1;
-					if (guardout.res == RollResult.Crit)
+					if (guardout.res == RollResult.criticalsuccess)
 					{
 						fd.awakechars += guardout.restskill;
 					}

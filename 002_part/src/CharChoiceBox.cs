@@ -123,7 +123,7 @@ public class CharChoiceBox : MonoBehaviour {
 		}
 	}
 	
-	public static void setFlyoverInfo(string[] data) {
+	public static void setFlyoverInfo(params string[] data) {
 		foData = data;
 	}
 	

@@ -231,22 +231,22 @@ public class CharScreenLevelup : MonoBehaviour {
 
     /// <summary>
     /// Spells (Zauber) count against spellUps and step 3, all else against skillUps and step 2. The
-    /// second argument is false only for KoerpSonder.
+    /// second argument is false only for standard.
     /// </summary>
     public void enhance(OneListingLine oll) {
         string skillname = oll.skill.skillname;
 
         try {
             bool success = false;
-            if (oll.skill.type.sktype == BaseType.Zauber) {
+            if (oll.skill.type.sktype == BaseType.magie) {
                 success = pc.enhanceSpell(skillname);
                 cs.spells.setTriesLeft(levelupinfo.spellUps);
                 checkStep3Done();
             } else {
-                success = pc.enhanceSkill(skillname, oll.skill.type.sktype!=BaseType.KoerpSonder);
+                success = pc.enhanceSkill(skillname, oll.skill.type.sktype!=BaseType.standard);
                 cs.skills.setTriesLeft(levelupinfo.skillUps);
                 // The AT/PA split is asked only after a successful combat skill increase.
-                if (success && oll.skill.type.sktype == BaseType.Kampf) {
+                if (success && oll.skill.type.sktype == BaseType.waffe) {
                     checkWeaponAttack(oll);
                 }
                 checkStep2Done();

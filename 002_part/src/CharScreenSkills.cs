@@ -112,7 +112,7 @@ public class CharScreenSkills : CharScreenPage {
             val.text = string.Empty;
         } else {
             CraftyLocalization cl = CraftyLocalization.instance;
-            if (sp.type.sktype == BaseType.FIGHT) {
+            if (sp.type.sktype == BaseType.waffe) {
                 caps.text = cl.Get("chartext_weaponskillinfo");
                 WeaponSkill wsp = sp as WeaponSkill;
                 // Values are scaled by five into a percentage, e.g. base 8 plus bonus 2 gives 10
@@ -121,7 +121,7 @@ public class CharScreenSkills : CharScreenPage {
                 int PA = (pc.pabase + wsp.pabonus) * 5;
                 details.text = string.Format("{0} ({1}%)\n{2} ({3}%)", pc.atbase+wsp.atbonus, AT, pc.pabase+wsp.pabonus, PA);
             } else
-			if (sp.type.sktype == BaseType.FAR) {
+			if (sp.type.sktype == BaseType.fernwaffe) {
                 caps.text = cl.Get("chartext_farweaponskillinfo");
                 WeaponSkill wsp = sp as WeaponSkill;
                 // Scaled by twenty, e.g. value 3 plus base 1 gives 80%.

@@ -41,7 +41,7 @@ public class CharacterGenerator: WindowControl {
 
     private PlayerCharacter pc;
 
-    private Gender _cGen = Gender.FEMALE;
+    private Gender _cGen = Gender.w;
     private Gender cGen {
         get {
             return _cGen;
@@ -50,7 +50,7 @@ public class CharacterGenerator: WindowControl {
             _cGen = value;
             // Builds "chartext_female" or "chartext_male"; the setter also refills the class list
             // and may regenerate the name.
-            btGender.targetLabel.text = CraftyLocalization.Loca("chartext_" + (_cGen == Gender.FEMALE ? "fe" : string.Empty) + "male");
+            btGender.targetLabel.text = CraftyLocalization.Loca("chartext_" + (_cGen == Gender.w ? "fe" : string.Empty) + "male");
             OnGenderChange();
         }
     }
@@ -98,14 +98,14 @@ public class CharacterGenerator: WindowControl {
     
 
     public void OnToggleGender() {
-        if (cGen == Gender.MALE)
-            cGen = Gender.FEMALE;
+        if (cGen == Gender.m)
+            cGen = Gender.w;
         else
-            cGen = Gender.MALE;
+            cGen = Gender.m;
     }
 
     public override void showWindow() {
-        if (CharLoadScreen.mInst.isVisible)
+        if (CharLoadScreen.mInst.visible)
             CharLoadScreen.mInst.closeLoadScreen();
         
         base.showWindow();
@@ -120,7 +120,7 @@ public class CharacterGenerator: WindowControl {
         // Runs before cGen is set because the gender setter reads cClassIndex when it refills the
         // class list.
         cClassIndex = Random.Range(0, idToClass.Count);
-        cGen = Random.Range(0, 2) == 0 ? Gender.MALE : Gender.FEMALE;
+        cGen = Random.Range(0, 2) == 0 ? Gender.m : Gender.w;
 
         for (int i = 0; i < positiveVals.Length; i++) {
             positiveVals[i].cVal = 0;
@@ -143,7 +143,7 @@ public class CharacterGenerator: WindowControl {
     }
 
     public void regenName() {
-        string cname = RandomName.generateCharName(cGen == Gender.MALE, cClass.nameset);
+        string cname = RandomName.generateCharName(cGen == Gender.m, cClass.nameset);
         // Short name is the text before the first comma or space; a generated name with neither
         // makes IndexOfAny return -1 and Substring throw.
         shortName.text = cname.Substring(0, cname.IndexOfAny(new char[] { ',', ' ' }));
@@ -224,7 +224,7 @@ public class CharacterGenerator: WindowControl {
 
         imageIndex = newimage;
         if (imageIndex == -1) {
-            charImage.mainTexture = Resources.Load("images/dummy_" + (cGen == Gender.FEMALE ? "fe" : string.Empty) + "male", typeof(Texture2D)) as Texture2D;
+            charImage.mainTexture = Resources.Load("images/dummy_" + (cGen == Gender.w ? "fe" : string.Empty) + "male", typeof(Texture2D)) as Texture2D;
         } else {
 
             string imgfile = GlobalSettings.DataFilePath("charimg/" + cClass.charimgs[cGen][imageIndex]);
@@ -453,11 +453,11 @@ public class CharacterGenerator: WindowControl {
             }
 			try {
 	            switch (g.type) {
-	                case ModifierType.Skill:
-	                case ModifierType.FreeSkill:
+	                case ModifierType.skill:
+	                case ModifierType.weaponskill:
 	                    caption2 += SkillDefinition.skills[g.id].getLoca() + "\n";
 	                    break;
-	                case ModifierType.SpellSkill:
+	                case ModifierType.spell:
 	                    caption2 += PRIVIVAN.Model.SkillDefinition.magicskills[g.id].getLoca() + "\n";
 	                    break;
 	                default:

@@ -267,7 +267,7 @@ public class CharacterView : CSDragDropItem
 		basechar = null;
 		dirty=true;
 		updateView();
-		if(CharLoadScreen.mInst!=null && CharLoadScreen.mInst.isVisible) {
+		if(CharLoadScreen.mInst!=null && CharLoadScreen.mInst.visible) {
 			CharLoadScreen.mInst.refreshCharacterContent(file);
 		}
 	}

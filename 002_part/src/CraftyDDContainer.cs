@@ -4,7 +4,7 @@ using PRIVIVAN.Model;
 
 public class CraftyDDContainer : MonoBehaviour {
 
-	public Item.EquipType type=Item.EquipType.NONE;
+	public Item.EquipType type=Item.EquipType.noequip;
 	public Vector2 itemOffset=Vector2.zero;
 
 	protected UICraftyColorTint cct;
@@ -14,15 +14,15 @@ public class CraftyDDContainer : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Tints a container whose type matches and untints any non-NONE container that is tinted, so
-	/// NONE containers keep their tint.
+	/// Tints a container whose type matches and untints any non-noequip container that is tinted, so
+	/// noequip containers keep their tint.
 	/// </summary>
 	public void HighlightMatchingContainer(Item.EquipType tp){
 		if(cct!=null){
 			if(type == tp){
 				cct.doTint(true);
 			}else{
-				if(type!=Item.EquipType.NONE && cct.isActive){
+				if(type!=Item.EquipType.noequip && cct.isActive){
 					cct.doTint(false);
 				}
 			}

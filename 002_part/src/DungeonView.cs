@@ -61,7 +61,7 @@ public class DungeonView : LocationView {
 		get {
 			// intname is expected to start with a three-character prefix. The rest builds the
 			// localization key "d<rest>_0".
-			return DortenixLocalization.instance.Get("d" + this.intname.Substring(3)+"_0");
+			return CraftyLocalization.instance.Get("d" + this.intname.Substring(3)+"_0");
 		}
 	}
 
@@ -210,7 +210,7 @@ public class DungeonView : LocationView {
 			arena = args[1].ToString();
 		// _inbattle is set before the battle starts, so a second trigger in the same frame cannot
 		// start another one.
-		if (!_inbattle && !MCP.debugging) {
+		if (!_inbattle && !MCP.isDebugMode) {
 			_inbattle = true;
 			if (this.currentLevelData.fight.ContainsKey(fight)) {
 				var fd = this.currentLevelData.fight[fight];
@@ -221,7 +221,7 @@ public class DungeonView : LocationView {
 			} else {
 				throw new PRIVIVAN.Model.RPGException("Failed Starting battle " + fight + ", not found neither global nor in DungeonData");
 			}
-		} else if (MCP.debugging) {
+		} else if (MCP.isDebugMode) {
 			if (this.currentLevelData.fight.ContainsKey(fight)) {
 				arena = this.currentLevelData.fight[fight].getArena();
 			}
@@ -369,12 +369,12 @@ public class DungeonView : LocationView {
 			foreach (Dungeontrigger trigger in dl.trigger) {
 				string triggername = i+"_" + trigger.name;
 				// Spent triggers are not rebuilt, so they cannot fire again after loading.
-				if (state != null && state.trigger.ContainsKey(triggername) && state.trigger[triggername] == TriggerState.spent) {
+				if (state != null && state.trigger.ContainsKey(triggername) && state.trigger[triggername] == TriggerState.inactive) {
 					continue;
 				}
 				if (state != null) {
 					if (!state.trigger.ContainsKey(triggername)) {
-						state.trigger.Add(triggername, TriggerState.closed);
+						state.trigger.Add(triggername, TriggerState.active);
 					} else {
 						Debug.LogWarning("Duplicate Triggername "+triggername+" in DungeonLevel "+i);
 					}
@@ -405,7 +405,7 @@ public class DungeonView : LocationView {
 				Dungeonlevel dl = dd.level[i];
 				GameObject floor = gameObject.transform.FindChild("floor " + i).gameObject;
 				foreach (Dungeontrigger trigger in dl.trigger) {
-					state.trigger[levelname + trigger.name] = TriggerState.closed;
+					state.trigger[levelname + trigger.name] = TriggerState.active;
 				}
 
 				Chest[] cs = floor.GetComponentsInChildren<Chest>(true);
@@ -459,12 +459,12 @@ public class DungeonView : LocationView {
 			#region "trigger initialization"
 			foreach (Dungeontrigger trigger in dl.trigger) {
 				string triggername = i + "_" + trigger.name;
-				if (state != null && state.trigger.ContainsKey(triggername) && state.trigger[triggername] == TriggerState.spent) {
+				if (state != null && state.trigger.ContainsKey(triggername) && state.trigger[triggername] == TriggerState.inactive) {
 					continue;
 				}
 				if (state != null) {
 					if (!state.trigger.ContainsKey(triggername)) {
-						state.trigger.Add(triggername, TriggerState.closed);
+						state.trigger.Add(triggername, TriggerState.active);
 					}
 				}
 
@@ -515,7 +515,7 @@ public class DungeonView : LocationView {
 				foreach (Dungeontrigger trigger in dl.trigger) {
 					// Add throws on duplicate trigger names within a floor. Unlike chests and
 					// doors, triggers are not de-duplicated here.
-					state.trigger.Add(levelname + trigger.name, TriggerState.closed);
+					state.trigger.Add(levelname + trigger.name, TriggerState.active);
 				}
 
 				Chest[] cs = floor.GetComponentsInChildren<Chest>(true);
@@ -531,7 +531,7 @@ public class DungeonView : LocationView {
 						Debug.LogWarning("ChestID "+chestname+" not present in Dungeondefintion");
 						// A chest missing from the definition starts closed. Add throws if that id
 						// is already present.
-						state.chest.Add(chestname, LockableState.closed);
+						state.chest.Add(chestname, LockableState.locked);
 					}
 				}
 
@@ -549,7 +549,7 @@ public class DungeonView : LocationView {
 						if (!state.door.ContainsKey(doorname)) {
 							// A door missing from the definition takes its open or closed state
 							// from the scene object.
-							state.door.Add(doorname, d.open ? LockableState.open : LockableState.closed);
+							state.door.Add(doorname, d.open ? LockableState.open : LockableState.locked);
 						} else {
 							Debug.LogWarning("DoorID " + doorname + " already in state, double ID in Scene!");
 						}
@@ -616,7 +616,7 @@ public class DungeonView : LocationView {
 			// not the same one the party just fired. Because && binds tighter than ||, the stair
 			// test stands alone against the rest.
 			if (tname.ToLower().Contains("stair") ||
-				(!ds.trigger.ContainsKey(tname) || ds.trigger[tname] != TriggerState.spent ) &&
+				(!ds.trigger.ContainsKey(tname) || ds.trigger[tname] != TriggerState.inactive ) &&
 				cp.ap.lastTrigger != tname) {
 				cp.ap.lastTrigger = tname;
 				bool stop = enginereturn<bool>("OnTrigger", tname);
@@ -653,9 +653,9 @@ public class DungeonView : LocationView {
 			Dungeontrigger target = level.findTrigger(tname.Substring(2));
 			if (target != null) {
 				if (target.oneshot)
-					ds.trigger[tname] = TriggerState.spent;
+					ds.trigger[tname] = TriggerState.inactive;
 			} else {
-				ds.trigger[tname] = TriggerState.spent;
+				ds.trigger[tname] = TriggerState.inactive;
 			}
 		}
 
@@ -666,7 +666,7 @@ public class DungeonView : LocationView {
 		if (triggers.ContainsKey(tgtname)) {
 			// The move happens only inside the confirm callback. The method returns true at once,
 			// before the player answers.
-			Confirmbox.askNormal(DortenixLocalization.Loca("dungeon_confirmstair",DortenixLocalization.Loca(st.targetName)), delegate(bool ok) {
+			Confirmbox.askNormal(CraftyLocalization.Loca("dungeon_confirmstair",CraftyLocalization.Loca(st.targetName)), delegate(bool ok) {
 				if (ok) {
 					Transform t = triggers[tgtname].transform;
 					LocationState ls = new LocationState();
@@ -763,7 +763,7 @@ public class DungeonView : LocationView {
 		if (dio is DungeonDoor) {
 			// Only closed objects show the interaction menu. Open or jammed ones open directly,
 			// and broken ones only show a message.
-			if (dio.lockstate == LockableState.closed) {
+			if (dio.lockstate == LockableState.locked) {
 				MCP.setMenu(new int[] { (int)FCEventId.DIO_USE, (int)FCEventId.DIO_ASKSIGHT, (int)FCEventId.DIO_ASKSMELL, (int)FCEventId.DIO_LISTEN, (int)FCEventId.DIO_CASTSPELL, (int)FCEventId.DIO_FORMCAMP, (int)FCEventId.DIO_RUNIN, (int)FCEventId.DIO_LOCKPICK, (int)FCEventId.DIO_FORAMEN }, new string[] { "text_537", "text_535", "text_536", "text_534", "text_castspell", "text_formcamp", "text_runin", "text_picklock", "text_castforamen" });
 				updatePartypartManagement();
 				ContextAction.show(new string[] {"text_runin", "text_picklock","text_castforamen" }, null, handleDioContext);
@@ -773,7 +773,7 @@ public class DungeonView : LocationView {
 				Messagebox.show("text_brokenlockdoor", false);
 			}
 		} else if (dio is Chest) {
-			if (dio.lockstate == LockableState.closed) {
+			if (dio.lockstate == LockableState.locked) {
 				MCP.setMenu(new int[] { (int)FCEventId.DIO_USE, (int)FCEventId.DIO_ASKSIGHT, (int)FCEventId.DIO_ASKSMELL, (int)FCEventId.DIO_LISTEN, (int)FCEventId.DIO_CASTSPELL, (int)FCEventId.DIO_FORMCAMP, (int)FCEventId.DIO_LOCKPICK, (int)FCEventId.DIO_FORAMEN }, new string[] { "text_537", "text_535", "text_536", "text_534", "text_castspell", "text_formcamp", "text_picklock", "text_castforamen" });
 				updatePartypartManagement();
 				ContextAction.show(new string[] { "text_picklock", "text_castforamen" }, null, handleDioContext);
@@ -805,16 +805,16 @@ public class DungeonView : LocationView {
 			return false;
 		int lockpickmod = diod.lockpickmod;
 		if (pc1.hasItemEffect("enablelockpick").Count == 0) {
-			Messagebox.show(DortenixLocalization.Loca("text_nolockpicks", pc1.shortname), false);
+			Messagebox.show(CraftyLocalization.Loca("text_nolockpicks", pc1.shortname), false);
 			return false;
 		}
 		Item bestlockpick = pc1.getBestWithEffect("enablelockpick", true);
 		if (bestlockpick.isBroken) {
-			Messagebox.show(DortenixLocalization.Loca("text_lockpickbroken", pc1.shortname), false);
+			Messagebox.show(CraftyLocalization.Loca("text_lockpickbroken", pc1.shortname), false);
 			return false;
 		}
 		Dice.SkillRoll lockpickroll;
-		if (MCP.debugging) {
+		if (MCP.isDebugMode) {
 			// Debug mode adds 100 to the check so the roll practically always succeeds. The same
 			// pattern appears in run-in and Foramen.
 			lockpickroll = pc1.checkSkill("schloesser", -lockpickmod + 100, bestlockpick);
@@ -829,10 +829,10 @@ public class DungeonView : LocationView {
 					// On a failed pick the trap always triggers.
 					Dice.SkillRoll trapdetectroll = pc1.checkSkill("sinnensch", -lockpickmod, bestlockpick);
 					if (trapdetectroll.isSuccess) {
-						Messagebox.show(DortenixLocalization.Loca("text_lockpicksucctrap", pc.shortname),false);
+						Messagebox.show(CraftyLocalization.Loca("text_lockpicksucctrap", pc.shortname),false);
 					} else {
-						Messagebox.show(DortenixLocalization.Loca("text_lockpicksuccfailtrap", pc.shortname),false);
-						pc1.dealDamage("Lockpick Success Trap fail", dcd.trapDamage,Damagetype.Physical);
+						Messagebox.show(CraftyLocalization.Loca("text_lockpicksuccfailtrap", pc.shortname),false);
+						pc1.dealDamage("Lockpick Success Trap fail", dcd.trapDamage,Damagetype.physical);
 					}
 				}
 			}
@@ -853,17 +853,17 @@ public class DungeonView : LocationView {
 			}
 			string msg = string.Empty;
 			if (badfail) {
-				msg = DortenixLocalization.Loca("text_lockpickbreakfail", pc1.shortname);
+				msg = CraftyLocalization.Loca("text_lockpickbreakfail", pc1.shortname);
 				pc1.breakItem(bestlockpick.hlpslot);
 			} else {
-				msg = DortenixLocalization.Loca("text_lockpickfail", pc1.shortname);
+				msg = CraftyLocalization.Loca("text_lockpickfail", pc1.shortname);
 			}
 
 			if (diod is DungeonChestData) {
 				DungeonChestData dcd = diod as DungeonChestData;
 				if (dcd.trapType != "none") {
-					msg += DortenixLocalization.Loca("text_lockpickfailtrap", pc.shortname);
-					pc1.dealDamage("Lockpick Fail Trap", dcd.trapDamage, Damagetype.Physical);
+					msg += CraftyLocalization.Loca("text_lockpickfailtrap", pc.shortname);
+					pc1.dealDamage("Lockpick Fail Trap", dcd.trapDamage, Damagetype.physical);
 				}
 			}
 			Messagebox.show(msg, false);
@@ -874,7 +874,7 @@ public class DungeonView : LocationView {
 
 	private bool checkCanAct(PlayerCharacter pc) {
 		if (!pc.canAct)
-			Messagebox.showWarn(DortenixLocalization.Loca("text_incapacitated", pc.shortname), false);
+			Messagebox.showWarn(CraftyLocalization.Loca("text_incapacitated", pc.shortname), false);
 		return pc.canAct;
 	}
 
@@ -882,13 +882,13 @@ public class DungeonView : LocationView {
 		string err = string.Empty;
 		foreach (PlayerCharacter pc in runners) {
 			if (!pc.canAct) {
-				err+= DortenixLocalization.Loca("text_incapacitated", pc.shortname);
+				err+= CraftyLocalization.Loca("text_incapacitated", pc.shortname);
 			} 
 		}
 		// Breaking a door in needs at least two capable runners. The fail message reads runners[0]
 		// and runners[1].
 		if (runners.Count < 2) {
-			err+= DortenixLocalization.Loca("text_runinneeds2");
+			err+= CraftyLocalization.Loca("text_runinneeds2");
 		}
 		if (err != string.Empty) {
 			Messagebox.showWarn(err, false);
@@ -897,7 +897,7 @@ public class DungeonView : LocationView {
 		bool failed = false;
 		Dice.SingleRoll[] rs = new Dice.SingleRoll[runners.Count];
 		for (int i = 0; i < runners.Count; i++) {
-			if (MCP.debugging) {
+			if (MCP.isDebugMode) {
 				rs[i] = runners[i].checkAttribute("KK", -difficulty * 2 + 100);
 			} else {
 				// The strength check is made harder by twice the door difficulty. For example,
@@ -913,16 +913,16 @@ public class DungeonView : LocationView {
 			// failures full. On success, only plain successes take half damage (integer division,
 			// so 3 gives 1).
 			if (failed) {
-				if (rs[i].res == Dice.RollResult.AutomaticSuccess || rs[i].res == Dice.RollResult.CriticalSuccess) {
+				if (rs[i].res == Dice.RollResult.autosuccess || rs[i].res == Dice.RollResult.criticalsuccess) {
 					MCP.LogDiceroll(string.Format("Door runin, no damage for {0}, critical success",runners[i].shortname));
 				} else if (rs[i].isSuccess) {
-					runners[i].dealDamage("Door runin, half Damage for success", difficulty/2, Damagetype.Physical);
+					runners[i].dealDamage("Door runin, half Damage for success", difficulty/2, Damagetype.physical);
 				} else {
-					runners[i].dealDamage("Door runin, full Damage for failure",difficulty,Damagetype.Physical);
+					runners[i].dealDamage("Door runin, full Damage for failure",difficulty,Damagetype.physical);
 				}
 			} else {
-				if (rs[i].res == Dice.RollResult.SingleSuccess) {
-					runners[i].dealDamage("Door runin, half Damage for success", difficulty / 2, Damagetype.Physical);
+				if (rs[i].res == Dice.RollResult.success) {
+					runners[i].dealDamage("Door runin, half Damage for success", difficulty / 2, Damagetype.physical);
 				} else {
 					MCP.LogDiceroll(string.Format("Door runin, no damage for {0}, auto or critical success",runners[i].shortname));
 				}
@@ -931,7 +931,7 @@ public class DungeonView : LocationView {
 		}
 		DDCharacters.updateCharacterView(false);
 		if (failed) {
-			Messagebox.show(DortenixLocalization.Loca("text_runinfail", runners[0].shortname, runners[1].shortname), false);
+			Messagebox.show(CraftyLocalization.Loca("text_runinfail", runners[0].shortname, runners[1].shortname), false);
 		}
 		return !failed;
 	}
@@ -940,17 +940,17 @@ public class DungeonView : LocationView {
 		if (!checkCanAct(pc))
 			return false;
 		if (!pc.canDoMagic) {
-			Messagebox.show(DortenixLocalization.Loca("text_nomagic", pc.shortname), false);
+			Messagebox.show(CraftyLocalization.Loca("text_nomagic", pc.shortname), false);
 			return false;
 		}
 		int spellcost = pc.magicskills["foramen"].calculateCost();
 		if (spellcost > pc.attr("cAE")) {
-			Messagebox.show(DortenixLocalization.Loca("text_notenoughae", pc.shortname, pc.attr("cAE"), spellcost), false);
+			Messagebox.show(CraftyLocalization.Loca("text_notenoughae", pc.shortname, pc.attr("cAE"), spellcost), false);
 			return false;
 		}
 
 		int forcemod = pc.getCheckModifier("foramen",new List<ItemEffect>());
-		if (MCP.debugging) {
+		if (MCP.isDebugMode) {
 			forcemod += 100;
 		}
 
@@ -961,9 +961,9 @@ public class DungeonView : LocationView {
 			return true;
 		} else {
 			if (foramenroll.isBadFail) {
-				Messagebox.show(DortenixLocalization.Loca("text_foramenbadfail", pc.shortname), false);
+				Messagebox.show(CraftyLocalization.Loca("text_foramenbadfail", pc.shortname), false);
 			} else {
-				Messagebox.show(DortenixLocalization.Loca("text_foramenfail", pc.shortname), false);
+				Messagebox.show(CraftyLocalization.Loca("text_foramenfail", pc.shortname), false);
 			}
 
 		}
@@ -1043,7 +1043,7 @@ public class DungeonView : LocationView {
 
 	string checkLockpicThere(PlayerCharacter pc) {
 		if (pc.hasItemEffect("enablelockpick").Count == 0) {
-			return DortenixLocalization.Loca("text_nolockpicks", pc.shortname);
+			return CraftyLocalization.Loca("text_nolockpicks", pc.shortname);
 		} else {
 			return string.Empty;
 		}
@@ -1082,16 +1082,16 @@ public class DungeonView : LocationView {
 
 	string checkForamenThere(PlayerCharacter pc) {
 		if (!pc.canDoMagic) {
-			return DortenixLocalization.Loca("text_nomagic", pc.shortname);
+			return CraftyLocalization.Loca("text_nomagic", pc.shortname);
 		} else if (pc.spellval("foramen") < -5) {
-			return DortenixLocalization.Loca("text_noforamen", pc.shortname);
+			return CraftyLocalization.Loca("text_noforamen", pc.shortname);
 		}
 		return string.Empty;
 	}
 
 	private void askForamen() {
 		CharChoiceBox.showSingle("text_whoforamen", executeForamen, true);
-		DortenixLocalization cl = DortenixLocalization.instance;
+		CraftyLocalization cl = CraftyLocalization.instance;
 		MagicSkillType st = SkillDefinition.magicskills["foramen"];
 		string ae = string.Format("{0}: {1}", cl.GetAttrib("AE", true), st.cost);
 		CharChoiceBox.setFlyoverInfo("foramen", ae, st.getCheck(), "KL", "FF");
@@ -1142,7 +1142,7 @@ public class DungeonView : LocationView {
 				rundiff = currentLevelData.door[dd1.doorid].runindiff;
 		} 
 		if (checkRunin(pcs, rundiff)) {
-			(dio as Door).setDoorState(LockableState.jammed,false);
+			(dio as Door).setDoorState(LockableState.wedged,false);
 			openDio();
 			dio = null;
 			setMenu();
@@ -1183,7 +1183,7 @@ public class DungeonView : LocationView {
 					LootController.show(ds.itemset[setname], false, delegate {
 						ds.itemset[setname].entry.Clear();
 						ds.itemset[setname].entry.AddRange(LootController.remainder.entry);
-						ch.TrggerClose();
+						ch.TriggerClose();
 					});
 				} else {
 					Messagebox.show("text_chestempty", false);

@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Xml;
 using Jurassic;
 using PRIVIVAN.Model;
-using DecalSystem;
 
 /// <summary>
 /// Drives one conversation with a scripted partner; the static table is shared by all instances.

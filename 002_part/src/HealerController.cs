@@ -117,7 +117,7 @@ public class HealerController : InsideSceneController {
         DurableEffect sickness = null;
         // With several sicknesses, the last one in the list is the one treated.
         foreach (DurableEffect de in pc.durableEffect) {
-            if (de.type == DurableEffectBase.Type.Sickness)
+            if (de.type == DurableEffectBase.Type.sickness)
                 sickness = de;
         }
 
@@ -160,7 +160,7 @@ public class HealerController : InsideSceneController {
         DurableEffect sickness = null;
         // Same scheme as for sickness: the last poison in the list is the one treated.
         foreach (DurableEffect de in pc.durableEffect) {
-            if (de.type == DurableEffectBase.Type.Poison)
+            if (de.type == DurableEffectBase.Type.poison)
                 sickness = de;
         }
 

@@ -16,7 +16,7 @@ public class IllusionWall : Door {
 	/// Shows or hides the tiles at once with no effect or fade, and leaves dds unchanged.
 	/// </summary>
 	public override void forceDoorState(LockableState which) {
-		if (which == LockableState.Open) {
+		if (which == LockableState.open) {
 			foreach (GameObject tile in wallTiles) {
 				tile.SetActive (false);
 			}
@@ -33,7 +33,7 @@ public class IllusionWall : Door {
 		// A request for the current state changes nothing.
 		if (which != lockstate){
 
-			if (which == LockableState.Open){
+			if (which == LockableState.open){
 				effect.SetActive(true);
 
 				float tweenDuration = 2f;

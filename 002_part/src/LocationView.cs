@@ -728,7 +728,7 @@ public abstract class LocationView : MonoBehaviour {
 	}
 
 	public virtual string getGender(int i) {
-		return cp.ap.character[i].geschlecht == Gender.male ? "male" : "female";
+		return cp.ap.character[i].geschlecht == Gender.m ? "male" : "female";
 	}
 
 	/// <summary>
@@ -850,7 +850,7 @@ public abstract class LocationView : MonoBehaviour {
 		string arena = string.Empty;
 		if(args.Length>1)
 			arena = args[1].ToString();
-		if(_inbattle==false && MCP.debugging==false) {
+		if(_inbattle==false && MCP.isDebugMode==false) {
 			if(GlobalFight.repo.ContainsKey(id)) {
 				var fightdef = GlobalFight.repo[id];
 				if(arena==string.Empty)
@@ -860,7 +860,7 @@ public abstract class LocationView : MonoBehaviour {
 			} else {
 				throw new RPGException("Battle with id "+id+" not found in GlobalFight.repo");
 			}
-		} else if(MCP.debugging) {
+		} else if(MCP.isDebugMode) {
 			if(GlobalFight.repo.ContainsKey(id))
 				arena = GlobalFight.repo[id].getArena();
 			Messagebox.show("Debug-Mode: NOT starting battle "+id+" in arena "+arena, false);

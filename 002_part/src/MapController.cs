@@ -45,7 +45,7 @@ public class MapController : MonoBehaviour {
         MapPathView[] mpv = pathbyname[location];
         List<string> result = new List<string>();
         for (int i = 0; i < mpv.Length; i++) {
-            if ((useSea && mpv[i].type != RouteType.Foot) || (!useSea && mpv[i].type == RouteType.Foot)) {
+            if ((useSea && mpv[i].type != RouteType.land) || (!useSea && mpv[i].type == RouteType.land)) {
                 if (mpv[i].townFrom == location)
                     result.Add(mpv[i].townTo);
                 else
@@ -61,7 +61,7 @@ public class MapController : MonoBehaviour {
             MapPathView[] mpv = pathbyname[town];
             List<MapPathView> result = new List<MapPathView>();
             for (int i = 0; i < mpv.Length; i++) {
-                if ((useSea && mpv[i].type != RouteType.Foot) || (!useSea && mpv[i].type == RouteType.Foot)) {
+                if ((useSea && mpv[i].type != RouteType.land) || (!useSea && mpv[i].type == RouteType.land)) {
                     result.Add(mpv[i]);
                 }
             }
@@ -378,7 +378,7 @@ public class MapController : MonoBehaviour {
         TimeController.holdQueue = true;
         GeneralDialog gd = new GeneralDialog(name, MCP.cp.ap, delegate(string act) {
             if (act != "stopjourney")
-                startMoving(journey.route.type == RouteType.Foot ? "Land" : "Sea");
+                startMoving(journey.route.type == RouteType.land ? "Land" : "Sea");
             // The queue stays held while time is advancing; passTimeDone releases it later.
             if (!TimeController.advancingTime) TimeController.holdQueue = false;
         }, MCP.mInst.currentLocation);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using config;
 
 /// <summary>
 /// Shared message box; the static show methods go through the single instance set in Start, so they

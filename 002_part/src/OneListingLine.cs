@@ -45,7 +45,7 @@ public class OneListingLine : MonoBehaviour
 			this.nfo = CharScreenLevelup.mInst.levelupinfo;
 			// Spells use the school or normal rules; skills in the harder group use stricter
 			// rules. setLevelupMode must come after skill is set, because it reads _skill.
-			if (this._skill.type.sktype == BaseType.Spell)
+			if (this._skill.type.sktype == BaseType.magie)
 			{
 				if (isschool)
 				{
@@ -91,7 +91,7 @@ public class OneListingLine : MonoBehaviour
 		this.caption.text = this._skill.type.getLoca();
 		this.val.text = this._skill.val.ToString();
 		// Only weapon skills above zero show attack/parry bonuses.
-		if (this._skill.type.sktype == PRIVIVAN.Model.BaseType.Weapon && this._skill.val > 0)
+		if (this._skill.type.sktype == PRIVIVAN.Model.BaseType.waffe && this._skill.val > 0)
 		{
 			WeaponSkill wsk = this._skill as WeaponSkill;
 			this.atpa.text = string.Format("{0}/{1}", wsk.atbonus, wsk.pabonus);
@@ -108,7 +108,7 @@ public class OneListingLine : MonoBehaviour
 			if (this.nfo != null)
 			{
 				ups = this.nfo.skillUps;
-				if (this._skill.type.sktype == PRIVIVAN.Model.BaseType.Spell)
+				if (this._skill.type.sktype == PRIVIVAN.Model.BaseType.magie)
 				{
 					// Spells draw on the spell budget and everything else on the skill budget.
 					ups = this.nfo.spellUps;
@@ -150,7 +150,7 @@ public class OneListingLine : MonoBehaviour
 	{
 		if (isIn)
 		{
-			if (this._skill.type.sktype == PRIVIVAN.Model.BaseType.Spell)
+			if (this._skill.type.sktype == PRIVIVAN.Model.BaseType.magie)
 			{
 				CharacterScreen.mInst.spells.setCurrentSpell(this._skill as MagicSkill);
 			}
@@ -164,7 +164,7 @@ public class OneListingLine : MonoBehaviour
 	
 	public void OnClick()
 	{
-		if (this._skill.type.sktype == PRIVIVAN.Model.BaseType.Spell)
+		if (this._skill.type.sktype == PRIVIVAN.Model.BaseType.magie)
 		{
 			CharacterScreen.mInst.spells.setCurrentSpell(this._skill as MagicSkill);
 		}

@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Xml;
 using Jurassic;
 using PRIVIVAN.Model;
-using DecalSystem;
 
 /// <summary>
 /// Randomized encounter dialog: entries per area with random texts and one random answer per

@@ -9,7 +9,7 @@ public class RemovableWall : Door {
 	}
 	//USE for initial states (applied immediatly without tweenin)
 	public override void forceDoorState(PRIVIVAN.Model.LockableState which){
-		if (which==PRIVIVAN.Model.LockableState.lOpened){
+		if (which==PRIVIVAN.Model.LockableState.opened){
 			foreach (var wall in wallTiles)
              {
 				((GameObject)wall).SetActive(false);
@@ -30,7 +30,7 @@ public class RemovableWall : Door {
 	public override void setDoorState(PRIVIVAN.Model.LockableState which, bool wasmagical=false)
   	{
 		if (which!=lockstate){
-			if (which==PRIVIVAN.Model.LockableState.lOpened){
+			if (which==PRIVIVAN.Model.LockableState.opened){
 				TweenColor tc=null;
 				 // unlocked - 
 	             foreach (var wall in wallTiles)

@@ -20,7 +20,7 @@ public class SecretDoor : Door {
 	}
 	//USE for initial states (applied immediatly withour playing turn animation)
 	public override void forceDoorState(PRIVIVAN.Model.LockableState which){
-		if (which==PRIVIVAN.Model.LockableState.lOpened){
+		if (which==PRIVIVAN.Model.LockableState.opened){
 			// Jumps to the clip's end so the door shows open at once.
 			anim[toopen.name].time = toopen.length;
 			anim.Play(toopen.name);				
@@ -49,7 +49,7 @@ public class SecretDoor : Door {
 	public override void setDoorState(PRIVIVAN.Model.LockableState which, bool wasmagical=false)
   {
 	if (which!=lockstate){
-		if (which==PRIVIVAN.Model.LockableState.lOpened){
+		if (which==PRIVIVAN.Model.LockableState.opened){
 			 // unlocked - open
 			if (toclose.name==toopen.name){
 				// A shared clip may have been left at reverse speed by a close.

@@ -31,7 +31,7 @@ public class SpellSelection {
 		private static List<SpellEntry> catChoice;
 		private static List<SpellEntry> spChoice;
 		
-		public static void choose(PlayerCharacter pl, spellChoice callback, bool isBattle) {
+		public static void choose(PlayerCharacter pl, spellChoice callback, bool isBattle = false) {
 			pc = pl;
 			// Throws before any other state is set.
 			if (!pc.canDoMagic) throw new RPGException("text_nomagic");

@@ -13,7 +13,7 @@ public class Temple : BuildingData {
         if (!string.IsNullOrEmpty(gs))
         {
             // Firun and Ifirn share a single flag material.
-            if (templeGod == PRIVIVAN.GodChoice.firun || templeGod == PRIVIVAN.GodChoice.ifirn)
+            if (templeGod == PRIVIVAN.GodChoice.Firun || templeGod == PRIVIVAN.GodChoice.Ifirn)
             {
                 mn = "godflag/fahne_firun_ifirn";
             }
@@ -26,7 +26,7 @@ public class Temple : BuildingData {
         {
             //default is rahja
             mn = "godflag/fahne_rahja";
-            templeGod = PRIVIVAN.GodChoice.rahja;
+            templeGod = PRIVIVAN.GodChoice.Rahja;
         }
         // Material is looked up in Resources by path; if missing, flags keep their old material
         // and a warning is logged.

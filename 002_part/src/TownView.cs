@@ -110,7 +110,7 @@ public class TownView : LocationView
 		// has none.
 		if(evs.Count>0) {
 			foreach(BuildingEvent be in evs) {
-				if(be.type == BuildingEvent.Type.DIALOG) {
+				if(be.type == BuildingEvent.Type.dialog) {
 					currentDlg=new GeneralDialog(be.data,MCP.cp.ap,delegate(string act) {
 						Debug.Log("Result of call to "+be.data+" as BuildingEvent of Bld "+bldid+": "+act);
 						currentDlg=null;
@@ -135,43 +135,43 @@ public class TownView : LocationView
 
 	void startByTrigger(TriggerType tt,GameObject obj) {
 		switch(tt) {
-		case TriggerType.ENTER_TAVERN:
+		case TriggerType.taverne:
 			loadHouse("tavern",obj);
 		break;
-		case TriggerType.ENTER_TEMPLE:
+		case TriggerType.tempel:
 			loadHouse("temple",obj);
 		break;
-		case TriggerType.USE_LANDROUTES:
+		case TriggerType.wegweiser:
 			MCP.mInst.LoadMap(intname,"landroutes");
 		break;
-		case TriggerType.USE_SEAROUTES:
+		case TriggerType.hafen:
 			MCP.mInst.LoadMap(intname,"searoutes");
 		break;
-		case TriggerType.ENTER_BLACKSMITH:
+		case TriggerType.schmied:
 			loadHouse("blacksmith",obj);
 		break;
-		case TriggerType.ENTER_HOSTEL:
-		case TriggerType.ENTER_FAHRTENMEISTER:
+		case TriggerType.herberge:
+		case TriggerType.taverneundherberge:
 			loadHouse("hostel",obj);
 		break;
-		case TriggerType.ENTER_HEALER:
+		case TriggerType.heiler:
 			loadHouse("healer",obj);
 		break;
-		case TriggerType.INSPECT_FIGHTERSWORD:
+		case TriggerType.quest:
 			loadHouse("simple_house",obj);
 		break;
-		case TriggerType.ENTER_TRADER_GENERIC:
+		case TriggerType.handel_gemischt:
 			loadHouse("trader_gen",obj);
 		break;
-		case TriggerType.ENTER_TRADER_WEAPONS:
+		case TriggerType.handel_waffen:
 			loadHouse("trader_weap",obj);
 		break;
-		case TriggerType.ENTER_TRADER_HERBS:
+		case TriggerType.handel_kraeuter:
 			loadHouse("trader_herbs",obj);
 		break;
-		case TriggerType.ENTER_HOUSE:
-		case TriggerType.ENTER_GUARD_MEETING:
-		case TriggerType.ENTER_WATCH:
+		case TriggerType.haus:
+		case TriggerType.wachtreffen:
+		case TriggerType.wache:
 			// Standardhaeuser, die aber in jeder Stadt speziell liegen und deshalb in der Stadtszene liegen
 			loadHouse(tt.ToString(),obj);
 		break;
@@ -243,14 +243,14 @@ public class TownView : LocationView
 			foreach(BuildingData bd in bld) {
 				if(bd is Signpost || bd is Temple)
 					continue;
-				if(bd.triggertyp==TriggerType.ENTER_TRADER_GENERIC ||
-				   bd.triggertyp==TriggerType.ENTER_TRADER_HERBS ||
-				   bd.triggertyp==TriggerType.ENTER_TRADER_WEAPONS ||
-				   bd.triggertyp==TriggerType.ENTER_HEALER ||
-				   bd.triggertyp==TriggerType.ENTER_HOSTEL ||
-				   bd.triggertyp==TriggerType.ENTER_TAVERN ||
-				   bd.triggertyp==TriggerType.ENTER_FAHRTENMEISTER ||
-				  bd.triggertyp==TriggerType.ENTER_BLACKSMITH) {
+				if(bd.triggertyp==TriggerType.handel_gemischt ||
+				   bd.triggertyp==TriggerType.handel_kraeuter ||
+				   bd.triggertyp==TriggerType.handel_waffen ||
+				   bd.triggertyp==TriggerType.heiler ||
+				   bd.triggertyp==TriggerType.herberge ||
+				   bd.triggertyp==TriggerType.taverne ||
+				   bd.triggertyp==TriggerType.taverneundherberge ||
+				  bd.triggertyp==TriggerType.schmied) {
 					int utx=-1;
 					try {
 						// A non-numeric ut2 leaves -1 and does not raise the maximum.
@@ -312,7 +312,7 @@ public class TownView : LocationView
 	public bool hasHarbor() {
 		Signpost[] harbors=GetComponentsInChildren<Signpost>();
 		foreach(Signpost s in harbors)
-			if(s.triggertyp==TriggerType.USE_SEAROUTES)
+			if(s.triggertyp==TriggerType.hafen)
 				return true;
 		return false;
 	}

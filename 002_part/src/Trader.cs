@@ -416,9 +416,9 @@ public class Trader : InsideSceneController,ITrader {
 					// A hypercritical failure ends the trade at once. Otherwise it ends only once
 					// the attempt count reaches ts.maxBarterRetry, and until then the failure
 					// message reopens startBarter.
-					if (sr.res == PRIVIVAN.Dice.RollResult.hypercritical || tt.barterCount >= ts.maxBarterRetry) {
+					if (sr.res == PRIVIVAN.Dice.RollResult.criticalfailure || tt.barterCount >= ts.maxBarterRetry) {
 						Messagebox.show("text_failbarterend"+txadd);
-						if (sr.res == PRIVIVAN.Dice.RollResult.hypercritical) modifyTraderMood(ts.critfailBarterMod);
+						if (sr.res == PRIVIVAN.Dice.RollResult.criticalfailure) modifyTraderMood(ts.critfailBarterMod);
 						else modifyTraderMood(ts.maxBarterRetryMod);
 						CloseTrade();
 					} else {
@@ -505,16 +505,16 @@ public class TraderMarketplace : Trader {
 		get {
 			CraftyLocalization cl = CraftyLocalization.instance;
 			switch(bd.triggertyp) {
-			case TriggerType.market_herb: return cl.Get("text_marketherb");
-			case TriggerType.market_weap: return cl.Get("text_marketweap");
+			case TriggerType.marktplatz_kraeuter: return cl.Get("text_marketherb");
+			case TriggerType.marktplatz_waffen: return cl.Get("text_marketweap");
 			default: return cl.Get("text_marketmix");
 			}
 		}
 	}
 	public override bool handles(string which) {
-		if (which == TriggerType.market.ToString()) return true;
-		if (which == TriggerType.market_weap.ToString()) return true;
-		if (which == TriggerType.market_herb.ToString()) return true;
+		if (which == TriggerType.marktplatz_gemischt.ToString()) return true;
+		if (which == TriggerType.marktplatz_waffen.ToString()) return true;
+		if (which == TriggerType.marktplatz_kraeuter.ToString()) return true;
 		return false;
 	}
 	public override string getLocationCap() {

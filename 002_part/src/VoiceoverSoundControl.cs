@@ -43,7 +43,7 @@ public class VoiceoverSoundControl : MonoBehaviour
 		// wait until the download is done
 		yield return tryload;
 		
-		// Any load error marks the code Missing, so later HandleVoiceover and HandleVODialogue
+		// Any load error marks the code no, so later HandleVoiceover and HandleVODialogue
 		// calls skip it without reloading.
 		if (string.IsNullOrEmpty (tryload.error)) {
 			// load it
@@ -61,7 +61,7 @@ public class VoiceoverSoundControl : MonoBehaviour
 			}
 		}
 		else {
-			CraftyLocalization.LocaSetVOState(code, PRIVIVAN.EVOState.Missing);
+			CraftyLocalization.LocaSetVOState(code, PRIVIVAN.EVOState.no);
 			if ( logerr ) {
 				Debug.LogWarning("failed playing "+path+": "+tryload.error);
 			}
@@ -72,8 +72,8 @@ public class VoiceoverSoundControl : MonoBehaviour
 	{
 		CraftyLocalization loca = CraftyLocalization.instance;
 		PRIVIVAN.EVOState state = loca.GetVOState(code);
-		// Codes marked Missing or ProposalRequired are never loaded.
-		if (state == PRIVIVAN.EVOState.Missing || state == PRIVIVAN.EVOState.ProposalRequired ) return;
+		// Codes marked no or check are never loaded.
+		if (state == PRIVIVAN.EVOState.no || state == PRIVIVAN.EVOState.check ) return;
 		string cultureCode = loca.currentLanguage;
 		// The text before the first underscore names the folder, e.g. "abc_12" loads
 		// {dataPath}/data/voiceover/{language}/abc/abc_12.ogg.
@@ -87,7 +87,7 @@ public class VoiceoverSoundControl : MonoBehaviour
 	{
 		var loca = CraftyLocalization.instance;
 		var state = loca.GetVOState(code);
-		if (state == PRIVIVAN.EVOState.Missing ) {
+		if (state == PRIVIVAN.EVOState.no ) {
 			Debug.LogWarning("no Dialogue Voiceover for "+code);
 			return;
 		}

@@ -28,6 +28,8 @@ namespace PRIVIVAN {
         , marktplatz_kraeuter // herbalist
         , hafen            // harbour
         , hausberg
+        , wachtreffen       // guard meeting
+        , wache             // town watch
     };
 
 
@@ -64,6 +66,7 @@ namespace PRIVIVAN {
         , mountain
         , swamp
         , road
+        , desert
         , any
         , none
     }
