@@ -31,6 +31,11 @@ public class WindowManager : MonoBehaviour {
 	private bool movementWasLocked;
 	private bool timeWasPaused;
 
+	/// <summary>
+	/// The window that had the focus at the end of the last frame.
+	/// </summary>
+	private WindowControl lastTop;
+
 	void Awake() {
 		if (mInst == null)
 			mInst = this;
@@ -48,10 +53,16 @@ public class WindowManager : MonoBehaviour {
 
 	void Update() {
 		if (Input.GetKeyDown(KeyCode.Escape)) {
+			// Only a window that had the focus before this frame: one that the same key opened
+			// (the pause menu) stays.
 			WindowControl top = topWindow;
-			if (top != null)
+			if (top != null && top == lastTop)
 				top.closeWindow();
 		}
+	}
+
+	void LateUpdate() {
+		lastTop = topWindow;
 	}
 
 	/// <summary>
