@@ -257,6 +257,7 @@ public class MCP : MonoBehaviour {
 		dropController();
 		cp = p;
 		cp.doLoad();
+		cp.queststatechanged += questStateChanged;
 		if (newgame)
 			cp.loadingComplete();
 		partyDeathShown = false;
@@ -321,8 +322,10 @@ public class MCP : MonoBehaviour {
 		if (name == "map") {
 			if (cp.journey != null)
 				LoadMapJourney(cp.journey, true);
-			else
+			else if (lastTown != string.Empty)
 				LoadMap(lastTown, "directfly");
+			else
+				LogError("No town to open the travel map at");
 			yield break;
 		}
 		GameObject dungeonPrefab = Resources.Load("dungeon/" + name, typeof(GameObject)) as GameObject;
@@ -719,6 +722,14 @@ public class MCP : MonoBehaviour {
 	#endregion
 
 	#region Model callbacks
+	/// <summary>
+	/// The quest markers of the town follow the quests.
+	/// </summary>
+	private void questStateChanged(string questid) {
+		if (currentLocation is TownView)
+			(currentLocation as TownView).UpdateMapIcons();
+	}
+
 	private void loadCharpicTexture(string filepath, PlayerCharacter target) {
 		StartCoroutine(loadCharpic(filepath, target));
 	}
