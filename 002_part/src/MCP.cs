@@ -113,6 +113,7 @@ public class MCP : MonoBehaviour {
 	private LocationView townBeforeMap;
 	private bool mapOpen;
 	private string lastTown = string.Empty;
+	private TriggerType arriveAt = TriggerType.wegweiser;
 	private bool partyDeathShown;
 	private static float nextMoveWarning;
 
@@ -153,6 +154,14 @@ public class MCP : MonoBehaviour {
 			loadGameName = string.Empty;
 			StartCoroutine(loadGame(readParty(GlobalSettings.DataFilePath("start.privivan1save")), true));
 		}
+	}
+
+	/// <summary>
+	/// Escape opens the pause menu while no box asks for an answer.
+	/// </summary>
+	void Update() {
+		if (Input.GetKeyDown(KeyCode.Escape) && partyReady && !lockMovement && !PauseMenu.inst.visible)
+			PauseMenu.show();
 	}
 
 	void OnDestroy() {
@@ -315,8 +324,8 @@ public class MCP : MonoBehaviour {
 	/// <summary>
 	/// "map" is the travel map (the running journey, else a free flight from the last town). A
 	/// name with a prefab dungeon/&lt;name&gt; in Resources is a dungeon, any other a town read
-	/// from Data/&lt;name&gt;.xml. Without a position the party enters a town at its signpost and a
-	/// dungeon at its origin.
+	/// from Data/&lt;name&gt;.xml. Without a position the party enters a town at its signpost (at
+	/// the harbour after a sea journey) and a dungeon at its origin.
 	/// </summary>
 	private IEnumerator loadLocation(string name, LocationState at) {
 		if (name == "map") {
@@ -377,9 +386,10 @@ public class MCP : MonoBehaviour {
 			} else {
 				Signpost start = null;
 				foreach (Signpost s in tv.GetComponentsInChildren<Signpost>(true)) {
-					if (start == null || s.triggertyp == TriggerType.wegweiser && start.triggertyp != TriggerType.wegweiser)
+					if (start == null || (s.triggertyp == arriveAt && start.triggertyp != arriveAt))
 						start = s;
 				}
+				arriveAt = TriggerType.wegweiser;
 				LocationState ls = new LocationState();
 				if (start != null) {
 					ls.coords = start.getStartPos(false);
@@ -467,6 +477,7 @@ public class MCP : MonoBehaviour {
 		}
 		currentParty.SetActive(false);
 		mapActive = false;
+		setUIPartyCamActive(false);
 		mapOpen = true;
 		MapView mv = map.mv;
 		mv.cp = cp;
@@ -507,6 +518,9 @@ public class MCP : MonoBehaviour {
 			return;
 		leaveMap();
 		if (!stayInTown) {
+			// Who comes by ship starts at the harbour.
+			if (cp.journey != null && cp.journey.route.type != RouteType.land)
+				arriveAt = TriggerType.hafen;
 			cp.journey = null;
 		} else if (townBeforeMap != null) {
 			currentLocation = townBeforeMap;
@@ -514,6 +528,7 @@ public class MCP : MonoBehaviour {
 			currentLocation.gameObject.SetActive(true);
 			currentParty.SetActive(true);
 			mapActive = true;
+			setUIPartyCamActive(true);
 			currentLocation.setMenu();
 			locationLabel.text = currentLocation.displayname;
 			MusicControl.PlayAmbient("town");
@@ -605,7 +620,7 @@ public class MCP : MonoBehaviour {
 
 	public static void setUIPartyCamActive(bool active) {
 		mInst.partycam.SetActive(active);
-		mInst.mapsys.gameObject.SetActive(active && mInst.mapActive);
+		mInst.mapsys.enabled = active && mInst.mapActive;
 	}
 	#endregion
 
