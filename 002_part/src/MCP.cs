@@ -115,6 +115,7 @@ public class MCP : MonoBehaviour {
 	private string lastTown = string.Empty;
 	private TriggerType arriveAt = TriggerType.wegweiser;
 	private bool partyDeathShown;
+	private bool boxWasOpen;
 	private static float nextMoveWarning;
 
 	public Transform currentPartyTrans { get { return currentParty.transform; } }
@@ -157,11 +158,15 @@ public class MCP : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Escape opens the pause menu while no box asks for an answer.
+	/// Escape opens the pause menu unless a window or box was open; Escape closes that one.
 	/// </summary>
 	void Update() {
-		if (Input.GetKeyDown(KeyCode.Escape) && partyReady && !lockMovement && !PauseMenu.inst.visible)
+		if (Input.GetKeyDown(KeyCode.Escape) && partyReady && !boxWasOpen)
 			PauseMenu.show();
+	}
+
+	void LateUpdate() {
+		boxWasOpen = lockMovement;
 	}
 
 	void OnDestroy() {
@@ -615,6 +620,8 @@ public class MCP : MonoBehaviour {
 			if (currentControl.ins != null)
 				NGUITools.SetActive(currentControl.ins.gameObject, false);
 			currentControl = null;
+			cp.ISactive = string.Empty;
+			cp.ISid = string.Empty;
 		}
 	}
 
