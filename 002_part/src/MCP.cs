@@ -124,7 +124,8 @@ public class MCP : MonoBehaviour {
 		mInst = this;
 		cp = null;
 		partyReady = false;
-		lockMovement = false;
+		// Nobody walks before the game is loaded.
+		lockMovement = true;
 		_lockScene = true;
 		MCPIF.getCurrentTime = delegate { return currentTime; };
 		MCPIF.getCurrentParty = delegate { return cp; };
@@ -265,6 +266,7 @@ public class MCP : MonoBehaviour {
 	/// </summary>
 	private IEnumerator loadGame(Party p, bool newgame) {
 		partyReady = false;
+		lockMovement = true;
 		lockMovementScene = true;
 		if (cp != null && cp.bs != null)
 			battle.endBattle(true);
@@ -300,6 +302,7 @@ public class MCP : MonoBehaviour {
 		}
 		cp.loadingComplete();
 		partyReady = true;
+		lockMovement = false;
 	}
 
 	public static void ExitGame() {
@@ -350,6 +353,8 @@ public class MCP : MonoBehaviour {
 		}
 		partyReady = false;
 		lockMovementScene = true;
+		// The party waits until the place is ready.
+		currentParty.SetActive(false);
 		dropController();
 		leaveMap();
 		if (townBeforeMap != null)
@@ -437,12 +442,12 @@ public class MCP : MonoBehaviour {
 		lv.intname = name;
 		lv.cp = cp;
 		currentLocation = lv;
-		currentParty.SetActive(true);
 		mapActive = true;
 		setUIPartyCamActive(true);
 	}
 
 	private void locationReady(string music) {
+		currentParty.SetActive(true);
 		MultiPartyHandling mph = FindObjectOfType(typeof(MultiPartyHandling)) as MultiPartyHandling;
 		currentLocation.setMPH(mph);
 		currentLocation.setMenu();
