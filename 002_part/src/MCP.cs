@@ -35,7 +35,7 @@ public class MCP : MonoBehaviour {
 	public static bool partyReady;
 
 	/// <summary>
-	/// Blocks walking while a dialog or box is open.
+	/// Blocks walking while a dialog or box is open or a game loads.
 	/// </summary>
 	public static bool lockMovement;
 
@@ -53,6 +53,9 @@ public class MCP : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// Debug mode, on in the editor: the console's cheats, no battles, checks that succeed.
+	/// </summary>
 	public static bool isDebugMode = Application.isEditor;
 
 	public static float currentTime { get { return cp.currentTime; } }
@@ -106,6 +109,10 @@ public class MCP : MonoBehaviour {
 
 	public LocationView currentLocation;
 	public InsideSceneController currentControl;
+
+	/// <summary>
+	/// The place has a minimap (town or dungeon); off on the travel map.
+	/// </summary>
 	public bool mapActive;
 	public string loadGameName = string.Empty;
 
