@@ -24,7 +24,10 @@ namespace Game.Tests
 			if (loaded)
 				return;
 			loaded = true;
-			Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("privivan-home").FullName);
+			// the user's Personal folder, where saves and heroes go, is HOME/Documents
+			string home = Directory.CreateTempSubdirectory("privivan-home").FullName;
+			Directory.CreateDirectory(Path.Combine(home, "Documents"));
+			Environment.SetEnvironmentVariable("HOME", home);
 			string dir = AppContext.BaseDirectory;
 			while (!File.Exists(Path.Combine(dir, "Game.slnx")))
 				dir = Path.GetDirectoryName(dir);
