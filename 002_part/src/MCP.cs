@@ -454,7 +454,7 @@ public class MCP : MonoBehaviour {
 	}
 
 	private void locationReady(string music) {
-		currentParty.SetActive(true);
+		showParty();
 		MultiPartyHandling mph = FindObjectOfType(typeof(MultiPartyHandling)) as MultiPartyHandling;
 		currentLocation.setMPH(mph);
 		currentLocation.setMenu();
@@ -543,7 +543,7 @@ public class MCP : MonoBehaviour {
 			currentLocation = townBeforeMap;
 			townBeforeMap = null;
 			currentLocation.gameObject.SetActive(true);
-			currentParty.SetActive(true);
+			showParty();
 			mapActive = true;
 			setUIPartyCamActive(true);
 			currentLocation.setMenu();
@@ -619,6 +619,8 @@ public class MCP : MonoBehaviour {
 		cp.ISactive = string.Empty;
 		cp.ISid = string.Empty;
 		currentLocation.activateInsideScene(false);
+		if (!(currentLocation is MapView))
+			showParty();
 		setUIPartyCamActive(!(currentLocation is MapView));
 		currentLocation.setMenu();
 		MusicControl.PlayAmbient(currentLocation is MapView ? "map" : (currentLocation is DungeonView ? "dungeon" : "town"));
@@ -635,6 +637,13 @@ public class MCP : MonoBehaviour {
 			cp.ISactive = string.Empty;
 			cp.ISid = string.Empty;
 		}
+	}
+
+	/// <summary>
+	/// The party walks once it has heroes; a new party first gathers them in the temple.
+	/// </summary>
+	private void showParty() {
+		currentParty.SetActive(cp.ap.character.Count > 0);
 	}
 
 	public static void setUIPartyCamActive(bool active) {

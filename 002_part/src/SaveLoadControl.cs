@@ -112,9 +112,8 @@ public class SaveLoadControl : MonoBehaviour
 		
 		games = new List<Game> (files.Count);
 		foreach (string path in files) {
-			// This compares against a .privivan1gime name, but only *.privivan1save files are listed, so
-			// this check never skips anything.
-			if (path == GlobalSettings.DataPath + "start.privivan1gime")
+			// The new game's start file is not a save to continue or load.
+			if (path == GlobalSettings.DataPath + "start.privivan1save")
 				continue;
 			FileStream str = new FileStream (path, FileMode.Open, FileAccess.Read, FileShare.Read);
 			try {

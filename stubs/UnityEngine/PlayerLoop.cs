@@ -1,6 +1,7 @@
 // Stand-in for the engine's player loop: the objects of the scene, the calls the engine makes to
 // the scripts and one frame of the loop. The start drives it through StandInHook.
-//   Awake      when a component is added to an active object, or when its object first becomes active
+//   Awake      when a component is added to an active object, or when its object first becomes active;
+//              the objects of a scene that loads wake once the whole scene is made
 //   OnEnable   after Awake, and whenever an enabled script's object becomes active or it is enabled
 //   OnDisable  when it is disabled or its object becomes inactive or is destroyed
 //   Start      once, before the first Update of an enabled script of an active object
@@ -24,6 +25,8 @@ namespace UnityEngine
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		internal static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
 		internal static bool inFrame;
+		// while a scene loads: the components that wake once all its objects are made
+		internal static List<Component> loading;
 		internal static string pendingLevel;
 
 		// puts the object and its children into the scene
@@ -61,9 +64,13 @@ namespace UnityEngine
 			return c;
 		}
 
-		// Awake once, then OnEnable if enabled
-		static void Wake(Component c)
+		// Awake once, then OnEnable if enabled; during a scene load once the scene is made
+		internal static void Wake(Component c)
 		{
+			if (loading != null) {
+				if (!loading.Contains(c)) loading.Add(c);
+				return;
+			}
 			if (!c.awoken) {
 				c.awoken = true;
 				Send(c, "Awake");
@@ -73,7 +80,7 @@ namespace UnityEngine
 
 		internal static void Enable(Behaviour b)
 		{
-			if (b.enableCalled) return;
+			if (b.enableCalled || !b.awoken) return;
 			b.enableCalled = true;
 			Send(b, "OnEnable");
 		}

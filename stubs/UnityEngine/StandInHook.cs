@@ -6,7 +6,8 @@
 //                                              the builder of a scene: it makes the scene's objects
 //   static void LoadScene(string name)         what Application.LoadLevel does: every scene object not
 //                                              kept by DontDestroyOnLoad is destroyed, the builder runs,
-//                                              Application.loadedLevelName is set
+//                                              Application.loadedLevelName is set; the scene's objects
+//                                              wake (Awake, OnEnable) once the builder has made them all
 //   static T AddSceneObject<T>(string name, Transform parent = null) where T : Component
 //                                              an object of the scene carrying T, filled as a scene file
 //                                              would (Populate) before its Awake runs
@@ -55,7 +56,15 @@ namespace UnityEngine
 				if (!root.keepOnLoad) Object.DestroyImmediate(root);
 			Application.loadedLevelName = name;
 			Time.LevelLoaded();
-			build();
+			PlayerLoop.loading = new List<Component>();
+			try {
+				build();
+			} finally {
+				List<Component> made = PlayerLoop.loading;
+				PlayerLoop.loading = null;
+				foreach (Component c in made)
+					if (c && c.gameObject.activeInHierarchy) PlayerLoop.Wake(c);
+			}
 		}
 
 		public static IEnumerable<GameObject> SceneRoots {

@@ -9,32 +9,43 @@ using UnityEngine;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The game's data, loaded once as the host loads it: invariant culture, HOME in a temporary
-	/// folder, Application.dataPath at 002_part, the model's callbacks wired to the current party.
+	/// The game's data, loaded once as the host loads it, the model's callbacks wired to the
+	/// current party.
 	/// </summary>
 	static class World
 	{
 		public static Party party;
 		static bool loaded;
 
-		public static void Load()
+		/// <summary>
+		/// Invariant culture, HOME in a temporary folder with its Documents folder (where the game
+		/// keeps saves and heroes), Application.dataPath at 002_part.
+		/// </summary>
+		public static void Prepare()
 		{
 			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
 			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			if (loaded)
+			if (home != null)
 				return;
-			loaded = true;
-			// the user's Personal folder, where saves and heroes go, is HOME/Documents
-			string home = Directory.CreateTempSubdirectory("privivan-home").FullName;
+			home = Directory.CreateTempSubdirectory("privivan-home").FullName;
 			Directory.CreateDirectory(Path.Combine(home, "Documents"));
 			Environment.SetEnvironmentVariable("HOME", home);
 			string dir = AppContext.BaseDirectory;
 			while (!File.Exists(Path.Combine(dir, "Game.slnx")))
 				dir = Path.GetDirectoryName(dir);
 			Application.dataPath = Path.Combine(dir, "002_part");
+		}
+
+		static string home;
+
+		public static void Load()
+		{
+			Prepare();
 			MCPIF.getCurrentTime = () => party.currentTime;
 			MCPIF.getCurrentParty = () => party;
-
+			if (loaded)
+				return;
+			loaded = true;
 			new GameObject("localization").AddComponent<CraftyLocalization>();
 			GlobalSettings.load();
 			ItemDefinition.load();

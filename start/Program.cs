@@ -1,0 +1,126 @@
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+namespace Start
+{
+	/// <summary>
+	/// The start plays the engine's part: it builds the scenes the game asks for, loads "menu", then
+	/// reads commands, one a line, from FILE or standard input, and runs frames (README.md).
+	/// </summary>
+	public static class Program
+	{
+		const int FramesPerCommand = 5;
+
+		public static int Main(string[] args)
+		{
+			Setup();
+			TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+			string line;
+			while (!StandInHook.quitRequested && (line = input.ReadLine()) != null) {
+				line = line.Trim();
+				if (line == string.Empty || line.StartsWith("#"))
+					continue;
+				Console.WriteLine("> " + line);
+				if (line == "quit")
+					break;
+				try {
+					Run(line);
+				} catch (Exception e) {
+					Console.WriteLine("! " + e.Message);
+				}
+			}
+			return 0;
+		}
+
+		/// <summary>
+		/// Application.dataPath at 002_part, the invariant culture, the user's Personal folder
+		/// (where the game keeps saves and heroes), the scenes, and the menu loaded.
+		/// </summary>
+		public static void Setup()
+		{
+			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+			string dir = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "Game.slnx")))
+				dir = Path.GetDirectoryName(dir);
+			Application.dataPath = Path.Combine(dir, "002_part");
+			Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
+			Scenes.Register();
+			StandInHook.LoadScene("menu");
+			Frames(FramesPerCommand);
+		}
+
+		public static void Frames(int n)
+		{
+			for (int i = 0; i < n && !StandInHook.quitRequested; i++)
+				StandInHook.RunFrame();
+		}
+
+		public static void Run(string line)
+		{
+			string[] w = line.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+			switch (w[0]) {
+			case "frames":
+				Frames(int.Parse(w[1]));
+				return;
+			case "wait":
+				float until = Time.time + float.Parse(w[1]);
+				while (Time.time < until && !StandInHook.quitRequested)
+					StandInHook.RunFrame();
+				return;
+			case "send":
+				string[] m = line.Split(new char[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+				if (m.Length > 3)
+					Find(m[1]).SendMessage(m[2], Argument(m[3]));
+				else
+					Find(m[1]).SendMessage(m[2]);
+				break;
+			case "click":
+				UICamera.Click(Find(w[1]));
+				break;
+			case "type":
+				UIInput ui = Find(w[1]).GetComponent<UIInput>();
+				ui.selected = true;
+				ui.text = string.Empty;
+				ui.Type(w.Length > 2 ? w[2] : string.Empty);
+				ui.Submit();
+				break;
+			case "key":
+				StandInHook.Press(w[1]);
+				break;
+			case "hold":
+				StandInHook.Hold(w[1], float.Parse(w[2].Split(' ')[0]), int.Parse(w[2].Split(' ')[1]));
+				return;
+			case "screen":
+				Screen.Print();
+				return;
+			default:
+				throw new ArgumentException("unknown command " + w[0]);
+			}
+			Frames(FramesPerCommand);
+		}
+
+		static GameObject Find(string name)
+		{
+			GameObject go = GameObject.Find(name);
+			if (go == null)
+				throw new ArgumentException("no active object " + name);
+			return go;
+		}
+
+		static object Argument(string arg)
+		{
+			int i;
+			float f;
+			if (int.TryParse(arg, out i))
+				return i;
+			if (float.TryParse(arg, out f))
+				return f;
+			if (arg.StartsWith("@"))
+				return Find(arg.Substring(1));
+			return arg;
+		}
+	}
+}

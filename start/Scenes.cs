@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Start
+{
+	/// <summary>
+	/// The scenes, built here as the engine builds them from its scene files: each object with its
+	/// component, the serialized references filled by the stand-in's scene hook, and the wiring a
+	/// scene file holds (message receivers, prefabs, clips) set below.
+	/// </summary>
+	public static class Scenes
+	{
+		public static void Register()
+		{
+			StandInHook.RegisterScene("menu", Menu);
+			StandInHook.RegisterScene("game", Game);
+		}
+
+		static T Add<T>(string name, Transform parent = null) where T : Component
+		{
+			return StandInHook.AddSceneObject<T>(name, parent);
+		}
+
+		/// <summary>
+		/// A button under parent that sends functionName with itself to target when clicked.
+		/// </summary>
+		static void Button(string name, Transform parent, GameObject target, string functionName, string captionKey)
+		{
+			GameObject button = Add<UILabel>(name, parent).gameObject;
+			button.AddComponent<CraftyLocalize>().key = captionKey;
+			Sends(button, target, functionName);
+		}
+
+		static void Sends(GameObject button, GameObject target, string functionName)
+		{
+			UIButtonMessage bm = button.AddComponent<UIButtonMessage>();
+			bm.target = target;
+			bm.functionName = functionName;
+			button.AddComponent<BoxCollider>();
+		}
+
+		/// <summary>
+		/// A window's widgets lie in its window object, which is hidden until it is shown.
+		/// </summary>
+		static void Windows()
+		{
+			foreach (WindowControl w in Object.FindObjectsOfType(typeof(WindowControl))) {
+				foreach (Transform t in w.transform.Cast<Transform>().ToList())
+					if (t.gameObject != w.window)
+						t.parent = w.window.transform;
+				w.window.SetActive(false);
+			}
+		}
+
+		/// <summary>
+		/// The field of owner gets a template kept under an inactive holder, as a prefab lies
+		/// outside the scene: its scripts do not run, and copies of it are live. What the scene hook
+		/// put into the field goes.
+		/// </summary>
+		static T Prefab<T>(Component owner, string field) where T : Component
+		{
+			if (!prefabs) {
+				prefabs = new GameObject("prefabs").transform;
+				prefabs.gameObject.SetActive(false);
+			}
+			None(owner, field);
+			T t = Add<T>(field, prefabs);
+			FieldInfo f = owner.GetType().GetField(field);
+			f.SetValue(owner, f.FieldType == typeof(GameObject) ? (object)t.gameObject : t);
+			return t;
+		}
+
+		static Transform prefabs;
+
+		/// <summary>
+		/// Fields that the code sets while the game runs stay empty in a scene file: the object the
+		/// scene hook made for each goes.
+		/// </summary>
+		static void None(Component owner, params string[] fields)
+		{
+			foreach (string field in fields) {
+				FieldInfo f = owner.GetType().GetField(field);
+				Object o = f.GetValue(owner) as Object;
+				if (o)
+					Object.DestroyImmediate(o is Component ? ((Component)o).gameObject : o);
+				f.SetValue(owner, null);
+			}
+		}
+
+		static void Music()
+		{
+			MusicControl music = Add<MusicControl>("Music");
+			foreach (FieldInfo f in typeof(MusicControl).GetFields())
+				if (f.FieldType == typeof(AudioClip[]))
+					f.SetValue(music, new AudioClip[] { Resources.Load<AudioClip>("music/" + f.Name) });
+		}
+
+		static void Menu()
+		{
+			Add<CraftyLocalization>("Localization");
+			Music();
+			Add<Messagebox>("Messagebox");
+			Add<Confirmbox>("Confirmbox");
+			Add<LoadGameComm>("LoadGameComm").tag = "LoadGameComm";
+			SaveLoadControl slc = Add<SaveLoadControl>("MainMenu");
+			slc.gameObject.AddComponent<MainMenuControl>();
+			Button("btNewGame", slc.transform, slc.gameObject, "OnButtonClick", "text_newgame");
+			Button("btContinue", slc.transform, slc.gameObject, "OnButtonClick", "text_continue");
+			Button("btLoad", slc.transform, slc.gameObject, "OnButtonClick", "text_loadgame");
+			Button("btExit", slc.transform, slc.gameObject, "OnButtonClick", "text_exit");
+			SaveLoad(slc);
+			Link();
+		}
+
+		/// <summary>
+		/// The save and load window: one row per game, the chosen game's info, the action button.
+		/// </summary>
+		static void SaveLoad(SaveLoadControl slc)
+		{
+			slc.window.SetActive(false);
+			Prefab<SaveGameEntry>(slc, "gamePrefab");
+			Prefab<UISprite>(slc, "sepPrefab");
+			slc.content.transform.parent = slc.window.transform;
+			slc.selGameInfo.transform.parent = slc.window.transform;
+			slc.saveGameName.transform.parent = slc.window.transform;
+			slc.action.transform.parent = slc.window.transform;
+			Sends(slc.action.gameObject, slc.gameObject, "OnActionClick");
+			Button("btClose", slc.window.transform, slc.gameObject, "CloseDialog", "text_close");
+		}
+
+		static void Game()
+		{
+			Add<CraftyLocalization>("Localization");
+			Music();
+			Add<VoiceoverSoundControl>("Voiceover");
+			MCP mcp = Add<MCP>("MCP");
+			mcp.uiMain.transform.parent = mcp.transform;
+			mcp.menuBar.transform.parent = mcp.uiMain.transform;
+			Prefab<CraftyMenuButton>(mcp, "menuButtonPrefab").textureSize = new Vector2(1024, 1024);
+			Prefab<TownView>(mcp, "townPrefab");
+			Prefab<BuildingData>(mcp, "buildingPrefab").gameObject.AddComponent<KGFMapIcon>();
+			Prefab<Signpost>(mcp, "signpostPrefab").gameObject.AddComponent<KGFMapIcon>();
+			Prefab<Temple>(mcp, "templePrefab").gameObject.AddComponent<KGFMapIcon>();
+			None(mcp.map, "currentPath", "currentRoad");
+			None(mcp.battle, "scene", "bav");
+			Party(mcp);
+
+			Add<Messagebox>("Messagebox");
+			Add<Confirmbox>("Confirmbox");
+			Add<ContextAction>("ContextAction");
+			Add<CraftyInputBox>("InputBox");
+			Add<MultiChoiceBox>("MultiChoiceBox");
+			Add<CharChoiceBox>("CharChoiceBox");
+			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
+			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
+			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
+			Add<CharLoadScreen>("CharLoadScreen");
+			Add<CharacterScreen>("CharacterScreen");
+			Add<ItemInfo>("ItemInfo");
+			Add<LootController>("Loot");
+			Add<QuestbookControl>("Questbook");
+			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
+			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
+				slider.gameObject.AddComponent<UISlider>();
+			PauseMenu pause = Add<PauseMenu>("PauseMenu");
+			Sends(pause.btSave.gameObject, pause.gameObject, "OnButtonClick");
+			Button("btSettings", pause.transform, pause.gameObject, "OnButtonClick", "text_settings");
+			Button("btLoad", pause.transform, pause.gameObject, "OnButtonClick", "text_loadgame");
+			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
+			Console();
+			Add<TimeController>("Time");
+			DDCharacters dd = Add<DDCharacters>("Partybar");
+			for (int i = 0; i < 7; i++)
+				Add<CharacterView>("char" + i, dd.transform);
+			Add<MultiPartyHandling>("MultiParty");
+			Add<UICraftyTooltip>("Tooltip");
+
+			Add<TempleController>("TempleController");
+			Add<HealerController>("HealerController");
+			Add<TavernController>("TavernController");
+			Add<HostelController>("HostelController");
+			Add<SimpleHouseController>("SimpleHouseController");
+			Add<MoodController>("MoodController");
+			Add<CampController>("CampController");
+			Add<Trader>("Trader");
+			Add<TraderMarketplace>("Marketplace");
+			Add<BlacksmithController>("Blacksmith");
+			TempleScene ts = Add<TempleScene>("temple", mcp.insideScenes);
+			ts.flagmat = Resources.Load<Material>("godflag");
+			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_room1", "rest_room2", "rest_room3" })
+				Add<InsideScene>(scene, mcp.insideScenes);
+			// a controller's scene is the one it is opened with; the flights are left out
+			foreach (InsideSceneController c in Object.FindObjectsOfType(typeof(InsideSceneController)))
+				None(c, "ins");
+			foreach (InsideScene ins in mcp.insideScenes.GetComponentsInChildren<InsideScene>()) {
+				None(ins, "pCam", "pCamTarget");
+				ins.gameObject.SetActive(false);
+			}
+			Link();
+			Windows();
+		}
+
+		/// <summary>
+		/// A reference to a kind of object the scene holds once, at its top, points at that object,
+		/// as in the scene file; the copy the scene hook made for it goes.
+		/// </summary>
+		static void Link()
+		{
+			Dictionary<Type, Component> top = new Dictionary<Type, Component>();
+			foreach (GameObject root in StandInHook.SceneRoots)
+				foreach (MonoBehaviour c in root.GetComponents<MonoBehaviour>())
+					if (!top.ContainsKey(c.GetType()))
+						top[c.GetType()] = c;
+			foreach (GameObject root in StandInHook.SceneRoots)
+				foreach (MonoBehaviour m in root.GetComponentsInChildren<MonoBehaviour>(true))
+					foreach (FieldInfo f in m.GetType().GetFields()) {
+						Component one, made = f.GetValue(m) as Component;
+						if (made && top.TryGetValue(f.FieldType, out one) && one != made && made.transform.parent == m.transform) {
+							Object.DestroyImmediate(made.gameObject);
+							f.SetValue(m, one);
+						}
+					}
+		}
+
+		static T[] Cells<T>(int n, Transform parent) where T : Component
+		{
+			T[] cells = new T[n];
+			for (int i = 0; i < n; i++)
+				cells[i] = Add<T>(typeof(T).Name + i, parent);
+			return cells;
+		}
+
+		/// <summary>
+		/// The walking party with its camera, kept across level loads.
+		/// </summary>
+		static void Party(MCP mcp)
+		{
+			GameObject party = mcp.currentParty;
+			party.transform.parent = null;
+			party.AddComponent<CharacterController>();
+			party.AddComponent<CharacterMotor>();
+			party.AddComponent<CraftyMouseLook>();
+			party.AddComponent<CraftyInputController>();
+			mcp.partycam.transform.SetParent(party.transform, false);
+			mcp.partycam.tag = "MainCamera";
+			mcp.partycam.AddComponent<Camera>();
+			mcp.partycam.AddComponent<CraftyMouseLook>();
+			mcp.partycam.AddComponent<MotionBlur>();
+			mcp.partycam.AddComponent<Vignetting>();
+			mcp.partycam.AddComponent<DepthOfFieldScatter>();
+			mcp.partycam.AddComponent<BobCamera>();
+		}
+
+		/// <summary>
+		/// The console's output and input lie in its window; the input submits to the console.
+		/// </summary>
+		static void Console()
+		{
+			CraftyConsole con = Add<CraftyConsole>("Console");
+			con.consoleout.transform.parent = con.igconsole.transform;
+			con.consolein.transform.parent = con.igconsole.transform;
+			con.consolein.eventReceiver = con.gameObject;
+			con.consolein.functionName = "OnConsoleSubmit";
+		}
+	}
+}
