@@ -1,0 +1,27 @@
+using PRIVIVAN.Model;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class TimeTests
+	{
+		[Fact]
+		public void GameClockCountsDaysIntoCalendarAndHours()
+		{
+			PRIVIVANTime t = new PRIVIVANTime(103.375f);
+			Assert.Equal("14.4.1", t.date);
+			Assert.Equal("09:00", t.time);
+			Assert.Equal(2, t.season);
+			// the five nameless days close the year in winter
+			Assert.Equal("5.13.1", new PRIVIVANTime(364.5f).date);
+			Assert.Equal(4, new PRIVIVANTime(364.5f).season);
+			Assert.Equal("1.1.2", new PRIVIVANTime(365f).date);
+
+			t.hour = 20;
+			Assert.Equal(103f + 20 * PRIVIVANTime.oneHour, t.timestamp, 4);
+			t.AddHours(6);
+			Assert.Equal("15.4.1 02:00", t.date + " " + t.time);
+			Assert.True(new PRIVIVANTime(1f) < t && t <= new PRIVIVANTime(t.timestamp));
+		}
+	}
+}
