@@ -44,11 +44,27 @@ namespace Start
 		}
 
 		/// <summary>
+		/// A slider is clicked and dragged on its collider and its thumb's; a scroll bar's slider
+		/// reports to its scroll.
+		/// </summary>
+		static void Sliders()
+		{
+			foreach (UISlider slider in All<UISlider>()) {
+				slider.gameObject.AddComponent<BoxCollider>();
+				slider.thumb = new GameObject("thumb").transform;
+				slider.thumb.parent = slider.transform;
+				slider.thumb.gameObject.AddComponent<BoxCollider>();
+			}
+			foreach (CraftyScroll scroll in All<CraftyScroll>())
+				scroll.slider.eventReceiver = scroll.gameObject;
+		}
+
+		/// <summary>
 		/// A window's widgets lie in its window object, which is hidden until it is shown.
 		/// </summary>
 		static void Windows()
 		{
-			foreach (WindowControl w in Object.FindObjectsOfType(typeof(WindowControl))) {
+			foreach (WindowControl w in All<WindowControl>()) {
 				foreach (Transform t in w.transform.Cast<Transform>().ToList())
 					if (t.gameObject != w.window)
 						t.parent = w.window.transform;
@@ -113,6 +129,7 @@ namespace Start
 			Button("btLoad", slc.transform, slc.gameObject, "OnButtonClick", "text_loadgame");
 			Button("btExit", slc.transform, slc.gameObject, "OnButtonClick", "text_exit");
 			SaveLoad(slc);
+			Sliders();
 			Link();
 		}
 
@@ -129,6 +146,9 @@ namespace Start
 			slc.saveGameName.transform.parent = slc.window.transform;
 			slc.action.transform.parent = slc.window.transform;
 			Sends(slc.action.gameObject, slc.gameObject, "OnActionClick");
+			slc.scrollContent.transform.parent = slc.window.transform;
+			None(slc.scrollContent, "panel");
+			slc.scrollContent.panel = slc.content;
 			Button("btClose", slc.window.transform, slc.gameObject, "CloseDialog", "text_close");
 		}
 
@@ -194,12 +214,13 @@ namespace Start
 			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_room1", "rest_room2", "rest_room3" })
 				Add<InsideScene>(scene, mcp.insideScenes);
 			// a controller's scene is the one it is opened with; the flights are left out
-			foreach (InsideSceneController c in Object.FindObjectsOfType(typeof(InsideSceneController)))
+			foreach (InsideSceneController c in All<InsideSceneController>())
 				None(c, "ins");
 			foreach (InsideScene ins in mcp.insideScenes.GetComponentsInChildren<InsideScene>()) {
 				None(ins, "pCam", "pCamTarget");
 				ins.gameObject.SetActive(false);
 			}
+			Sliders();
 			Link();
 			Windows();
 		}
@@ -224,6 +245,11 @@ namespace Start
 							f.SetValue(m, one);
 						}
 					}
+		}
+
+		static IEnumerable<T> All<T>() where T : class
+		{
+			return StandInHook.SceneRoots.SelectMany(root => root.GetComponentsInChildren<T>(true)).ToList();
 		}
 
 		static T[] Cells<T>(int n, Transform parent) where T : Component

@@ -28,6 +28,27 @@ namespace Game.Tests
 		}
 	
 		[Fact]
+		public void ContinueAndLoadFromTheMenuOfferSavesButNotTheStartFile()
+		{
+			NewGame();
+			MCP.mInst.SaveGame("mysave");
+			Start.Program.Run("key Escape");
+			Start.Program.Run("click btExit");
+			Assert.Equal("menu", Application.loadedLevelName);
+
+			Start.Program.Run("click btLoad");
+			SaveGameEntry[] rows = SaveLoadControl.i.content.GetComponentsInChildren<SaveGameEntry>();
+			Assert.Contains(rows, r => r.entryname.text == "mysave");
+			Assert.DoesNotContain(rows, r => r.entryname.text == "start");
+
+			Start.Program.Run("click btClose");
+			Start.Program.Run("click btContinue");
+			Start.Program.Frames(10);
+			Assert.Equal("mysave", MCP.mInst.loadGameName);
+			Assert.IsType<TownView>(MCP.mInst.currentLocation);
+		}
+
+		[Fact]
 		public void ConsoleRunsCommandsAndScriptLinesAndNamesAnUnknownCommand()
 		{
 			NewGame();
