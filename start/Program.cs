@@ -78,7 +78,12 @@ namespace Start
 					Find(m[1]).SendMessage(m[2]);
 				break;
 			case "click":
-				UICamera.Click(Find(w[1]));
+				GameObject target = Find(w[1]);
+				// the pointer hits only what has a collider switched on, as the UI camera's ray does
+				Collider hit = target.GetComponent<Collider>();
+				if (hit != null && !hit.enabled)
+					throw new ArgumentException(w[1] + " is switched off");
+				UICamera.Click(target);
 				break;
 			case "type":
 				UIInput ui = Find(w[1]).GetComponent<UIInput>();
