@@ -28,18 +28,14 @@ public class UICraftyTooltip : MonoBehaviour {
 	}
 
 	public static void ShowText(string caption, string txt) {
-		if (mInst == null)
-			return;
-		if (string.IsNullOrEmpty(caption)) {
-			mInst.setVisible(false);
-			return;
-		}
-		mInst.setTexts(caption, txt);
-		mInst.placeAtPointer();
-		mInst.setVisible(true);
+		show(caption, txt, null);
 	}
 
 	public static void ShowText(string caption, string txt, Vector3 worldPos) {
+		show(caption, txt, worldPos);
+	}
+
+	private static void show(string caption, string txt, Vector3? worldPos) {
 		if (mInst == null)
 			return;
 		if (string.IsNullOrEmpty(caption)) {
@@ -47,10 +43,14 @@ public class UICraftyTooltip : MonoBehaviour {
 			return;
 		}
 		mInst.setTexts(caption, txt);
-		Vector3 pos = worldPos;
-		// The tooltip keeps its own depth.
-		pos.z = mInst.transform.position.z;
-		mInst.transform.position = pos;
+		if (worldPos.HasValue) {
+			Vector3 pos = worldPos.Value;
+			// The tooltip keeps its own depth.
+			pos.z = mInst.transform.position.z;
+			mInst.transform.position = pos;
+		} else {
+			mInst.placeAtPointer();
+		}
 		mInst.setVisible(true);
 	}
 
