@@ -6,7 +6,8 @@ namespace Start
 {
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
-	/// with something to show) is printed with the labels it shows and the icons of its map.
+	/// with something to show) is printed with the labels it shows, its menu buttons with their
+	/// tooltips, and the icons of its map.
 	/// </summary>
 	public static class Screen
 	{
@@ -17,6 +18,8 @@ namespace Start
 				foreach (UILabel l in root.GetComponentsInChildren<UILabel>())
 					if (l.enabled && l.text.Trim() != string.Empty)
 						lines.Add("  " + l.name + ": " + UILabel.StripCodes(l.text).Trim().Replace("\n", " | "));
+				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
+					lines.Add("  " + b.name + ": " + CraftyLocalization.instance.Get(b.buttonHelptext) + (b.disabled ? " (off)" : string.Empty));
 				foreach (KGFMapIcon icon in root.GetComponentsInChildren<KGFMapIcon>())
 					if (icon.enabled && icon.itsDataMapIcon.itsCategory != string.Empty)
 						lines.Add("  " + icon.name + " [" + icon.itsDataMapIcon.itsCategory + "]: " + icon.itsDataMapIcon.itsToolTipText);
