@@ -6,19 +6,10 @@ namespace Game.Tests
 {
 	public class StartTests
 	{
-		static void NewGame()
-		{
-			World.Prepare();
-			StandInHook.ClearScene();
-			Start.Program.Setup();
-			Start.Program.Run("click btNewGame");
-			Start.Program.Frames(10);
-		}
-
 		[Fact]
 		public void NewGameFromTheMainMenuReachesThorwal()
 		{
-			NewGame();
+			World.NewGame();
 
 			Assert.Equal("game", Application.loadedLevelName);
 			Assert.Equal("thorwal", MCP.cp.ap.loc.dungeon);
@@ -30,7 +21,7 @@ namespace Game.Tests
 		[Fact]
 		public void ContinueAndLoadFromTheMenuOfferSavesButNotTheStartFile()
 		{
-			NewGame();
+			World.NewGame();
 			MCP.mInst.SaveGame("mysave");
 			Start.Program.Run("key Escape");
 			Start.Program.Run("click btExit");
@@ -51,7 +42,7 @@ namespace Game.Tests
 		[Fact]
 		public void ConsoleRunsCommandsAndScriptLinesAndNamesAnUnknownCommand()
 		{
-			NewGame();
+			World.NewGame();
 			Start.Program.Run("key ToggleConsole");
 			Start.Program.Run("type consolein translate thorwal_0");
 			Start.Program.Run("type consolein getPartyCount()");

@@ -62,6 +62,30 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A new game from the main menu of the start, standing in thorwal.
+		/// </summary>
+		public static void NewGame()
+		{
+			Prepare();
+			StandInHook.ClearScene();
+			Start.Program.Setup();
+			Start.Program.Run("click btNewGame");
+			Start.Program.Frames(10);
+		}
+
+		/// <summary>
+		/// A new game whose party holds a viking and a mage, put into the portrait bar as the
+		/// temple's party list puts a saved hero there.
+		/// </summary>
+		public static void NewGameWithParty()
+		{
+			NewGame();
+			DDCharacters.AddCharacter(Hero("viking", "Thorn"));
+			DDCharacters.AddCharacter(Hero("magician", "Alrik"));
+			Start.Program.Frames(5);
+		}
+
+		/// <summary>
 		/// A hero of a class as the character generator makes one.
 		/// </summary>
 		public static PlayerCharacter Hero(string cls, string name)
