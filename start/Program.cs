@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Start
@@ -85,6 +87,12 @@ namespace Start
 					throw new ArgumentException(w[1] + " is switched off");
 				UICamera.Click(target);
 				break;
+			case "hover":
+				UICamera.Hover(Find(w[1]));
+				break;
+			case "drag":
+				UICamera.Drag(Find(w[1]), Find(w[2]));
+				break;
 			case "type":
 				UIInput ui = Find(w[1]).GetComponent<UIInput>();
 				ui.selected = true;
@@ -107,12 +115,24 @@ namespace Start
 			Frames(FramesPerCommand);
 		}
 
+		/// <summary>
+		/// NAME#N is the N-th of the active objects that share that name, in the order the screen
+		/// shows them.
+		/// </summary>
 		static GameObject Find(string name)
 		{
-			GameObject go = GameObject.Find(name);
+			int hash = name.LastIndexOf('#'), n;
+			GameObject go = hash > 0 && int.TryParse(name.Substring(hash + 1), out n)
+				? Named(name.Substring(0, hash)).ElementAtOrDefault(n - 1) : GameObject.Find(name);
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;
+		}
+
+		public static List<GameObject> Named(string name)
+		{
+			return StandInHook.SceneRoots.SelectMany(r => r.GetComponentsInChildren<Transform>())
+				.Select(t => t.gameObject).Where(go => go.name == name).ToList();
 		}
 
 		static object Argument(string arg)

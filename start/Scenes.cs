@@ -167,13 +167,14 @@ namespace Start
 			Prefab<Temple>(mcp, "templePrefab").gameObject.AddComponent<KGFMapIcon>();
 			None(mcp.map, "currentPath", "currentRoad");
 			None(mcp.battle, "scene", "bav");
+			Battle(mcp);
 			Party(mcp);
 
 			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
-			Add<ContextAction>("ContextAction");
+			ConfirmWindow(Add<Confirmbox>("Confirmbox"));
+			ContextActionWindow(Add<ContextAction>("ContextAction"));
 			Add<CraftyInputBox>("InputBox");
-			Add<MultiChoiceBox>("MultiChoiceBox");
+			MultiChoiceWindow(Add<MultiChoiceBox>("MultiChoiceBox"));
 			Add<CharChoiceBox>("CharChoiceBox");
 			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
 			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
@@ -181,7 +182,7 @@ namespace Start
 			Add<CharLoadScreen>("CharLoadScreen");
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
-			Add<LootController>("Loot");
+			Loot(Add<LootController>("Loot"));
 			Add<QuestbookControl>("Questbook");
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
 			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
@@ -223,6 +224,89 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
+		}
+
+		/// <summary>
+		/// The battle's widgets lie in the combat interface: the initiative row of five portraits,
+		/// the current hero's BP, the button that ends the turn and the HUD that gets a name label
+		/// (prefabHUD) per fighter, placed through the UI camera. The fight's camera comes with
+		/// its arena.
+		/// </summary>
+		static void Battle(MCP mcp)
+		{
+			BattleController bc = mcp.battle;
+			Add<Camera>("UICamera").gameObject.AddComponent<UICamera>();
+			foreach (Component c in new Component[] { bc.iv, bc.bplabel, bc.btNextChar, bc.charHUD.transform })
+				c.transform.parent = mcp.uiCombat.transform;
+			bc.iv.iniview = Cells<IniBattleCharView>(5, bc.iv.transform);
+			foreach (IniBattleCharView v in bc.iv.iniview)
+				None(v, "visual");
+			Sends(bc.btNextChar.gameObject, bc.gameObject, "debugNextChar");
+			BattleCharUI hud = Prefab<BattleCharUI>(bc, "prefabHUD");
+			hud.AEmod.AddComponent<UILabel>();
+			hud.LEmod.AddComponent<UILabel>();
+			None(hud, "bcb", "target");
+			None(bc, "fightcam");
+		}
+
+		/// <summary>
+		/// The loot window: the heroes to drop items on, the item pages in a draggable panel, a
+		/// slot prefab, the page, autoloot and close buttons.
+		/// </summary>
+		static void Loot(LootController lc)
+		{
+			Transform win = lc.lootWindow.transform;
+			lc.itemParent.transform.parent = win;
+			lc.pages = Cells<CSUITable>(3, lc.itemParent.transform).Select(p => p.transform).ToArray();
+			lc.chars = Cells<DropCharView>(7, win);
+			foreach (DropCharView c in lc.chars)
+				c.gameObject.AddComponent<BoxCollider>();
+			Prefab<ItemLootView>(lc, "itemPrefab").gameObject.AddComponent<BoxCollider>();
+			Button("BtPrevPage", win, lc.gameObject, "flipPage", "text_prevpage");
+			Button("BtNextPage", win, lc.gameObject, "flipPage", "text_nextpage");
+			Button("btAutoloot", win, lc.gameObject, "autoLoot", "text_autoloot");
+			Button("btCloseLoot", win, lc.gameObject, "confirmCloseLoot", "text_close");
+			win.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// Until the dialog windows are wired (issue 14): the minimum the battle and the loot use.
+		/// The three menu buttons lie in the menu's window and send their choice.
+		/// </summary>
+		static void ContextActionWindow(ContextAction ca)
+		{
+			foreach (Component c in new Component[] { ca.bt1, ca.bt2, ca.bt3, ca.bg }) {
+				c.transform.parent = ca.win.transform;
+				if (c is UICraftyImageButton)
+					Sends(c.gameObject, ca.gameObject, "ExecAction");
+			}
+			ca.win.SetActive(false);
+		}
+
+		/// <summary>
+		/// The choice box: its widgets in its panel, a clickable row prefab, back and close.
+		/// </summary>
+		static void MultiChoiceWindow(MultiChoiceBox mcb)
+		{
+			Transform win = mcb.pnlBox.transform;
+			foreach (Component c in new Component[] { mcb.lblHeadline, mcb.lblText, mcb.spBackground, mcb.btBack.transform, mcb.choiceGrid.transform })
+				c.transform.parent = win;
+			Prefab<MultiChoiceBoxChoice>(mcb, "prefabSinglechoice").gameObject.AddComponent<BoxCollider>();
+			mcb.btBack.AddComponent<UISprite>();
+			Sends(mcb.btBack, mcb.gameObject, "onBackClick");
+			Button("btClose", win, mcb.gameObject, "onCloseClick", "text_close");
+			win.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The question's text and its two answers lie in its window.
+		/// </summary>
+		static void ConfirmWindow(Confirmbox cb)
+		{
+			Transform win = cb.confirmWindow.transform;
+			cb.text.transform.parent = win;
+			Button("btOk", win, cb.gameObject, "confirmOk", "text_yes");
+			Button("btCancel", win, cb.gameObject, "confirmCancel", "text_no");
 		}
 
 		/// <summary>

@@ -434,7 +434,7 @@ public class BattleCharAccessory : MonoBehaviour {
 		// actual items.
 		generate();
 		// set body material
-		setMatsTexture(mainmats[Random.Range(0, mainmats.Length)], mainmatstag);
+		chooseTexture(mainmats, mainmatstag);
 		setItem(weap, rightHand);
 		// jsversion
 		// only ArmorDefinition is allowed in shield slot, non-valid is ignored?

@@ -551,6 +551,7 @@ public class BattleController : MonoBehaviour, IBattleController
         {
             bs.curChar.weaponPostAttackHandling(bs);
         }
+        lastMove = String.Empty;
 
         // grounded is true if the attacker killed himself, trippled or broke his weapon for instance
         if (bs.curChar.grounded) { currentAttacker.playGetHit(1, true, true); }
@@ -971,9 +972,7 @@ public class BattleController : MonoBehaviour, IBattleController
     /// <param name="bcb">Bcb.</param>
     private void HandleAttack(BattleCharBehaviour bcb)
     {
-        // Sets the action on the target's data, not on the attacker's. VisualTurnDone reads
-        // chosenaction from the attacker.
-        bcb.data.chosenaction = ActionChoice.weapon;
+        bs.curChar.chosenaction = ActionChoice.weapon;
         if (!bcb.data.isnpc)
         {
             // attacking a player character? (dumb... but who knows)

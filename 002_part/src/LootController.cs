@@ -89,7 +89,7 @@ public class LootController : MonoBehaviour {
         // of count 1; the source entry is counted down to 1 and only then is the index advanced.
         while (i2 < what.entry.Count) {
             ItemSet.ItemEntry entry = new ItemSet.ItemEntry();
-            entry.item = new Item(what.entry[i2].item.itemid);
+            entry.item = new Item(what.entry[i2].item);
 			if (!entry.item.isStackable && what.entry[i2].item.count > 1) {
 				what.entry[i2].item.count -= 1;
 				entry.item.count = 1;
@@ -231,23 +231,19 @@ public class LootController : MonoBehaviour {
 			while (loot.entry.Count > 0) {
 				ItemSet.ItemEntry ie = loot.entry[loot.entry.Count - 1];
 				
-				Item it = new Item(ie.item.itemid);
-				if (it.isStackable) {
-					if (ie.item.count > it.baseitem.itemsPerStack) {
-						it.count = it.baseitem.itemsPerStack;
-						ie.item.count -= it.baseitem.itemsPerStack;
-					} else {
-						it.count = ie.item.count;
-						ie.item.count = 0;
-					}
-				} else {
-					// Non-stackables hand over a fresh single item and count the entry down to
-					// zero.
-					ie.item.count -= 1;
+				Item it = new Item(ie.item);
+				int take = it.isStackable ? Mathf.Min(ie.item.count, it.baseitem.itemsPerStack) : 1;
+				it.count = take;
+				// A full party throws here, before the entry is counted down, so the item stays
+				// in the loot; only what went onto stacks before is taken from it.
+				try {
+					MCP.cp.active().addToInventory(it);
+				} catch (NotImplementedException) {
+					ie.item.count -= take - it.count;
+					throw;
 				}
+				ie.item.count -= take;
 				if (ie.item.count == 0) loot.entry.RemoveAt(loot.entry.Count - 1);
-				
-				MCP.cp.active().addToInventory(it);
 			}
 		} catch (Exception) {}
         

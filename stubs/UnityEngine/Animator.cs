@@ -6,7 +6,8 @@
 //   during which GetNextAnimatorStateInfo tells the state it goes to;
 //   a curve sets a float parameter to 1 while its state's normalized time is in its range, else 0;
 //   parameters (SetBool/SetFloat/SetInteger) are kept; MatchTarget moves the animator's object to
-//   the target by the target time of the current state.
+//   the target by the target time of the current state; with applyRootMotion a state's motion
+//   moves the animator's object forward.
 // Without a controller there is no state: the state info is empty.
 //
 // Controller file (Resources/<path>.controller; Resources.Load(path, typeof(RuntimeAnimatorController))),
@@ -18,6 +19,8 @@
 //   Attack.attack1 -> Base Layer.Idle : end                 when the state has run its length
 //   Attack.attack1 -> Base Layer.Idle : end & Attack = 0    conditions joined by '&'
 //   curve Attack.attack1 AttackHit = 0.5 .. 0.7
+//   move Base Layer.Idle = Speed * 2.5      in that state the object walks forward parameter Speed
+//                                            times 2.5 metres a second
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -90,6 +93,7 @@ namespace UnityEngine
 		internal readonly List<State> states = new List<State>();
 		internal readonly List<Transition> transitions = new List<Transition>();
 		internal readonly List<Curve> curves = new List<Curve>();
+		internal readonly List<Curve> moves = new List<Curve>();   // start: metres a second
 
 		internal State Find(string name) { return states.Find(s => s.name == name); }
 
@@ -110,6 +114,10 @@ namespace UnityEngine
 					int split = head.LastIndexOf(' ');
 					string[] range = p[1].Split(new[] { ".." }, StringSplitOptions.None);
 					c.curves.Add(new Curve { state = head.Substring(0, split).Trim(), parameter = head.Substring(split + 1), start = Num(range[0]), end = Num(range[1]) });
+				} else if (line.StartsWith("move ", StringComparison.Ordinal)) {
+					string[] p = line.Substring(5).Split('=');
+					string[] f = p[1].Split('*');
+					c.moves.Add(new Curve { state = p[0].Trim(), parameter = f[0].Trim(), start = Num(f[1]) });
 				} else if (line.Contains("->")) {
 					string[] ends = line.Split(new[] { "->" }, StringSplitOptions.None);
 					string[] rest = ends[1].Split(':');
@@ -257,6 +265,9 @@ namespace UnityEngine
 			foreach (RuntimeAnimatorController.Curve c in running.curves)
 				if (c.state == current.name && n >= c.start && n <= c.end) parameters[c.parameter] = 1f;
 			if (matching) Match();
+			foreach (RuntimeAnimatorController.Curve m in running.moves)
+				if (applyRootMotion && m.state == current.name)
+					transform.position += transform.forward * GetFloat(m.parameter) * m.start * Time.deltaTime;
 		}
 
 		void Match()

@@ -1,5 +1,5 @@
 // Stand-in for the NGUI UI toolkit's helpers (NGUITools): adding a cloned prefab under a parent,
-// switching a whole hierarchy on or off, layers, pixel snapping, and UI sounds (which play
+// switching an object on or off, layers, pixel snapping, and UI sounds (which play
 // silently, as all sound does here).
 using UnityEngine;
 
@@ -23,16 +23,11 @@ public static class NGUITools
 		return go;
 	}
 
-	// switches go and everything beneath it on or off
+	// switches go on or off; what lies beneath it follows go and keeps its own state, so a part
+	// switched off stays off when go is switched on again
 	public static void SetActive(GameObject go, bool state)
 	{
-		if (state) {
-			foreach (Transform child in go.transform) SetActive(child.gameObject, true);
-			go.SetActive(true);
-		} else {
-			go.SetActive(false);
-			foreach (Transform child in go.transform) SetActive(child.gameObject, false);
-		}
+		go.SetActive(state);
 	}
 
 	// puts go and everything beneath it on that layer

@@ -58,10 +58,12 @@ public class UICamera : MonoBehaviour
 		mList.Remove(this);
 	}
 
-	// the first UI camera times the tooltip of the hovered object
+	// the first UI camera handles the pointer each frame (so it is the current camera from then on)
+	// and times the tooltip of the hovered object
 	void Update()
 	{
 		if (mList.Count == 0 || mList[0] != this) return;
+		currentCamera = mainCamera;
 		if (hoveredObject == null || mTooltipShown) return;
 		mHoverTime += Time.deltaTime;
 		if (mHoverTime >= tooltipDelay) {

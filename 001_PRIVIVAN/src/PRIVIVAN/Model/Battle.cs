@@ -94,6 +94,13 @@ namespace PRIVIVAN.Model {
         }
 
         /// <summary>
+        /// The outcome, as the after-battle script gets it in battleresult: victory or fleeordie.
+        /// </summary>
+        public override string ToString() {
+            return result.ToString();
+        }
+
+        /// <summary>
         /// AI lists are not serialized, so they are rebuilt from chars after loading.
         /// </summary>
         public void doLoad() {
@@ -484,9 +491,9 @@ namespace PRIVIVAN.Model {
 
 		//Validate whether an inventory position change is valid within this round of battle.
         public string checkInventoryMove(PlayerCharacter pc, string oldpos, string newpos) {
-            // Moves inside the backpack are free and allowed at any time. Every other move must be
-            // a weapon or shield change by the acting character.
-            if (oldpos == "inventory" && newpos == "inventory") {
+            // Moves inside the backpack (inventory01..21) are free and allowed at any time. Every
+            // other move must be a weapon or shield change by the acting character.
+            if (oldpos.StartsWith("inventory") && newpos.StartsWith("inventory")) {
                 return ""; //no texterror
             }
             BattleCharacter bc = curChar;
