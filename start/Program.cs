@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Start
@@ -85,6 +86,9 @@ namespace Start
 					throw new ArgumentException(w[1] + " is switched off");
 				UICamera.Click(target);
 				break;
+			case "drag":
+				UICamera.Drag(Find(w[1]), Find(w[2]));
+				break;
 			case "type":
 				UIInput ui = Find(w[1]).GetComponent<UIInput>();
 				ui.selected = true;
@@ -107,9 +111,15 @@ namespace Start
 			Frames(FramesPerCommand);
 		}
 
+		/// <summary>
+		/// The active object of that name; NAME#2 is the second of that name as the screen shows them.
+		/// </summary>
 		static GameObject Find(string name)
 		{
 			GameObject go = GameObject.Find(name);
+			int hash = name.LastIndexOf('#'), k;
+			if (go == null && hash > 0 && int.TryParse(name.Substring(hash + 1), out k))
+				go = Screen.Active().Where(o => o.name == name.Substring(0, hash)).Skip(k - 1).FirstOrDefault();
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;

@@ -170,15 +170,14 @@ namespace Start
 			Party(mcp);
 
 			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
+			Confirmbox();
+			Dialog();
 			Add<ContextAction>("ContextAction");
 			Add<CraftyInputBox>("InputBox");
 			Add<MultiChoiceBox>("MultiChoiceBox");
 			Add<CharChoiceBox>("CharChoiceBox");
-			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
-			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
-			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
-			Add<CharLoadScreen>("CharLoadScreen");
+			CharacterGenerator();
+			CharLoadScreen();
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
 			Add<LootController>("Loot");
@@ -193,9 +192,7 @@ namespace Start
 			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
 			Console();
 			Add<TimeController>("Time");
-			DDCharacters dd = Add<DDCharacters>("Partybar");
-			for (int i = 0; i < 7; i++)
-				Add<CharacterView>("char" + i, dd.transform);
+			Partybar();
 			Add<MultiPartyHandling>("MultiParty");
 			Add<UICraftyTooltip>("Tooltip");
 
@@ -252,12 +249,108 @@ namespace Start
 			return StandInHook.SceneRoots.SelectMany(root => root.GetComponentsInChildren<T>(true)).ToList();
 		}
 
-		static T[] Cells<T>(int n, Transform parent) where T : Component
+		static T[] Cells<T>(Transform parent, params string[] names) where T : Component
 		{
-			T[] cells = new T[n];
-			for (int i = 0; i < n; i++)
-				cells[i] = Add<T>(typeof(T).Name + i, parent);
-			return cells;
+			return names.Select(name => Add<T>(name, parent)).ToArray();
+		}
+
+		/// <summary>
+		/// The character generator: the fourteen cells named after their attributes, the base values,
+		/// the buttons, the class list and the name inputs reporting to it, and the language's
+		/// broadcast that names the cells.
+		/// </summary>
+		static void CharacterGenerator()
+		{
+			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
+			Transform w = cg.window.transform;
+			cg.positiveVals = Cells<oneEntry>(w, "MU", "KL", "CH", "FF", "GE", "IN", "KK");
+			cg.negativeVals = Cells<oneEntry>(w, "AG", "HA", "RA", "GG", "TA", "NG", "JZ");
+			foreach (oneEntry cell in cg.positiveVals.Concat(cg.negativeVals))
+				cell.gameObject.AddComponent<BoxCollider>();
+			cg.baseValues = Cells<UILabel>(w, "sizeWeight", "energies", "money", "birthdayGifts");
+			cg.baseCaptions = Cells<UILabel>(w, "sizeCaption", "energyCaption", "moneyCaption", "godGifts");
+			cg.classDD.textLabel = cg.classDD.gameObject.AddComponent<UILabel>();
+			cg.classDD.gameObject.AddComponent<BoxCollider>();
+			cg.classDD.eventReceiver = cg.gameObject;
+			cg.classDD.functionName = "OnClassChange";
+			foreach (UIInput name in new UIInput[] { cg.shortName, cg.longName }) {
+				name.label = name.gameObject.AddComponent<UILabel>();
+				name.eventReceiver = cg.gameObject;
+				name.functionName = "OnNameTyped";
+			}
+			Sends(cg.btGender.gameObject, cg.gameObject, "OnToggleGender");
+			Sends(cg.btRoll.gameObject, cg.gameObject, "OnRoll");
+			Sends(cg.btExchange.gameObject, cg.gameObject, "OnExchange");
+			Sends(cg.btSave.gameObject, cg.gameObject, "OnSave");
+			// the gender button's caption is the gender, which the generator writes
+			foreach (UICraftyImageButton b in new UICraftyImageButton[] { cg.btRoll, cg.btExchange, cg.btSave })
+				b.targetLabel.gameObject.AddComponent<CraftyLocalize>().key = "chartext_" + b.name.Substring(2).ToLower();
+			Button("BtPrevious", w, cg.gameObject, "changeImage", "chartext_previous");
+			Button("BtNext", w, cg.gameObject, "changeImage", "chartext_next");
+			Button("btName", w, cg.gameObject, "regenName", "chartext_newname");
+			Button("btNew", w, cg.gameObject, "OnNew", "chartext_new");
+			Button("btHeroes", w, cg.gameObject, "OnLoad", "chartext_load");
+			Button("btCloseGenerator", w, cg.gameObject, "close", "text_close");
+			Add<CraftyLocaBroadcast>("LocaBroadcast").additionalReceivers = new GameObject[] { cg.gameObject };
+		}
+
+		/// <summary>
+		/// The list of saved heroes at the temple: its rows in a table inside the scrolled panel, the
+		/// window's anchor, the close button.
+		/// </summary>
+		static void CharLoadScreen()
+		{
+			CharLoadScreen cls = Add<CharLoadScreen>("CharLoadScreen");
+			cls.window.AddComponent<UIAnchor>();
+			cls.tbl.transform.parent = cls.scroller.transform;
+			None(cls.scrollbarControl, "panel");
+			cls.scrollbarControl.panel = cls.scroller;
+			Prefab<oneLoadableChar>(cls, "charPrefab").gameObject.AddComponent<BoxCollider>();
+			Button("btCloseList", cls.transform, cls.gameObject, "closeLoadScreen", "text_close");
+		}
+
+		/// <summary>
+		/// The portrait bar: seven portraits side by side as DDCharacters lays them out, each clicked
+		/// and dragged on its collider, with its state icons (state1..) and its remove button
+		/// (remove0..) shown in party edit mode.
+		/// </summary>
+		static void Partybar()
+		{
+			DDCharacters dd = Add<DDCharacters>("Partybar");
+			for (int i = 0; i < 7; i++) {
+				CharacterView cv = Add<CharacterView>("char" + i, dd.transform);
+				cv.transform.localPosition = new Vector3(i * (dd.width + dd.spacing), dd.fixedTop, 0f);
+				cv.gameObject.AddComponent<BoxCollider>();
+				cv.gameObject.AddComponent<UICraftyColorTint>();
+				cv.statDisplay = Cells<UISprite>(cv.transform, "state1", "state2", "state3", "state4");
+				Button("remove" + i, cv.peMode.transform, cv.gameObject, "PartyRemove", "chartext_removebt");
+			}
+		}
+
+		/// <summary>
+		/// The minimum of the confirm box (issue 14 owns it): its text and its yes and no buttons in its
+		/// window.
+		/// </summary>
+		static void Confirmbox()
+		{
+			Confirmbox cb = Add<Confirmbox>("Confirmbox");
+			cb.text.transform.parent = cb.confirmWindow.transform;
+			Button("btYes", cb.confirmWindow.transform, cb.gameObject, "confirmOk", "text_yes");
+			Button("btNo", cb.confirmWindow.transform, cb.gameObject, "confirmCancel", "text_no");
+		}
+
+		/// <summary>
+		/// The minimum of the dialog (issue 14 owns it): three choice buttons (choice1..) that close it
+		/// with their choice, and the text's anchor.
+		/// </summary>
+		static void Dialog()
+		{
+			Dialog d = Add<Dialog>("Dialog");
+			d._text.gameObject.AddComponent<UIAnchor>();
+			d.btChoiceText = Cells<UILabel>(d.transform, "choice1", "choice2", "choice3");
+			d.btChoice = d.btChoiceText.Select(l => l.gameObject.AddComponent<UIImageButton>()).ToArray();
+			foreach (UILabel l in d.btChoiceText)
+				Sends(l.gameObject, d.gameObject, "closeDialog");
 		}
 
 		/// <summary>

@@ -143,6 +143,7 @@ public class CharacterGenerator: WindowControl {
     }
 
     public void regenName() {
+        userChangedName = false;
         string cname = RandomName.generateCharName(cGen == Gender.m, cClass.nameset);
         // Short name is the text before the first comma or space; a generated name with neither
         // makes IndexOfAny return -1 and Substring throw.
@@ -163,6 +164,10 @@ public class CharacterGenerator: WindowControl {
             classDD.items.Add(cl.Get(cc.langkey(cGen)));
         }
         classDD.selection = classDD.items[cClassIndex];
+    }
+
+    void OnNameTyped() {
+        userChangedName = true;
     }
 
     public void OnGenderChange() {

@@ -59,6 +59,9 @@ public class CraftyLocalization : MonoBehaviour
 		cultureinfo = culture == "" ? CultureInfo.InvariantCulture : new CultureInfo(culture);
 		instance = this;
 		Debug.Log("Localization " + lang + ": " + texts.Count + " texts");
+		// the UI learns of the language through the scene's broadcasters (OnLocalize)
+		foreach (CraftyLocaBroadcast b in FindObjectsOfType(typeof(CraftyLocaBroadcast)))
+			b.UIRootLocalize(this);
 	}
 
 	public bool KeyExists(string key)

@@ -4,7 +4,8 @@
 //                              to the old and the new object; after tooltipDelay go gets OnTooltip)
 //   UICamera.Click(go)         a left click on go: Hover(go), go becomes the selected object
 //                              (OnSelect), then OnPress(true), OnPress(false) and OnClick go to go
-//   UICamera.Drag(go, target)  go is pressed, dragged (two OnDrag of 10 pixels) onto target and
+//   UICamera.Drag(go, target)  go is pressed, dragged onto target (an OnDrag of 10 pixels that
+//                              starts the drag, then one of the distance left to target) and
 //                              released there, so a drop handler finds target in lastHit
 // Each call sends with currentTouchID -1 (the left mouse button) and currentCamera the main UI
 // camera. selectedObject is the object with the keyboard focus (a selected UIInput).
@@ -120,7 +121,8 @@ public class UICamera : MonoBehaviour
 		BeginEvent();
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnDrag", new Vector2(10f, 0f), SendMessageOptions.DontRequireReceiver);
-		go.SendMessage("OnDrag", new Vector2(10f, 0f), SendMessageOptions.DontRequireReceiver);
+		Vector3 left = target.transform.position - go.transform.position;
+		go.SendMessage("OnDrag", new Vector2(left.x, left.y), SendMessageOptions.DontRequireReceiver);
 		Hover(target);
 		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 	}
