@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -109,7 +110,12 @@ namespace Start
 
 		static GameObject Find(string name)
 		{
+			int hash = name.LastIndexOf('#'), n;
 			GameObject go = GameObject.Find(name);
+			if (go == null && hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) {
+				List<GameObject> same = Screen.Named(name.Substring(0, hash));
+				go = n > 0 && n <= same.Count ? same[n - 1] : null;
+			}
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;

@@ -119,8 +119,8 @@ namespace Start
 		{
 			Add<CraftyLocalization>("Localization");
 			Music();
-			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
+			Messagebox();
+			Confirmbox();
 			Add<LoadGameComm>("LoadGameComm").tag = "LoadGameComm";
 			SaveLoadControl slc = Add<SaveLoadControl>("MainMenu");
 			slc.gameObject.AddComponent<MainMenuControl>();
@@ -169,12 +169,13 @@ namespace Start
 			None(mcp.battle, "scene", "bav");
 			Party(mcp);
 
-			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
-			Add<ContextAction>("ContextAction");
-			Add<CraftyInputBox>("InputBox");
-			Add<MultiChoiceBox>("MultiChoiceBox");
-			Add<CharChoiceBox>("CharChoiceBox");
+			Messagebox();
+			Confirmbox();
+			ContextAction();
+			InputBox();
+			MultiChoiceBox();
+			CharChoice();
+			Dialog();
 			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
 			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
 			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
@@ -223,6 +224,118 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
+		}
+
+		/// <summary>
+		/// The message box: its text and the button that closes it, in its hidden window.
+		/// </summary>
+		static void Messagebox()
+		{
+			Messagebox box = Add<Messagebox>("Messagebox");
+			box.text.transform.parent = box.window.transform;
+			Button("closeMessageBox", box.window.transform, box.gameObject, "closeMessageBox", "text_ok");
+			box.window.SetActive(false);
+		}
+
+		/// <summary>
+		/// The question box: its text and the buttons confirmOk and confirmCancel in its window.
+		/// </summary>
+		static void Confirmbox()
+		{
+			Confirmbox box = Add<Confirmbox>("Confirmbox");
+			box.text.transform.parent = box.confirmWindow.transform;
+			Button("confirmOk", box.confirmWindow.transform, box.gameObject, "confirmOk", "text_yes");
+			Button("confirmCancel", box.confirmWindow.transform, box.gameObject, "confirmCancel", "text_no");
+		}
+
+		/// <summary>
+		/// The choice at the pointer: buttons bt1..bt3 showing their caption, which forward a click
+		/// and the tooltip to it; and the UI camera at whose pointer it opens.
+		/// </summary>
+		static void ContextAction()
+		{
+			Add<UICamera>("UICamera").gameObject.AddComponent<Camera>().orthographic = true;
+			ContextAction ca = Add<ContextAction>("ContextAction");
+			ca.bg.transform.parent = ca.win.transform;
+			foreach (UICraftyImageButton bt in new UICraftyImageButton[] { ca.bt1, ca.bt2, ca.bt3 }) {
+				bt.transform.parent = ca.win.transform;
+				None(bt, "targetLabel");
+				bt.targetLabel = bt.gameObject.AddComponent<UILabel>();
+				ForwardEvent fe = bt.gameObject.AddComponent<ForwardEvent>();
+				fe.target = ca.gameObject;
+				fe.Click = "ExecAction";
+				fe.Tooltip = "ExecTooltip";
+				bt.gameObject.AddComponent<BoxCollider>();
+			}
+			ca.win.SetActive(false);
+		}
+
+		/// <summary>
+		/// The number box: the question, the input (showing the number) that submits to the box,
+		/// and the buttons inputOk, inputCancel, inputMore and inputLess.
+		/// </summary>
+		static void InputBox()
+		{
+			CraftyInputBox box = Add<CraftyInputBox>("InputBox");
+			box.input.label = box.input.gameObject.AddComponent<UILabel>();
+			foreach (string bt in new string[] { "inputOk", "inputCancel", "inputMore", "inputLess" })
+				Button(bt, box.window.transform, box.gameObject, bt, bt == "inputMore" ? "+" : bt == "inputLess" ? "-" : "text_" + bt.Substring(5).ToLower());
+		}
+
+		/// <summary>
+		/// The list of choices: headline, text, the row prefab (its caption on the row, which is
+		/// clicked), the back button btBack and the close button onCloseClick, in its hidden panel.
+		/// </summary>
+		static void MultiChoiceBox()
+		{
+			MultiChoiceBox mcb = Add<MultiChoiceBox>("MultiChoiceBox");
+			Transform box = mcb.pnlBox.transform;
+			foreach (Component c in new Component[] { mcb.lblHeadline, mcb.lblText, mcb.spBackground, mcb.choiceGrid.transform, mcb.btBack.transform })
+				c.transform.parent = box;
+			mcb.btBack.AddComponent<UISprite>();
+			mcb.btBack.AddComponent<UILabel>();
+			mcb.btBack.AddComponent<CraftyLocalize>().key = "text_back";
+			Sends(mcb.btBack, mcb.gameObject, "onBackClick");
+			Button("onCloseClick", box, mcb.gameObject, "onCloseClick", "text_close");
+			MultiChoiceBoxChoice row = Prefab<MultiChoiceBoxChoice>(mcb, "prefabSinglechoice");
+			None(row, "mcb", "lblCaption");
+			row.lblCaption = row.gameObject.AddComponent<UILabel>();
+			row.gameObject.AddComponent<BoxCollider>();
+			mcb.pnlBox.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The choice of heroes: its text and okButton in its hidden panel; the heroes are clicked
+		/// in the portrait bar.
+		/// </summary>
+		static void CharChoice()
+		{
+			CharChoiceBox ccb = Add<CharChoiceBox>("CharChoiceBox");
+			ccb.choiceText.gameObject.AddComponent<UIAnchor>();
+			ccb.choiceText.transform.parent = ccb.boxPanel.transform;
+			ccb.okButton.transform.parent = ccb.boxPanel.transform;
+			None(ccb.okButton, "targetLabel");
+			ccb.okButton.targetLabel = ccb.okButton.gameObject.AddComponent<UILabel>();
+			ccb.okButton.gameObject.AddComponent<CraftyLocalize>().key = "text_ok";
+			Sends(ccb.okButton.gameObject, ccb.gameObject, "confirmSelection");
+			ccb.boxPanel.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The dialog: text, headline, picture, and the choice buttons choice1..choice6 under its
+		/// choice panel, each showing its caption and telling the dialog that it was clicked.
+		/// </summary>
+		static void Dialog()
+		{
+			Dialog dlg = Add<Dialog>("Dialog");
+			dlg._text.gameObject.AddComponent<UIAnchor>();
+			dlg.btChoice = new UIImageButton[6];
+			dlg.btChoiceText = new UILabel[6];
+			for (int i = 0; i < 6; i++) {
+				dlg.btChoiceText[i] = Add<UILabel>("choice" + (i + 1), dlg.pnlChoice.transform);
+				dlg.btChoice[i] = dlg.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
+				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
+			}
 		}
 
 		/// <summary>

@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// Asks for a number from min to max in steps of step: the question in text, the number in input
 /// (typed, or changed by one step with inputMore and inputLess). Return in the input or inputOk
-/// answers with the number, inputCancel and Escape answer false. The box hides before the callback
+/// answers with the number; a typed number out of range is refused: the box shows the nearest one
+/// it allows and stays open. inputCancel and Escape answer false. The box hides before the callback
 /// runs, so the callback may ask again.
 /// </summary>
 public class CraftyInputBox : WindowControl {
@@ -116,6 +117,12 @@ public class CraftyInputBox : WindowControl {
 	private void answer(bool ok) {
 		if (!visible)
 			return;
+		int typed;
+		if (ok && int.TryParse(input.text, out typed) && (typed < min || typed > max)) {
+			setValue(typed);
+			input.selected = true;
+			return;
+		}
 		takeTyped();
 		input.selected = false;
 		hideWindow();

@@ -349,15 +349,15 @@ public abstract class LocationView : MonoBehaviour {
 		min = max = step = 0;
 		cb = string.Empty;
 		msg = string.Empty;
-		if(param["message"]==null) {
+		if(!param.HasProperty("message")) {
 			Debug.LogWarning("getNumber(Dlg): 'message' must be given");
 			return false;
 		}
-		if(param["callback"]==null) {
+		if(!param.HasProperty("callback")) {
 			Debug.LogWarning("getNumber(Dlg): 'callback' must be given");
 			return false;
 		}
-		if(param["max"]==null) {
+		if(!param.HasProperty("max")) {
 			Debug.LogWarning("getNumber(Dlg): 'max' must be given");
 			return false;
 		}
@@ -367,12 +367,12 @@ public abstract class LocationView : MonoBehaviour {
 			Debug.LogWarning("getNumber: 'max' parsing failed!");
 			return false;
 		}
-		if(param["min"]==null || int.TryParse(param["min"].ToString(), out min)==false) {
+		if(!param.HasProperty("min") || int.TryParse(param["min"].ToString(), out min)==false) {
 			// default is 0, but needs no parsing
 			min = 0;
 		}
 
-		if(param["step"]==null || int.TryParse(param["step"].ToString(), out step)==false) {
+		if(!param.HasProperty("step") || int.TryParse(param["step"].ToString(), out step)==false) {
 			step = 1;
 		}
 		Debug.Log("ParseForGetNumber Complete");
@@ -869,15 +869,15 @@ public abstract class LocationView : MonoBehaviour {
 
 	//showDialogue(onDialogResult, { text: "bla", image: "oki", caption: "Title", btcap1: "Hey", btcap2: "Ho" });
 	public virtual void showDialogue(string cbname, ObjectInstance settings) {
-		string text = settings["text"]!=null ? settings["text"].ToString() : string.Empty;
-		string image = settings["image"]!=null ? settings["image"].ToString() : string.Empty;
-		string caption = settings["caption"]!=null ? settings["caption"].ToString() : string.Empty;
+		string text = settings.HasProperty("text") ? settings["text"].ToString() : string.Empty;
+		string image = settings.HasProperty("image") ? settings["image"].ToString() : string.Empty;
+		string caption = settings.HasProperty("caption") ? settings["caption"].ToString() : string.Empty;
 		List<string> buttons = new List<string>();
 		// Button captions are read from btcap1 to btcap6 and stop at the first gap, so btcap3
 		// without btcap2 is ignored. With no captions the dialog's default buttons are used.
 		for(int i=1; i<=6; ++i) {
 			string ks = "btcap"+i.ToString();
-			if(settings[ks]!=null)
+			if(settings.HasProperty(ks))
 				buttons.Add(settings[ks].ToString());
 			else
 				break;
@@ -1087,11 +1087,11 @@ public abstract class LocationView : MonoBehaviour {
 	public virtual void chooseItemDlg(ObjectInstance param)
 	{
 		chosenItem = null;
-		if(param["action"]==null) {
+		if(!param.HasProperty("action")) {
 			errorLog("chooseItem: Missing Parameter action");
 			return;
 		}
-		if(param["callback"]==null) {
+		if(!param.HasProperty("callback")) {
 			errorLog("chooseItem: Missing Parameter callback");
 			return;
 		}
@@ -1100,13 +1100,13 @@ public abstract class LocationView : MonoBehaviour {
 		bool needchar = false;
 		bool showEquipped = false;
 		buttons.Add(param["action"].ToString());
-		if(param["desc1"]!=null)
+		if(param.HasProperty("desc1"))
 			buttons.Add(param["desc1"].ToString());
-		if(param["desc2"]!=null)
+		if(param.HasProperty("desc2"))
 			buttons.Add(param["desc2"].ToString());
-		if(param["needchar"]!=null && ((bool)param["needchar"]))
+		if(param.HasProperty("needchar") && ((bool)param["needchar"]))
 			needchar = true;
-		if(param["showequipped"]!=null && ((bool)param["showequipped"]))
+		if(param.HasProperty("showequipped") && ((bool)param["showequipped"]))
 			showEquipped = true;
 		ChooseItem.Show(buttons.ToArray(), (ok, which, who) => {
 			if(ok) {

@@ -23,11 +23,15 @@ public static class NGUITools
 		return go;
 	}
 
-	// switches go and everything beneath it on or off
+	// switches go and everything beneath it off; on again: go, and its children only when all of
+	// them are off (as they are after switching go off), so a child switched off alone stays off
 	public static void SetActive(GameObject go, bool state)
 	{
 		if (state) {
-			foreach (Transform child in go.transform) SetActive(child.gameObject, true);
+			bool allOff = true;
+			foreach (Transform child in go.transform) allOff &= !child.gameObject.activeSelf;
+			if (allOff)
+				foreach (Transform child in go.transform) SetActive(child.gameObject, true);
 			go.SetActive(true);
 		} else {
 			go.SetActive(false);
