@@ -1,7 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 
 namespace Start
@@ -111,15 +111,14 @@ namespace Start
 			Frames(FramesPerCommand);
 		}
 
-		/// <summary>
-		/// The active object of that name; NAME#2 is the second of that name as the screen shows them.
-		/// </summary>
 		static GameObject Find(string name)
 		{
+			int hash = name.LastIndexOf('#'), n;
 			GameObject go = GameObject.Find(name);
-			int hash = name.LastIndexOf('#'), k;
-			if (go == null && hash > 0 && int.TryParse(name.Substring(hash + 1), out k))
-				go = Screen.Active().Where(o => o.name == name.Substring(0, hash)).Skip(k - 1).FirstOrDefault();
+			if (go == null && hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) {
+				List<GameObject> same = Screen.Named(name.Substring(0, hash));
+				go = n > 0 && n <= same.Count ? same[n - 1] : null;
+			}
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;

@@ -137,7 +137,7 @@ namespace Game.Tests
 		static string Row(string longname)
 		{
 			oneLoadableChar row = CharLoadScreen.mInst.tbl.GetComponentsInChildren<oneLoadableChar>().FirstOrDefault(r => r.pchar.longname == longname);
-			return row == null ? null : Start.Screen.Name(row.gameObject, Start.Screen.Active());
+			return row == null ? null : Start.Screen.Name(row.gameObject);
 		}
 
 		static CharacterView Portrait(string shortname)
@@ -166,12 +166,12 @@ namespace Game.Tests
 
 			int files = Directory.GetFiles(GlobalSettings.CharacterPath).Length;
 			Run("click remove" + Portrait("Sven").name.Substring(4));
-			Run("click btNo");
+			Run("click confirmCancel");
 			Assert.Equal(new[] { "Yrsa" }, Party());
 			Run("click " + Row("Sven the Bold"));
 			Assert.Equal(new[] { "Yrsa", "Sven" }, Party());
 			Run("click remove" + Portrait("Yrsa").name.Substring(4));
-			Run("click btYes");
+			Run("click confirmOk");
 			Assert.Equal(new[] { "Sven" }, Party());
 			Assert.Equal(files + 1, Directory.GetFiles(GlobalSettings.CharacterPath).Length);
 
