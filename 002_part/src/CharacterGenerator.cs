@@ -338,6 +338,7 @@ public class CharacterGenerator: WindowControl {
         // PlayerCharacter.
         if (positiveVals [0].cVal >= 2) {
             rerollBaseValues ();
+            updateImage (imageIndex);
         }
         btExchange.isEnabled = false;
         inRollState = true;

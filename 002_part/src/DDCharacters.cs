@@ -118,6 +118,7 @@ public class DDCharacters : MonoBehaviour {
 					pc.id = k;
 					mInst.cvl[k].updateView();
 					mInst.cvl[k].setPEMode(true);
+					mInst.reorga();
 					break;
 				}
 			}

@@ -53,9 +53,12 @@ namespace Game.Tests
 			Run("type shortName Alrik");
 			Run("type longName Alrik vom Berg");
 			Run("click BtNext");
-			for (int i = 0; i < 50 && !cg.btSave.isEnabled; i++)
+			Roll(cg);
+			// a reroll makes a new hero, who keeps the portrait shown
+			for (int i = 0; i < 50 && (i == 0 || !cg.btSave.isEnabled); i++)
 				Roll(cg);
 			string[] before = Directory.GetFiles(GlobalSettings.CharacterPath);
+			string portrait = cg.charImage.mainTexture.name + ".png";
 			Run("click btSave");
 			Run("click choice2");
 
@@ -68,6 +71,7 @@ namespace Game.Tests
 			Assert.Equal(195, pc.klasse.school);
 			Assert.True(pc.attr("KL") >= 12 && pc.attr("AG") <= 5);
 			Assert.Equal(pc.attr("LE"), pc.attr("cLE"));
+			Assert.Equal(portrait, pc.charpic);
 			Assert.Equal("Alrik ist gespeichert.", Message());
 			Assert.Equal(string.Empty, cg.positiveVals[0].lblValue.text);
 		}
@@ -165,19 +169,22 @@ namespace Game.Tests
 			Assert.True(Portrait("Yrsa").transform.localPosition.x < Portrait("Sven").transform.localPosition.x);
 
 			int files = Directory.GetFiles(GlobalSettings.CharacterPath).Length;
-			Run("click remove" + Portrait("Sven").name.Substring(4));
-			Run("click confirmCancel");
-			Assert.Equal(new[] { "Yrsa" }, Party());
-			Run("click " + Row("Sven the Bold"));
-			Assert.Equal(new[] { "Yrsa", "Sven" }, Party());
 			Run("click remove" + Portrait("Yrsa").name.Substring(4));
-			Run("click confirmOk");
+			Run("click confirmCancel");
 			Assert.Equal(new[] { "Sven" }, Party());
+			Run("click " + Row("Yrsa the Bold"));
+			Run("wait 1");
+			Assert.Equal(new[] { "Sven", "Yrsa" }, Party());
+			Assert.True(Portrait("Sven").transform.localPosition.x < Portrait("Yrsa").transform.localPosition.x);
+			Assert.Equal(files, Directory.GetFiles(GlobalSettings.CharacterPath).Length);
+			Run("click remove" + Portrait("Sven").name.Substring(4));
+			Run("click confirmOk");
+			Assert.Equal(new[] { "Yrsa" }, Party());
 			Assert.Equal(files + 1, Directory.GetFiles(GlobalSettings.CharacterPath).Length);
 
 			Run("click btCloseList");
 			Assert.False(CharLoadScreen.mInst.visible);
-			Assert.False(Portrait("Sven").peMode.activeSelf);
+			Assert.False(Portrait("Yrsa").peMode.activeSelf);
 		}
 
 		[Fact]
