@@ -122,8 +122,11 @@ namespace Start
 		static GameObject Find(string name)
 		{
 			int hash = name.LastIndexOf('#'), n;
-			GameObject go = hash > 0 && int.TryParse(name.Substring(hash + 1), out n)
-				? Named(name.Substring(0, hash)).ElementAtOrDefault(n - 1) : GameObject.Find(name);
+			GameObject go = GameObject.Find(name);
+			if (go == null && hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) {
+				List<GameObject> same = Screen.Named(name.Substring(0, hash));
+				go = n > 0 && n <= same.Count ? same[n - 1] : null;
+			}
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;

@@ -119,8 +119,8 @@ namespace Start
 		{
 			Add<CraftyLocalization>("Localization");
 			Music();
-			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
+			Messagebox();
+			Confirmbox();
 			Add<LoadGameComm>("LoadGameComm").tag = "LoadGameComm";
 			SaveLoadControl slc = Add<SaveLoadControl>("MainMenu");
 			slc.gameObject.AddComponent<MainMenuControl>();
@@ -170,16 +170,15 @@ namespace Start
 			Battle(mcp);
 			Party(mcp);
 
-			Add<Messagebox>("Messagebox");
-			ConfirmWindow(Add<Confirmbox>("Confirmbox"));
-			ContextActionWindow(Add<ContextAction>("ContextAction"));
-			Add<CraftyInputBox>("InputBox");
-			MultiChoiceWindow(Add<MultiChoiceBox>("MultiChoiceBox"));
-			Add<CharChoiceBox>("CharChoiceBox");
-			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
-			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
-			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
-			Add<CharLoadScreen>("CharLoadScreen");
+			Messagebox();
+			Confirmbox();
+			ContextAction();
+			InputBox();
+			MultiChoiceBox();
+			CharChoice();
+			Dialog();
+			CharacterGenerator();
+			CharLoadScreen();
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
 			Loot(Add<LootController>("Loot"));
@@ -194,9 +193,7 @@ namespace Start
 			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
 			Console();
 			Add<TimeController>("Time");
-			DDCharacters dd = Add<DDCharacters>("Partybar");
-			for (int i = 0; i < 7; i++)
-				Add<CharacterView>("char" + i, dd.transform);
+			Partybar();
 			Add<MultiPartyHandling>("MultiParty");
 			Add<UICraftyTooltip>("Tooltip");
 
@@ -229,16 +226,15 @@ namespace Start
 		/// <summary>
 		/// The battle's widgets lie in the combat interface: the initiative row of five portraits,
 		/// the current hero's BP, the button that ends the turn and the HUD that gets a name label
-		/// (prefabHUD) per fighter, placed through the UI camera. The fight's camera comes with
-		/// its arena.
+		/// (prefabHUD) per fighter, placed through the UI camera (see ContextAction). The fight's
+		/// camera comes with its arena.
 		/// </summary>
 		static void Battle(MCP mcp)
 		{
 			BattleController bc = mcp.battle;
-			Add<Camera>("UICamera").gameObject.AddComponent<UICamera>();
 			foreach (Component c in new Component[] { bc.iv, bc.bplabel, bc.btNextChar, bc.charHUD.transform })
 				c.transform.parent = mcp.uiCombat.transform;
-			bc.iv.iniview = Cells<IniBattleCharView>(5, bc.iv.transform);
+			bc.iv.iniview = Cells<IniBattleCharView>(bc.iv.transform, "ini1", "ini2", "ini3", "ini4", "ini5");
 			foreach (IniBattleCharView v in bc.iv.iniview)
 				None(v, "visual");
 			Sends(bc.btNextChar.gameObject, bc.gameObject, "debugNextChar");
@@ -257,8 +253,8 @@ namespace Start
 		{
 			Transform win = lc.lootWindow.transform;
 			lc.itemParent.transform.parent = win;
-			lc.pages = Cells<CSUITable>(3, lc.itemParent.transform).Select(p => p.transform).ToArray();
-			lc.chars = Cells<DropCharView>(7, win);
+			lc.pages = Cells<CSUITable>(lc.itemParent.transform, "page1", "page2", "page3").Select(p => p.transform).ToArray();
+			lc.chars = Cells<DropCharView>(win, Enumerable.Range(1, 7).Select(i => "dropchar" + i).ToArray());
 			foreach (DropCharView c in lc.chars)
 				c.gameObject.AddComponent<BoxCollider>();
 			Prefab<ItemLootView>(lc, "itemPrefab").gameObject.AddComponent<BoxCollider>();
@@ -270,43 +266,115 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Until the dialog windows are wired (issue 14): the minimum the battle and the loot use.
-		/// The three menu buttons lie in the menu's window and send their choice.
+		/// The message box: its text and the button that closes it, in its hidden window.
 		/// </summary>
-		static void ContextActionWindow(ContextAction ca)
+		static void Messagebox()
 		{
-			foreach (Component c in new Component[] { ca.bt1, ca.bt2, ca.bt3, ca.bg }) {
-				c.transform.parent = ca.win.transform;
-				if (c is UICraftyImageButton)
-					Sends(c.gameObject, ca.gameObject, "ExecAction");
+			Messagebox box = Add<Messagebox>("Messagebox");
+			box.text.transform.parent = box.window.transform;
+			Button("closeMessageBox", box.window.transform, box.gameObject, "closeMessageBox", "text_ok");
+			box.window.SetActive(false);
+		}
+
+		/// <summary>
+		/// The question box: its text and the buttons confirmOk and confirmCancel in its window.
+		/// </summary>
+		static void Confirmbox()
+		{
+			Confirmbox box = Add<Confirmbox>("Confirmbox");
+			box.text.transform.parent = box.confirmWindow.transform;
+			Button("confirmOk", box.confirmWindow.transform, box.gameObject, "confirmOk", "text_yes");
+			Button("confirmCancel", box.confirmWindow.transform, box.gameObject, "confirmCancel", "text_no");
+		}
+
+		/// <summary>
+		/// The choice at the pointer: buttons bt1..bt3 showing their caption, which forward a click
+		/// and the tooltip to it; and the UI camera at whose pointer it opens.
+		/// </summary>
+		static void ContextAction()
+		{
+			Add<UICamera>("UICamera").gameObject.AddComponent<Camera>().orthographic = true;
+			ContextAction ca = Add<ContextAction>("ContextAction");
+			ca.bg.transform.parent = ca.win.transform;
+			foreach (UICraftyImageButton bt in new UICraftyImageButton[] { ca.bt1, ca.bt2, ca.bt3 }) {
+				bt.transform.parent = ca.win.transform;
+				None(bt, "targetLabel");
+				bt.targetLabel = bt.gameObject.AddComponent<UILabel>();
+				ForwardEvent fe = bt.gameObject.AddComponent<ForwardEvent>();
+				fe.target = ca.gameObject;
+				fe.Click = "ExecAction";
+				fe.Tooltip = "ExecTooltip";
+				bt.gameObject.AddComponent<BoxCollider>();
 			}
 			ca.win.SetActive(false);
 		}
 
 		/// <summary>
-		/// The choice box: its widgets in its panel, a clickable row prefab, back and close.
+		/// The number box: the question, the input (showing the number) that submits to the box,
+		/// and the buttons inputOk, inputCancel, inputMore and inputLess.
 		/// </summary>
-		static void MultiChoiceWindow(MultiChoiceBox mcb)
+		static void InputBox()
 		{
-			Transform win = mcb.pnlBox.transform;
-			foreach (Component c in new Component[] { mcb.lblHeadline, mcb.lblText, mcb.spBackground, mcb.btBack.transform, mcb.choiceGrid.transform })
-				c.transform.parent = win;
-			Prefab<MultiChoiceBoxChoice>(mcb, "prefabSinglechoice").gameObject.AddComponent<BoxCollider>();
-			mcb.btBack.AddComponent<UISprite>();
-			Sends(mcb.btBack, mcb.gameObject, "onBackClick");
-			Button("btClose", win, mcb.gameObject, "onCloseClick", "text_close");
-			win.gameObject.SetActive(false);
+			CraftyInputBox box = Add<CraftyInputBox>("InputBox");
+			box.input.label = box.input.gameObject.AddComponent<UILabel>();
+			foreach (string bt in new string[] { "inputOk", "inputCancel", "inputMore", "inputLess" })
+				Button(bt, box.window.transform, box.gameObject, bt, bt == "inputMore" ? "+" : bt == "inputLess" ? "-" : "text_" + bt.Substring(5).ToLower());
 		}
 
 		/// <summary>
-		/// The question's text and its two answers lie in its window.
+		/// The list of choices: headline, text, the row prefab (its caption on the row, which is
+		/// clicked), the back button btBack and the close button onCloseClick, in its hidden panel.
 		/// </summary>
-		static void ConfirmWindow(Confirmbox cb)
+		static void MultiChoiceBox()
 		{
-			Transform win = cb.confirmWindow.transform;
-			cb.text.transform.parent = win;
-			Button("btOk", win, cb.gameObject, "confirmOk", "text_yes");
-			Button("btCancel", win, cb.gameObject, "confirmCancel", "text_no");
+			MultiChoiceBox mcb = Add<MultiChoiceBox>("MultiChoiceBox");
+			Transform box = mcb.pnlBox.transform;
+			foreach (Component c in new Component[] { mcb.lblHeadline, mcb.lblText, mcb.spBackground, mcb.choiceGrid.transform, mcb.btBack.transform })
+				c.transform.parent = box;
+			mcb.btBack.AddComponent<UISprite>();
+			mcb.btBack.AddComponent<UILabel>();
+			mcb.btBack.AddComponent<CraftyLocalize>().key = "text_back";
+			Sends(mcb.btBack, mcb.gameObject, "onBackClick");
+			Button("onCloseClick", box, mcb.gameObject, "onCloseClick", "text_close");
+			MultiChoiceBoxChoice row = Prefab<MultiChoiceBoxChoice>(mcb, "prefabSinglechoice");
+			None(row, "mcb", "lblCaption");
+			row.lblCaption = row.gameObject.AddComponent<UILabel>();
+			row.gameObject.AddComponent<BoxCollider>();
+			mcb.pnlBox.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The choice of heroes: its text and okButton in its hidden panel; the heroes are clicked
+		/// in the portrait bar.
+		/// </summary>
+		static void CharChoice()
+		{
+			CharChoiceBox ccb = Add<CharChoiceBox>("CharChoiceBox");
+			ccb.choiceText.gameObject.AddComponent<UIAnchor>();
+			ccb.choiceText.transform.parent = ccb.boxPanel.transform;
+			ccb.okButton.transform.parent = ccb.boxPanel.transform;
+			None(ccb.okButton, "targetLabel");
+			ccb.okButton.targetLabel = ccb.okButton.gameObject.AddComponent<UILabel>();
+			ccb.okButton.gameObject.AddComponent<CraftyLocalize>().key = "text_ok";
+			Sends(ccb.okButton.gameObject, ccb.gameObject, "confirmSelection");
+			ccb.boxPanel.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The dialog: text, headline, picture, and the choice buttons choice1..choice6 under its
+		/// choice panel, each showing its caption and telling the dialog that it was clicked.
+		/// </summary>
+		static void Dialog()
+		{
+			Dialog dlg = Add<Dialog>("Dialog");
+			dlg._text.gameObject.AddComponent<UIAnchor>();
+			dlg.btChoice = new UIImageButton[6];
+			dlg.btChoiceText = new UILabel[6];
+			for (int i = 0; i < 6; i++) {
+				dlg.btChoiceText[i] = Add<UILabel>("choice" + (i + 1), dlg.pnlChoice.transform);
+				dlg.btChoice[i] = dlg.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
+				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
+			}
 		}
 
 		/// <summary>
@@ -336,13 +404,84 @@ namespace Start
 			return StandInHook.SceneRoots.SelectMany(root => root.GetComponentsInChildren<T>(true)).ToList();
 		}
 
-		static T[] Cells<T>(int n, Transform parent) where T : Component
+		static T[] Cells<T>(Transform parent, params string[] names) where T : Component
 		{
-			T[] cells = new T[n];
-			for (int i = 0; i < n; i++)
-				cells[i] = Add<T>(typeof(T).Name + i, parent);
-			return cells;
+			return names.Select(name => Add<T>(name, parent)).ToArray();
 		}
+
+		/// <summary>
+		/// The character generator: the fourteen cells named after their attributes, the base values,
+		/// the buttons, the class list and the name inputs reporting to it, and the language's
+		/// broadcast that names the cells.
+		/// </summary>
+		static void CharacterGenerator()
+		{
+			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
+			Transform w = cg.window.transform;
+			cg.positiveVals = Cells<oneEntry>(w, "MU", "KL", "CH", "FF", "GE", "IN", "KK");
+			cg.negativeVals = Cells<oneEntry>(w, "AG", "HA", "RA", "GG", "TA", "NG", "JZ");
+			foreach (oneEntry cell in cg.positiveVals.Concat(cg.negativeVals))
+				cell.gameObject.AddComponent<BoxCollider>();
+			cg.baseValues = Cells<UILabel>(w, "sizeWeight", "energies", "money", "birthdayGifts");
+			cg.baseCaptions = Cells<UILabel>(w, "sizeCaption", "energyCaption", "moneyCaption", "godGifts");
+			cg.classDD.textLabel = cg.classDD.gameObject.AddComponent<UILabel>();
+			cg.classDD.gameObject.AddComponent<BoxCollider>();
+			cg.classDD.eventReceiver = cg.gameObject;
+			cg.classDD.functionName = "OnClassChange";
+			foreach (UIInput name in new UIInput[] { cg.shortName, cg.longName }) {
+				name.label = name.gameObject.AddComponent<UILabel>();
+				name.eventReceiver = cg.gameObject;
+				name.functionName = "OnNameTyped";
+			}
+			Sends(cg.btGender.gameObject, cg.gameObject, "OnToggleGender");
+			Sends(cg.btRoll.gameObject, cg.gameObject, "OnRoll");
+			Sends(cg.btExchange.gameObject, cg.gameObject, "OnExchange");
+			Sends(cg.btSave.gameObject, cg.gameObject, "OnSave");
+			// the gender button's caption is the gender, which the generator writes
+			foreach (UICraftyImageButton b in new UICraftyImageButton[] { cg.btRoll, cg.btExchange, cg.btSave })
+				b.targetLabel.gameObject.AddComponent<CraftyLocalize>().key = "chartext_" + b.name.Substring(2).ToLower();
+			Button("BtPrevious", w, cg.gameObject, "changeImage", "chartext_previous");
+			Button("BtNext", w, cg.gameObject, "changeImage", "chartext_next");
+			Button("btName", w, cg.gameObject, "regenName", "chartext_newname");
+			Button("btNew", w, cg.gameObject, "OnNew", "chartext_new");
+			Button("btHeroes", w, cg.gameObject, "OnLoad", "chartext_load");
+			Button("btCloseGenerator", w, cg.gameObject, "close", "text_close");
+			Add<CraftyLocaBroadcast>("LocaBroadcast").additionalReceivers = new GameObject[] { cg.gameObject };
+		}
+
+		/// <summary>
+		/// The list of saved heroes at the temple: its rows in a table inside the scrolled panel, the
+		/// window's anchor, the close button.
+		/// </summary>
+		static void CharLoadScreen()
+		{
+			CharLoadScreen cls = Add<CharLoadScreen>("CharLoadScreen");
+			cls.window.AddComponent<UIAnchor>();
+			cls.tbl.transform.parent = cls.scroller.transform;
+			None(cls.scrollbarControl, "panel");
+			cls.scrollbarControl.panel = cls.scroller;
+			Prefab<oneLoadableChar>(cls, "charPrefab").gameObject.AddComponent<BoxCollider>();
+			Button("btCloseList", cls.transform, cls.gameObject, "closeLoadScreen", "text_close");
+		}
+
+		/// <summary>
+		/// The portrait bar: seven portraits side by side as DDCharacters lays them out, each clicked
+		/// and dragged on its collider, with its state icons (state1..) and its remove button
+		/// (remove0..) shown in party edit mode.
+		/// </summary>
+		static void Partybar()
+		{
+			DDCharacters dd = Add<DDCharacters>("Partybar");
+			for (int i = 0; i < 7; i++) {
+				CharacterView cv = Add<CharacterView>("char" + i, dd.transform);
+				cv.transform.localPosition = new Vector3(i * (dd.width + dd.spacing), dd.fixedTop, 0f);
+				cv.gameObject.AddComponent<BoxCollider>();
+				cv.gameObject.AddComponent<UICraftyColorTint>();
+				cv.statDisplay = Cells<UISprite>(cv.transform, "state1", "state2", "state3", "state4");
+				Button("remove" + i, cv.peMode.transform, cv.gameObject, "PartyRemove", "chartext_removebt");
+			}
+		}
+
 
 		/// <summary>
 		/// The walking party with its camera, kept across level loads.

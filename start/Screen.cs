@@ -8,25 +8,28 @@ namespace Start
 {
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
-	/// with something to show) is printed with the labels it shows (a label in a clickable object
-	/// under that object's name), its menu buttons with their tooltips, item icons with their item,
-	/// the icons of its map and a battle board with its fighters. An object that shares its name
-	/// with other active ones is named NAME#N, as the start's commands take it.
+	/// with something to show) is printed with the labels and pictures (by name) it shows, in
+	/// reading order (top to bottom, left to right), its menu buttons with their tooltips, the
+	/// icons of its map and a battle board with its fighters. A label of a repeated name that is
+	/// not itself clicked goes by its parent too (char0/cname, charPrefab(Clone)#2/lblName). A
+	/// button whose collider is off is marked (off).
 	/// </summary>
 	public static class Screen
 	{
 		public static void Print()
 		{
 			foreach (GameObject root in StandInHook.SceneRoots) {
-				List<string> lines = new List<string>();
+				List<KeyValuePair<Component, string>> shown = new List<KeyValuePair<Component, string>>();
 				foreach (UILabel l in root.GetComponentsInChildren<UILabel>())
 					if (l.enabled && l.text.Trim() != string.Empty)
-						lines.Add("  " + LabelName(root, l) + ": " + UILabel.StripCodes(l.text).Trim().Replace("\n", " | "));
+						shown.Add(new KeyValuePair<Component, string>(l, UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Off(l) ? " (off)" : string.Empty)));
+				foreach (UITexture t in root.GetComponentsInChildren<UITexture>())
+					if (t.enabled && t.mainTexture != null)
+						shown.Add(new KeyValuePair<Component, string>(t, "[" + t.mainTexture.name + "]"));
+				List<string> lines = shown.OrderBy(s => -s.Key.transform.position.y).ThenBy(s => s.Key.transform.position.x)
+					.Select(s => "  " + ShownName(s.Key) + ": " + s.Value).ToList();
 				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
 					lines.Add("  " + b.name + ": " + CraftyLocalization.instance.Get(b.buttonHelptext) + (b.disabled ? " (off)" : string.Empty));
-				foreach (CraftyDDItem i in root.GetComponentsInChildren<CraftyDDItem>())
-					if (i.itm != null)
-						lines.Add("  " + Id(i.gameObject) + ": " + i.itm.name);
 				foreach (KGFMapIcon icon in root.GetComponentsInChildren<KGFMapIcon>())
 					if (icon.enabled && icon.itsDataMapIcon.itsCategory != string.Empty)
 						lines.Add("  " + icon.name + " [" + icon.itsDataMapIcon.itsCategory + "]: " + icon.itsDataMapIcon.itsToolTipText);
@@ -39,24 +42,29 @@ namespace Start
 			}
 		}
 
-		static string Id(GameObject go)
+		/// <summary>
+		/// The name by which `click` finds an object: its name, or NAME#n for the n-th of several
+		/// active objects of that name (the rows of a list).
+		/// </summary>
+		public static string Name(GameObject go)
 		{
-			List<GameObject> same = Program.Named(go.name);
+			List<GameObject> same = Named(go.name);
 			return same.Count > 1 ? go.name + "#" + (same.IndexOf(go) + 1) : go.name;
 		}
 
-		static string LabelName(GameObject root, UILabel l)
+		static string ShownName(Component c)
 		{
-			Transform t = l.transform;
-			while (t != root.transform && t.GetComponent<Collider>() == null)
-				t = t.parent;
-			return t == l.transform ? Id(l.gameObject) : t == root.transform ? l.name : Id(t.gameObject) + "/" + l.name;
+			Transform parent = c.transform.parent;
+			if (parent == null || c.GetComponent<Collider>() != null || Named(c.name).Count < 2)
+				return Name(c.gameObject);
+			return Name(parent.gameObject) + "/" + c.name;
 		}
 
 		/// <summary>
 		/// A battle board (tiles coll_XX_YY) as a grid, x across and y down: each fighter standing
 		/// on it by its letter, a drawn path by *, blocked tiles by #; then the fighters with their
-		/// life (and astral) points and their glow (blue: whose turn it is), and the initiative row.
+		/// life (and astral) points and their glow (blue: whose turn it is), and the initiative row
+		/// from left to right.
 		/// </summary>
 		static void Board(GameObject root, List<string> lines)
 		{
@@ -79,7 +87,7 @@ namespace Start
 				HighlightableObject ho = fighters[i].GetComponent<HighlightableObject>();
 				Color c = ho.constantColor;
 				string glow = !ho.constantly ? string.Empty : c.b > c.r && c.b > c.g ? " (glows blue)" : c.g > c.r ? " (glows green)" : " (glows red)";
-				rows.Add("  " + letter + " " + Id(fighters[i].gameObject) + ": " + bc.cname + " " + bc.position + " LE " + bc.chara.attr("cLE") + "/" + bc.chara.attr("LE")
+				rows.Add("  " + letter + " " + Name(fighters[i].gameObject) + ": " + bc.cname + " " + bc.position + " LE " + bc.chara.attr("cLE") + "/" + bc.chara.attr("LE")
 					+ (bc.chara.canDoMagic ? " AE " + bc.chara.attr("cAE") + "/" + bc.chara.attr("AE") : string.Empty) + (bc.grounded ? " down" : string.Empty) + glow);
 			}
 			lines.Add("  board (x across, y down):");
@@ -89,6 +97,27 @@ namespace Start
 			lines.AddRange(rows);
 			IEnumerable<IniBattleCharView> ini = StandInHook.SceneRoots.SelectMany(r => r.GetComponentsInChildren<IniBattleCharView>()).OrderBy(v => v.transform.localPosition.x);
 			lines.Add("  initiative: " + string.Join(", ", ini.Select(v => v.cname.text)));
+		}
+
+		static bool Off(UILabel l)
+		{
+			Collider c = l.GetComponent<Collider>();
+			if (c == null && l.transform.parent != null)
+				c = l.transform.parent.GetComponent<Collider>();
+			return c != null && !c.enabled;
+		}
+
+		/// <summary>
+		/// The active objects of that name, in the order the screen shows them.
+		/// </summary>
+		public static List<GameObject> Named(string name)
+		{
+			List<GameObject> found = new List<GameObject>();
+			foreach (GameObject root in StandInHook.SceneRoots)
+				foreach (Transform t in root.GetComponentsInChildren<Transform>())
+					if (t.name == name)
+						found.Add(t.gameObject);
+			return found;
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the NGUI UI toolkit's helpers (NGUITools): adding a cloned prefab under a parent,
-// switching an object on or off, layers, pixel snapping, and UI sounds (which play
+// switching a whole hierarchy on or off, layers, pixel snapping, and UI sounds (which play
 // silently, as all sound does here).
 using UnityEngine;
 
@@ -23,11 +23,20 @@ public static class NGUITools
 		return go;
 	}
 
-	// switches go on or off; what lies beneath it follows go and keeps its own state, so a part
-	// switched off stays off when go is switched on again
+	// switches go and everything beneath it off; on again: go, and its children only when all of
+	// them are off (as they are after switching go off), so a child switched off alone stays off
 	public static void SetActive(GameObject go, bool state)
 	{
-		go.SetActive(state);
+		if (state) {
+			bool allOff = true;
+			foreach (Transform child in go.transform) allOff &= !child.gameObject.activeSelf;
+			if (allOff)
+				foreach (Transform child in go.transform) SetActive(child.gameObject, true);
+			go.SetActive(true);
+		} else {
+			go.SetActive(false);
+			foreach (Transform child in go.transform) SetActive(child.gameObject, false);
+		}
 	}
 
 	// puts go and everything beneath it on that layer
