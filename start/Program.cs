@@ -109,7 +109,8 @@ namespace Start
 
 		static GameObject Find(string name)
 		{
-			GameObject go = GameObject.Find(name);
+			int hash = name.LastIndexOf('#');
+			GameObject go = hash > 0 ? Screen.Row(name.Substring(0, hash), int.Parse(name.Substring(hash + 1))) : GameObject.Find(name);
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;

@@ -181,7 +181,7 @@ namespace Start
 			Add<CharLoadScreen>("CharLoadScreen");
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
-			Add<LootController>("Loot");
+			Loot();
 			Add<QuestbookControl>("Questbook");
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
 			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
@@ -206,9 +206,13 @@ namespace Start
 			Add<SimpleHouseController>("SimpleHouseController");
 			Add<MoodController>("MoodController");
 			Add<CampController>("CampController");
-			Add<Trader>("Trader");
-			Add<TraderMarketplace>("Marketplace");
-			Add<BlacksmithController>("Blacksmith");
+			TraderWindow(Add<Trader>("Trader"));
+			TraderWindow(Add<TraderMarketplace>("Marketplace"));
+			Blacksmith();
+			ChooseItem();
+			Dialog();
+			// the UI camera: the pointer resting on an object shows its tooltip
+			Add<UICamera>("UICamera");
 			TempleScene ts = Add<TempleScene>("temple", mcp.insideScenes);
 			ts.flagmat = Resources.Load<Material>("godflag");
 			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_room1", "rest_room2", "rest_room3" })
@@ -223,6 +227,134 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
+		}
+
+		/// <summary>
+		/// The widgets of owner lie in its window, which is hidden until the code shows it.
+		/// </summary>
+		static void Into(Component owner, GameObject window)
+		{
+			foreach (Transform t in owner.transform.Cast<Transform>().ToList())
+				if (t.gameObject != window)
+					t.parent = window.transform;
+			window.SetActive(false);
+		}
+
+		/// <summary>
+		/// An item list: pages laid out as tables under the scrolling itemParent, and the row
+		/// prefab (itemPrefab: a clickable T with its picture and count) that the code fills them with.
+		/// </summary>
+		static T ItemRows<T>(Component owner, CraftyDraggablePanel itemParent, out Transform[] pages) where T : Component
+		{
+			pages = new Transform[4];
+			for (int i = 0; i < pages.Length; i++)
+				pages[i] = Add<CSUITable>("page" + i, itemParent.transform).transform;
+			T row = Prefab<T>(owner, "itemPrefab");
+			row.gameObject.AddComponent<BoxCollider>();
+			return row;
+		}
+
+		/// <summary>
+		/// The buttons that page through an item list and choose the party member who deals.
+		/// </summary>
+		static void Paging(Transform window, GameObject target)
+		{
+			Button("BtPrevPage", window, target, "flipPage", "<");
+			Button("BtNextPage", window, target, "flipPage", ">");
+			Button("BtPrev", window, target, "changeBarterer", "<");
+			Button("BtNext", window, target, "changeBarterer", ">");
+		}
+
+		/// <summary>
+		/// An image button whose caption is its own label, sending functionName to target.
+		/// </summary>
+		static void Caption(UICraftyImageButton button, GameObject target, string functionName)
+		{
+			None(button, "targetLabel");
+			button.targetLabel = button.gameObject.AddComponent<UILabel>();
+			Sends(button.gameObject, target, functionName);
+		}
+
+		/// <summary>
+		/// A trader's window: the goods or the party's items in pages, the count of the chosen
+		/// item (typed, or one more or less), the cart, haggling; its buttons go through TraderWindow.
+		/// </summary>
+		static void TraderWindow(Trader t)
+		{
+			GameObject w = t.tradeWindow.gameObject;
+			w.AddComponent<TraderWindow>();
+			Into(t, w);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(t, t.itemParent, out pages);
+			t.pages.AddRange(pages);
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			t.numOfItems.eventReceiver = t.gameObject;
+			Caption(t.btStartBarter, w, "initiateBarter");
+			Button("BtLess", t.panelCount.transform, w, "changeItemCount", "-");
+			Button("BtMore", t.panelCount.transform, w, "changeItemCount", "+");
+			Paging(w.transform, w);
+			Button("BtClose", w.transform, w, "CloseTrade", "text_cancel");
+		}
+
+		/// <summary>
+		/// The blacksmith's window: the party's damaged items in pages; the menu repairs the chosen one.
+		/// </summary>
+		static void Blacksmith()
+		{
+			BlacksmithController b = Add<BlacksmithController>("Blacksmith");
+			Into(b, b.tradeWindow.gameObject);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(b, b.itemParent, out pages);
+			b.pages.AddRange(pages);
+			row.isBlacksmith = true;
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			Paging(b.tradeWindow.transform, b.gameObject);
+		}
+
+		/// <summary>
+		/// The window in which a script lets the player choose one of the party's items.
+		/// </summary>
+		static void ChooseItem()
+		{
+			ChooseItem c = Add<ChooseItem>("ChooseItem");
+			Into(c, c.window.gameObject);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(c, c.itemParent, out pages);
+			c.pages.AddRange(pages);
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			Caption(c.buttonChoose, c.gameObject, "chooseItem");
+			c.buttonChoose.gameObject.AddComponent<CraftyLocalize>().key = "text_choose";
+			Button("BtCancel", c.window.transform, c.gameObject, "CancelChooseItem", "text_cancel");
+			Paging(c.window.transform, c.gameObject);
+		}
+
+		/// <summary>
+		/// The loot window (issue 13 wires the rest): its item pages, take all, close.
+		/// </summary>
+		static void Loot()
+		{
+			LootController loot = Add<LootController>("Loot");
+			Into(loot, loot.lootWindow.gameObject);
+			ItemRows<ItemLootView>(loot, loot.itemParent, out loot.pages);
+			Button("BtAutoLoot", loot.lootWindow.transform, loot.gameObject, "autoLoot", "text_autoloot");
+			Button("BtCloseLoot", loot.lootWindow.transform, loot.gameObject, "confirmCloseLoot", "text_close");
+		}
+
+		/// <summary>
+		/// The dialog window (issue 14 wires the rest): its text, and the choice buttons choice1..6,
+		/// each its own caption.
+		/// </summary>
+		static void Dialog()
+		{
+			Dialog d = Add<Dialog>("Dialog");
+			d._text.gameObject.AddComponent<UIAnchor>();
+			d.btChoice = new UIImageButton[6];
+			d.btChoiceText = new UILabel[6];
+			for (int i = 0; i < 6; i++) {
+				d.btChoice[i] = Add<UIImageButton>("choice" + (i + 1), d.pnlChoice.transform);
+				d.btChoiceText[i] = d.btChoice[i].gameObject.AddComponent<UILabel>();
+				Sends(d.btChoice[i].gameObject, d.gameObject, "closeDialog");
+			}
 		}
 
 		/// <summary>
