@@ -174,7 +174,7 @@ public class MCP : MonoBehaviour {
 	}
 
 	void LateUpdate() {
-		boxWasOpen = lockMovement;
+		boxWasOpen = lockMovement || (WindowManager.current != null && WindowManager.current.topWindow != null);
 	}
 
 	void OnDestroy() {

@@ -172,6 +172,9 @@ public class TownView : LocationView
 		case TriggerType.haus:
 		case TriggerType.wachtreffen:
 		case TriggerType.wache:
+		case TriggerType.marktplatz_gemischt:
+		case TriggerType.marktplatz_waffen:
+		case TriggerType.marktplatz_kraeuter:
 			// Standardhaeuser, die aber in jeder Stadt speziell liegen und deshalb in der Stadtszene liegen
 			loadHouse(tt.ToString(),obj);
 		break;
