@@ -367,8 +367,8 @@ public class BlacksmithController : NoSceneController, ITrader
         PRIVIVAN.Dice.SkillRoll skroll = pc.checkSkill("ueberreden", modifier);
         if (skroll.isSuccess)
         {
-          // This scales the price by (100 + val) / 100. For example, 60 with val 20 gives 72.
-          price = Mathf.RoundToInt(price * ((100f + val) / 100f));
+          // This scales the price by (100 - val) / 100. For example, 60 with val 20 gives 48.
+          price = Mathf.RoundToInt(price * ((100f - val) / 100f));
           success2 = true;
           resulttext = coma.Get("text_okbarter" + textsuffix);
           leave = true;

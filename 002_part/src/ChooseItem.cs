@@ -136,11 +136,12 @@ public class ChooseItem : MonoBehaviour, ITrader {
 	}
 	
 	/// <summary>
-	/// Reports a cancel as (false, null, -1) but does not close the window itself.
+	/// Reports a cancel as (false, null, -1) and closes the window.
 	/// </summary>
 	public void CancelChooseItem() {
 		if(phoneHome!=null)
 			phoneHome(false,null,-1);
+		CloseChooseItem();
 	}
 	
 	private void CloseChooseItem() {

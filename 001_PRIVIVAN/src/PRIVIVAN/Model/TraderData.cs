@@ -52,14 +52,12 @@ namespace PRIVIVAN.Model {
 			items.read(tr);
 		}
 		/// <summary>
-		/// Copies the entry list but shares the entry objects with the template, so changes to
-		/// entries show up in both.
+		/// Copies the entries, so rolling the copy's chances and prices leaves the template as it is.
 		/// </summary>
 		public TraderData(TraderData src) {
 			_town=src._town;_id=src._id;
 			female=src.female;type=src.type;
-			items=new ItemSet();
-			items.entry.AddRange(src.items.entry);
+			items=new ItemSet(src.items);
 		}
 	}
 	
