@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -85,6 +86,9 @@ namespace Start
 					throw new ArgumentException(w[1] + " is switched off");
 				UICamera.Click(target);
 				break;
+			case "drag":
+				UICamera.Drag(Find(w[1]), Find(w[2]));
+				break;
 			case "type":
 				UIInput ui = Find(w[1]).GetComponent<UIInput>();
 				ui.selected = true;
@@ -109,8 +113,12 @@ namespace Start
 
 		static GameObject Find(string name)
 		{
-			int hash = name.LastIndexOf('#');
-			GameObject go = hash > 0 ? Screen.Row(name.Substring(0, hash), int.Parse(name.Substring(hash + 1))) : GameObject.Find(name);
+			int hash = name.LastIndexOf('#'), n;
+			GameObject go = GameObject.Find(name);
+			if (go == null && hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) {
+				List<GameObject> same = Screen.Named(name.Substring(0, hash));
+				go = n > 0 && n <= same.Count ? same[n - 1] : null;
+			}
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;

@@ -1,36 +1,32 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Start
 {
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
-	/// with something to show) is printed with the labels it shows, its menu buttons with their
-	/// tooltips, the icons of its map, and the rows of its lists (the copies the code makes of a
-	/// row prefab, named NAME#N to be clicked as the N-th of that name on the screen).
+	/// with something to show) is printed with the labels and pictures (by name) it shows, in
+	/// reading order (top to bottom, left to right), its menu buttons with their tooltips, and the
+	/// icons of its map. A label of a repeated name that is not itself clicked goes by its parent
+	/// too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is off is marked
+	/// (off).
 	/// </summary>
 	public static class Screen
 	{
 		public static void Print()
 		{
-			Dictionary<string, int> seen = new Dictionary<string, int>();
 			foreach (GameObject root in StandInHook.SceneRoots) {
-				List<string> lines = new List<string>();
-				foreach (Transform row in root.GetComponentsInChildren<Transform>())
-					if (IsRow(row)) {
-						seen[row.name] = seen.TryGetValue(row.name, out int n) ? n + 1 : 1;
-						List<string> shows = new List<string>();
-						foreach (UITexture tex in row.GetComponentsInChildren<UITexture>())
-							if (tex.mainTexture != null)
-								shows.Add("[" + tex.mainTexture.name + "]");
-						foreach (UILabel l in row.GetComponentsInChildren<UILabel>())
-							shows.Add(Text(l));
-						lines.Add("  " + row.name + "#" + seen[row.name] + ": " + string.Join(" ", shows).Trim());
-					}
+				List<KeyValuePair<Component, string>> shown = new List<KeyValuePair<Component, string>>();
 				foreach (UILabel l in root.GetComponentsInChildren<UILabel>())
-					if (l.enabled && l.text.Trim() != string.Empty && !InRow(l.transform))
-						lines.Add("  " + l.name + ": " + Text(l));
+					if (l.enabled && l.text.Trim() != string.Empty)
+						shown.Add(new KeyValuePair<Component, string>(l, UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Off(l) ? " (off)" : string.Empty)));
+				foreach (UITexture t in root.GetComponentsInChildren<UITexture>())
+					if (t.enabled && t.mainTexture != null)
+						shown.Add(new KeyValuePair<Component, string>(t, "[" + t.mainTexture.name + "]"));
+				List<string> lines = shown.OrderBy(s => -s.Key.transform.position.y).ThenBy(s => s.Key.transform.position.x)
+					.Select(s => "  " + ShownName(s.Key) + ": " + s.Value).ToList();
 				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
 					lines.Add("  " + b.name + ": " + CraftyLocalization.instance.Get(b.buttonHelptext) + (b.disabled ? " (off)" : string.Empty));
 				foreach (KGFMapIcon icon in root.GetComponentsInChildren<KGFMapIcon>())
@@ -44,31 +40,43 @@ namespace Start
 			}
 		}
 
-		static string Text(UILabel l)
+		/// <summary>
+		/// The name by which `click` finds an object: its name, or NAME#n for the n-th of several
+		/// active objects of that name (the rows of a list).
+		/// </summary>
+		public static string Name(GameObject go)
 		{
-			return l.enabled ? UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") : string.Empty;
+			List<GameObject> same = Named(go.name);
+			return same.Count > 1 ? go.name + "#" + (same.IndexOf(go) + 1) : go.name;
 		}
 
-		static bool IsRow(Transform t)
+		static string ShownName(Component c)
 		{
-			return t.parent != null && t.name.EndsWith("(Clone)") && !IsRow(t.parent);
+			Transform parent = c.transform.parent;
+			if (parent == null || c.GetComponent<Collider>() != null || Named(c.name).Count < 2)
+				return Name(c.gameObject);
+			return Name(parent.gameObject) + "/" + c.name;
 		}
 
-		static bool InRow(Transform t)
+		static bool Off(UILabel l)
 		{
-			return t != null && (IsRow(t) || InRow(t.parent));
+			Collider c = l.GetComponent<Collider>();
+			if (c == null && l.transform.parent != null)
+				c = l.transform.parent.GetComponent<Collider>();
+			return c != null && !c.enabled;
 		}
 
 		/// <summary>
-		/// The n-th row of that name on the screen, counted as Print counts.
+		/// The active objects of that name, in the order the screen shows them.
 		/// </summary>
-		public static GameObject Row(string name, int n)
+		public static List<GameObject> Named(string name)
 		{
+			List<GameObject> found = new List<GameObject>();
 			foreach (GameObject root in StandInHook.SceneRoots)
-				foreach (Transform row in root.GetComponentsInChildren<Transform>())
-					if (row.name == name && IsRow(row) && --n == 0)
-						return row.gameObject;
-			return null;
+				foreach (Transform t in root.GetComponentsInChildren<Transform>())
+					if (t.name == name)
+						found.Add(t.gameObject);
+			return found;
 		}
 	}
 }

@@ -210,7 +210,7 @@ namespace Game.Tests
 			Assert.Contains(CraftyLocalization.Loca("tipskraeuter_0"), GameObject.Find("_text").GetComponent<UILabel>().text);
 			Assert.True(MCP.cp.tipKnown("tipskraeuter_0"));
 			Run("click choice1");
-			Assert.Equal("item/einbeere", Start.Screen.Row("itemPrefab(Clone)", 1).GetComponentInChildren<UITexture>().mainTexture.name);
+			Assert.Equal("item/einbeere", Start.Screen.Named("itemPrefab(Clone)")[0].GetComponentInChildren<UITexture>().mainTexture.name);
 		}
 
 		[Fact]
