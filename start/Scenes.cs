@@ -183,7 +183,8 @@ namespace Start
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
 			Add<LootController>("Loot");
-			Add<QuestbookControl>("Questbook");
+			Questbook();
+			MainquestMap();
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
 			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
 				slider.gameObject.AddComponent<UISlider>();
@@ -336,6 +337,52 @@ namespace Start
 				dlg.btChoice[i] = dlg.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
 				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
 			}
+		}
+
+		/// <summary>
+		/// The questbook: its window holds the category buttons (named after their category, the
+		/// caption its first letter), the list of headlines and entries (rows clicked by their
+		/// name, their text on the row), the entry's text, the main quest map button and close.
+		/// </summary>
+		static void Questbook()
+		{
+			QuestbookControl qb = Add<QuestbookControl>("Questbook");
+			None(qb, "questbook");
+			qb.questbook = qb.window;
+			foreach (string cat in new string[] { "quests", "tips", "help", "places" }) {
+				GameObject bt = Add<UILabel>("questbook_cat_" + cat, qb.window.transform).gameObject;
+				bt.AddComponent<UICraftyTooltipEvent>().tipHeadline = bt.name;
+				bt.AddComponent<UIButton>().tweenTarget = bt;
+				bt.tag = "oneLetterButton";
+				Sends(bt, qb.gameObject, "selectArea");
+			}
+			None(qb.csList, "panel");
+			qb.csList.panel = qb.listPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			None(qb.csContent, "panel");
+			qb.csContent.panel = qb.contentPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			Prefab<UILabel>(qb, "prefabHeadline");
+			QuestbookEntry entry = Prefab<QuestbookEntry>(qb, "prefabEntry");
+			None(entry, "lbl");
+			entry.lbl = entry.gameObject.AddComponent<UILabel>();
+			entry.gameObject.AddComponent<BoxCollider>();
+			qb.mainquestMap.AddComponent<UILabel>();
+			qb.mainquestMap.AddComponent<CraftyLocalize>().key = "text_mainquestmap";
+			Sends(qb.mainquestMap, qb.gameObject, "openMainquestMap");
+			Button("closeQuestbook", qb.transform, qb.gameObject, "close", "text_close");
+		}
+
+		/// <summary>
+		/// The main quest map: the nine pieces and the false one, each a sprite of its piece, and
+		/// the close button closeMapdisp.
+		/// </summary>
+		static void MainquestMap()
+		{
+			MainquestMapDisplay map = Add<MainquestMapDisplay>("MainquestMap");
+			map.realpiece = Cells<UISprite>(9, map.transform);
+			for (int i = 0; i < 9; i++)
+				map.realpiece[i].spriteName = "mappiece" + (i + 1);
+			map.falsepiece.spriteName = "mappiece_false";
+			Button("closeMapdisp", map.transform, map.gameObject, "closeMapdisp", "text_close");
 		}
 
 		/// <summary>

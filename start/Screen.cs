@@ -6,8 +6,8 @@ namespace Start
 {
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
-	/// with something to show) is printed with the labels it shows, its menu buttons with their
-	/// tooltips, and the icons of its map.
+	/// with something to show) is printed with the labels it shows, the sprites it shows by name,
+	/// its menu buttons with their tooltips, and the icons of its map.
 	/// </summary>
 	public static class Screen
 	{
@@ -16,8 +16,14 @@ namespace Start
 			foreach (GameObject root in StandInHook.SceneRoots) {
 				List<string> lines = new List<string>();
 				foreach (UILabel l in root.GetComponentsInChildren<UILabel>())
-					if (l.enabled && l.text.Trim() != string.Empty)
-						lines.Add("  " + Name(l.gameObject) + ": " + UILabel.StripCodes(l.text).Trim().Replace("\n", " | "));
+					if (l.enabled && l.text.Trim() != string.Empty && Alpha(l) > 0f)
+						lines.Add("  " + Name(l.gameObject) + ": " + UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Alpha(l) < 0.5f ? " (faded)" : string.Empty));
+				List<string> sprites = new List<string>();
+				foreach (UISprite sp in root.GetComponentsInChildren<UISprite>())
+					if (sp.enabled && !string.IsNullOrEmpty(sp.spriteName))
+						sprites.Add(sp.spriteName);
+				if (sprites.Count > 0)
+					lines.Add("  sprites: " + string.Join(", ", sprites));
 				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
 					lines.Add("  " + b.name + ": " + CraftyLocalization.instance.Get(b.buttonHelptext) + (b.disabled ? " (off)" : string.Empty));
 				foreach (KGFMapIcon icon in root.GetComponentsInChildren<KGFMapIcon>())
@@ -29,6 +35,17 @@ namespace Start
 						Console.WriteLine(l);
 				}
 			}
+		}
+
+		/// <summary>
+		/// How opaque a widget is drawn: its alpha with that of its panels.
+		/// </summary>
+		static float Alpha(UIWidget w)
+		{
+			float a = w.alpha;
+			for (UIPanel p = w.panel; p != null; p = p.transform.parent != null ? UIPanel.Find(p.transform.parent) : null)
+				a *= p.alpha;
+			return a;
 		}
 
 		/// <summary>

@@ -103,8 +103,7 @@ public class DialogEntry
 	}
 
 	/// <summary>
-	/// The script's hasresponse filter may drop answers, so button indexes can stop matching
-	/// indexes in response.
+	/// The captions of the answers that the script's hasresponse lets through.
 	/// </summary>
 	public string[] getBtCap(PartyPart p, LocationView lv)
 	{
@@ -113,7 +112,7 @@ public class DialogEntry
 		for(int i = 0; i < response.Count; i++) {
 			// Script functions get 1-based answer numbers.
 			if(!hasresponse || lv.enginereturn<bool>("hasresponse", i+1)) {
-				string text = string.Format(response[i].text, p.character.Count);
+				string text = string.Format(CraftyLocalization.Loca(response[i].text), p.character.Count);
 				if(hasprocess) text = lv.enginereturn<string>("processtext", i+1, text);
 				if(text == string.Empty) {
 					text = CraftyLocalization.Loca("text_continue");

@@ -109,6 +109,7 @@ public class GeneralDialog
 	{
 		current = dlg.data[entry]; // 1st entry is always standard
 		currentid = entry;
+		location.currentDlg = this;
 		executionloop = 0;
 		execute();
 	}
@@ -231,7 +232,7 @@ public class GeneralDialog
 	{
 		VoiceoverSoundControl.Stop();
 		bool abort = false;
-		if(reaction == "buy" || reaction == "leave" || reaction == "255") abort = true;
+		if(reaction == "buy" || reaction == "leave" || reaction == "255" || reaction == "stopjourney" || reaction.StartsWith("lh_")) abort = true;
 
 		// switch dialog if ':'
 		if(reaction.Contains(":")) {
@@ -261,6 +262,9 @@ public class GeneralDialog
 
 	protected virtual void dlgResponse(int which)
 	{
+		// the buttons are the answers that hasresponse lets through
+		for(int i = 0; current.hasresponse && i <= which && i < current.response.Count; i++)
+			if(!location.enginereturn<bool>("hasresponse", i+1)) which++;
 		// if entry had a after callback, do it
 		if(current.hasafter)
 			location.enginecall("after", which);

@@ -64,7 +64,7 @@ public abstract class LocationView : MonoBehaviour {
 		partiesInRange = new List<string>();
 	}
 
-	protected GeneralDialog currentDlg;
+	protected internal GeneralDialog currentDlg;
 
 #region ScriptVariables
 	protected delegate string StringReturn ();

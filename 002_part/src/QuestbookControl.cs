@@ -339,7 +339,7 @@ public class QuestbookControl : WindowControl
         csList.panel.ResetPosition();
         addHeadline("-A-");
         addEntry("Angbodirtal", "angbodirtal");
-        addEntry("FÃ¤hre Angbodirtal", "fangbodi");
+        addEntry("Fähre Angbodirtal", "fangbodi");
         addEntry("Aryn", "aryn");
         addEntry("Auplog", "auplog");
         addSpace();
@@ -357,7 +357,7 @@ public class QuestbookControl : WindowControl
         addEntry("Thoss", "thoss");
         addEntry("Tjanset", "tjanset");
         addEntry("Tjoila", "tjoila");
-        addEntry("FÃ¤hre Tjoila", "ftjoila");
+        addEntry("Fähre Tjoila", "ftjoila");
         addEntry("Treban", "treban");
         addEntry("Tyldon", "tyldon");
         addSpace();

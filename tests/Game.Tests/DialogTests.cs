@@ -33,11 +33,61 @@ namespace Game.Tests
 			return GameObject.Find(name).GetComponent<UILabel>().text;
 		}
 
+		static string Headline()
+		{
+			GameObject h = GameObject.Find("Dialog/window/_headline");
+			return h == null ? null : h.GetComponent<UILabel>().text;
+		}
+
+		[Fact]
+		public void NpcDialogOfABuildingAnswersGivesATipSwitchesPartnerAndEnds()
+		{
+			World.NewGameWithParty();
+			Run("click haus_14");
+			Assert.Equal("Olvir, der Fischer", Headline());
+			Assert.Contains("Was wollt ihr, Thorn?", Text("_text"));
+			Assert.Equal("Wir sind zu 2. Lebt ihr allein hier?", Text("choice3"));
+
+			Run("click choice2");
+			Assert.Contains(CraftyLocalization.Loca("thorwal_20"), Text("_text"));
+			Assert.True(MCP.cp.tipKnown("thorwal_20"));
+			Run("click choice1");
+			// the answer given is gone now, and the next button takes the next answer
+			Assert.Equal("Wir sind zu 2. Lebt ihr allein hier?", Text("choice2"));
+			Run("click choice2");
+			Assert.Equal("Hjalmar", Headline());
+			Run("click choice2");
+			Assert.Equal("Olvir, der Fischer", Headline());
+			Run("click choice3");
+			Assert.Null(Headline());
+		}
+
+		[Fact]
+		public void DialogResultLhOpensTheHouseItNames()
+		{
+			World.NewGameWithParty();
+			Run("click haus_14", "click choice3", "click choice1");
+			Assert.Null(Headline());
+			Assert.IsType<TavernController>(MCP.mInst.currentControl);
+		}
+
+		[Fact]
+		public void ScriptStartedDialogGoesOnWithTheNumberBoxAnswer()
+		{
+			World.NewGameWithParty();
+			Script("startdlg('olvir')");
+			Run("click choice1", "type input 7");
+			Assert.Equal("\"7 Heringe? Nein, es waren zwölf.\"", Text("_text"));
+			Run("click choice1", "click choice1", "type input 12");
+			Assert.StartsWith("\"Zwölf, genau!", Text("_text"));
+			Assert.True(MCP.cp.schickmap.hasMappart[0]);
+		}
+
 		[Fact]
 		public void ScriptDialogMessageAndNumberAnswerTheScript()
 		{
-			World.NewGame();
-			Script("var res = ''; function OnDialogResult(c, r) { res += c + r; }; function got(v) { res += 'n' + v; };");
+			World.NewGameWithParty();
+			Script("var res = ''; function OnDialogResult(c, r) { res += c + r; }; function got(v) { res += 'n' + v; }; function who(i) { res += 'c' + i; };");
 			Script("showDialogue('way', {text: 'Wohin?', btcap1: 'Links', btcap2: 'Rechts'})");
 			Assert.Equal("Rechts", Text("choice2"));
 			Assert.Null(GameObject.Find("choice3"));
@@ -51,8 +101,45 @@ namespace Game.Tests
 			Run("type input 99");
 			Assert.Equal("10", GameObject.Find("InputBox/window/input").GetComponent<UIInput>().text);
 			Run("type input 4");
-			Assert.Equal("way1n4", Js("res"));
 			Assert.Null(GameObject.Find("InputBox/window"));
+
+			Script("chooseSingleCharacter('text_who', 'who')");
+			Run("click char1");
+			Assert.Equal("way1n4c1", Js("res"));
+			Assert.False(CharChoiceBox.isActive);
+		}
+
+		static string[] Rows()
+		{
+			return System.Array.ConvertAll(QuestbookControl.mInst.listPanel.GetComponentsInChildren<UILabel>(), l => l.text);
+		}
+
+		[Fact]
+		public void QuestbookShowsQuestsTipsHelpPlacesAndTheMainQuestMap()
+		{
+			World.NewGameWithParty();
+			Run("click haus_14", "click choice2", "click choice1", "click choice3");
+			Run("click menu_45");
+			Assert.Equal(new string[] { "Thorwal", "Der Bote" }, Rows());
+			Run("click prefabEntry(Clone)", "wait 1");
+			Assert.Equal(CraftyLocalization.Loca("quest_thorwal_messenger_1"), (Text("contentFirstletter") + Text("contentFirstpara") + Text("contentText")).Trim());
+
+			Run("click questbook_cat_tips", "click prefabEntry(Clone)", "wait 1");
+			Assert.Equal(new string[] { "-T-", "Thorwal" }, Rows());
+			Assert.StartsWith("Am Weg nach Prem", Text("contentFirstletter") + Text("contentFirstpara"));
+
+			Run("click questbook_cat_help");
+			Assert.Equal(new string[] { "Die Gruppe", "Reisen", "Lager", "Kampf" }, Rows());
+			Run("click questbook_cat_places");
+			Assert.Contains("Fähre Tjoila", Rows());
+			Assert.Null(GameObject.Find("mainquestMap"));
+
+			Script("addMappiece(3)");
+			Run("click closeMapdisp", "click closeQuestbook", "click menu_45", "click mainquestMap");
+			Assert.NotNull(GameObject.Find("MainquestMap/window/UISprite2"));
+			Assert.Null(GameObject.Find("MainquestMap/window/UISprite0"));
+			Run("click closeMapdisp", "click closeQuestbook");
+			Assert.Null(GameObject.Find("Questbook/window"));
 		}
 
 		[Fact]
