@@ -198,7 +198,7 @@ namespace Start
 			DDCharacters dd = Add<DDCharacters>("Partybar");
 			for (int i = 0; i < 7; i++)
 				Add<CharacterView>("char" + i, dd.transform);
-			Add<MultiPartyHandling>("MultiParty");
+			MultiParty();
 			Add<UICraftyTooltip>("Tooltip");
 
 			Add<TempleController>("TempleController");
@@ -337,6 +337,18 @@ namespace Start
 				dlg.btChoice[i] = dlg.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
 				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
 			}
+		}
+
+		/// <summary>
+		/// The divided party: the marker of a group that stands apart, with the trigger that tells
+		/// the location when the walking group comes within reach of it.
+		/// </summary>
+		static void MultiParty()
+		{
+			MultiPartyHandling mph = Add<MultiPartyHandling>("MultiParty");
+			SphereCollider reach = Prefab<OtherPartyBehaviour>(mph, "otherPartyPrefab").gameObject.AddComponent<SphereCollider>();
+			reach.isTrigger = true;
+			reach.radius = 2f;
 		}
 
 		/// <summary>

@@ -170,11 +170,13 @@ public class MultiPartyHandling : MonoBehaviour {
             playerPos.position = tmpPosOpp;
             playerPos.rotation = tmpRotOpp;
             // Exit must run while the marker still holds the old id, then Enter with the new one,
-            // so range tracking follows the id swap.
+            // so range tracking follows the id swap; a marker out of range stays out.
+            bool inRange = mc.currentLocation.partiesInRange.Contains(key);
             currOpp.OnTriggerExit(null);
             currOpp.partyid = party.partypart[oldP].guid;
             party.activeParty = newP;
-            currOpp.OnTriggerEnter(null);
+            if (inRange)
+                currOpp.OnTriggerEnter(null);
             // Re-keys the entry, as the same marker now stands for the previously active part.
             oppList.Remove(key);
             oppList.Add(currOpp.partyid, currOpp);

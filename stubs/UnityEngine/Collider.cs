@@ -1,5 +1,6 @@
 // Stand-in for the engine's colliders (Collider, BoxCollider, SphereCollider, CharacterController,
-// TerrainCollider): physics is blank, so they only keep their shape and flags.
+// TerrainCollider): physics is blank, so they only keep their shape and flags; trigger colliders
+// meet character controllers (Triggers.cs).
 namespace UnityEngine
 {
 	public class Collider : Component
@@ -25,6 +26,7 @@ namespace UnityEngine
 	public class CharacterController : Collider
 	{
 		public float height = 2f;
+		public float radius = 0.5f;
 	}
 
 	public class TerrainCollider : Collider

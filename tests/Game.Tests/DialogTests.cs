@@ -142,6 +142,66 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("Questbook/window"));
 		}
 
+		/// <summary>
+		/// A party of three out of the temple, walking in thorwal.
+		/// </summary>
+		static Party PartyOfThree()
+		{
+			World.NewGameWithParty();
+			DDCharacters.AddCharacter(World.Hero("viking", "Hjalf"));
+			Run("click tempel_9", "click menu_57", "wait 6");
+			return MCP.cp;
+		}
+
+		static string[] Names(PartyPart part)
+		{
+			return part.character.ConvertAll(pc => pc.shortname).ToArray();
+		}
+
+		static bool Off(string button)
+		{
+			return GameObject.Find(button).GetComponent<CraftyMenuButton>().disabled;
+		}
+
+		[Fact]
+		public void DivideWalkAwaySwitchWalkBackAndUnite()
+		{
+			Party p = PartyOfThree();
+			Vector3 stood = MCP.mInst.currentParty.transform.position;
+			Run("click menu_54", "click char1", "click char2", "click okButton");
+			Assert.Equal(new string[] { "Alrik", "Hjalf" }, Names(p.ap));
+			Assert.Equal(new string[] { "Thorn" }, Names(p.partypart[1 - p.activeParty]));
+			Assert.Equal(0.25f, DDCharacters.charViewList.Find(cv => cv.basechar.shortname == "Thorn").cname.alpha);
+
+			Run("hold Vertical 1 60", "frames 60");
+			OtherPartyBehaviour marker = (OtherPartyBehaviour)Object.FindObjectOfType(typeof(OtherPartyBehaviour));
+			Assert.Equal(stood, marker.transform.position);
+			Assert.True(Off("menu_55"));
+			Run("click menu_53");
+			Assert.Equal(new string[] { "Thorn" }, Names(p.ap));
+			Assert.True((stood - MCP.mInst.currentParty.transform.position).magnitude < 0.5f);
+			Run("hold Vertical 1 60", "frames 60");
+			Assert.False(Off("menu_55"));
+			Run("click menu_55");
+			Assert.Single(p.partypart);
+			Assert.Equal(3, p.ap.character.Count);
+			Assert.True(Off("menu_53"));
+		}
+
+		[Fact]
+		public void UniteIsRefusedApartAfterASwitchAndTheScriptSplitsOneOff()
+		{
+			Party p = PartyOfThree();
+			Script("splitLeaveCharacter(0)");
+			Run("key ToggleConsole");
+			Assert.Equal(new string[] { "Alrik", "Hjalf" }, Names(p.ap));
+			Run("hold Vertical 1 60", "frames 60", "click menu_53");
+			Assert.Equal(new string[] { "Thorn" }, Names(p.ap));
+			Assert.True(Off("menu_55"));
+			Run("click menu_55");
+			Assert.Equal(2, p.partypart.Count);
+		}
+
 		[Fact]
 		public void ContextActionAnswersOneChoiceAtOnceAndShowsTwoOrThree()
 		{
