@@ -43,7 +43,7 @@ namespace Game.Tests
 		public void NpcDialogOfABuildingAnswersGivesATipSwitchesPartnerAndEnds()
 		{
 			World.NewGameWithParty();
-			Run("click haus_14");
+			Run("click haus_15");
 			Assert.Equal("Olvir, der Fischer", Headline());
 			Assert.Contains("Was wollt ihr, Thorn?", Text("_text"));
 			Assert.Equal("Wir sind zu 2. Lebt ihr allein hier?", Text("choice3"));
@@ -66,7 +66,7 @@ namespace Game.Tests
 		public void DialogResultLhOpensTheHouseItNames()
 		{
 			World.NewGameWithParty();
-			Run("click haus_14", "click choice3", "click choice1");
+			Run("click haus_15", "click choice3", "click choice1");
 			Assert.Null(Headline());
 			Assert.IsType<TavernController>(MCP.mInst.currentControl);
 		}
@@ -118,7 +118,7 @@ namespace Game.Tests
 		public void QuestbookShowsQuestsTipsHelpPlacesAndTheMainQuestMap()
 		{
 			World.NewGameWithParty();
-			Run("click haus_14", "click choice2", "click choice1", "click choice3");
+			Run("click haus_15", "click choice2", "click choice1", "click choice3");
 			Run("click menu_45");
 			Assert.Equal(new string[] { "Thorwal", "Der Bote" }, Rows());
 			Run("click prefabEntry(Clone)", "wait 1");
@@ -200,6 +200,20 @@ namespace Game.Tests
 			Assert.True(Off("menu_55"));
 			Run("click menu_55");
 			Assert.Equal(2, p.partypart.Count);
+		}
+
+		[Fact]
+		public void RandomDialogGivesATipAndHandsTheBuyOnToItsCaller()
+		{
+			World.NewGameWithParty();
+			string result = null;
+			new RandomDialog("herberge", MCP.cp, r => result = r).start("Wirt", (TownView)MCP.mInst.currentLocation);
+			Assert.Equal("Wirt", Headline());
+			Run("click choice2");
+			Assert.Contains(CraftyLocalization.Loca("thorwal_20"), Text("_text"));
+			Assert.Null(result);
+			Run("click choice1");
+			Assert.Equal("bonusbuy", result);
 		}
 
 		[Fact]
