@@ -86,6 +86,9 @@ namespace Start
 					throw new ArgumentException(w[1] + " is switched off");
 				UICamera.Click(target);
 				break;
+			case "drag":
+				UICamera.Drag(Find(w[1]), Find(w[2]));
+				break;
 			case "type":
 				UIInput ui = Find(w[1]).GetComponent<UIInput>();
 				ui.selected = true;

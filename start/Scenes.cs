@@ -176,10 +176,8 @@ namespace Start
 			MultiChoiceBox();
 			CharChoice();
 			Dialog();
-			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
-			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
-			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
-			Add<CharLoadScreen>("CharLoadScreen");
+			CharacterGenerator();
+			CharLoadScreen();
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
 			Add<LootController>("Loot");
@@ -195,9 +193,7 @@ namespace Start
 			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
 			Console();
 			Add<TimeController>("Time");
-			DDCharacters dd = Add<DDCharacters>("Partybar");
-			for (int i = 0; i < 7; i++)
-				Add<CharacterView>("char" + i, dd.transform);
+			Partybar();
 			MultiParty();
 			Add<UICraftyTooltip>("Tooltip");
 
@@ -302,6 +298,8 @@ namespace Start
 			None(row, "mcb", "lblCaption");
 			row.lblCaption = row.gameObject.AddComponent<UILabel>();
 			row.gameObject.AddComponent<BoxCollider>();
+			row.defaultColor = Color.white;
+			row.highlightColor = Color.yellow;
 			mcb.pnlBox.gameObject.SetActive(false);
 		}
 
@@ -377,6 +375,7 @@ namespace Start
 			None(entry, "lbl");
 			entry.lbl = entry.gameObject.AddComponent<UILabel>();
 			entry.gameObject.AddComponent<BoxCollider>();
+			entry.selected = Color.yellow;
 			qb.mainquestMap.AddComponent<UILabel>();
 			qb.mainquestMap.AddComponent<CraftyLocalize>().key = "text_mainquestmap";
 			Sends(qb.mainquestMap, qb.gameObject, "openMainquestMap");
@@ -390,9 +389,9 @@ namespace Start
 		static void MainquestMap()
 		{
 			MainquestMapDisplay map = Add<MainquestMapDisplay>("MainquestMap");
-			map.realpiece = Cells<UISprite>(9, map.transform);
-			for (int i = 0; i < 9; i++)
-				map.realpiece[i].spriteName = "mappiece" + (i + 1);
+			map.realpiece = Cells<UISprite>(map.transform, "piece1", "piece2", "piece3", "piece4", "piece5", "piece6", "piece7", "piece8", "piece9");
+			foreach (UISprite piece in map.realpiece)
+				piece.spriteName = "mappiece" + piece.name.Substring(5);
 			map.falsepiece.spriteName = "mappiece_false";
 			Button("closeMapdisp", map.transform, map.gameObject, "closeMapdisp", "text_close");
 		}
@@ -424,13 +423,84 @@ namespace Start
 			return StandInHook.SceneRoots.SelectMany(root => root.GetComponentsInChildren<T>(true)).ToList();
 		}
 
-		static T[] Cells<T>(int n, Transform parent) where T : Component
+		static T[] Cells<T>(Transform parent, params string[] names) where T : Component
 		{
-			T[] cells = new T[n];
-			for (int i = 0; i < n; i++)
-				cells[i] = Add<T>(typeof(T).Name + i, parent);
-			return cells;
+			return names.Select(name => Add<T>(name, parent)).ToArray();
 		}
+
+		/// <summary>
+		/// The character generator: the fourteen cells named after their attributes, the base values,
+		/// the buttons, the class list and the name inputs reporting to it, and the language's
+		/// broadcast that names the cells.
+		/// </summary>
+		static void CharacterGenerator()
+		{
+			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
+			Transform w = cg.window.transform;
+			cg.positiveVals = Cells<oneEntry>(w, "MU", "KL", "CH", "FF", "GE", "IN", "KK");
+			cg.negativeVals = Cells<oneEntry>(w, "AG", "HA", "RA", "GG", "TA", "NG", "JZ");
+			foreach (oneEntry cell in cg.positiveVals.Concat(cg.negativeVals))
+				cell.gameObject.AddComponent<BoxCollider>();
+			cg.baseValues = Cells<UILabel>(w, "sizeWeight", "energies", "money", "birthdayGifts");
+			cg.baseCaptions = Cells<UILabel>(w, "sizeCaption", "energyCaption", "moneyCaption", "godGifts");
+			cg.classDD.textLabel = cg.classDD.gameObject.AddComponent<UILabel>();
+			cg.classDD.gameObject.AddComponent<BoxCollider>();
+			cg.classDD.eventReceiver = cg.gameObject;
+			cg.classDD.functionName = "OnClassChange";
+			foreach (UIInput name in new UIInput[] { cg.shortName, cg.longName }) {
+				name.label = name.gameObject.AddComponent<UILabel>();
+				name.eventReceiver = cg.gameObject;
+				name.functionName = "OnNameTyped";
+			}
+			Sends(cg.btGender.gameObject, cg.gameObject, "OnToggleGender");
+			Sends(cg.btRoll.gameObject, cg.gameObject, "OnRoll");
+			Sends(cg.btExchange.gameObject, cg.gameObject, "OnExchange");
+			Sends(cg.btSave.gameObject, cg.gameObject, "OnSave");
+			// the gender button's caption is the gender, which the generator writes
+			foreach (UICraftyImageButton b in new UICraftyImageButton[] { cg.btRoll, cg.btExchange, cg.btSave })
+				b.targetLabel.gameObject.AddComponent<CraftyLocalize>().key = "chartext_" + b.name.Substring(2).ToLower();
+			Button("BtPrevious", w, cg.gameObject, "changeImage", "chartext_previous");
+			Button("BtNext", w, cg.gameObject, "changeImage", "chartext_next");
+			Button("btName", w, cg.gameObject, "regenName", "chartext_newname");
+			Button("btNew", w, cg.gameObject, "OnNew", "chartext_new");
+			Button("btHeroes", w, cg.gameObject, "OnLoad", "chartext_load");
+			Button("btCloseGenerator", w, cg.gameObject, "close", "text_close");
+			Add<CraftyLocaBroadcast>("LocaBroadcast").additionalReceivers = new GameObject[] { cg.gameObject };
+		}
+
+		/// <summary>
+		/// The list of saved heroes at the temple: its rows in a table inside the scrolled panel, the
+		/// window's anchor, the close button.
+		/// </summary>
+		static void CharLoadScreen()
+		{
+			CharLoadScreen cls = Add<CharLoadScreen>("CharLoadScreen");
+			cls.window.AddComponent<UIAnchor>();
+			cls.tbl.transform.parent = cls.scroller.transform;
+			None(cls.scrollbarControl, "panel");
+			cls.scrollbarControl.panel = cls.scroller;
+			Prefab<oneLoadableChar>(cls, "charPrefab").gameObject.AddComponent<BoxCollider>();
+			Button("btCloseList", cls.transform, cls.gameObject, "closeLoadScreen", "text_close");
+		}
+
+		/// <summary>
+		/// The portrait bar: seven portraits side by side as DDCharacters lays them out, each clicked
+		/// and dragged on its collider, with its state icons (state1..) and its remove button
+		/// (remove0..) shown in party edit mode.
+		/// </summary>
+		static void Partybar()
+		{
+			DDCharacters dd = Add<DDCharacters>("Partybar");
+			for (int i = 0; i < 7; i++) {
+				CharacterView cv = Add<CharacterView>("char" + i, dd.transform);
+				cv.transform.localPosition = new Vector3(i * (dd.width + dd.spacing), dd.fixedTop, 0f);
+				cv.gameObject.AddComponent<BoxCollider>();
+				cv.gameObject.AddComponent<UICraftyColorTint>();
+				cv.statDisplay = Cells<UISprite>(cv.transform, "state1", "state2", "state3", "state4");
+				Button("remove" + i, cv.peMode.transform, cv.gameObject, "PartyRemove", "chartext_removebt");
+			}
+		}
+
 
 		/// <summary>
 		/// The walking party with its camera, kept across level loads.

@@ -136,8 +136,8 @@ namespace Game.Tests
 
 			Script("addMappiece(3)");
 			Run("click closeMapdisp", "click closeQuestbook", "click menu_45", "click mainquestMap");
-			Assert.NotNull(GameObject.Find("MainquestMap/window/UISprite2"));
-			Assert.Null(GameObject.Find("MainquestMap/window/UISprite0"));
+			Assert.NotNull(GameObject.Find("MainquestMap/window/piece3"));
+			Assert.Null(GameObject.Find("MainquestMap/window/piece1"));
 			Run("click closeMapdisp", "click closeQuestbook");
 			Assert.Null(GameObject.Find("Questbook/window"));
 		}
