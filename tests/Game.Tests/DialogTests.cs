@@ -1,4 +1,3 @@
-using Jurassic;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
