@@ -181,7 +181,8 @@ namespace Start
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
 			Loot();
-			Add<QuestbookControl>("Questbook");
+			Questbook();
+			MainquestMap();
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
 			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
 				slider.gameObject.AddComponent<UISlider>();
@@ -193,7 +194,7 @@ namespace Start
 			Console();
 			Add<TimeController>("Time");
 			Partybar();
-			Add<MultiPartyHandling>("MultiParty");
+			MultiParty();
 			Add<UICraftyTooltip>("Tooltip");
 
 			Add<TempleController>("TempleController");
@@ -409,6 +410,8 @@ namespace Start
 			None(row, "mcb", "lblCaption");
 			row.lblCaption = row.gameObject.AddComponent<UILabel>();
 			row.gameObject.AddComponent<BoxCollider>();
+			row.defaultColor = Color.white;
+			row.highlightColor = Color.yellow;
 			mcb.pnlBox.gameObject.SetActive(false);
 		}
 
@@ -444,6 +447,65 @@ namespace Start
 				dlg.btChoice[i] = dlg.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
 				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
 			}
+		}
+
+		/// <summary>
+		/// The divided party: the marker of a group that stands apart, with the trigger that tells
+		/// the location when the walking group comes within reach of it.
+		/// </summary>
+		static void MultiParty()
+		{
+			MultiPartyHandling mph = Add<MultiPartyHandling>("MultiParty");
+			SphereCollider reach = Prefab<OtherPartyBehaviour>(mph, "otherPartyPrefab").gameObject.AddComponent<SphereCollider>();
+			reach.isTrigger = true;
+			reach.radius = 2f;
+		}
+
+		/// <summary>
+		/// The questbook: its window holds the category buttons (named after their category, the
+		/// caption its first letter), the list of headlines and entries (rows clicked by their
+		/// name, their text on the row), the entry's text, the main quest map button and close.
+		/// </summary>
+		static void Questbook()
+		{
+			QuestbookControl qb = Add<QuestbookControl>("Questbook");
+			None(qb, "questbook");
+			qb.questbook = qb.window;
+			foreach (string cat in new string[] { "quests", "tips", "help", "places" }) {
+				GameObject bt = Add<UILabel>("questbook_cat_" + cat, qb.window.transform).gameObject;
+				bt.AddComponent<UICraftyTooltipEvent>().tipHeadline = bt.name;
+				bt.AddComponent<UIButton>().tweenTarget = bt;
+				bt.tag = "oneLetterButton";
+				Sends(bt, qb.gameObject, "selectArea");
+			}
+			None(qb.csList, "panel");
+			qb.csList.panel = qb.listPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			None(qb.csContent, "panel");
+			qb.csContent.panel = qb.contentPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			Prefab<UILabel>(qb, "prefabHeadline");
+			QuestbookEntry entry = Prefab<QuestbookEntry>(qb, "prefabEntry");
+			None(entry, "lbl");
+			entry.lbl = entry.gameObject.AddComponent<UILabel>();
+			entry.gameObject.AddComponent<BoxCollider>();
+			entry.selected = Color.yellow;
+			qb.mainquestMap.AddComponent<UILabel>();
+			qb.mainquestMap.AddComponent<CraftyLocalize>().key = "text_mainquestmap";
+			Sends(qb.mainquestMap, qb.gameObject, "openMainquestMap");
+			Button("closeQuestbook", qb.transform, qb.gameObject, "close", "text_close");
+		}
+
+		/// <summary>
+		/// The main quest map: the nine pieces and the false one, each a sprite of its piece, and
+		/// the close button closeMapdisp.
+		/// </summary>
+		static void MainquestMap()
+		{
+			MainquestMapDisplay map = Add<MainquestMapDisplay>("MainquestMap");
+			map.realpiece = Cells<UISprite>(map.transform, "piece1", "piece2", "piece3", "piece4", "piece5", "piece6", "piece7", "piece8", "piece9");
+			foreach (UISprite piece in map.realpiece)
+				piece.spriteName = "mappiece" + piece.name.Substring(5);
+			map.falsepiece.spriteName = "mappiece_false";
+			Button("closeMapdisp", map.transform, map.gameObject, "closeMapdisp", "text_close");
 		}
 
 		/// <summary>

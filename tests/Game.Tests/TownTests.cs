@@ -74,7 +74,22 @@ namespace Game.Tests
 		public void TheEventHouseGivesOnceAndTheFishersTipLeadsToTheQuestHouse()
 		{
 			InTown();
-			Walk(48);
+			Run("click haus_15");
+			Run("click choice2");
+			Assert.Contains(CraftyLocalization.Loca("thorwal_20"), GameObject.Find("_text").GetComponent<UILabel>().text);
+			Assert.Equal(1, MCP.cp.getQuestState("thorwal_messenger").step);
+			Run("click choice1");
+			Run("click choice3");
+
+			Walk(40);
+			Run("click quest_12");
+			Assert.IsType<SimpleHouseController>(MCP.mInst.currentControl);
+			Assert.Equal(2, MCP.cp.getQuestState("thorwal_messenger").step);
+			Assert.Equal(CraftyLocalization.Loca("quest_thorwal_messenger_house"), Message);
+			Run("key Escape");
+			Run("click menu_57");
+
+			Walk(8);
 			int berries = MCP.cp.ap.getItemCount(61);
 			Run("click haus_13");
 			Assert.Equal(berries + 2, MCP.cp.ap.getItemCount(61));
@@ -82,18 +97,6 @@ namespace Game.Tests
 			Run("click haus_13");
 			Assert.Equal("bldevent_thorwal_eventhouse_empty", Message);
 			Assert.Equal(berries + 2, MCP.cp.ap.getItemCount(61));
-			Run("key Escape");
-
-			Run("click haus_14");
-			Assert.Contains(CraftyLocalization.Loca("thorwal_20"), GameObject.Find("_text").GetComponent<UILabel>().text);
-			Assert.Equal(1, MCP.cp.getQuestState("thorwal_messenger").step);
-			Run("click choice1");
-
-			Walk(-8);
-			Run("click quest_12");
-			Assert.IsType<SimpleHouseController>(MCP.mInst.currentControl);
-			Assert.Equal(2, MCP.cp.getQuestState("thorwal_messenger").step);
-			Assert.Equal(CraftyLocalization.Loca("quest_thorwal_messenger_house"), Message);
 		}
 
 		[Fact]
