@@ -8,11 +8,12 @@ namespace Start
 {
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
-	/// with something to show) is printed with the labels and pictures (by name) it shows, in
-	/// reading order (top to bottom, left to right), its menu buttons with their tooltips, the
-	/// icons of its map and a battle board with its fighters. A label of a repeated name that is
-	/// not itself clicked goes by its parent too (char0/cname, charPrefab(Clone)#2/lblName). A
-	/// button whose collider is off is marked (off).
+	/// with something to show) is printed with the labels and pictures (textures and sprites, by
+	/// name) it shows, in reading order (top to bottom, left to right), its menu buttons with their
+	/// tooltips, the icons of its map and a battle board with its fighters. What is faded out is
+	/// left out, a label drawn faint is marked (faded). A label of a repeated name that is not
+	/// itself clicked goes by its parent too (char0/cname, charPrefab(Clone)#2/lblName). A button
+	/// whose collider is off is marked (off).
 	/// </summary>
 	public static class Screen
 	{
@@ -21,11 +22,14 @@ namespace Start
 			foreach (GameObject root in StandInHook.SceneRoots) {
 				List<KeyValuePair<Component, string>> shown = new List<KeyValuePair<Component, string>>();
 				foreach (UILabel l in root.GetComponentsInChildren<UILabel>())
-					if (l.enabled && l.text.Trim() != string.Empty)
-						shown.Add(new KeyValuePair<Component, string>(l, UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Off(l) ? " (off)" : string.Empty)));
+					if (l.enabled && l.text.Trim() != string.Empty && Alpha(l) > 0f)
+						shown.Add(new KeyValuePair<Component, string>(l, UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Off(l) ? " (off)" : string.Empty) + (Alpha(l) < 0.5f ? " (faded)" : string.Empty)));
 				foreach (UITexture t in root.GetComponentsInChildren<UITexture>())
 					if (t.enabled && t.mainTexture != null)
 						shown.Add(new KeyValuePair<Component, string>(t, "[" + t.mainTexture.name + "]"));
+				foreach (UISprite sp in root.GetComponentsInChildren<UISprite>())
+					if (sp.enabled && !string.IsNullOrEmpty(sp.spriteName) && Alpha(sp) > 0f)
+						shown.Add(new KeyValuePair<Component, string>(sp, "[" + sp.spriteName + "]"));
 				List<string> lines = shown.OrderBy(s => -s.Key.transform.position.y).ThenBy(s => s.Key.transform.position.x)
 					.Select(s => "  " + ShownName(s.Key) + ": " + s.Value).ToList();
 				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
@@ -40,6 +44,17 @@ namespace Start
 						Console.WriteLine(l);
 				}
 			}
+		}
+
+		/// <summary>
+		/// How opaque a widget is drawn: its alpha with that of its panels.
+		/// </summary>
+		static float Alpha(UIWidget w)
+		{
+			float a = w.alpha;
+			for (UIPanel p = w.panel; p != null; p = p.transform.parent != null ? UIPanel.Find(p.transform.parent) : null)
+				a *= p.alpha;
+			return a;
 		}
 
 		/// <summary>
