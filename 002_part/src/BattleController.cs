@@ -201,6 +201,11 @@ public class BattleController : MonoBehaviour, IBattleController
         }
         if (hadDead)
         {
+            // The dead may have been the last of the round, which then ends as in advanceIni.
+            if (bs.initiativequeue.Count == 0)
+            {
+                bs.rollInitiative();
+            }
             iv.initIni(bs, this);                        
         }
 
@@ -430,10 +435,11 @@ public class BattleController : MonoBehaviour, IBattleController
         bs.calculateSpell(currentAttacker.data, currentTarget.data, bs.curChar.selSpell, bs.curChar.selSpellSetting);
 
         atready = false;
-        // A ranged caster turns to -33, giving it a different facing from melee.
-        currentAttacker.turnTowards(currentTarget.data.position, bs.curChar.isRanged ? -33 : 0);        
+        // Set before the turn, which reports at once when the caster already faces the target.
         defready = true;
         attackResponse = bs.catkResult;
+        // A ranged caster turns to -33, giving it a different facing from melee.
+        currentAttacker.turnTowards(currentTarget.data.position, bs.curChar.isRanged ? -33 : 0);        
         inputlocked = true;
         lastMove = "spell";
         
@@ -459,6 +465,9 @@ public class BattleController : MonoBehaviour, IBattleController
         bs.calculateAttack(currentAttacker.data, currentTarget.data, !bs.curChar.isRanged, false);
 
         atready = false;
+        // Set before the turn, which reports at once when the attacker already faces the target.
+        defready = !bs.catkDidBlock;
+        attackResponse = bs.catkResult;
         currentAttacker.turnTowards(
             currentTarget.data.position, 
             bs.curChar.isRanged ? -33 : 0);
@@ -477,7 +486,6 @@ public class BattleController : MonoBehaviour, IBattleController
             defready = true;
         }
 
-        attackResponse = bs.catkResult;
         inputlocked = true;
         lastMove = "attack";
         

@@ -132,9 +132,11 @@ namespace UnityEngine
 			float d = Vector3.Dot(a, b);
 			if (d > 0.999999f) return identity;
 			if (d < -0.999999f) {
-				Vector3 axis = Vector3.Cross(Vector3.right, a);
-				if (axis.sqrMagnitude < 1E-6f) axis = Vector3.Cross(Vector3.up, a);
-				return AngleAxis(180f, axis);
+				// half a turn about the axis across a that is nearest the vertical: a level direction
+				// turns round about up (a yaw of 180)
+				Vector3 axis = Vector3.up - a * Vector3.Dot(a, Vector3.up);
+				if (axis.sqrMagnitude < 1E-6f) axis = Vector3.Cross(Vector3.right, a);
+				return AngleAxis(180f, axis.normalized);
 			}
 			Vector3 c = Vector3.Cross(a, b);
 			return Normalized(new Quaternion(c.x, c.y, c.z, 1f + d));
