@@ -205,28 +205,45 @@ namespace Game.Tests
 			Assert.Equal(knives + 1, Bs.loot.GetItem(new Item(4)).item.count);
 		}
 
-		[Fact]
-		public void AfterASpellTheMagiciansWeaponAttackIsAWeaponAttack()
+		/// <summary>
+		/// At the magician's turn, a monster with that much life stands beside him, who already
+		/// faces it and knows his spells well.
+		/// </summary>
+		static BattleCharacter MonsterBesideAlrik(int le)
 		{
 			StartFight(true);
 			Assert.True(HeroTurn("Alrik"));
-			BattleCharacter alrik = Bs.curChar;
-			BattleCharacter foe = Bs.chars.First(c => c.isnpc);
-			foe.chara.attribs["cLE"].val = 40;
-			foe.setPosition(Tile.NeighbourShift.Where(d => d.X == 0 || d.Y == 0).Select(d => new Point(alrik.position.X + d.X, alrik.position.Y + d.Y))
-				.First(p => Bs.board.ContainsKey(p) && Bs.board[p].Passable), Bs.board);
+			BattleCharacter alrik = Bs.curChar, foe = Bs.chars.First(c => c.isnpc);
+			foe.chara.attribs["cLE"].val = le;
+			Point to = Tile.NeighbourShift.Where(d => d.X == 0 || d.Y == 0).Select(d => new Point(alrik.position.X + d.X, alrik.position.Y + d.Y))
+				.First(p => Bs.board.ContainsKey(p) && Bs.board[p].Passable);
+			foe.setPosition(to, Bs.board);
+			MCP.mInst.battle.forvisual[alrik.uniqueid].transform.localRotation = Quaternion.Euler(0f, Mathf.Atan2(to.X - alrik.position.X, to.Y - alrik.position.Y) * Mathf.Rad2Deg, 0f);
 			foreach (string a in new[] { "KL", "GE", "KK" })
 				Hero(1).attribs[a].val = 20;
-			int ae = Hero(1).attr("cAE"), le = foe.chara.attr("cLE");
 			Run("wait 1");
-			// the Kampf spells, Fulminictus; a failed spell costs nothing, a blunder ends the turn
-			for (int i = 0; i < 3 && Hero(1).attr("cAE") == ae && HeroTurn("Alrik"); i++) {
-				Run("click " + Name(foe));
-				Run("click bt1");
-				Run("click prefabSinglechoice(Clone)#1");
-				Run("click prefabSinglechoice(Clone)#1");
-				Run("wait 8");
-			}
+			return foe;
+		}
+
+		/// <summary>
+		/// Fulminictus (the first of the Kampf spells) on the monster; a failed spell costs nothing.
+		/// </summary>
+		static void Fulminictus(BattleCharacter foe)
+		{
+			Run("click " + Name(foe));
+			Run("click bt1");
+			Run("click prefabSinglechoice(Clone)#1");
+			Run("click prefabSinglechoice(Clone)#1");
+			Run("wait 8");
+		}
+
+		[Fact]
+		public void AfterASpellTheMagiciansWeaponAttackIsAWeaponAttack()
+		{
+			BattleCharacter foe = MonsterBesideAlrik(40), alrik = Bs.curChar;
+			int ae = Hero(1).attr("cAE"), le = foe.chara.attr("cLE");
+			for (int i = 0; i < 3 && Hero(1).attr("cAE") == ae && HeroTurn("Alrik"); i++)
+				Fulminictus(foe);
 			Assert.True(Hero(1).attr("cAE") < ae);
 			Assert.True(foe.chara.attr("cLE") < le);
 
@@ -236,6 +253,21 @@ namespace Game.Tests
 			Run("wait 3");
 			// the attack has ended and with it the turn
 			Assert.True(Bs == null || Bs.curChar != alrik || alrik.currBP > 0);
+		}
+
+		[Fact]
+		public void AFighterFallingLastInTheRoundBeginsTheNextRound()
+		{
+			BattleCharacter foe = MonsterBesideAlrik(6), alrik = Bs.curChar;
+			int round = Bs.round;
+			for (int i = 0; i < 3 && !foe.grounded && HeroTurn("Alrik"); i++) {
+				Bs.initiativequeue.RemoveAll(q => Bs.chars[q] != alrik);
+				Bs.initiativequeue.Add(Bs.chars.IndexOf(foe));
+				Fulminictus(foe);
+			}
+			Assert.True(foe.grounded);
+			Assert.True(Bs.round > round);
+			Assert.NotNull(Bs.curChar);
 		}
 
 		[Fact]
