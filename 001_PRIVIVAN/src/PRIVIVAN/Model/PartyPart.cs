@@ -83,7 +83,7 @@ namespace PRIVIVAN.Model
 						{
 
 							// Must have money to pay that much, avoid negative numbers
-							if (pc.attribs["Geld"].val > 0) {
+							if (pc.attribs["Geld"].val > 0 && amount < 0) {
 								// A character who cannot cover the share pays all they have and
 								// drops out of the count.
 								if (pc.attribs["Geld"].val + _cash <= 0) {
