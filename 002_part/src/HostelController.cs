@@ -156,9 +156,7 @@ public class HostelController : InsideSceneController {
         }
 
         MultiChoiceBox.show("text_rentroom", "text_whatroom", hs.roomChoices(), hs.roomCosts(placeQuality, moodmultiplier), (id) => {
-            // The charged cost does not include moodmultiplier, although the listed prices from
-            // roomCosts do.
-            int cost = hs.getRoomCost(id, placeQuality);
+            int cost = hs.getRoomCost(id, placeQuality, moodmultiplier);
             try {
                 MCP.cp.ap.changeWealth(-cost * MCP.cp.ap.character.Count);
             } catch (RPGException ex) {

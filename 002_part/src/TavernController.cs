@@ -6,7 +6,7 @@ public class TavernController : InsideSceneController {
     public GlobalSettings.TavernSettings settings;
 
     /// <summary>
-    /// val1 is the day's difficulty and fill level (3 to 18 from 3d6); val2 marks a lockout after
+    /// val1 is the day's difficulty and fill level (1 to 3 from 1d3); val2 marks a lockout after
     /// cheating, stealing or talk.
     /// </summary>
     private BuildingState bs;
@@ -48,10 +48,8 @@ public class TavernController : InsideSceneController {
         
         // new state, create one
         PRIVIVANTime now=MCP.cp.ctime;
-        // The state is renewed once it expires, so difficulty changes daily. The new object is not
-        // written back through getBuildingState here.
+        // The state is renewed once it expires, so difficulty changes daily.
         if(bs.expires==null || bs.expires<now) {
-            bs=new BuildingState();
             bs.val1=Dice.roll(3,0,1);
             bs.val2=0;
             // build state lasts one day

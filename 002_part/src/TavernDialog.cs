@@ -5,7 +5,7 @@ using PRIVIVAN.Model;
 /// <summary>
 /// The talk with the landlord of a tavern (TavernController): the dialog partner "tavern" of the
 /// dialog files, whose answers lead to the tavern's orders. The price class (1..priceclasscount)
-/// sets the prices, the fill state is how full the tavern is that day (3d6).
+/// sets the prices, the fill state is how full the tavern is that day (1d3).
 ///   "eat"     a meal for each living member of the active party, at the hostel's meal price of
 ///             that quality (the price class); nobody is hungry afterwards.
 ///   "drink"   a drink for each, a drink costing as many Heller as the price class; nobody is

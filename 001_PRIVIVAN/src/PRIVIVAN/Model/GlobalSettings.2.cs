@@ -100,8 +100,8 @@ namespace PRIVIVAN.Model
 			/// <summary>
 			/// id indexes rooms in file order, the same order roomChoices lists them.
 			/// </summary>
-			public int getRoomCost (int id, int quality) {
-				float multip = roomQualityMult [quality];
+			public int getRoomCost (int id, int quality, float addmultiplier = 1.0f) {
+				float multip = roomQualityMult [quality] * addmultiplier;
 				return Mathf.RoundToInt (rooms [id].price * multip);
 			}
 		}
