@@ -170,11 +170,12 @@ namespace Start
 			Party(mcp);
 
 			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
+			Confirm(Add<Confirmbox>("Confirmbox"));
 			Add<ContextAction>("ContextAction");
 			Add<CraftyInputBox>("InputBox");
-			Add<MultiChoiceBox>("MultiChoiceBox");
-			Add<CharChoiceBox>("CharChoiceBox");
+			MultiChoice(Add<MultiChoiceBox>("MultiChoiceBox"));
+			CharChoice(Add<CharChoiceBox>("CharChoiceBox"));
+			Dialog();
 			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
 			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
 			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
@@ -196,6 +197,7 @@ namespace Start
 			DDCharacters dd = Add<DDCharacters>("Partybar");
 			for (int i = 0; i < 7; i++)
 				Add<CharacterView>("char" + i, dd.transform);
+			CharacterViews(dd);
 			Add<MultiPartyHandling>("MultiParty");
 			Add<UICraftyTooltip>("Tooltip");
 
@@ -223,6 +225,68 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
+		}
+
+		/// <summary>
+		/// Each portrait shows a state icon per kind of effect its hero has, and one for a level up.
+		/// </summary>
+		static void CharacterViews(DDCharacters dd)
+		{
+			foreach (CharacterView cv in dd.GetComponentsInChildren<CharacterView>())
+				cv.statDisplay = Cells<UISprite>(7, cv.transform);
+		}
+
+		/// <summary>
+		/// The question and its yes and no buttons lie in the confirm window.
+		/// </summary>
+		static void Confirm(Confirmbox box)
+		{
+			box.text.transform.parent = box.confirmWindow.transform;
+			Button("btYes", box.confirmWindow.transform, box.gameObject, "confirmOk", "text_yes");
+			Button("btNo", box.confirmWindow.transform, box.gameObject, "confirmCancel", "text_no");
+		}
+
+		/// <summary>
+		/// The box's texts and its rows lie in its panel, hidden until shown; a row is made from the
+		/// row prefab.
+		/// </summary>
+		static void MultiChoice(MultiChoiceBox box)
+		{
+			foreach (Component c in new Component[] { box.lblHeadline, box.lblText, box.choiceGrid.transform, box.btBack.transform, box.spBackground })
+				c.transform.parent = box.pnlBox.transform;
+			Prefab<MultiChoiceBoxChoice>(box, "prefabSinglechoice");
+			box.pnlBox.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The question and the ok button lie in the box's panel, hidden until asked; panel and
+		/// question are anchored.
+		/// </summary>
+		static void CharChoice(CharChoiceBox box)
+		{
+			box.boxPanel.gameObject.AddComponent<UIAnchor>();
+			box.choiceText.gameObject.AddComponent<UIAnchor>();
+			box.choiceText.transform.parent = box.boxPanel.transform;
+			box.okButton.transform.parent = box.boxPanel.transform;
+			Sends(box.okButton.gameObject, box.gameObject, "confirmSelection");
+			box.boxPanel.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The dialog's text is anchored; its answer buttons choice1..5 show their caption and close
+		/// it with their number.
+		/// </summary>
+		static void Dialog()
+		{
+			global::Dialog d = Add<global::Dialog>("Dialog");
+			d._text.gameObject.AddComponent<UIAnchor>();
+			d.btChoice = new UIImageButton[5];
+			d.btChoiceText = new UILabel[5];
+			for (int i = 0; i < 5; i++) {
+				d.btChoiceText[i] = Add<UILabel>("choice" + (i + 1), d.pnlChoice.transform);
+				d.btChoice[i] = d.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
+				Sends(d.btChoice[i].gameObject, d.gameObject, "closeDialog");
+			}
 		}
 
 		/// <summary>
