@@ -48,7 +48,7 @@ namespace Game.Tests
 
 			Run("click menu_27", "click char0");
 			int price = Price(Question());
-			Run("click btYes");
+			Run("click confirmOk");
 
 			Assert.Equal(Hero(0).attr("LE"), Hero(0).attr("cLE"));
 			Assert.Equal(money - price, party.totalWealth);
@@ -63,13 +63,13 @@ namespace Game.Tests
 			int money = party.totalWealth;
 			Run("click menu_26", "click char0");
 			int price = Price(Question());
-			Run("click btYes");
+			Run("click confirmOk");
 			bool healed = !Hero(0).hasDurableEffect("wundfieber");
 			Assert.Equal(money - (healed ? price : price / 2), party.totalWealth);
 			Assert.Equal(healed ? "Thorn ist geheilt." : "text_healer_failed", Message());
 
 			foreach (string menu in new[] { "menu_27", "menu_25" }) {
-				Run("key Escape", "click " + menu, "click char1");
+				Run("click closeMessageBox", "click " + menu, "click char1");
 				Assert.StartsWith("Alrik ist nicht", Message());
 			}
 		}
@@ -82,7 +82,7 @@ namespace Game.Tests
 			foreach (PlayerCharacter pc in party.character)
 				pc.attribs["Geld"].val = 0;
 
-			Run("click menu_25", "click char0", "click btYes");
+			Run("click menu_25", "click char0", "click confirmOk");
 
 			Assert.StartsWith("Das kostet", Message());
 			Assert.EndsWith("ihr habt nur 0 Heller.", Message());
@@ -96,7 +96,7 @@ namespace Game.Tests
 			GeneralState grace = MCP.cp.getGodState(GodChoice.Swafnir);
 			Hero(1).attribs["cLE"].val = 1;
 
-			Run("click menu_13", "type input 3", "key Escape");
+			Run("click menu_13", "type input 3", "click closeMessageBox");
 			Assert.Equal(3, grace.val);
 			Assert.Equal(300, party.totalWealth);
 
@@ -106,7 +106,7 @@ namespace Game.Tests
 			Assert.Equal(0, grace.val);
 
 			Hero(1).attribs["cLE"].val = 1;
-			Run("key Escape", "click menu_37");
+			Run("click closeMessageBox", "click menu_37");
 			Assert.Equal("Die Götter erhören euer Gebet nicht.", Message());
 			Assert.Equal(1, Hero(1).attr("cLE"));
 		}
@@ -123,7 +123,7 @@ namespace Game.Tests
 
 			Hero(0).attribs["Geld"].val = 100;
 			Hero(1).attribs["Geld"].val = 99;
-			Run("key Escape", "click menu_13");
+			Run("click closeMessageBox", "click menu_13");
 			Assert.Equal("text_notenoughmoney_short", Message());
 			Assert.Equal(199, party.totalWealth);
 		}
@@ -153,7 +153,7 @@ namespace Game.Tests
 			Run("click choice1", "click choice2", "click choice1", "click choice5");
 			Assert.True(party.character.All(pc => pc.attr("hunger") == 0 && pc.attr("thirst") == 0));
 
-			Run("wait 6", "click taverne_10", "wait 2", "click menu_51", "send MultiChoiceBox OnClick 0");
+			Run("wait 6", "click taverne_10", "wait 2", "click menu_51", "click prefabSinglechoice(Clone)#1");
 			money = party.totalWealth;
 			float time = MCP.currentTime;
 			Run("click char0", "wait 8");
@@ -173,7 +173,7 @@ namespace Game.Tests
 			Run(GameObject.Find("choice2") ? "click choice2" : "click choice1", "click choice5", "wait 6");
 			Assert.Equal(fill + GlobalSettings.tavern.roundfill2, State("tavern_10").val1); // door 10: price class 2
 
-			Run("click taverne_10", "wait 2", "click menu_51", "send MultiChoiceBox OnClick 1", "click char0", "wait 8", "key Escape", "wait 6");
+			Run("click taverne_10", "wait 2", "click menu_51", "click prefabSinglechoice(Clone)#2", "click char0", "wait 8", "click closeMessageBox", "wait 6");
 			Assert.Equal(1, State("tavern_10").val2);
 			Assert.Null(MCP.mInst.currentControl);
 		}
@@ -188,11 +188,11 @@ namespace Game.Tests
 
 			Run("click menu_22");
 			int meal = Price(Question());
-			Run("click btYes", "key Escape");
+			Run("click confirmOk", "click closeMessageBox");
 			Assert.Equal(money - meal, party.totalWealth);
 			Assert.True(party.character.All(pc => pc.attr("hunger") == 0));
 
-			Run("click menu_23", "send MultiChoiceBox OnClick 1", "key Escape", "click menu_34");
+			Run("click menu_23", "click prefabSinglechoice(Clone)#2", "click closeMessageBox", "click menu_34");
 			Assert.Equal(money - meal - 2 * GlobalSettings.hostel.getRoomCost(1, 3), party.totalWealth);
 			Assert.Equal(MCP.cp.ctime.dateFraction + 1f + PRIVIVANTime.oneHour * 11f, State("hostel_11").time.timestamp, 3);
 			Assert.IsType<CampController>(MCP.mInst.currentControl);
@@ -207,9 +207,9 @@ namespace Game.Tests
 			int suite = Price(rooms[2].lblValue.text), dormitory = Price(rooms[0].lblValue.text);
 			int money = party.totalWealth;
 
-			Run("send MultiChoiceBox OnClick 2", "key Escape");
+			Run("click prefabSinglechoice(Clone)#3", "click closeMessageBox");
 			Assert.Equal(money - 2 * suite, party.totalWealth);
-			Run("click menu_23", "send MultiChoiceBox OnClick 0", "key Escape");
+			Run("click menu_23", "click prefabSinglechoice(Clone)#1", "click closeMessageBox");
 			Assert.Equal(money - 2 * suite - 2 * dormitory, party.totalWealth);
 			Assert.Equal(0, State("hostel_11").val1);
 		}
@@ -223,7 +223,7 @@ namespace Game.Tests
 
 			Run("click menu_34");
 			Assert.IsType<HostelController>(MCP.mInst.currentControl);
-			Run("click menu_23", "send MultiChoiceBox OnClick 0");
+			Run("click menu_23", "click prefabSinglechoice(Clone)#1");
 			Assert.StartsWith("Das kostet", Message());
 			Assert.True(GameObject.Find("menu_34").GetComponent<CraftyMenuButton>().disabled);
 		}
