@@ -176,14 +176,13 @@ namespace Start
 			MultiChoiceBox();
 			CharChoice();
 			Dialog();
-			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
-			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
-			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
-			Add<CharLoadScreen>("CharLoadScreen");
+			CharacterGenerator();
+			CharLoadScreen();
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
 			Add<LootController>("Loot");
-			Add<QuestbookControl>("Questbook");
+			Questbook();
+			MainquestMap();
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
 			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
 				slider.gameObject.AddComponent<UISlider>();
@@ -194,11 +193,8 @@ namespace Start
 			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
 			Console();
 			Add<TimeController>("Time");
-			DDCharacters dd = Add<DDCharacters>("Partybar");
-			for (int i = 0; i < 7; i++)
-				Add<CharacterView>("char" + i, dd.transform);
-			CharacterViews(dd);
-			Add<MultiPartyHandling>("MultiParty");
+			Partybar();
+			MultiParty();
 			Add<UICraftyTooltip>("Tooltip");
 
 			Add<TempleController>("TempleController");
@@ -225,15 +221,6 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
-		}
-
-		/// <summary>
-		/// Each portrait shows a state icon per kind of effect its hero has, and one for a level up.
-		/// </summary>
-		static void CharacterViews(DDCharacters dd)
-		{
-			foreach (CharacterView cv in dd.GetComponentsInChildren<CharacterView>())
-				cv.statDisplay = Cells<UISprite>(7, cv.transform);
 		}
 
 		/// <summary>
@@ -311,6 +298,8 @@ namespace Start
 			None(row, "mcb", "lblCaption");
 			row.lblCaption = row.gameObject.AddComponent<UILabel>();
 			row.gameObject.AddComponent<BoxCollider>();
+			row.defaultColor = Color.white;
+			row.highlightColor = Color.yellow;
 			mcb.pnlBox.gameObject.SetActive(false);
 		}
 
@@ -349,6 +338,65 @@ namespace Start
 		}
 
 		/// <summary>
+		/// The divided party: the marker of a group that stands apart, with the trigger that tells
+		/// the location when the walking group comes within reach of it.
+		/// </summary>
+		static void MultiParty()
+		{
+			MultiPartyHandling mph = Add<MultiPartyHandling>("MultiParty");
+			SphereCollider reach = Prefab<OtherPartyBehaviour>(mph, "otherPartyPrefab").gameObject.AddComponent<SphereCollider>();
+			reach.isTrigger = true;
+			reach.radius = 2f;
+		}
+
+		/// <summary>
+		/// The questbook: its window holds the category buttons (named after their category, the
+		/// caption its first letter), the list of headlines and entries (rows clicked by their
+		/// name, their text on the row), the entry's text, the main quest map button and close.
+		/// </summary>
+		static void Questbook()
+		{
+			QuestbookControl qb = Add<QuestbookControl>("Questbook");
+			None(qb, "questbook");
+			qb.questbook = qb.window;
+			foreach (string cat in new string[] { "quests", "tips", "help", "places" }) {
+				GameObject bt = Add<UILabel>("questbook_cat_" + cat, qb.window.transform).gameObject;
+				bt.AddComponent<UICraftyTooltipEvent>().tipHeadline = bt.name;
+				bt.AddComponent<UIButton>().tweenTarget = bt;
+				bt.tag = "oneLetterButton";
+				Sends(bt, qb.gameObject, "selectArea");
+			}
+			None(qb.csList, "panel");
+			qb.csList.panel = qb.listPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			None(qb.csContent, "panel");
+			qb.csContent.panel = qb.contentPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			Prefab<UILabel>(qb, "prefabHeadline");
+			QuestbookEntry entry = Prefab<QuestbookEntry>(qb, "prefabEntry");
+			None(entry, "lbl");
+			entry.lbl = entry.gameObject.AddComponent<UILabel>();
+			entry.gameObject.AddComponent<BoxCollider>();
+			entry.selected = Color.yellow;
+			qb.mainquestMap.AddComponent<UILabel>();
+			qb.mainquestMap.AddComponent<CraftyLocalize>().key = "text_mainquestmap";
+			Sends(qb.mainquestMap, qb.gameObject, "openMainquestMap");
+			Button("closeQuestbook", qb.transform, qb.gameObject, "close", "text_close");
+		}
+
+		/// <summary>
+		/// The main quest map: the nine pieces and the false one, each a sprite of its piece, and
+		/// the close button closeMapdisp.
+		/// </summary>
+		static void MainquestMap()
+		{
+			MainquestMapDisplay map = Add<MainquestMapDisplay>("MainquestMap");
+			map.realpiece = Cells<UISprite>(map.transform, "piece1", "piece2", "piece3", "piece4", "piece5", "piece6", "piece7", "piece8", "piece9");
+			foreach (UISprite piece in map.realpiece)
+				piece.spriteName = "mappiece" + piece.name.Substring(5);
+			map.falsepiece.spriteName = "mappiece_false";
+			Button("closeMapdisp", map.transform, map.gameObject, "closeMapdisp", "text_close");
+		}
+
+		/// <summary>
 		/// A reference to a kind of object the scene holds once, at its top, points at that object,
 		/// as in the scene file; the copy the scene hook made for it goes.
 		/// </summary>
@@ -375,13 +423,84 @@ namespace Start
 			return StandInHook.SceneRoots.SelectMany(root => root.GetComponentsInChildren<T>(true)).ToList();
 		}
 
-		static T[] Cells<T>(int n, Transform parent) where T : Component
+		static T[] Cells<T>(Transform parent, params string[] names) where T : Component
 		{
-			T[] cells = new T[n];
-			for (int i = 0; i < n; i++)
-				cells[i] = Add<T>(typeof(T).Name + i, parent);
-			return cells;
+			return names.Select(name => Add<T>(name, parent)).ToArray();
 		}
+
+		/// <summary>
+		/// The character generator: the fourteen cells named after their attributes, the base values,
+		/// the buttons, the class list and the name inputs reporting to it, and the language's
+		/// broadcast that names the cells.
+		/// </summary>
+		static void CharacterGenerator()
+		{
+			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
+			Transform w = cg.window.transform;
+			cg.positiveVals = Cells<oneEntry>(w, "MU", "KL", "CH", "FF", "GE", "IN", "KK");
+			cg.negativeVals = Cells<oneEntry>(w, "AG", "HA", "RA", "GG", "TA", "NG", "JZ");
+			foreach (oneEntry cell in cg.positiveVals.Concat(cg.negativeVals))
+				cell.gameObject.AddComponent<BoxCollider>();
+			cg.baseValues = Cells<UILabel>(w, "sizeWeight", "energies", "money", "birthdayGifts");
+			cg.baseCaptions = Cells<UILabel>(w, "sizeCaption", "energyCaption", "moneyCaption", "godGifts");
+			cg.classDD.textLabel = cg.classDD.gameObject.AddComponent<UILabel>();
+			cg.classDD.gameObject.AddComponent<BoxCollider>();
+			cg.classDD.eventReceiver = cg.gameObject;
+			cg.classDD.functionName = "OnClassChange";
+			foreach (UIInput name in new UIInput[] { cg.shortName, cg.longName }) {
+				name.label = name.gameObject.AddComponent<UILabel>();
+				name.eventReceiver = cg.gameObject;
+				name.functionName = "OnNameTyped";
+			}
+			Sends(cg.btGender.gameObject, cg.gameObject, "OnToggleGender");
+			Sends(cg.btRoll.gameObject, cg.gameObject, "OnRoll");
+			Sends(cg.btExchange.gameObject, cg.gameObject, "OnExchange");
+			Sends(cg.btSave.gameObject, cg.gameObject, "OnSave");
+			// the gender button's caption is the gender, which the generator writes
+			foreach (UICraftyImageButton b in new UICraftyImageButton[] { cg.btRoll, cg.btExchange, cg.btSave })
+				b.targetLabel.gameObject.AddComponent<CraftyLocalize>().key = "chartext_" + b.name.Substring(2).ToLower();
+			Button("BtPrevious", w, cg.gameObject, "changeImage", "chartext_previous");
+			Button("BtNext", w, cg.gameObject, "changeImage", "chartext_next");
+			Button("btName", w, cg.gameObject, "regenName", "chartext_newname");
+			Button("btNew", w, cg.gameObject, "OnNew", "chartext_new");
+			Button("btHeroes", w, cg.gameObject, "OnLoad", "chartext_load");
+			Button("btCloseGenerator", w, cg.gameObject, "close", "text_close");
+			Add<CraftyLocaBroadcast>("LocaBroadcast").additionalReceivers = new GameObject[] { cg.gameObject };
+		}
+
+		/// <summary>
+		/// The list of saved heroes at the temple: its rows in a table inside the scrolled panel, the
+		/// window's anchor, the close button.
+		/// </summary>
+		static void CharLoadScreen()
+		{
+			CharLoadScreen cls = Add<CharLoadScreen>("CharLoadScreen");
+			cls.window.AddComponent<UIAnchor>();
+			cls.tbl.transform.parent = cls.scroller.transform;
+			None(cls.scrollbarControl, "panel");
+			cls.scrollbarControl.panel = cls.scroller;
+			Prefab<oneLoadableChar>(cls, "charPrefab").gameObject.AddComponent<BoxCollider>();
+			Button("btCloseList", cls.transform, cls.gameObject, "closeLoadScreen", "text_close");
+		}
+
+		/// <summary>
+		/// The portrait bar: seven portraits side by side as DDCharacters lays them out, each clicked
+		/// and dragged on its collider, with its state icons (state1..) and its remove button
+		/// (remove0..) shown in party edit mode.
+		/// </summary>
+		static void Partybar()
+		{
+			DDCharacters dd = Add<DDCharacters>("Partybar");
+			for (int i = 0; i < 7; i++) {
+				CharacterView cv = Add<CharacterView>("char" + i, dd.transform);
+				cv.transform.localPosition = new Vector3(i * (dd.width + dd.spacing), dd.fixedTop, 0f);
+				cv.gameObject.AddComponent<BoxCollider>();
+				cv.gameObject.AddComponent<UICraftyColorTint>();
+				cv.statDisplay = Cells<UISprite>(cv.transform, "state1", "state2", "state3", "state4");
+				Button("remove" + i, cv.peMode.transform, cv.gameObject, "PartyRemove", "chartext_removebt");
+			}
+		}
+
 
 		/// <summary>
 		/// The walking party with its camera, kept across level loads.

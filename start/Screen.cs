@@ -1,23 +1,36 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Start
 {
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
-	/// with something to show) is printed with the labels it shows, its menu buttons with their
-	/// tooltips, and the icons of its map.
+	/// with something to show) is printed with the labels and pictures (textures and sprites, by
+	/// name) it shows, in reading order (top to bottom, left to right), its menu buttons with their
+	/// tooltips, and the icons of its map. What is faded out is left out, a label drawn faint is
+	/// marked (faded). A label of a repeated name that is not itself clicked goes by its parent
+	/// too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is off is marked
+	/// (off).
 	/// </summary>
 	public static class Screen
 	{
 		public static void Print()
 		{
 			foreach (GameObject root in StandInHook.SceneRoots) {
-				List<string> lines = new List<string>();
+				List<KeyValuePair<Component, string>> shown = new List<KeyValuePair<Component, string>>();
 				foreach (UILabel l in root.GetComponentsInChildren<UILabel>())
-					if (l.enabled && l.text.Trim() != string.Empty)
-						lines.Add("  " + Name(l.gameObject) + ": " + UILabel.StripCodes(l.text).Trim().Replace("\n", " | "));
+					if (l.enabled && l.text.Trim() != string.Empty && Alpha(l) > 0f)
+						shown.Add(new KeyValuePair<Component, string>(l, UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Off(l) ? " (off)" : string.Empty) + (Alpha(l) < 0.5f ? " (faded)" : string.Empty)));
+				foreach (UITexture t in root.GetComponentsInChildren<UITexture>())
+					if (t.enabled && t.mainTexture != null)
+						shown.Add(new KeyValuePair<Component, string>(t, "[" + t.mainTexture.name + "]"));
+				foreach (UISprite sp in root.GetComponentsInChildren<UISprite>())
+					if (sp.enabled && !string.IsNullOrEmpty(sp.spriteName) && Alpha(sp) > 0f)
+						shown.Add(new KeyValuePair<Component, string>(sp, "[" + sp.spriteName + "]"));
+				List<string> lines = shown.OrderBy(s => -s.Key.transform.position.y).ThenBy(s => s.Key.transform.position.x)
+					.Select(s => "  " + ShownName(s.Key) + ": " + s.Value).ToList();
 				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
 					lines.Add("  " + b.name + ": " + CraftyLocalization.instance.Get(b.buttonHelptext) + (b.disabled ? " (off)" : string.Empty));
 				foreach (KGFMapIcon icon in root.GetComponentsInChildren<KGFMapIcon>())
@@ -32,6 +45,17 @@ namespace Start
 		}
 
 		/// <summary>
+		/// How opaque a widget is drawn: its alpha with that of its panels.
+		/// </summary>
+		static float Alpha(UIWidget w)
+		{
+			float a = w.alpha;
+			for (UIPanel p = w.panel; p != null; p = p.transform.parent != null ? UIPanel.Find(p.transform.parent) : null)
+				a *= p.alpha;
+			return a;
+		}
+
+		/// <summary>
 		/// The name by which `click` finds an object: its name, or NAME#n for the n-th of several
 		/// active objects of that name (the rows of a list).
 		/// </summary>
@@ -39,6 +63,22 @@ namespace Start
 		{
 			List<GameObject> same = Named(go.name);
 			return same.Count > 1 ? go.name + "#" + (same.IndexOf(go) + 1) : go.name;
+		}
+
+		static string ShownName(Component c)
+		{
+			Transform parent = c.transform.parent;
+			if (parent == null || c.GetComponent<Collider>() != null || Named(c.name).Count < 2)
+				return Name(c.gameObject);
+			return Name(parent.gameObject) + "/" + c.name;
+		}
+
+		static bool Off(UILabel l)
+		{
+			Collider c = l.GetComponent<Collider>();
+			if (c == null && l.transform.parent != null)
+				c = l.transform.parent.GetComponent<Collider>();
+			return c != null && !c.enabled;
 		}
 
 		/// <summary>
