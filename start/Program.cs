@@ -100,7 +100,11 @@ namespace Start
 				StandInHook.Press(w[1]);
 				break;
 			case "hold":
-				StandInHook.Hold(w[1], float.Parse(w[2].Split(' ')[0]), int.Parse(w[2].Split(' ')[1]));
+				// the axis name may hold a space ("Mouse X"); the frames held run at once
+				string[] h = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				int held = int.Parse(h[h.Length - 1]);
+				StandInHook.Hold(string.Join(" ", h, 1, h.Length - 3), float.Parse(h[h.Length - 2]), held);
+				Frames(held);
 				return;
 			case "screen":
 				Screen.Print();

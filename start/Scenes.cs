@@ -180,7 +180,7 @@ namespace Start
 			CharLoadScreen();
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
-			Add<LootController>("Loot");
+			Loot(Add<LootController>("Loot"));
 			Add<QuestbookControl>("Questbook");
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
 			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
@@ -208,7 +208,7 @@ namespace Start
 			Add<BlacksmithController>("Blacksmith");
 			TempleScene ts = Add<TempleScene>("temple", mcp.insideScenes);
 			ts.flagmat = Resources.Load<Material>("godflag");
-			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_room1", "rest_room2", "rest_room3" })
+			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_dungeon", "rest_room1", "rest_room2", "rest_room3" })
 				Add<InsideScene>(scene, mcp.insideScenes);
 			// a controller's scene is the one it is opened with; the flights are left out
 			foreach (InsideSceneController c in All<InsideSceneController>())
@@ -335,6 +335,21 @@ namespace Start
 		}
 
 		/// <summary>
+		/// Until the loot window is wired (issue 13): its item pages in its panel, a slot prefab,
+		/// the autoloot and close buttons.
+		/// </summary>
+		static void Loot(LootController lc)
+		{
+			Transform win = lc.lootWindow.transform;
+			lc.itemParent.transform.parent = win;
+			lc.pages = Cells<CSUITable>(lc.itemParent.transform, "page1", "page2", "page3").Select(p => p.transform).ToArray();
+			Prefab<ItemLootView>(lc, "itemPrefab");
+			Button("btAutoloot", win, lc.gameObject, "autoLoot", "text_autoloot");
+			Button("btClose", win, lc.gameObject, "confirmCloseLoot", "text_close");
+			win.gameObject.SetActive(false);
+		}
+
+		/// <summary>
 		/// A reference to a kind of object the scene holds once, at its top, points at that object,
 		/// as in the scene file; the copy the scene hook made for it goes.
 		/// </summary>
@@ -441,7 +456,8 @@ namespace Start
 
 
 		/// <summary>
-		/// The walking party with its camera, kept across level loads.
+		/// The walking party with its camera, kept across level loads: the party turns with the
+		/// mouse and the Horizontal axis, its camera tilts.
 		/// </summary>
 		static void Party(MCP mcp)
 		{
@@ -449,12 +465,12 @@ namespace Start
 			party.transform.parent = null;
 			party.AddComponent<CharacterController>();
 			party.AddComponent<CharacterMotor>();
-			party.AddComponent<CraftyMouseLook>();
-			party.AddComponent<CraftyInputController>();
+			party.AddComponent<CraftyMouseLook>().axes = CraftyMouseLook.RotationAxes.MouseX;
+			party.AddComponent<CraftyInputController>().rotationSpeed = 90f;
 			mcp.partycam.transform.SetParent(party.transform, false);
 			mcp.partycam.tag = "MainCamera";
 			mcp.partycam.AddComponent<Camera>();
-			mcp.partycam.AddComponent<CraftyMouseLook>();
+			mcp.partycam.AddComponent<CraftyMouseLook>().axes = CraftyMouseLook.RotationAxes.MouseY;
 			mcp.partycam.AddComponent<MotionBlur>();
 			mcp.partycam.AddComponent<Vignetting>();
 			mcp.partycam.AddComponent<DepthOfFieldScatter>();

@@ -11,7 +11,8 @@ namespace Start
 	/// reading order (top to bottom, left to right), its menu buttons with their tooltips, and the
 	/// icons of its map. A label of a repeated name that is not itself clicked goes by its parent
 	/// too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is off is marked
-	/// (off).
+	/// (off). Then the party's view: where it stands and faces, and what of the place (each object
+	/// with a collider) lies within reach, a door or chest with its state.
 	/// </summary>
 	public static class Screen
 	{
@@ -38,6 +39,17 @@ namespace Start
 						Console.WriteLine(l);
 				}
 			}
+			Camera cam = Camera.main;
+			if (cam == null || MCP.mInst == null || MCP.mInst.currentLocation == null)
+				return;
+			Vector3 at = cam.transform.root.position;
+			List<string> near = new List<string>();
+			foreach (Collider c in MCP.mInst.currentLocation.GetComponentsInChildren<Collider>())
+				if (c.enabled && Vector3.Distance(c.transform.position, at) < Reach) {
+					DungeonInteractionObject dio = c.GetComponent<DungeonInteractionObject>();
+					near.Add(c.name + " (" + Vector3.Distance(c.transform.position, at).ToString("0.#") + " m" + (dio != null ? ", " + dio.lockstate : string.Empty) + ")");
+				}
+			Console.WriteLine("[view] at " + at.x.ToString("0.#") + ", " + at.y.ToString("0.#") + ", " + at.z.ToString("0.#") + " facing " + cam.transform.eulerAngles.y.ToString("0") + (near.Count > 0 ? "; in reach: " + string.Join(", ", near) : string.Empty));
 		}
 
 		/// <summary>
@@ -78,5 +90,7 @@ namespace Start
 						found.Add(t.gameObject);
 			return found;
 		}
+
+		const float Reach = 5f;
 	}
 }

@@ -65,7 +65,7 @@ public class DDCharacters : MonoBehaviour {
 		
 		cvl = new Dictionary<int, CharacterView>();
 		// Hands child views out in order across the party parts. Leftover views get keys -1, -2
-		// and so on, which stay distinct from character ids.
+		// and so on, passing over the ids of the heroes, who took theirs from such a key.
 		int pos=0;
 		int pointer=0;
 		int npcid = -1;
@@ -76,6 +76,7 @@ public class DDCharacters : MonoBehaviour {
 			}
 			if(cp.partypart.Count<=pos||cp.partypart[pos].character.Count<=pointer) {
 				cvlist[viewid].basechar=null;
+				while(cvl.ContainsKey(npcid)) npcid--;
 				cvl.Add(npcid,cvlist[viewid]);
 				npcid--;
 			}else{

@@ -211,8 +211,8 @@ public class DungeonView : LocationView {
 		// _inbattle is set before the battle starts, so a second trigger in the same frame cannot
 		// start another one.
 		if (!_inbattle && !MCP.isDebugMode) {
-			_inbattle = true;
 			if (this.currentLevelData.fight.ContainsKey(fight)) {
+				_inbattle = true;
 				var fd = this.currentLevelData.fight[fight];
 				if (arena == string.Empty)
 					arena = fd.getArena();
@@ -765,7 +765,6 @@ public class DungeonView : LocationView {
 			// and broken ones only show a message.
 			if (dio.lockstate == LockableState.locked) {
 				MCP.setMenu(new int[] { (int)FCEventId.DIO_USE, (int)FCEventId.DIO_ASKSIGHT, (int)FCEventId.DIO_ASKSMELL, (int)FCEventId.DIO_LISTEN, (int)FCEventId.DIO_CASTSPELL, (int)FCEventId.DIO_FORMCAMP, (int)FCEventId.DIO_RUNIN, (int)FCEventId.DIO_LOCKPICK, (int)FCEventId.DIO_FORAMEN }, new string[] { "text_537", "text_535", "text_536", "text_534", "text_castspell", "text_formcamp", "text_runin", "text_picklock", "text_castforamen" });
-				updatePartypartManagement();
 				ContextAction.show(new string[] {"text_runin", "text_picklock","text_castforamen" }, null, handleDioContext);
 			} else if (dio.lockstate != LockableState.broken) {
 				openDio();
@@ -775,7 +774,6 @@ public class DungeonView : LocationView {
 		} else if (dio is Chest) {
 			if (dio.lockstate == LockableState.locked) {
 				MCP.setMenu(new int[] { (int)FCEventId.DIO_USE, (int)FCEventId.DIO_ASKSIGHT, (int)FCEventId.DIO_ASKSMELL, (int)FCEventId.DIO_LISTEN, (int)FCEventId.DIO_CASTSPELL, (int)FCEventId.DIO_FORMCAMP, (int)FCEventId.DIO_LOCKPICK, (int)FCEventId.DIO_FORAMEN }, new string[] { "text_537", "text_535", "text_536", "text_534", "text_castspell", "text_formcamp", "text_picklock", "text_castforamen" });
-				updatePartypartManagement();
 				ContextAction.show(new string[] { "text_picklock", "text_castforamen" }, null, handleDioContext);
 			} else if (dio.lockstate != LockableState.broken) {
 				openDio();

@@ -4,7 +4,9 @@ using System.Collections.Generic;
 /// <summary>
 /// Keeps the focus stack of the open windows (WindowControl): the window shown last is on top and
 /// has the focus; Escape closes it. While any window is open the party cannot walk and game time
-/// stands still; both return to what they were before once the last window is closed.
+/// stands still; once the last window is closed the party walks again, as after the other boxes
+/// (Confirmbox, CharChoiceBox, the loot window), and the time runs again unless it stood still
+/// before and a scene in front still holds it.
 /// </summary>
 public class WindowManager : MonoBehaviour {
 
@@ -28,7 +30,6 @@ public class WindowManager : MonoBehaviour {
 	/// </summary>
 	private List<WindowControl> focusStack = new List<WindowControl>();
 
-	private bool movementWasLocked;
 	private bool timeWasPaused;
 
 	/// <summary>
@@ -81,7 +82,6 @@ public class WindowManager : MonoBehaviour {
 	internal void focus(WindowControl w) {
 		focusStack.RemoveAll(x => x == null || x == w);
 		if (focusStack.Count == 0) {
-			movementWasLocked = MCP.lockMovement;
 			timeWasPaused = TimeController.timePaused;
 			MCP.lockMovement = true;
 			TimeController.timePaused = true;
@@ -100,8 +100,9 @@ public class WindowManager : MonoBehaviour {
 	}
 
 	private void releaseLocks() {
-		MCP.lockMovement = movementWasLocked;
-		TimeController.timePaused = timeWasPaused;
+		MCP.lockMovement = false;
+		// a scene that held the time when the first window opened may have gone meanwhile
+		TimeController.timePaused = timeWasPaused && MCP.lockMovementScene;
 	}
 
 	/// <summary>

@@ -1,5 +1,8 @@
 // Stand-in for the engine's physics queries (Physics, RaycastHit), LayerMask and Plane.
-// Physics is blank: there are no collision shapes, so a ray hits nothing. Plane is plain maths.
+// Physics is blank: there are no collision shapes, so a ray hits nothing. Only triggers work: each
+// frame, before Update, a CharacterController whose position lies inside the box of a BoxCollider
+// marked isTrigger sends OnTriggerEnter to both objects (each gets the other's collider), and
+// OnTriggerExit once it has left while both stay on. Plane is plain maths.
 // Layers are numbered by name: "Default" 0, "Water" 4, every other name the next free number from 8.
 using System.Collections.Generic;
 
@@ -32,6 +35,41 @@ namespace UnityEngine
 		{
 			hitInfo = new RaycastHit();
 			return false;
+		}
+
+		static List<KeyValuePair<Collider, Collider>> touching = new List<KeyValuePair<Collider, Collider>>();
+
+		internal static void Step()
+		{
+			List<Collider> movers = new List<Collider>(), boxes = new List<Collider>();
+			foreach (GameObject go in PlayerLoop.objects.ToArray())
+				if (go.activeInHierarchy)
+					foreach (Component c in go.components)
+						if (c is Collider col && col.enabled)
+							if (col is CharacterController) movers.Add(col);
+							else if (col is BoxCollider && col.isTrigger) boxes.Add(col);
+			List<KeyValuePair<Collider, Collider>> now = new List<KeyValuePair<Collider, Collider>>();
+			foreach (Collider m in movers)
+				foreach (Collider b in boxes)
+					if (Inside((BoxCollider)b, m.transform.position)) now.Add(new KeyValuePair<Collider, Collider>(m, b));
+			foreach (KeyValuePair<Collider, Collider> p in touching)
+				if (!now.Contains(p) && movers.Contains(p.Key) && boxes.Contains(p.Value)) Send(p, "OnTriggerExit");
+			List<KeyValuePair<Collider, Collider>> was = touching;
+			touching = now;
+			foreach (KeyValuePair<Collider, Collider> p in now)
+				if (!was.Contains(p)) Send(p, "OnTriggerEnter");
+		}
+
+		static bool Inside(BoxCollider box, Vector3 point)
+		{
+			Vector3 d = box.transform.InverseTransformPoint(point) - box.center, e = box.extents;
+			return Mathf.Abs(d.x) <= e.x && Mathf.Abs(d.y) <= e.y && Mathf.Abs(d.z) <= e.z;
+		}
+
+		static void Send(KeyValuePair<Collider, Collider> p, string message)
+		{
+			if (p.Value) p.Value.gameObject.SendMessage(message, p.Key, SendMessageOptions.DontRequireReceiver);
+			if (p.Key) p.Key.gameObject.SendMessage(message, p.Value, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 

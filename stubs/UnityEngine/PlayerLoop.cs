@@ -5,8 +5,9 @@
 //   OnEnable   after Awake, and whenever an enabled script's object becomes active or it is enabled
 //   OnDisable  when it is disabled or its object becomes inactive or is destroyed
 //   Start      once, before the first Update of an enabled script of an active object
-//   each frame: Start, FixedUpdate, WaitForFixedUpdate coroutines, Update, the other coroutines,
-//   the animators, LateUpdate, WaitForEndOfFrame coroutines, then the destroys that fell due, then a pending level load
+//   each frame: Start, FixedUpdate, WaitForFixedUpdate coroutines, the triggers (Physics.cs), Update,
+//   the other coroutines, the animators, LateUpdate, WaitForEndOfFrame coroutines, then the destroys
+//   that fell due, then a pending level load
 //   OnDestroy  when an object or component that was awake is destroyed
 // What a script throws is logged, and the loop goes on, as in the engine.
 using System.Collections.Generic;
@@ -183,6 +184,7 @@ namespace UnityEngine
 					}
 				Each(scripts, "FixedUpdate");
 				Coroutines.Resume(Coroutine.Wait.FixedUpdate);
+				Physics.Step();
 				Each(scripts, "Update");
 				Coroutines.Resume(Coroutine.Wait.Frame);
 				TickEngineComponents();

@@ -86,7 +86,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A hero of a class as the character generator makes one.
+		/// A hero of a class as the character generator makes one and the temple's list loads it.
 		/// </summary>
 		public static PlayerCharacter Hero(string cls, string name)
 		{
@@ -103,6 +103,8 @@ namespace Game.Tests
 			cClass.initInventory(pc);
 			pc.attribs["cLE"].val = pc.attribs["LE"].val;
 			pc.attribs["cAE"].val = pc.attribs["AE"].val;
+			// what loading the saved hero does: the effects of what it carries
+			pc.sanitycheck();
 			return pc;
 		}
 	}
