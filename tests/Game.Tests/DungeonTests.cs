@@ -66,6 +66,9 @@ namespace Game.Tests
 			Assert.Equal(90f, party.eulerAngles.y, 0);
 			Run("key toggleMouselook", "hold Mouse X 1 6");
 			Assert.Equal(180f, party.eulerAngles.y, 0);
+			Run("key strafeToggle", "hold Horizontal 1 15", "key strafeToggle");
+			Assert.Equal(180f, party.eulerAngles.y, 0);
+			Assert.InRange(party.position.x, -3.2f, -2.8f);
 
 			Run("click haus_14");
 			Assert.IsType<DungeonView>(MCP.mInst.currentLocation);
@@ -152,7 +155,7 @@ namespace Game.Tests
 			Assert.Equal("text_runinneeds2", Message());
 			Run("click closeMessageBox", "click menu_34", "click char0", "click char1");
 			int le = alrik.attr("cLE");
-			Random.seed = 1;
+			Random.seed = 2;
 			Run("click okButton");
 			Assert.Equal("Thorn und Alrik rennen vergeblich gegen die Tür.", Message());
 			Assert.True(alrik.attr("cLE") < le);
