@@ -180,8 +180,9 @@ namespace Start
 			CharLoadScreen();
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
-			Loot(Add<LootController>("Loot"));
-			Add<QuestbookControl>("Questbook");
+			Loot();
+			Questbook();
+			MainquestMap();
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
 			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
 				slider.gameObject.AddComponent<UISlider>();
@@ -193,7 +194,7 @@ namespace Start
 			Console();
 			Add<TimeController>("Time");
 			Partybar();
-			Add<MultiPartyHandling>("MultiParty");
+			MultiParty();
 			Add<UICraftyTooltip>("Tooltip");
 
 			Add<TempleController>("TempleController");
@@ -203,9 +204,10 @@ namespace Start
 			Add<SimpleHouseController>("SimpleHouseController");
 			Add<MoodController>("MoodController");
 			Add<CampController>("CampController");
-			Add<Trader>("Trader");
-			Add<TraderMarketplace>("Marketplace");
-			Add<BlacksmithController>("Blacksmith");
+			TraderWindow(Add<Trader>("Trader"));
+			TraderWindow(Add<TraderMarketplace>("Marketplace"));
+			Blacksmith();
+			ChooseItem();
 			TempleScene ts = Add<TempleScene>("temple", mcp.insideScenes);
 			ts.flagmat = Resources.Load<Material>("godflag");
 			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_dungeon", "rest_room1", "rest_room2", "rest_room3" })
@@ -220,6 +222,117 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
+		}
+
+		/// <summary>
+		/// The widgets of owner lie in its window, which is hidden until the code shows it.
+		/// </summary>
+		static void Into(Component owner, GameObject window)
+		{
+			foreach (Transform t in owner.transform.Cast<Transform>().ToList())
+				if (t.gameObject != window)
+					t.parent = window.transform;
+			window.SetActive(false);
+		}
+
+		/// <summary>
+		/// An item list: pages laid out as tables under the scrolling itemParent, and the row
+		/// prefab (itemPrefab: a clickable T with its picture and count) that the code fills them with.
+		/// </summary>
+		static T ItemRows<T>(Component owner, CraftyDraggablePanel itemParent, out Transform[] pages) where T : Component
+		{
+			pages = new Transform[4];
+			for (int i = 0; i < pages.Length; i++)
+				pages[i] = Add<CSUITable>("page" + i, itemParent.transform).transform;
+			T row = Prefab<T>(owner, "itemPrefab");
+			row.gameObject.AddComponent<BoxCollider>();
+			return row;
+		}
+
+		/// <summary>
+		/// The buttons that page through an item list and choose the party member who deals.
+		/// </summary>
+		static void Paging(Transform window, GameObject target)
+		{
+			Button("BtPrevPage", window, target, "flipPage", "<");
+			Button("BtNextPage", window, target, "flipPage", ">");
+			Button("BtPrev", window, target, "changeBarterer", "<");
+			Button("BtNext", window, target, "changeBarterer", ">");
+		}
+
+		/// <summary>
+		/// An image button whose caption is its own label, sending functionName to target.
+		/// </summary>
+		static void Caption(UICraftyImageButton button, GameObject target, string functionName)
+		{
+			None(button, "targetLabel");
+			button.targetLabel = button.gameObject.AddComponent<UILabel>();
+			Sends(button.gameObject, target, functionName);
+		}
+
+		/// <summary>
+		/// A trader's window: the goods or the party's items in pages, the count of the chosen
+		/// item (typed, or one more or less), the cart, haggling; its buttons go through TraderWindow.
+		/// </summary>
+		static void TraderWindow(Trader t)
+		{
+			GameObject w = t.tradeWindow.gameObject;
+			w.AddComponent<TraderWindow>();
+			Into(t, w);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(t, t.itemParent, out pages);
+			t.pages.AddRange(pages);
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			t.numOfItems.eventReceiver = t.gameObject;
+			Caption(t.btStartBarter, w, "initiateBarter");
+			Button("BtLess", t.panelCount.transform, w, "changeItemCount", "-");
+			Button("BtMore", t.panelCount.transform, w, "changeItemCount", "+");
+			Paging(w.transform, w);
+			Button("BtClose", w.transform, w, "CloseTrade", "text_cancel");
+		}
+
+		/// <summary>
+		/// The blacksmith's window: the party's damaged items in pages; the menu repairs the chosen one.
+		/// </summary>
+		static void Blacksmith()
+		{
+			BlacksmithController b = Add<BlacksmithController>("Blacksmith");
+			Into(b, b.tradeWindow.gameObject);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(b, b.itemParent, out pages);
+			b.pages.AddRange(pages);
+			row.isBlacksmith = true;
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			Paging(b.tradeWindow.transform, b.gameObject);
+		}
+
+		/// <summary>
+		/// The window in which a script lets the player choose one of the party's items.
+		/// </summary>
+		static void ChooseItem()
+		{
+			ChooseItem c = Add<ChooseItem>("ChooseItem");
+			Into(c, c.window.gameObject);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(c, c.itemParent, out pages);
+			c.pages.AddRange(pages);
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			Caption(c.buttonChoose, c.gameObject, "chooseItem");
+			c.buttonChoose.gameObject.AddComponent<CraftyLocalize>().key = "text_choose";
+			Button("BtCancel", c.window.transform, c.gameObject, "CancelChooseItem", "text_cancel");
+			Paging(c.window.transform, c.gameObject);
+		}
+
+		/// <summary>
+		/// The loot window (issue 13 wires the rest): its item pages, take all, close.
+		/// </summary>
+		static void Loot()
+		{
+			LootController loot = Add<LootController>("Loot");
+			Into(loot, loot.lootWindow.gameObject);
+			ItemRows<ItemLootView>(loot, loot.itemParent, out loot.pages);
+			Button("BtAutoLoot", loot.lootWindow.transform, loot.gameObject, "autoLoot", "text_autoloot");
+			Button("BtCloseLoot", loot.lootWindow.transform, loot.gameObject, "confirmCloseLoot", "text_close");
 		}
 
 		/// <summary>
@@ -297,6 +410,8 @@ namespace Start
 			None(row, "mcb", "lblCaption");
 			row.lblCaption = row.gameObject.AddComponent<UILabel>();
 			row.gameObject.AddComponent<BoxCollider>();
+			row.defaultColor = Color.white;
+			row.highlightColor = Color.yellow;
 			mcb.pnlBox.gameObject.SetActive(false);
 		}
 
@@ -335,18 +450,62 @@ namespace Start
 		}
 
 		/// <summary>
-		/// Until the loot window is wired (issue 13): its item pages in its panel, a slot prefab,
-		/// the autoloot and close buttons.
+		/// The divided party: the marker of a group that stands apart, with the trigger that tells
+		/// the location when the walking group comes within reach of it.
 		/// </summary>
-		static void Loot(LootController lc)
+		static void MultiParty()
 		{
-			Transform win = lc.lootWindow.transform;
-			lc.itemParent.transform.parent = win;
-			lc.pages = Cells<CSUITable>(lc.itemParent.transform, "page1", "page2", "page3").Select(p => p.transform).ToArray();
-			Prefab<ItemLootView>(lc, "itemPrefab");
-			Button("btAutoloot", win, lc.gameObject, "autoLoot", "text_autoloot");
-			Button("btClose", win, lc.gameObject, "confirmCloseLoot", "text_close");
-			win.gameObject.SetActive(false);
+			MultiPartyHandling mph = Add<MultiPartyHandling>("MultiParty");
+			SphereCollider reach = Prefab<OtherPartyBehaviour>(mph, "otherPartyPrefab").gameObject.AddComponent<SphereCollider>();
+			reach.isTrigger = true;
+			reach.radius = 2f;
+		}
+
+		/// <summary>
+		/// The questbook: its window holds the category buttons (named after their category, the
+		/// caption its first letter), the list of headlines and entries (rows clicked by their
+		/// name, their text on the row), the entry's text, the main quest map button and close.
+		/// </summary>
+		static void Questbook()
+		{
+			QuestbookControl qb = Add<QuestbookControl>("Questbook");
+			None(qb, "questbook");
+			qb.questbook = qb.window;
+			foreach (string cat in new string[] { "quests", "tips", "help", "places" }) {
+				GameObject bt = Add<UILabel>("questbook_cat_" + cat, qb.window.transform).gameObject;
+				bt.AddComponent<UICraftyTooltipEvent>().tipHeadline = bt.name;
+				bt.AddComponent<UIButton>().tweenTarget = bt;
+				bt.tag = "oneLetterButton";
+				Sends(bt, qb.gameObject, "selectArea");
+			}
+			None(qb.csList, "panel");
+			qb.csList.panel = qb.listPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			None(qb.csContent, "panel");
+			qb.csContent.panel = qb.contentPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			Prefab<UILabel>(qb, "prefabHeadline");
+			QuestbookEntry entry = Prefab<QuestbookEntry>(qb, "prefabEntry");
+			None(entry, "lbl");
+			entry.lbl = entry.gameObject.AddComponent<UILabel>();
+			entry.gameObject.AddComponent<BoxCollider>();
+			entry.selected = Color.yellow;
+			qb.mainquestMap.AddComponent<UILabel>();
+			qb.mainquestMap.AddComponent<CraftyLocalize>().key = "text_mainquestmap";
+			Sends(qb.mainquestMap, qb.gameObject, "openMainquestMap");
+			Button("closeQuestbook", qb.transform, qb.gameObject, "close", "text_close");
+		}
+
+		/// <summary>
+		/// The main quest map: the nine pieces and the false one, each a sprite of its piece, and
+		/// the close button closeMapdisp.
+		/// </summary>
+		static void MainquestMap()
+		{
+			MainquestMapDisplay map = Add<MainquestMapDisplay>("MainquestMap");
+			map.realpiece = Cells<UISprite>(map.transform, "piece1", "piece2", "piece3", "piece4", "piece5", "piece6", "piece7", "piece8", "piece9");
+			foreach (UISprite piece in map.realpiece)
+				piece.spriteName = "mappiece" + piece.name.Substring(5);
+			map.falsepiece.spriteName = "mappiece_false";
+			Button("closeMapdisp", map.transform, map.gameObject, "closeMapdisp", "text_close");
 		}
 
 		/// <summary>

@@ -42,12 +42,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Down from house 14 into the crypt; its greeting is closed.
+		/// Down from house 16 into the crypt; its greeting is closed.
 		/// </summary>
 		static DungeonView InCrypt()
 		{
 			InThorwal();
-			Run("hold Vertical -1 30", "click haus_14", "frames 10", "click closeMessageBox");
+			Run("hold Vertical -1 30", "click haus_16", "frames 10", "click closeMessageBox");
 			return (DungeonView)MCP.mInst.currentLocation;
 		}
 
@@ -55,7 +55,7 @@ namespace Game.Tests
 		public void WalkingMovesThePartyInItsFacingTurnsItAndBringsAHouseWithinReach()
 		{
 			InThorwal();
-			Run("click haus_14");
+			Run("click haus_16");
 			Assert.IsType<TownView>(MCP.mInst.currentLocation);
 
 			Run("hold Vertical -1 30", "frames 15");
@@ -70,7 +70,7 @@ namespace Game.Tests
 			Assert.Equal(180f, party.eulerAngles.y, 0);
 			Assert.InRange(party.position.x, -3.2f, -2.8f);
 
-			Run("click haus_14");
+			Run("click haus_16");
 			Assert.IsType<DungeonView>(MCP.mInst.currentLocation);
 		}
 
@@ -93,7 +93,7 @@ namespace Game.Tests
 		public void TheCryptIsEnteredFromItsHouseWalkedDownTheStairAndUpRestedInAndLeftForThorwal()
 		{
 			InThorwal();
-			Run("hold Vertical -1 30", "click haus_14", "frames 10");
+			Run("hold Vertical -1 30", "click haus_16", "frames 10");
 			DungeonView dv = Assert.IsType<DungeonView>(MCP.mInst.currentLocation);
 			Assert.Equal("dcrypt_enter", Message());
 
@@ -183,7 +183,7 @@ namespace Game.Tests
 			int money = MCP.cp.ap.totalWealth, ropes = MCP.cp.ap.getItemCount(121);
 			Run("click closeMessageBox", "wait 1.5");
 			Assert.Equal("Ihr findet 40 H.", Message());
-			Run("click closeMessageBox", "click btAutoloot");
+			Run("click closeMessageBox", "click BtAutoLoot");
 			Assert.Equal(money + 40, MCP.cp.ap.totalWealth);
 			Assert.Equal(ropes + 1, MCP.cp.ap.getItemCount(121));
 			Assert.Equal(LockableState.open, dv.ds.chest["1_1"]);
