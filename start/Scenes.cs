@@ -180,7 +180,7 @@ namespace Start
 			CharLoadScreen();
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
-			Add<LootController>("Loot");
+			Loot();
 			Questbook();
 			MainquestMap();
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
@@ -204,12 +204,13 @@ namespace Start
 			Add<SimpleHouseController>("SimpleHouseController");
 			Add<MoodController>("MoodController");
 			Add<CampController>("CampController");
-			Add<Trader>("Trader");
-			Add<TraderMarketplace>("Marketplace");
-			Add<BlacksmithController>("Blacksmith");
+			TraderWindow(Add<Trader>("Trader"));
+			TraderWindow(Add<TraderMarketplace>("Marketplace"));
+			Blacksmith();
+			ChooseItem();
 			TempleScene ts = Add<TempleScene>("temple", mcp.insideScenes);
 			ts.flagmat = Resources.Load<Material>("godflag");
-			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_room1", "rest_room2", "rest_room3" })
+			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_dungeon", "rest_room1", "rest_room2", "rest_room3" })
 				Add<InsideScene>(scene, mcp.insideScenes);
 			// a controller's scene is the one it is opened with; the flights are left out
 			foreach (InsideSceneController c in All<InsideSceneController>())
@@ -221,6 +222,117 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
+		}
+
+		/// <summary>
+		/// The widgets of owner lie in its window, which is hidden until the code shows it.
+		/// </summary>
+		static void Into(Component owner, GameObject window)
+		{
+			foreach (Transform t in owner.transform.Cast<Transform>().ToList())
+				if (t.gameObject != window)
+					t.parent = window.transform;
+			window.SetActive(false);
+		}
+
+		/// <summary>
+		/// An item list: pages laid out as tables under the scrolling itemParent, and the row
+		/// prefab (itemPrefab: a clickable T with its picture and count) that the code fills them with.
+		/// </summary>
+		static T ItemRows<T>(Component owner, CraftyDraggablePanel itemParent, out Transform[] pages) where T : Component
+		{
+			pages = new Transform[4];
+			for (int i = 0; i < pages.Length; i++)
+				pages[i] = Add<CSUITable>("page" + i, itemParent.transform).transform;
+			T row = Prefab<T>(owner, "itemPrefab");
+			row.gameObject.AddComponent<BoxCollider>();
+			return row;
+		}
+
+		/// <summary>
+		/// The buttons that page through an item list and choose the party member who deals.
+		/// </summary>
+		static void Paging(Transform window, GameObject target)
+		{
+			Button("BtPrevPage", window, target, "flipPage", "<");
+			Button("BtNextPage", window, target, "flipPage", ">");
+			Button("BtPrev", window, target, "changeBarterer", "<");
+			Button("BtNext", window, target, "changeBarterer", ">");
+		}
+
+		/// <summary>
+		/// An image button whose caption is its own label, sending functionName to target.
+		/// </summary>
+		static void Caption(UICraftyImageButton button, GameObject target, string functionName)
+		{
+			None(button, "targetLabel");
+			button.targetLabel = button.gameObject.AddComponent<UILabel>();
+			Sends(button.gameObject, target, functionName);
+		}
+
+		/// <summary>
+		/// A trader's window: the goods or the party's items in pages, the count of the chosen
+		/// item (typed, or one more or less), the cart, haggling; its buttons go through TraderWindow.
+		/// </summary>
+		static void TraderWindow(Trader t)
+		{
+			GameObject w = t.tradeWindow.gameObject;
+			w.AddComponent<TraderWindow>();
+			Into(t, w);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(t, t.itemParent, out pages);
+			t.pages.AddRange(pages);
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			t.numOfItems.eventReceiver = t.gameObject;
+			Caption(t.btStartBarter, w, "initiateBarter");
+			Button("BtLess", t.panelCount.transform, w, "changeItemCount", "-");
+			Button("BtMore", t.panelCount.transform, w, "changeItemCount", "+");
+			Paging(w.transform, w);
+			Button("BtClose", w.transform, w, "CloseTrade", "text_cancel");
+		}
+
+		/// <summary>
+		/// The blacksmith's window: the party's damaged items in pages; the menu repairs the chosen one.
+		/// </summary>
+		static void Blacksmith()
+		{
+			BlacksmithController b = Add<BlacksmithController>("Blacksmith");
+			Into(b, b.tradeWindow.gameObject);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(b, b.itemParent, out pages);
+			b.pages.AddRange(pages);
+			row.isBlacksmith = true;
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			Paging(b.tradeWindow.transform, b.gameObject);
+		}
+
+		/// <summary>
+		/// The window in which a script lets the player choose one of the party's items.
+		/// </summary>
+		static void ChooseItem()
+		{
+			ChooseItem c = Add<ChooseItem>("ChooseItem");
+			Into(c, c.window.gameObject);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(c, c.itemParent, out pages);
+			c.pages.AddRange(pages);
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			Caption(c.buttonChoose, c.gameObject, "chooseItem");
+			c.buttonChoose.gameObject.AddComponent<CraftyLocalize>().key = "text_choose";
+			Button("BtCancel", c.window.transform, c.gameObject, "CancelChooseItem", "text_cancel");
+			Paging(c.window.transform, c.gameObject);
+		}
+
+		/// <summary>
+		/// The loot window (issue 13 wires the rest): its item pages, take all, close.
+		/// </summary>
+		static void Loot()
+		{
+			LootController loot = Add<LootController>("Loot");
+			Into(loot, loot.lootWindow.gameObject);
+			ItemRows<ItemLootView>(loot, loot.itemParent, out loot.pages);
+			Button("BtAutoLoot", loot.lootWindow.transform, loot.gameObject, "autoLoot", "text_autoloot");
+			Button("BtCloseLoot", loot.lootWindow.transform, loot.gameObject, "confirmCloseLoot", "text_close");
 		}
 
 		/// <summary>
@@ -503,7 +615,8 @@ namespace Start
 
 
 		/// <summary>
-		/// The walking party with its camera, kept across level loads.
+		/// The walking party with its camera, kept across level loads: the party turns with the
+		/// mouse and the Horizontal axis, its camera tilts.
 		/// </summary>
 		static void Party(MCP mcp)
 		{
@@ -511,12 +624,12 @@ namespace Start
 			party.transform.parent = null;
 			party.AddComponent<CharacterController>();
 			party.AddComponent<CharacterMotor>();
-			party.AddComponent<CraftyMouseLook>();
-			party.AddComponent<CraftyInputController>();
+			party.AddComponent<CraftyMouseLook>().axes = CraftyMouseLook.RotationAxes.MouseX;
+			party.AddComponent<CraftyInputController>().rotationSpeed = 90f;
 			mcp.partycam.transform.SetParent(party.transform, false);
 			mcp.partycam.tag = "MainCamera";
 			mcp.partycam.AddComponent<Camera>();
-			mcp.partycam.AddComponent<CraftyMouseLook>();
+			mcp.partycam.AddComponent<CraftyMouseLook>().axes = CraftyMouseLook.RotationAxes.MouseY;
 			mcp.partycam.AddComponent<MotionBlur>();
 			mcp.partycam.AddComponent<Vignetting>();
 			mcp.partycam.AddComponent<DepthOfFieldScatter>();
