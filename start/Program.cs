@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Start
 {
@@ -78,12 +79,15 @@ namespace Start
 					Find(m[1]).SendMessage(m[2]);
 				break;
 			case "click":
-				GameObject target = Find(w[1]);
+				GameObject target = Find(line.Substring(w[0].Length).Trim());
 				// the pointer hits only what has a collider switched on, as the UI camera's ray does
 				Collider hit = target.GetComponent<Collider>();
 				if (hit != null && !hit.enabled)
 					throw new ArgumentException(w[1] + " is switched off");
 				UICamera.Click(target);
+				break;
+			case "drag":
+				UICamera.Drag(Find(w[1]), Find(w[2]));
 				break;
 			case "type":
 				UIInput ui = Find(w[1]).GetComponent<UIInput>();
@@ -110,6 +114,17 @@ namespace Start
 		static GameObject Find(string name)
 		{
 			GameObject go = GameObject.Find(name);
+			// a row of a list is named by a text it shows: TEXT/NAME is the NAME beside that text
+			int slash = name.LastIndexOf('/');
+			if (go == null && slash > 0)
+				foreach (UILabel l in Object.FindObjectsOfType(typeof(UILabel)))
+					if (UILabel.StripCodes(l.text).Trim() == name.Substring(0, slash)) {
+						Transform t = l.transform.parent.Find(name.Substring(slash + 1));
+						if (t != null && t.gameObject.activeInHierarchy) {
+							go = t.gameObject;
+							break;
+						}
+					}
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;

@@ -6,8 +6,8 @@ namespace Start
 {
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
-	/// with something to show) is printed with the labels it shows, its menu buttons with their
-	/// tooltips, and the icons of its map.
+	/// with something to show) is printed with the labels it shows, its pictures (with the object
+	/// they lie in), the values of its bars, its menu buttons with their tooltips, and the icons of its map.
 	/// </summary>
 	public static class Screen
 	{
@@ -15,9 +15,17 @@ namespace Start
 		{
 			foreach (GameObject root in StandInHook.SceneRoots) {
 				List<string> lines = new List<string>();
-				foreach (UILabel l in root.GetComponentsInChildren<UILabel>())
-					if (l.enabled && l.text.Trim() != string.Empty)
+				foreach (UIWidget w in root.GetComponentsInChildren<UIWidget>()) {
+					UILabel l = w as UILabel;
+					UITexture tex = w as UITexture;
+					if (l != null && l.enabled && l.text.Trim() != string.Empty)
 						lines.Add("  " + l.name + ": " + UILabel.StripCodes(l.text).Trim().Replace("\n", " | "));
+					else if (tex != null && tex.mainTexture != null)
+						lines.Add("  " + tex.transform.parent.name + "/" + tex.name + ": " + tex.mainTexture.name);
+				}
+				if (lines.Count > 0)
+					foreach (UISlider s in root.GetComponentsInChildren<UISlider>())
+						lines.Add("  " + s.name + ": " + s.sliderValue.ToString("0.00"));
 				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
 					lines.Add("  " + b.name + ": " + CraftyLocalization.instance.Get(b.buttonHelptext) + (b.disabled ? " (off)" : string.Empty));
 				foreach (KGFMapIcon icon in root.GetComponentsInChildren<KGFMapIcon>())
