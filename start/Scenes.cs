@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using PRIVIVAN.Model;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -170,17 +171,18 @@ namespace Start
 			Party(mcp);
 
 			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
+			Confirmbox();
 			Add<ContextAction>("ContextAction");
 			Add<CraftyInputBox>("InputBox");
 			Add<MultiChoiceBox>("MultiChoiceBox");
-			Add<CharChoiceBox>("CharChoiceBox");
+			CharChoiceBox();
 			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
 			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
 			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
 			Add<CharLoadScreen>("CharLoadScreen");
-			Add<CharacterScreen>("CharacterScreen");
-			Add<ItemInfo>("ItemInfo");
+			CharacterScreen();
+			ItemInfo();
+			Dialog();
 			Add<LootController>("Loot");
 			Add<QuestbookControl>("Questbook");
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
@@ -196,6 +198,7 @@ namespace Start
 			DDCharacters dd = Add<DDCharacters>("Partybar");
 			for (int i = 0; i < 7; i++)
 				Add<CharacterView>("char" + i, dd.transform);
+			PortraitDrops();
 			Add<MultiPartyHandling>("MultiParty");
 			Add<UICraftyTooltip>("Tooltip");
 
@@ -223,6 +226,157 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
+		}
+
+		/// <summary>
+		/// The character screen: the inventory panel (tabs[0]) with a slot named after each inventory
+		/// key, the five tab pages, their tab captions, the hero switch, the close and level-up buttons
+		/// and the level-up's raise buttons; the item icon and the skill and spell rows as prefabs.
+		/// </summary>
+		static void CharacterScreen()
+		{
+			CharacterScreen cs = Add<CharacterScreen>("CharacterScreen");
+			CharScreenLevelup lu = cs.gameObject.AddComponent<CharScreenLevelup>();
+			StandInHook.Populate(lu);
+			cs.tabs = new UIPanel[6];
+			cs.tabs[0] = Add<UIPanel>("inventory", cs.transform);
+			CharScreenPage[] pages = { cs.basevals, cs.fightvals, cs.stats, cs.skills, cs.spells };
+			for (int i = 1; i <= 5; i++) {
+				cs.tabs[i] = Add<UIPanel>("tab" + i, cs.transform);
+				pages[i - 1].transform.parent = cs.tabs[i].transform;
+				Button("chartab_" + i, cs.tabspanel.transform, cs.gameObject, "tabClick", "chartab_" + i);
+			}
+			for (int i = 1; i <= 21; i++)
+				Slot(cs.tabs[0], string.Format("inventory{0:D2}", i), Item.EquipType.inventory);
+			foreach (string key in PlayerCharacter.equipslots)
+				Slot(cs.tabs[0], "et_" + key, (Item.EquipType)Enum.Parse(typeof(Item.EquipType), key.Replace("left", "").Replace("right", "")));
+			CraftyDDItem item = Prefab<CraftyDDItem>(cs, "ItemPrefab");
+			item.gameObject.AddComponent<BoxCollider>();
+			None(item, "texImage");
+			item.texImage = item.gameObject.AddComponent<UITexture>();
+			Button("BtPrev", cs.header.switchButtons.transform, cs.gameObject, "showNextCharacter", "<");
+			Button("BtNext", cs.header.switchButtons.transform, cs.gameObject, "showNextCharacter", ">");
+			Caption(cs.closeButton, cs.gameObject, "closeCharScreen", "text_close");
+			Caption(lu.levelupBT.gameObject, cs.gameObject, "startLevelup", "chartext_levelupbutton");
+			cs.header.labelClass.gameObject.AddComponent<CraftyLocalize>();
+			cs.header.labelState.gameObject.AddComponent<CraftyMultiLocalize>();
+			lu.levelupBG.gameObject.AddComponent<UIAnchor>();
+			lu.levelupText.transform.parent = lu.levelupHL.transform.parent = lu.levelupTextObject.transform;
+			CharScreenBasevals bv = cs.basevals;
+			bv.levelupPos.transform.parent = bv.levelupNeg.transform.parent = bv.levelupParent.transform;
+			foreach (string a in new string[] { "MU", "KL", "CH", "FF", "GE", "IN", "KK" })
+				Button("bt" + a, bv.levelupPos.transform, cs.gameObject, "levelupPosAttribute", "+");
+			foreach (string a in new string[] { "AG", "HA", "RA", "GG", "TA", "NG", "JZ" })
+				Button("bt" + a, bv.levelupNeg.transform, cs.gameObject, "levelupNegAttribute", "-");
+			cs.fightvals.loc_skills.gameObject.AddComponent<UILabel>();
+			cs.fightvals.loc_skills.key = new string[] { "text_waffenlos", "text_hiebwaffen", "text_stichwaffen", "text_schwerter", "text_aexte", "text_speere", "text_zweihaender" };
+			cs.fightvals.loc_farskills.gameObject.AddComponent<UILabel>();
+			cs.fightvals.loc_farskills.key = new string[] { "text_schusswaffen", "text_wurfwaffen" };
+			CraftyListingGroup[] groups = new CraftyListingGroup[][] {
+				cs.skills.group1 = Groups(cs.skills, 100, 101, 105), cs.skills.group2 = Groups(cs.skills, 102, 104, 103, 106),
+				cs.spells.group1 = Groups(cs.spells, 192, 195, 198, 200), cs.spells.group2 = Groups(cs.spells, 193, 197, 202)
+			}.SelectMany(g => g).ToArray();
+			OneListingLine row = Prefab<OneListingLine>(groups[0], "oneLinePrefab");
+			None(row, "slc");
+			Caption(row.btLevelup.gameObject, row.gameObject, "doLevelup", "+");
+			foreach (CraftyListingGroup g in groups)
+				g.oneLinePrefab = row.gameObject;
+		}
+
+		static void Slot(UIPanel inventory, string name, Item.EquipType type)
+		{
+			CraftyDDContainer slot = Add<CraftyDDContainer>(name, inventory.transform);
+			slot.type = type;
+			slot.gameObject.AddComponent<BoxCollider>();
+		}
+
+		/// <summary>
+		/// The listing groups of a tab, one per group id, each filled with rows of the row prefab.
+		/// </summary>
+		static CraftyListingGroup[] Groups(Component page, params int[] ids)
+		{
+			CraftyListingGroup[] groups = new CraftyListingGroup[ids.Length];
+			for (int i = 0; i < ids.Length; i++) {
+				groups[i] = Add<CraftyListingGroup>("group" + ids[i], page.transform);
+				groups[i].headline.gameObject.AddComponent<CraftyLocalize>();
+				None(groups[i], "oneLinePrefab", "slc");
+				groups[i].slc = page.GetComponentInChildren<CraftyScroll>();
+			}
+			return groups;
+		}
+
+		/// <summary>
+		/// A button object that shows the text of captionKey and sends functionName to target.
+		/// </summary>
+		static void Caption(GameObject button, GameObject target, string functionName, string captionKey)
+		{
+			button.AddComponent<UILabel>();
+			button.AddComponent<CraftyLocalize>().key = captionKey;
+			Sends(button, target, functionName);
+		}
+
+		/// <summary>
+		/// The item popup: its widgets in its window, which is hidden until an item is clicked; the
+		/// three buttons, named as ExecAction reads them, show their caption themselves.
+		/// </summary>
+		static void ItemInfo()
+		{
+			ItemInfo ii = Add<ItemInfo>("ItemInfo");
+			foreach (Transform t in ii.transform.Cast<Transform>().ToList())
+				if (t != ii.window.transform)
+					t.parent = ii.window.transform;
+			UICraftyImageButton[] bts = { ii.bt1, ii.bt2, ii.bt3 };
+			for (int i = 0; i < 3; i++) {
+				bts[i].name = "btAction" + (i + 1);
+				None(bts[i], "targetLabel");
+				bts[i].targetLabel = bts[i].gameObject.AddComponent<UILabel>();
+				Sends(bts[i].gameObject, ii.gameObject, "ExecAction");
+			}
+			ii.window.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// A portrait takes items dropped on it.
+		/// </summary>
+		static void PortraitDrops()
+		{
+			foreach (CharacterView cv in All<CharacterView>())
+				cv.gameObject.AddComponent<CraftyDDCharacter>();
+		}
+
+		/// <summary>
+		/// The choice box's panel is hidden until it is shown.
+		/// </summary>
+		static void CharChoiceBox()
+		{
+			Add<CharChoiceBox>("CharChoiceBox").boxPanel.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The confirm box: its question and its yes and no buttons lie in its window.
+		/// </summary>
+		static void Confirmbox()
+		{
+			Confirmbox cb = Add<Confirmbox>("Confirmbox");
+			cb.text.transform.parent = cb.confirmWindow.transform;
+			Button("btYes", cb.confirmWindow.transform, cb.gameObject, "confirmOk", "text_yes");
+			Button("btNo", cb.confirmWindow.transform, cb.gameObject, "confirmCancel", "text_no");
+		}
+
+		/// <summary>
+		/// The dialog: its text, and choice buttons (choice1..3) that show their caption and answer.
+		/// </summary>
+		static void Dialog()
+		{
+			Dialog dlg = Add<Dialog>("Dialog");
+			dlg._text.gameObject.AddComponent<UIAnchor>();
+			dlg.btChoice = new UIImageButton[3];
+			dlg.btChoiceText = new UILabel[3];
+			for (int i = 0; i < 3; i++) {
+				dlg.btChoice[i] = Add<UIImageButton>("choice" + (i + 1), dlg.pnlChoice.transform);
+				dlg.btChoiceText[i] = dlg.btChoice[i].gameObject.AddComponent<UILabel>();
+				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
+			}
 		}
 
 		/// <summary>

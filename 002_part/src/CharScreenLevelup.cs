@@ -24,6 +24,7 @@ public class CharScreenLevelup : MonoBehaviour {
     public PlayerCharacter.LUInfo levelupinfo;
 
     public bool executing = false;
+    string ambientBefore;
 
     /// <summary>
     /// Set in Start; CharScreenBasevals reads mInst.levelupinfo, so this must have started first.
@@ -55,6 +56,7 @@ public class CharScreenLevelup : MonoBehaviour {
             setupCS();
 
             levelupinfo = pc.startLevelup();
+            ambientBefore = MusicControl.mInst.currentAmbient;
             MusicControl.PlayAmbient("levelup", false);
 
             // Set Levelup display
@@ -166,6 +168,7 @@ public class CharScreenLevelup : MonoBehaviour {
         pc.finalizeLevelup();
         setupCS();
         DDCharacters.updateCharacterView(false);
+        MusicControl.PlayAmbient(ambientBefore);
     }
 
     // Buttons Callbacks

@@ -40,10 +40,8 @@ public class CraftyDDItem : MyDragDropItem {
 			return;
 		if (texImage != null)
 			texImage.mainTexture = itm.image;
-		if (lblCount != null) {
-			lblCount.text = itm.count.ToString();
-			NGUITools.SetActive(lblCount.gameObject, itm.isStackable && itm.count > 1);
-		}
+		if (lblCount != null)
+			lblCount.text = itm.isStackable && itm.count > 1 ? itm.count.ToString() : string.Empty;
 	}
 
 	/// <summary>

@@ -19,7 +19,7 @@ public class MusicControl : MonoBehaviour {
 	public AudioClip[] musicLevelup;
 	
     private AudioClip[] ambient;
-    private string currentAmbient = string.Empty;
+    public string currentAmbient = string.Empty;
 	
     public AudioSource audio1;
     public AudioSource audio2;
