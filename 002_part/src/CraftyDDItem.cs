@@ -128,6 +128,10 @@ public class CraftyDDItem : MyDragDropItem {
 				// The answer to the input box moves or removes the icon later.
 				break;
 		}
+		// A stack dropped onto another grows that one.
+		CraftyDDItem other = to.GetComponentInChildren<CraftyDDItem>();
+		if (other != null)
+			other.updateItem();
 	}
 
 	/// <summary>

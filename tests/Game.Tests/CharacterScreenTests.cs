@@ -86,6 +86,81 @@ namespace Game.Tests
 			Assert.Equal("town", MusicControl.mInst.currentAmbient);
 		}
 
+		[Fact]
+		public void ASlotTakesOnlyWhatFitsAndAStackFillsUpToItsSize()
+		{
+			World.NewGameWithParty();
+			Item rations = new Item(45);
+			rations.count = 18;
+			Thorn.inventory["inventory08"] = rations;
+			Run("click char0");
+			Run("drag inventory01/item_45 et_weapon");
+			Run("drag inventory03/item_2 et_shield");
+			Assert.Equal(45, Thorn.inventory["inventory01"].itemid);
+			Assert.Equal(2, Thorn.inventory["inventory03"].itemid);
+			Assert.NotNull(GameObject.Find("inventory03/item_2"));
+
+			Run("drag inventory08/item_45 inventory01");
+			Assert.Equal(20, Thorn.inventory["inventory01"].count);
+			Assert.Equal(3, Thorn.inventory["inventory08"].count);
+			Assert.Equal("20", GameObject.Find("inventory01/item_45").GetComponent<CraftyDDItem>().lblCount.text);
+			Assert.Equal("3", GameObject.Find("inventory08/item_45").GetComponent<CraftyDDItem>().lblCount.text);
+		}
+
+		[Fact]
+		public void AGiftNeedsRoomAndAStackStaysWhenNoneOfItIsGiven()
+		{
+			World.NewGameWithParty();
+			for (int i = 5; i <= 21; i++)
+				Alrik.inventory["inventory" + i.ToString("D2")] = new Item(121);
+			Run("click char0");
+			Run("drag inventory06/item_121 char1");
+			Assert.Equal(121, Thorn.inventory["inventory06"].itemid);
+			Assert.Equal("Alrik kann nichts mehr tragen.", GameObject.Find("Messagebox").GetComponent<Messagebox>().text.text);
+
+			Alrik.inventory["inventory21"] = null;
+			Run("drag inventory05/item_4 char1");
+			Run("type input 0");
+			Assert.Equal(5, Thorn.inventory["inventory05"].count);
+			Assert.Null(Alrik.inventory["inventory21"]);
+			Assert.NotNull(GameObject.Find("inventory05/item_4"));
+		}
+
+		[Fact]
+		public void TheItemPopupOffersWhatTheItemAllowsAndNothingToAHeroWhoCannotAct()
+		{
+			World.NewGameWithParty();
+			Thorn.inventory["inventory02"].uses = 0;
+			Run("click char0");
+			Run("click inventory02/item_8");
+			Assert.Null(GameObject.Find("btAction1"));
+			Run("click inventory04/item_3");
+			Assert.Equal("inv_itemequip", GameObject.Find("btAction1").GetComponent<UILabel>().text);
+			Run("click btAction3");
+			Run("type input 5");
+			Assert.Equal(15, Thorn.inventory["inventory04"].count);
+
+			Thorn.addDurableEffect("unconscious", true);
+			Run("click inventory01/item_45");
+			Run("click btAction1");
+			Assert.Equal(5, Thorn.inventory["inventory01"].count);
+			Assert.Equal("Thorn kann nichts tun.", GameObject.Find("Messagebox").GetComponent<Messagebox>().text.text);
+		}
+
+		[Fact]
+		public void WhileAHeroLevelsUpTheScreenKeepsHim()
+		{
+			World.NewGameWithParty();
+			Thorn.awardXP("test", 100);
+			Run("click char0");
+			Run("click levelupBT");
+			Run("key RightArrow");
+			Run("click char1");
+			Assert.Same(Thorn, CharacterScreen.mInst.playerChar);
+			Assert.Null(GameObject.Find("closeButton"));
+			Assert.False(GameObject.Find("chartab_4").GetComponent<Collider>().enabled);
+		}
+
 		static void Raise()
 		{
 			Run("click btLevelup");
