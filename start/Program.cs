@@ -1,8 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace Start
 {
@@ -79,7 +79,7 @@ namespace Start
 					Find(m[1]).SendMessage(m[2]);
 				break;
 			case "click":
-				GameObject target = Find(line.Substring(w[0].Length).Trim());
+				GameObject target = Find(w[1]);
 				// the pointer hits only what has a collider switched on, as the UI camera's ray does
 				Collider hit = target.GetComponent<Collider>();
 				if (hit != null && !hit.enabled)
@@ -113,18 +113,12 @@ namespace Start
 
 		static GameObject Find(string name)
 		{
+			int hash = name.LastIndexOf('#'), n;
 			GameObject go = GameObject.Find(name);
-			// a row of a list is named by a text it shows: TEXT/NAME is the NAME beside that text
-			int slash = name.LastIndexOf('/');
-			if (go == null && slash > 0)
-				foreach (UILabel l in Object.FindObjectsOfType(typeof(UILabel)))
-					if (UILabel.StripCodes(l.text).Trim() == name.Substring(0, slash)) {
-						Transform t = l.transform.parent.Find(name.Substring(slash + 1));
-						if (t != null && t.gameObject.activeInHierarchy) {
-							go = t.gameObject;
-							break;
-						}
-					}
+			if (go == null && hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) {
+				List<GameObject> same = Screen.Named(name.Substring(0, hash));
+				go = n > 0 && n <= same.Count ? same[n - 1] : null;
+			}
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;

@@ -120,8 +120,8 @@ namespace Start
 		{
 			Add<CraftyLocalization>("Localization");
 			Music();
-			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
+			Messagebox();
+			Confirmbox();
 			Add<LoadGameComm>("LoadGameComm").tag = "LoadGameComm";
 			SaveLoadControl slc = Add<SaveLoadControl>("MainMenu");
 			slc.gameObject.AddComponent<MainMenuControl>();
@@ -170,19 +170,17 @@ namespace Start
 			None(mcp.battle, "scene", "bav");
 			Party(mcp);
 
-			Add<Messagebox>("Messagebox");
+			Messagebox();
 			Confirmbox();
-			Add<ContextAction>("ContextAction");
-			Add<CraftyInputBox>("InputBox");
-			Add<MultiChoiceBox>("MultiChoiceBox");
-			CharChoiceBox();
-			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
-			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
-			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
-			Add<CharLoadScreen>("CharLoadScreen");
+			ContextAction();
+			InputBox();
+			MultiChoiceBox();
+			CharChoice();
+			Dialog();
+			CharacterGenerator();
+			CharLoadScreen();
 			CharacterScreen();
 			ItemInfo();
-			Dialog();
 			Add<LootController>("Loot");
 			Add<QuestbookControl>("Questbook");
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
@@ -195,9 +193,7 @@ namespace Start
 			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
 			Console();
 			Add<TimeController>("Time");
-			DDCharacters dd = Add<DDCharacters>("Partybar");
-			for (int i = 0; i < 7; i++)
-				Add<CharacterView>("char" + i, dd.transform);
+			Partybar();
 			PortraitDrops();
 			Add<MultiPartyHandling>("MultiParty");
 			Add<UICraftyTooltip>("Tooltip");
@@ -226,6 +222,118 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
+		}
+
+		/// <summary>
+		/// The message box: its text and the button that closes it, in its hidden window.
+		/// </summary>
+		static void Messagebox()
+		{
+			Messagebox box = Add<Messagebox>("Messagebox");
+			box.text.transform.parent = box.window.transform;
+			Button("closeMessageBox", box.window.transform, box.gameObject, "closeMessageBox", "text_ok");
+			box.window.SetActive(false);
+		}
+
+		/// <summary>
+		/// The question box: its text and the buttons confirmOk and confirmCancel in its window.
+		/// </summary>
+		static void Confirmbox()
+		{
+			Confirmbox box = Add<Confirmbox>("Confirmbox");
+			box.text.transform.parent = box.confirmWindow.transform;
+			Button("confirmOk", box.confirmWindow.transform, box.gameObject, "confirmOk", "text_yes");
+			Button("confirmCancel", box.confirmWindow.transform, box.gameObject, "confirmCancel", "text_no");
+		}
+
+		/// <summary>
+		/// The choice at the pointer: buttons bt1..bt3 showing their caption, which forward a click
+		/// and the tooltip to it; and the UI camera at whose pointer it opens.
+		/// </summary>
+		static void ContextAction()
+		{
+			Add<UICamera>("UICamera").gameObject.AddComponent<Camera>().orthographic = true;
+			ContextAction ca = Add<ContextAction>("ContextAction");
+			ca.bg.transform.parent = ca.win.transform;
+			foreach (UICraftyImageButton bt in new UICraftyImageButton[] { ca.bt1, ca.bt2, ca.bt3 }) {
+				bt.transform.parent = ca.win.transform;
+				None(bt, "targetLabel");
+				bt.targetLabel = bt.gameObject.AddComponent<UILabel>();
+				ForwardEvent fe = bt.gameObject.AddComponent<ForwardEvent>();
+				fe.target = ca.gameObject;
+				fe.Click = "ExecAction";
+				fe.Tooltip = "ExecTooltip";
+				bt.gameObject.AddComponent<BoxCollider>();
+			}
+			ca.win.SetActive(false);
+		}
+
+		/// <summary>
+		/// The number box: the question, the input (showing the number) that submits to the box,
+		/// and the buttons inputOk, inputCancel, inputMore and inputLess.
+		/// </summary>
+		static void InputBox()
+		{
+			CraftyInputBox box = Add<CraftyInputBox>("InputBox");
+			box.input.label = box.input.gameObject.AddComponent<UILabel>();
+			foreach (string bt in new string[] { "inputOk", "inputCancel", "inputMore", "inputLess" })
+				Button(bt, box.window.transform, box.gameObject, bt, bt == "inputMore" ? "+" : bt == "inputLess" ? "-" : "text_" + bt.Substring(5).ToLower());
+		}
+
+		/// <summary>
+		/// The list of choices: headline, text, the row prefab (its caption on the row, which is
+		/// clicked), the back button btBack and the close button onCloseClick, in its hidden panel.
+		/// </summary>
+		static void MultiChoiceBox()
+		{
+			MultiChoiceBox mcb = Add<MultiChoiceBox>("MultiChoiceBox");
+			Transform box = mcb.pnlBox.transform;
+			foreach (Component c in new Component[] { mcb.lblHeadline, mcb.lblText, mcb.spBackground, mcb.choiceGrid.transform, mcb.btBack.transform })
+				c.transform.parent = box;
+			mcb.btBack.AddComponent<UISprite>();
+			mcb.btBack.AddComponent<UILabel>();
+			mcb.btBack.AddComponent<CraftyLocalize>().key = "text_back";
+			Sends(mcb.btBack, mcb.gameObject, "onBackClick");
+			Button("onCloseClick", box, mcb.gameObject, "onCloseClick", "text_close");
+			MultiChoiceBoxChoice row = Prefab<MultiChoiceBoxChoice>(mcb, "prefabSinglechoice");
+			None(row, "mcb", "lblCaption");
+			row.lblCaption = row.gameObject.AddComponent<UILabel>();
+			row.gameObject.AddComponent<BoxCollider>();
+			mcb.pnlBox.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The choice of heroes: its text and okButton in its hidden panel; the heroes are clicked
+		/// in the portrait bar.
+		/// </summary>
+		static void CharChoice()
+		{
+			CharChoiceBox ccb = Add<CharChoiceBox>("CharChoiceBox");
+			ccb.choiceText.gameObject.AddComponent<UIAnchor>();
+			ccb.choiceText.transform.parent = ccb.boxPanel.transform;
+			ccb.okButton.transform.parent = ccb.boxPanel.transform;
+			None(ccb.okButton, "targetLabel");
+			ccb.okButton.targetLabel = ccb.okButton.gameObject.AddComponent<UILabel>();
+			ccb.okButton.gameObject.AddComponent<CraftyLocalize>().key = "text_ok";
+			Sends(ccb.okButton.gameObject, ccb.gameObject, "confirmSelection");
+			ccb.boxPanel.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The dialog: text, headline, picture, and the choice buttons choice1..choice6 under its
+		/// choice panel, each showing its caption and telling the dialog that it was clicked.
+		/// </summary>
+		static void Dialog()
+		{
+			Dialog dlg = Add<Dialog>("Dialog");
+			dlg._text.gameObject.AddComponent<UIAnchor>();
+			dlg.btChoice = new UIImageButton[6];
+			dlg.btChoiceText = new UILabel[6];
+			for (int i = 0; i < 6; i++) {
+				dlg.btChoiceText[i] = Add<UILabel>("choice" + (i + 1), dlg.pnlChoice.transform);
+				dlg.btChoice[i] = dlg.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
+				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
+			}
 		}
 
 		/// <summary>
@@ -345,41 +453,6 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The choice box's panel is hidden until it is shown.
-		/// </summary>
-		static void CharChoiceBox()
-		{
-			Add<CharChoiceBox>("CharChoiceBox").boxPanel.gameObject.SetActive(false);
-		}
-
-		/// <summary>
-		/// The confirm box: its question and its yes and no buttons lie in its window.
-		/// </summary>
-		static void Confirmbox()
-		{
-			Confirmbox cb = Add<Confirmbox>("Confirmbox");
-			cb.text.transform.parent = cb.confirmWindow.transform;
-			Button("btYes", cb.confirmWindow.transform, cb.gameObject, "confirmOk", "text_yes");
-			Button("btNo", cb.confirmWindow.transform, cb.gameObject, "confirmCancel", "text_no");
-		}
-
-		/// <summary>
-		/// The dialog: its text, and choice buttons (choice1..3) that show their caption and answer.
-		/// </summary>
-		static void Dialog()
-		{
-			Dialog dlg = Add<Dialog>("Dialog");
-			dlg._text.gameObject.AddComponent<UIAnchor>();
-			dlg.btChoice = new UIImageButton[3];
-			dlg.btChoiceText = new UILabel[3];
-			for (int i = 0; i < 3; i++) {
-				dlg.btChoice[i] = Add<UIImageButton>("choice" + (i + 1), dlg.pnlChoice.transform);
-				dlg.btChoiceText[i] = dlg.btChoice[i].gameObject.AddComponent<UILabel>();
-				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
-			}
-		}
-
-		/// <summary>
 		/// A reference to a kind of object the scene holds once, at its top, points at that object,
 		/// as in the scene file; the copy the scene hook made for it goes.
 		/// </summary>
@@ -406,13 +479,84 @@ namespace Start
 			return StandInHook.SceneRoots.SelectMany(root => root.GetComponentsInChildren<T>(true)).ToList();
 		}
 
-		static T[] Cells<T>(int n, Transform parent) where T : Component
+		static T[] Cells<T>(Transform parent, params string[] names) where T : Component
 		{
-			T[] cells = new T[n];
-			for (int i = 0; i < n; i++)
-				cells[i] = Add<T>(typeof(T).Name + i, parent);
-			return cells;
+			return names.Select(name => Add<T>(name, parent)).ToArray();
 		}
+
+		/// <summary>
+		/// The character generator: the fourteen cells named after their attributes, the base values,
+		/// the buttons, the class list and the name inputs reporting to it, and the language's
+		/// broadcast that names the cells.
+		/// </summary>
+		static void CharacterGenerator()
+		{
+			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
+			Transform w = cg.window.transform;
+			cg.positiveVals = Cells<oneEntry>(w, "MU", "KL", "CH", "FF", "GE", "IN", "KK");
+			cg.negativeVals = Cells<oneEntry>(w, "AG", "HA", "RA", "GG", "TA", "NG", "JZ");
+			foreach (oneEntry cell in cg.positiveVals.Concat(cg.negativeVals))
+				cell.gameObject.AddComponent<BoxCollider>();
+			cg.baseValues = Cells<UILabel>(w, "sizeWeight", "energies", "money", "birthdayGifts");
+			cg.baseCaptions = Cells<UILabel>(w, "sizeCaption", "energyCaption", "moneyCaption", "godGifts");
+			cg.classDD.textLabel = cg.classDD.gameObject.AddComponent<UILabel>();
+			cg.classDD.gameObject.AddComponent<BoxCollider>();
+			cg.classDD.eventReceiver = cg.gameObject;
+			cg.classDD.functionName = "OnClassChange";
+			foreach (UIInput name in new UIInput[] { cg.shortName, cg.longName }) {
+				name.label = name.gameObject.AddComponent<UILabel>();
+				name.eventReceiver = cg.gameObject;
+				name.functionName = "OnNameTyped";
+			}
+			Sends(cg.btGender.gameObject, cg.gameObject, "OnToggleGender");
+			Sends(cg.btRoll.gameObject, cg.gameObject, "OnRoll");
+			Sends(cg.btExchange.gameObject, cg.gameObject, "OnExchange");
+			Sends(cg.btSave.gameObject, cg.gameObject, "OnSave");
+			// the gender button's caption is the gender, which the generator writes
+			foreach (UICraftyImageButton b in new UICraftyImageButton[] { cg.btRoll, cg.btExchange, cg.btSave })
+				b.targetLabel.gameObject.AddComponent<CraftyLocalize>().key = "chartext_" + b.name.Substring(2).ToLower();
+			Button("BtPrevious", w, cg.gameObject, "changeImage", "chartext_previous");
+			Button("BtNext", w, cg.gameObject, "changeImage", "chartext_next");
+			Button("btName", w, cg.gameObject, "regenName", "chartext_newname");
+			Button("btNew", w, cg.gameObject, "OnNew", "chartext_new");
+			Button("btHeroes", w, cg.gameObject, "OnLoad", "chartext_load");
+			Button("btCloseGenerator", w, cg.gameObject, "close", "text_close");
+			Add<CraftyLocaBroadcast>("LocaBroadcast").additionalReceivers = new GameObject[] { cg.gameObject };
+		}
+
+		/// <summary>
+		/// The list of saved heroes at the temple: its rows in a table inside the scrolled panel, the
+		/// window's anchor, the close button.
+		/// </summary>
+		static void CharLoadScreen()
+		{
+			CharLoadScreen cls = Add<CharLoadScreen>("CharLoadScreen");
+			cls.window.AddComponent<UIAnchor>();
+			cls.tbl.transform.parent = cls.scroller.transform;
+			None(cls.scrollbarControl, "panel");
+			cls.scrollbarControl.panel = cls.scroller;
+			Prefab<oneLoadableChar>(cls, "charPrefab").gameObject.AddComponent<BoxCollider>();
+			Button("btCloseList", cls.transform, cls.gameObject, "closeLoadScreen", "text_close");
+		}
+
+		/// <summary>
+		/// The portrait bar: seven portraits side by side as DDCharacters lays them out, each clicked
+		/// and dragged on its collider, with its state icons (state1..) and its remove button
+		/// (remove0..) shown in party edit mode.
+		/// </summary>
+		static void Partybar()
+		{
+			DDCharacters dd = Add<DDCharacters>("Partybar");
+			for (int i = 0; i < 7; i++) {
+				CharacterView cv = Add<CharacterView>("char" + i, dd.transform);
+				cv.transform.localPosition = new Vector3(i * (dd.width + dd.spacing), dd.fixedTop, 0f);
+				cv.gameObject.AddComponent<BoxCollider>();
+				cv.gameObject.AddComponent<UICraftyColorTint>();
+				cv.statDisplay = Cells<UISprite>(cv.transform, "state1", "state2", "state3", "state4");
+				Button("remove" + i, cv.peMode.transform, cv.gameObject, "PartyRemove", "chartext_removebt");
+			}
+		}
+
 
 		/// <summary>
 		/// The walking party with its camera, kept across level loads.

@@ -44,7 +44,7 @@ namespace Game.Tests
 
 			Run("click inventory07/item_9");
 			Run("click btAction3");
-			Run("click btYes");
+			Run("click confirmOk");
 			Assert.Null(Thorn.inventory["inventory07"]);
 			Run("click BtNext");
 			Assert.Same(Alrik, CharacterScreen.mInst.playerChar);
@@ -68,7 +68,9 @@ namespace Game.Tests
 			Run("wait 3");
 
 			// Speere 1 always rises (2W6+1 > 1), and a weapon skill above 0 asks whether AT or PA rises
-			Run("click Speere/btLevelup");
+			foreach (OneListingLine row in CharacterScreen.mInst.skills.GetComponentsInChildren<OneListingLine>())
+				if (row.caption.text == "Speere")
+					Run("click " + Start.Screen.Name(row.btLevelup.gameObject));
 			Run("click choice1");
 			Assert.Equal(2, Alrik.weaponskills["speere"].atbonus);
 			Assert.Equal(0, Alrik.weaponskills["speere"].pabonus);
