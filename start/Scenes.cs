@@ -354,10 +354,12 @@ namespace Start
 				pages[i - 1].transform.parent = cs.tabs[i].transform;
 				Button("chartab_" + i, cs.tabspanel.transform, cs.gameObject, "tabClick", "chartab_" + i);
 			}
-			for (int i = 1; i <= 21; i++)
-				Slot(cs.tabs[0], string.Format("inventory{0:D2}", i), Item.EquipType.inventory);
-			foreach (string key in PlayerCharacter.equipslots)
-				Slot(cs.tabs[0], "et_" + key, (Item.EquipType)Enum.Parse(typeof(Item.EquipType), key.Replace("left", "").Replace("right", "")));
+			for (int i = 0; i < 21; i++)
+				Slot(cs.tabs[0], string.Format("inventory{0:D2}", i + 1), Item.EquipType.inventory, new Vector3(i % 7 * 40, -100 - i / 7 * 40, 0));
+			for (int i = 0; i < PlayerCharacter.equipslots.Length; i++) {
+				string key = PlayerCharacter.equipslots[i];
+				Slot(cs.tabs[0], "et_" + key, (Item.EquipType)Enum.Parse(typeof(Item.EquipType), key.Replace("left", "").Replace("right", "")), new Vector3(-300, -100 - i * 40, 0));
+			}
 			CraftyDDItem item = Prefab<CraftyDDItem>(cs, "ItemPrefab");
 			item.gameObject.AddComponent<BoxCollider>();
 			None(item, "texImage");
@@ -381,31 +383,36 @@ namespace Start
 			cs.fightvals.loc_farskills.gameObject.AddComponent<UILabel>();
 			cs.fightvals.loc_farskills.key = new string[] { "text_schusswaffen", "text_wurfwaffen" };
 			CraftyListingGroup[] groups = new CraftyListingGroup[][] {
-				cs.skills.group1 = Groups(cs.skills, 100, 101, 105), cs.skills.group2 = Groups(cs.skills, 102, 104, 103, 106),
-				cs.spells.group1 = Groups(cs.spells, 192, 195, 198, 200), cs.spells.group2 = Groups(cs.spells, 193, 197, 202)
+				cs.skills.group1 = Groups(cs.skills, 0, 100, 101, 105), cs.skills.group2 = Groups(cs.skills, 300, 102, 104, 103, 106),
+				cs.spells.group1 = Groups(cs.spells, 0, 192, 195, 198, 200), cs.spells.group2 = Groups(cs.spells, 300, 193, 197, 202)
 			}.SelectMany(g => g).ToArray();
 			OneListingLine row = Prefab<OneListingLine>(groups[0], "oneLinePrefab");
 			None(row, "slc");
+			row.btLevelup.transform.localPosition = new Vector3(180, 0, 0);
+			row.atpa.transform.localPosition = new Vector3(260, 0, 0);
 			Caption(row.btLevelup.gameObject, row.gameObject, "doLevelup", "+");
 			foreach (CraftyListingGroup g in groups)
 				g.oneLinePrefab = row.gameObject;
 		}
 
-		static void Slot(UIPanel inventory, string name, Item.EquipType type)
+		static void Slot(UIPanel inventory, string name, Item.EquipType type, Vector3 at)
 		{
 			CraftyDDContainer slot = Add<CraftyDDContainer>(name, inventory.transform);
 			slot.type = type;
+			slot.transform.localPosition = at;
 			slot.gameObject.AddComponent<BoxCollider>();
 		}
 
 		/// <summary>
-		/// The listing groups of a tab, one per group id, each filled with rows of the row prefab.
+		/// A column (at x) of listing groups of a tab, one per group id, each filled with rows of the
+		/// row prefab.
 		/// </summary>
-		static CraftyListingGroup[] Groups(Component page, params int[] ids)
+		static CraftyListingGroup[] Groups(Component page, float x, params int[] ids)
 		{
 			CraftyListingGroup[] groups = new CraftyListingGroup[ids.Length];
 			for (int i = 0; i < ids.Length; i++) {
 				groups[i] = Add<CraftyListingGroup>("group" + ids[i], page.transform);
+				groups[i].transform.localPosition = new Vector3(x, 0, 0);
 				groups[i].headline.gameObject.AddComponent<CraftyLocalize>();
 				None(groups[i], "oneLinePrefab", "slc");
 				groups[i].slc = page.GetComponentInChildren<CraftyScroll>();
