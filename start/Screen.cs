@@ -7,11 +7,13 @@ namespace Start
 {
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
-	/// with something to show) is printed with the labels, pictures (by name) and bar values it
-	/// shows, in reading order (top to bottom, left to right), its menu buttons with their tooltips,
-	/// and the icons of its map. A label of a repeated name that is not itself clicked goes by its parent
-	/// too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is off is marked
-	/// (off).
+	/// with something to show) is printed with the labels and pictures (textures and sprites, by
+	/// name) and the values of bars it shows, in reading order (top to bottom, left to right), its
+	/// menu buttons with their tooltips, and the icons of its map. What is faded out is left out, a
+	/// label drawn faint is marked (faded). A label of a repeated name that is not itself clicked
+	/// goes by its parent too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is
+	/// off is marked (off). Then the party's view: where it stands and faces, and what of the place
+	/// (each object with a collider) lies within reach, a door or chest with its state.
 	/// </summary>
 	public static class Screen
 	{
@@ -20,11 +22,14 @@ namespace Start
 			foreach (GameObject root in StandInHook.SceneRoots) {
 				List<KeyValuePair<Component, string>> shown = new List<KeyValuePair<Component, string>>();
 				foreach (UILabel l in root.GetComponentsInChildren<UILabel>())
-					if (l.enabled && l.text.Trim() != string.Empty)
-						shown.Add(new KeyValuePair<Component, string>(l, UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Off(l) ? " (off)" : string.Empty)));
+					if (l.enabled && l.text.Trim() != string.Empty && Alpha(l) > 0f)
+						shown.Add(new KeyValuePair<Component, string>(l, UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Off(l) ? " (off)" : string.Empty) + (Alpha(l) < 0.5f ? " (faded)" : string.Empty)));
 				foreach (UITexture t in root.GetComponentsInChildren<UITexture>())
 					if (t.enabled && t.mainTexture != null)
 						shown.Add(new KeyValuePair<Component, string>(t, "[" + t.mainTexture.name + "]"));
+				foreach (UISprite sp in root.GetComponentsInChildren<UISprite>())
+					if (sp.enabled && !string.IsNullOrEmpty(sp.spriteName) && Alpha(sp) > 0f)
+						shown.Add(new KeyValuePair<Component, string>(sp, "[" + sp.spriteName + "]"));
 				if (shown.Count > 0)
 					foreach (UISlider s in root.GetComponentsInChildren<UISlider>())
 						shown.Add(new KeyValuePair<Component, string>(s, s.sliderValue.ToString("0.00")));
@@ -41,6 +46,28 @@ namespace Start
 						Console.WriteLine(l);
 				}
 			}
+			Camera cam = Camera.main;
+			if (cam == null || MCP.mInst == null || MCP.mInst.currentLocation == null)
+				return;
+			Vector3 at = cam.transform.root.position;
+			List<string> near = new List<string>();
+			foreach (Collider c in MCP.mInst.currentLocation.GetComponentsInChildren<Collider>())
+				if (c.enabled && Vector3.Distance(c.transform.position, at) < Reach) {
+					DungeonInteractionObject dio = c.GetComponent<DungeonInteractionObject>();
+					near.Add(c.name + " (" + Vector3.Distance(c.transform.position, at).ToString("0.#") + " m" + (dio != null ? ", " + dio.lockstate : string.Empty) + ")");
+				}
+			Console.WriteLine("[view] at " + at.x.ToString("0.#") + ", " + at.y.ToString("0.#") + ", " + at.z.ToString("0.#") + " facing " + cam.transform.eulerAngles.y.ToString("0") + (near.Count > 0 ? "; in reach: " + string.Join(", ", near) : string.Empty));
+		}
+
+		/// <summary>
+		/// How opaque a widget is drawn: its alpha with that of its panels.
+		/// </summary>
+		static float Alpha(UIWidget w)
+		{
+			float a = w.alpha;
+			for (UIPanel p = w.panel; p != null; p = p.transform.parent != null ? UIPanel.Find(p.transform.parent) : null)
+				a *= p.alpha;
+			return a;
 		}
 
 		/// <summary>
@@ -81,5 +108,7 @@ namespace Start
 						found.Add(t.gameObject);
 			return found;
 		}
+
+		const float Reach = 5f;
 	}
 }
