@@ -8,12 +8,12 @@ namespace Start
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
 	/// with something to show) is printed with the labels and pictures (textures and sprites, by
-	/// name) it shows, in reading order (top to bottom, left to right), its menu buttons with their
-	/// tooltips, and the icons of its map. What is faded out is left out, a label drawn faint is
-	/// marked (faded). A label of a repeated name that is not itself clicked goes by its parent
-	/// too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is off is marked
-	/// (off). Then the party's view: where it stands and faces, and what of the place (each object
-	/// with a collider) lies within reach, a door or chest with its state.
+	/// name) and the values of bars it shows, in reading order (top to bottom, left to right), its
+	/// menu buttons with their tooltips, and the icons of its map. What is faded out is left out, a
+	/// label drawn faint is marked (faded). A label of a repeated name that is not itself clicked
+	/// goes by its parent too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is
+	/// off is marked (off). Then the party's view: where it stands and faces, and what of the place
+	/// (each object with a collider) lies within reach, a door or chest with its state.
 	/// </summary>
 	public static class Screen
 	{
@@ -30,6 +30,9 @@ namespace Start
 				foreach (UISprite sp in root.GetComponentsInChildren<UISprite>())
 					if (sp.enabled && !string.IsNullOrEmpty(sp.spriteName) && Alpha(sp) > 0f)
 						shown.Add(new KeyValuePair<Component, string>(sp, "[" + sp.spriteName + "]"));
+				if (shown.Count > 0)
+					foreach (UISlider s in root.GetComponentsInChildren<UISlider>())
+						shown.Add(new KeyValuePair<Component, string>(s, s.sliderValue.ToString("0.00")));
 				List<string> lines = shown.OrderBy(s => -s.Key.transform.position.y).ThenBy(s => s.Key.transform.position.x)
 					.Select(s => "  " + ShownName(s.Key) + ": " + s.Value).ToList();
 				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
