@@ -320,11 +320,12 @@ public abstract class LocationView : MonoBehaviour {
 				if(newitem.isStackable)
 					newitem.count = amount > newitem.baseitem.itemsPerStack ? newitem.baseitem.itemsPerStack : amount;
 				else newitem.count = 1;
+				int stack = newitem.count;
 				bool done = false;
 				for (int i = 0; i < cp.ap.character.Count; i++) {
 					try {
 						cp.ap.character[i].addToInventory(newitem);
-						amount -= newitem.count;
+						amount -= stack;
 						done = true;
 						break;
 					} catch (NotImplementedException) {

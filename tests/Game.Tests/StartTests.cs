@@ -53,5 +53,19 @@ namespace Game.Tests
 			Assert.Equal("0", lines[lines.Length - 2]);
 			Assert.Contains("Unknown Command *tranzlate*", lines[lines.Length - 1]);
 		}
+
+		[Fact]
+		public void GiveItemFillsTheHerosStackAndEnds()
+		{
+			World.NewGameWithParty();
+			Start.Program.Run("key ToggleConsole");
+			Start.Program.Run("type consolein giveItem(45, 2)");
+
+			int rations = 0;
+			foreach (Item it in MCP.cp.ap.character[0].inventory.Values)
+				if (it != null && it.itemid == 45)
+					rations += it.count;
+			Assert.Equal(7, rations);
+		}
 	}
 }
