@@ -355,6 +355,7 @@ namespace Start
 		{
 			Confirmbox box = Add<Confirmbox>("Confirmbox");
 			box.text.transform.parent = box.confirmWindow.transform;
+			box.background.transform.parent = box.confirmWindow.transform;
 			Button("confirmOk", box.confirmWindow.transform, box.gameObject, "confirmOk", "text_yes");
 			Button("confirmCancel", box.confirmWindow.transform, box.gameObject, "confirmCancel", "text_no");
 		}

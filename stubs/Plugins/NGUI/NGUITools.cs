@@ -1,5 +1,5 @@
 // Stand-in for the NGUI UI toolkit's helpers (NGUITools): adding a cloned prefab under a parent,
-// switching a whole hierarchy on or off, layers, pixel snapping, and UI sounds (which play
+// switching a hierarchy on or off, layers, pixel snapping, and UI sounds (which play
 // silently, as all sound does here).
 using UnityEngine;
 
@@ -23,8 +23,8 @@ public static class NGUITools
 		return go;
 	}
 
-	// switches go and everything beneath it off; on again: go, and its children only when all of
-	// them are off (as they are after switching go off), so a child switched off alone stays off
+	// switches go off, its children keeping their own flags (they are hidden with it); on again:
+	// go, and its children too only when all of them are off, so a child switched off alone stays off
 	public static void SetActive(GameObject go, bool state)
 	{
 		if (state) {
@@ -35,7 +35,6 @@ public static class NGUITools
 			go.SetActive(true);
 		} else {
 			go.SetActive(false);
-			foreach (Transform child in go.transform) SetActive(child.gameObject, false);
 		}
 	}
 
