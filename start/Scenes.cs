@@ -168,13 +168,15 @@ namespace Start
 			None(mcp.map, "currentPath", "currentRoad");
 			None(mcp.battle, "scene", "bav");
 			Party(mcp);
+			TravelMap(mcp);
 
 			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
+			Confirmbox();
 			Add<ContextAction>("ContextAction");
+			Dialog();
 			Add<CraftyInputBox>("InputBox");
-			Add<MultiChoiceBox>("MultiChoiceBox");
-			Add<CharChoiceBox>("CharChoiceBox");
+			MultiChoiceBox();
+			CharChoiceBox();
 			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
 			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
 			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
@@ -193,6 +195,7 @@ namespace Start
 			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
 			Console();
 			Add<TimeController>("Time");
+			Clock(mcp);
 			DDCharacters dd = Add<DDCharacters>("Partybar");
 			for (int i = 0; i < 7; i++)
 				Add<CharacterView>("char" + i, dd.transform);
@@ -279,6 +282,139 @@ namespace Start
 			mcp.partycam.AddComponent<Vignetting>();
 			mcp.partycam.AddComponent<DepthOfFieldScatter>();
 			mcp.partycam.AddComponent<BobCamera>();
+		}
+
+		/// <summary>
+		/// The clock shows the time of day as a frame of its atlas (8 by 8 frames), and the time
+		/// and date as its tooltip.
+		/// </summary>
+		static void Clock(MCP mcp)
+		{
+			TimeDisplaySprite clock = Add<TimeDisplaySprite>("Clock", mcp.transform);
+			clock.width = clock.height = 512;
+			clock.basewidth = clock.baseheight = 64;
+			clock.gameObject.AddComponent<BoxCollider>();
+		}
+
+		/// <summary>
+		/// The travel map: a lit marker per town (tv_&lt;town&gt;), a road per route of routes.xml
+		/// named after it, with its way (iTweenPath) and outline glow, the avatars by land and by
+		/// sea; its buttons (forced march, pause, close) lie in the travel map's interface.
+		/// </summary>
+		static void TravelMap(MCP mcp)
+		{
+			MapController mc = mcp.map;
+			MapView mv = mc.mv;
+			None(mv, "mc", "cp", "ms");
+			// the towns are pointed at through the map's camera, which is on while the map is open
+			mv.mapCam.gameObject.AddComponent<UICamera>();
+			mv.mapCam.gameObject.SetActive(false);
+			Vector3 thorwal = new Vector3(-120f, 0f, 420f), prem = new Vector3(150f, 0f, 250f);
+			MapTown(mv, "thorwal", thorwal);
+			MapTown(mv, "prem", prem);
+			mv.mappaths = new MapPathView[] {
+				MapPath(mv, "thorwal-prem", PRIVIVAN.RouteType.land, thorwal, new Vector3(10f, 0f, 360f), prem),
+				MapPath(mv, "thorwal-prem-sea", PRIVIVAN.RouteType.sea, thorwal, new Vector3(-60f, 0f, 200f), new Vector3(80f, 0f, 150f), prem)
+			};
+			mv.landChar.AddComponent<TrailRenderer>();
+			mv.seaChar.AddComponent<TrailRenderer>();
+			MapButton(mc.btForcedMarch, mcp, "maptext_forcedmarch").AddComponent<ForcedMarchButton>();
+			MapButton(mc.btPause, mcp, "maptext_pause").AddComponent<MapPauseButton>();
+			UIButtonMessage close = MapButton(mc.btClose, mcp, "text_close").AddComponent<UIButtonMessage>();
+			close.target = mc.gameObject;
+			close.functionName = "closeMap";
+		}
+
+		static GameObject MapButton(Component bt, MCP mcp, string captionKey)
+		{
+			bt.transform.parent = mcp.uiTravelmap.transform;
+			bt.gameObject.AddComponent<UILabel>();
+			bt.gameObject.AddComponent<CraftyLocalize>().key = captionKey;
+			bt.gameObject.AddComponent<BoxCollider>();
+			return bt.gameObject;
+		}
+
+		static void MapTown(MapView mv, string town, Vector3 at)
+		{
+			MapTownView tv = Add<MapTownView>("tv_" + town, mv.transform);
+			None(tv, "mv");
+			tv.mv = mv;
+			tv.intname = town;
+			tv.isReady = true;
+			tv.transform.localPosition = at;
+			tv.selLight.AddComponent<Light>();
+			tv.gameObject.AddComponent<BoxCollider>();
+		}
+
+		static MapPathView MapPath(MapView mv, string route, PRIVIVAN.RouteType type, params Vector3[] nodes)
+		{
+			MapPathView mpv = Add<MapPathView>(route, mv.transform);
+			None(mpv, "route", "spline");
+			mpv.townFrom = route.Split('-')[0];
+			mpv.townTo = route.Split('-')[1];
+			mpv.type = type;
+			mpv.gameObject.AddComponent<iTweenPath>().nodes.AddRange(nodes);
+			mpv.gameObject.AddComponent<MeshRenderer>().enabled = false;
+			mpv.gameObject.AddComponent<HighlightableObject>();
+			mpv.gameObject.AddComponent<StrudeMeshCreate>();
+			return mpv;
+		}
+
+		/// <summary>
+		/// The dialog's choice buttons (choice1..6) answer it with themselves; its text is anchored.
+		/// </summary>
+		static void Dialog()
+		{
+			Dialog d = Add<Dialog>("Dialog");
+			d._text.gameObject.AddComponent<UIAnchor>();
+			d.btChoice = new UIImageButton[6];
+			d.btChoiceText = new UILabel[6];
+			for (int i = 0; i < 6; i++) {
+				d.btChoiceText[i] = Add<UILabel>("choice" + (i + 1), d.pnlChoice.transform);
+				d.btChoice[i] = d.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
+				Sends(d.btChoice[i].gameObject, d.gameObject, "closeDialog");
+			}
+			// a dialog without buttons closes with a click on it
+			Sends(d.pnlMain.gameObject, d.gameObject, "cancelDialog");
+		}
+
+		/// <summary>
+		/// The choice box's rows are copies of a row template, each telling the box its index; the
+		/// box is hidden until it asks.
+		/// </summary>
+		static void MultiChoiceBox()
+		{
+			MultiChoiceBox mcb = Add<MultiChoiceBox>("MultiChoiceBox");
+			None(Prefab<MultiChoiceBoxChoice>(mcb, "prefabSinglechoice"), "mcb");
+			foreach (Transform t in mcb.transform.Cast<Transform>().ToList())
+				if (t != mcb.pnlBox.transform)
+					t.parent = mcb.pnlBox.transform;
+			mcb.pnlBox.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The choice box's question and its OK button lie in its panel, hidden until it asks; a
+		/// portrait clicked meanwhile is the answer.
+		/// </summary>
+		static void CharChoiceBox()
+		{
+			CharChoiceBox ccb = Add<CharChoiceBox>("CharChoiceBox");
+			ccb.choiceText.transform.parent = ccb.boxPanel.transform;
+			ccb.choiceText.gameObject.AddComponent<UIAnchor>();
+			ccb.okButton.transform.parent = ccb.boxPanel.transform;
+			Sends(ccb.okButton.gameObject, ccb.gameObject, "confirmSelection");
+			ccb.boxPanel.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The confirm box's text and its OK and cancel buttons lie in its window.
+		/// </summary>
+		static void Confirmbox()
+		{
+			Confirmbox cb = Add<Confirmbox>("Confirmbox");
+			cb.text.transform.parent = cb.confirmWindow.transform;
+			Button("btOk", cb.confirmWindow.transform, cb.gameObject, "confirmOk", "text_ok");
+			Button("btCancel", cb.confirmWindow.transform, cb.gameObject, "confirmCancel", "text_cancel");
 		}
 
 		/// <summary>

@@ -217,6 +217,8 @@ public class CampController : InsideSceneController
 		if (tp == Type.nature)
 		{
 			modifiers = MCP.mInst.map.getModifiers();
+			if (p.journey != null)
+				lrt = p.journey.route.getRoadQ(p.journey.percOnRoute).type;
 		}
 		else
 		{
@@ -342,6 +344,8 @@ public class CampController : InsideSceneController
 			for (int i = 0; i < 3; i++)
 			{
 				guardnow[i] = MCP.cp.guardlist[i];
+				if (guardnow[i] != -1)
+					MCP.cp.ap.getByID(guardnow[i]).campDuty = "guard";
 			}
 		}
 		else
@@ -840,8 +844,8 @@ public class CampController : InsideSceneController
 					magicCnt++;
 					TimeController.advanceTime(PRIVIVANTime.oneHour * 2, delegate
 					{
-						selectedChar.attribs["ae"].val += val;
-						selectedChar.attribs["le"].val -= val;
+						selectedChar.attribs["cAE"].val += val;
+						selectedChar.attribs["cLE"].val -= val;
 						TimeController.holdQueue = false;
 					});
 				}

@@ -557,6 +557,14 @@ public class MCP : MonoBehaviour {
 		if (mapOpen) {
 			mapOpen = false;
 			map.mv.close();
+			// The map is put away as it was found: no status line, no lit town, no lit road.
+			map.mv.StopAllCoroutines();
+			foreach (MapTownView t in map.mv.GetComponentsInChildren<MapTownView>()) {
+				t.hover = t.selected = t.seatarget = false;
+			}
+			foreach (HighlightableObject road in map.mv.GetComponentsInChildren<HighlightableObject>())
+				road.Off();
+			UICraftyTooltip.ShowText(null, string.Empty);
 			TimeController.timeMode = TimeController.Mode.standard;
 		}
 	}

@@ -351,8 +351,8 @@ public class MapController : MonoBehaviour {
         }); 
     }
 
-    private void startMoving(string type = "Land") {
-        mapmode = "moving" + type;
+    private void startMoving(string type = null) {
+        mapmode = "moving" + (type ?? (journey.route.type == RouteType.land ? "Land" : "Sea"));
         // True when game time has passed since the break began, for example through a camp.
         journey.continueJourney(breakStart < MCP.currentTime); 
         Debug.Log("TimeController GO startMoving");

@@ -566,8 +566,6 @@ public class MapView : LocationView {
     public override void setJourneyState(Jurassic.Library.ObjectInstance param)
     {
         base.setJourneyState(param);
-
-        journey.stopMoving();
     }
 
     public override string getSpecialState(string valname)
@@ -602,8 +600,8 @@ public class MapView : LocationView {
     {
       CraftyLocalization l = CraftyLocalization.instance;
 
-      // Response 0 (continue) does nothing, 1 turns the party around and wipes the trail, and 2
-      // makes camp.
+      // Response 0 (continue) goes on as before, 1 turns the party around and wipes the trail,
+      // and 2 makes camp.
       Dialog.show(l.Get("maptext_pause_ask", l.Get(journey.from + "_0"), l.Get(journey.to + "_0")), "", "maptext_pause", new string[] 
       { 
         "maptext_resp_continue",

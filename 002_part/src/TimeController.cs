@@ -57,10 +57,11 @@ public class TimeController : MonoBehaviour
 	public static void advanceTime (float amount, Callback cb = null)
 	{
 		holdQueue = (cb != null);
-		// This runs while advanceTimeBy may still be 0, so the setter below writes _paused
-		// directly.
-		wasPaused = timePaused;
-		timePaused = false;
+		// A second advance keeps the pause state from before the first.
+		if (!advancingTime) {
+			wasPaused = timePaused;
+			timePaused = false;
+		}
 		advanceTimeBy = amount;
 		cbAdvanceDone = cb;
 	}

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 /// <summary>
 /// Keeps the focus stack of the open windows (WindowControl): the window shown last is on top and
 /// has the focus; Escape closes it. While any window is open the party cannot walk and game time
-/// stands still; both return to what they were before once the last window is closed.
+/// stands still; once the last window is closed movement is as it was before and time runs unless
+/// a scene holds it (MCP.lockMovementScene).
 /// </summary>
 public class WindowManager : MonoBehaviour {
 
@@ -29,7 +30,6 @@ public class WindowManager : MonoBehaviour {
 	private List<WindowControl> focusStack = new List<WindowControl>();
 
 	private bool movementWasLocked;
-	private bool timeWasPaused;
 
 	/// <summary>
 	/// The window that had the focus at the end of the last frame.
@@ -82,7 +82,6 @@ public class WindowManager : MonoBehaviour {
 		focusStack.RemoveAll(x => x == null || x == w);
 		if (focusStack.Count == 0) {
 			movementWasLocked = MCP.lockMovement;
-			timeWasPaused = TimeController.timePaused;
 			MCP.lockMovement = true;
 			TimeController.timePaused = true;
 		}
@@ -101,7 +100,8 @@ public class WindowManager : MonoBehaviour {
 
 	private void releaseLocks() {
 		MCP.lockMovement = movementWasLocked;
-		TimeController.timePaused = timeWasPaused;
+		// Time runs again unless a scene holds it; the scene may have let go meanwhile.
+		TimeController.timePaused = MCP.lockMovementScene;
 	}
 
 	/// <summary>

@@ -433,6 +433,7 @@ namespace PRIVIVAN.Model
 				Debug.LogWarning("JOURNEY: executing Random Encounter");
 				if (checkStandardEvent(nextRandomEvent))
 				{
+					nextRandomEvent = null;
 					return true;
 				}
 				
