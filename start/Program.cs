@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -85,6 +86,9 @@ namespace Start
 					throw new ArgumentException(w[1] + " is switched off");
 				UICamera.Click(target);
 				break;
+			case "drag":
+				UICamera.Drag(Find(w[1]), Find(w[2]));
+				break;
 			case "type":
 				UIInput ui = Find(w[1]).GetComponent<UIInput>();
 				ui.selected = true;
@@ -96,7 +100,11 @@ namespace Start
 				StandInHook.Press(w[1]);
 				break;
 			case "hold":
-				StandInHook.Hold(w[1], float.Parse(w[2].Split(' ')[0]), int.Parse(w[2].Split(' ')[1]));
+				// the axis name may hold a space ("Mouse X"); the frames held run at once
+				string[] h = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				int held = int.Parse(h[h.Length - 1]);
+				StandInHook.Hold(string.Join(" ", h, 1, h.Length - 3), float.Parse(h[h.Length - 2]), held);
+				Frames(held);
 				return;
 			case "screen":
 				Screen.Print();
@@ -109,7 +117,12 @@ namespace Start
 
 		static GameObject Find(string name)
 		{
+			int hash = name.LastIndexOf('#'), n;
 			GameObject go = GameObject.Find(name);
+			if (go == null && hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) {
+				List<GameObject> same = Screen.Named(name.Substring(0, hash));
+				go = n > 0 && n <= same.Count ? same[n - 1] : null;
+			}
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;

@@ -119,8 +119,8 @@ namespace Start
 		{
 			Add<CraftyLocalization>("Localization");
 			Music();
-			Add<Messagebox>("Messagebox");
-			Add<Confirmbox>("Confirmbox");
+			Messagebox();
+			Confirmbox();
 			Add<LoadGameComm>("LoadGameComm").tag = "LoadGameComm";
 			SaveLoadControl slc = Add<SaveLoadControl>("MainMenu");
 			slc.gameObject.AddComponent<MainMenuControl>();
@@ -170,21 +170,20 @@ namespace Start
 			Party(mcp);
 			TravelMap(mcp);
 
-			Add<Messagebox>("Messagebox");
+			Messagebox();
 			Confirmbox();
-			Add<ContextAction>("ContextAction");
-			Dialog();
-			Add<CraftyInputBox>("InputBox");
+			ContextAction();
+			InputBox();
 			MultiChoiceBox();
-			CharChoiceBox();
-			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
-			cg.positiveVals = Cells<oneEntry>(7, cg.window.transform);
-			cg.negativeVals = Cells<oneEntry>(7, cg.window.transform);
-			Add<CharLoadScreen>("CharLoadScreen");
+			CharChoice();
+			Dialog();
+			CharacterGenerator();
+			CharLoadScreen();
 			Add<CharacterScreen>("CharacterScreen");
 			Add<ItemInfo>("ItemInfo");
-			Add<LootController>("Loot");
-			Add<QuestbookControl>("Questbook");
+			Loot();
+			Questbook();
+			MainquestMap();
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
 			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
 				slider.gameObject.AddComponent<UISlider>();
@@ -196,10 +195,8 @@ namespace Start
 			Console();
 			Add<TimeController>("Time");
 			Clock(mcp);
-			DDCharacters dd = Add<DDCharacters>("Partybar");
-			for (int i = 0; i < 7; i++)
-				Add<CharacterView>("char" + i, dd.transform);
-			Add<MultiPartyHandling>("MultiParty");
+			Partybar();
+			MultiParty();
 			Add<UICraftyTooltip>("Tooltip");
 
 			Add<TempleController>("TempleController");
@@ -209,12 +206,13 @@ namespace Start
 			Add<SimpleHouseController>("SimpleHouseController");
 			Add<MoodController>("MoodController");
 			Add<CampController>("CampController");
-			Add<Trader>("Trader");
-			Add<TraderMarketplace>("Marketplace");
-			Add<BlacksmithController>("Blacksmith");
+			TraderWindow(Add<Trader>("Trader"));
+			TraderWindow(Add<TraderMarketplace>("Marketplace"));
+			Blacksmith();
+			ChooseItem();
 			TempleScene ts = Add<TempleScene>("temple", mcp.insideScenes);
 			ts.flagmat = Resources.Load<Material>("godflag");
-			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_room1", "rest_room2", "rest_room3" })
+			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_dungeon", "rest_room1", "rest_room2", "rest_room3" })
 				Add<InsideScene>(scene, mcp.insideScenes);
 			// a controller's scene is the one it is opened with; the flights are left out
 			foreach (InsideSceneController c in All<InsideSceneController>())
@@ -226,6 +224,292 @@ namespace Start
 			Sliders();
 			Link();
 			Windows();
+		}
+
+		/// <summary>
+		/// The widgets of owner lie in its window, which is hidden until the code shows it.
+		/// </summary>
+		static void Into(Component owner, GameObject window)
+		{
+			foreach (Transform t in owner.transform.Cast<Transform>().ToList())
+				if (t.gameObject != window)
+					t.parent = window.transform;
+			window.SetActive(false);
+		}
+
+		/// <summary>
+		/// An item list: pages laid out as tables under the scrolling itemParent, and the row
+		/// prefab (itemPrefab: a clickable T with its picture and count) that the code fills them with.
+		/// </summary>
+		static T ItemRows<T>(Component owner, CraftyDraggablePanel itemParent, out Transform[] pages) where T : Component
+		{
+			pages = new Transform[4];
+			for (int i = 0; i < pages.Length; i++)
+				pages[i] = Add<CSUITable>("page" + i, itemParent.transform).transform;
+			T row = Prefab<T>(owner, "itemPrefab");
+			row.gameObject.AddComponent<BoxCollider>();
+			return row;
+		}
+
+		/// <summary>
+		/// The buttons that page through an item list and choose the party member who deals.
+		/// </summary>
+		static void Paging(Transform window, GameObject target)
+		{
+			Button("BtPrevPage", window, target, "flipPage", "<");
+			Button("BtNextPage", window, target, "flipPage", ">");
+			Button("BtPrev", window, target, "changeBarterer", "<");
+			Button("BtNext", window, target, "changeBarterer", ">");
+		}
+
+		/// <summary>
+		/// An image button whose caption is its own label, sending functionName to target.
+		/// </summary>
+		static void Caption(UICraftyImageButton button, GameObject target, string functionName)
+		{
+			None(button, "targetLabel");
+			button.targetLabel = button.gameObject.AddComponent<UILabel>();
+			Sends(button.gameObject, target, functionName);
+		}
+
+		/// <summary>
+		/// A trader's window: the goods or the party's items in pages, the count of the chosen
+		/// item (typed, or one more or less), the cart, haggling; its buttons go through TraderWindow.
+		/// </summary>
+		static void TraderWindow(Trader t)
+		{
+			GameObject w = t.tradeWindow.gameObject;
+			w.AddComponent<TraderWindow>();
+			Into(t, w);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(t, t.itemParent, out pages);
+			t.pages.AddRange(pages);
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			t.numOfItems.eventReceiver = t.gameObject;
+			Caption(t.btStartBarter, w, "initiateBarter");
+			Button("BtLess", t.panelCount.transform, w, "changeItemCount", "-");
+			Button("BtMore", t.panelCount.transform, w, "changeItemCount", "+");
+			Paging(w.transform, w);
+			Button("BtClose", w.transform, w, "CloseTrade", "text_cancel");
+		}
+
+		/// <summary>
+		/// The blacksmith's window: the party's damaged items in pages; the menu repairs the chosen one.
+		/// </summary>
+		static void Blacksmith()
+		{
+			BlacksmithController b = Add<BlacksmithController>("Blacksmith");
+			Into(b, b.tradeWindow.gameObject);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(b, b.itemParent, out pages);
+			b.pages.AddRange(pages);
+			row.isBlacksmith = true;
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			Paging(b.tradeWindow.transform, b.gameObject);
+		}
+
+		/// <summary>
+		/// The window in which a script lets the player choose one of the party's items.
+		/// </summary>
+		static void ChooseItem()
+		{
+			ChooseItem c = Add<ChooseItem>("ChooseItem");
+			Into(c, c.window.gameObject);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(c, c.itemParent, out pages);
+			c.pages.AddRange(pages);
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			Caption(c.buttonChoose, c.gameObject, "chooseItem");
+			c.buttonChoose.gameObject.AddComponent<CraftyLocalize>().key = "text_choose";
+			Button("BtCancel", c.window.transform, c.gameObject, "CancelChooseItem", "text_cancel");
+			Paging(c.window.transform, c.gameObject);
+		}
+
+		/// <summary>
+		/// The loot window (issue 13 wires the rest): its item pages, take all, close.
+		/// </summary>
+		static void Loot()
+		{
+			LootController loot = Add<LootController>("Loot");
+			Into(loot, loot.lootWindow.gameObject);
+			ItemRows<ItemLootView>(loot, loot.itemParent, out loot.pages);
+			Button("BtAutoLoot", loot.lootWindow.transform, loot.gameObject, "autoLoot", "text_autoloot");
+			Button("BtCloseLoot", loot.lootWindow.transform, loot.gameObject, "confirmCloseLoot", "text_close");
+		}
+
+		/// <summary>
+		/// The message box: its text and the button that closes it, in its hidden window.
+		/// </summary>
+		static void Messagebox()
+		{
+			Messagebox box = Add<Messagebox>("Messagebox");
+			box.text.transform.parent = box.window.transform;
+			Button("closeMessageBox", box.window.transform, box.gameObject, "closeMessageBox", "text_ok");
+			box.window.SetActive(false);
+		}
+
+		/// <summary>
+		/// The question box: its text and the buttons confirmOk and confirmCancel in its window.
+		/// </summary>
+		static void Confirmbox()
+		{
+			Confirmbox box = Add<Confirmbox>("Confirmbox");
+			box.text.transform.parent = box.confirmWindow.transform;
+			Button("confirmOk", box.confirmWindow.transform, box.gameObject, "confirmOk", "text_yes");
+			Button("confirmCancel", box.confirmWindow.transform, box.gameObject, "confirmCancel", "text_no");
+		}
+
+		/// <summary>
+		/// The choice at the pointer: buttons bt1..bt3 showing their caption, which forward a click
+		/// and the tooltip to it; and the UI camera at whose pointer it opens.
+		/// </summary>
+		static void ContextAction()
+		{
+			Add<UICamera>("UICamera").gameObject.AddComponent<Camera>().orthographic = true;
+			ContextAction ca = Add<ContextAction>("ContextAction");
+			ca.bg.transform.parent = ca.win.transform;
+			foreach (UICraftyImageButton bt in new UICraftyImageButton[] { ca.bt1, ca.bt2, ca.bt3 }) {
+				bt.transform.parent = ca.win.transform;
+				None(bt, "targetLabel");
+				bt.targetLabel = bt.gameObject.AddComponent<UILabel>();
+				ForwardEvent fe = bt.gameObject.AddComponent<ForwardEvent>();
+				fe.target = ca.gameObject;
+				fe.Click = "ExecAction";
+				fe.Tooltip = "ExecTooltip";
+				bt.gameObject.AddComponent<BoxCollider>();
+			}
+			ca.win.SetActive(false);
+		}
+
+		/// <summary>
+		/// The number box: the question, the input (showing the number) that submits to the box,
+		/// and the buttons inputOk, inputCancel, inputMore and inputLess.
+		/// </summary>
+		static void InputBox()
+		{
+			CraftyInputBox box = Add<CraftyInputBox>("InputBox");
+			box.input.label = box.input.gameObject.AddComponent<UILabel>();
+			foreach (string bt in new string[] { "inputOk", "inputCancel", "inputMore", "inputLess" })
+				Button(bt, box.window.transform, box.gameObject, bt, bt == "inputMore" ? "+" : bt == "inputLess" ? "-" : "text_" + bt.Substring(5).ToLower());
+		}
+
+		/// <summary>
+		/// The list of choices: headline, text, the row prefab (its caption on the row, which is
+		/// clicked), the back button btBack and the close button onCloseClick, in its hidden panel.
+		/// </summary>
+		static void MultiChoiceBox()
+		{
+			MultiChoiceBox mcb = Add<MultiChoiceBox>("MultiChoiceBox");
+			Transform box = mcb.pnlBox.transform;
+			foreach (Component c in new Component[] { mcb.lblHeadline, mcb.lblText, mcb.spBackground, mcb.choiceGrid.transform, mcb.btBack.transform })
+				c.transform.parent = box;
+			mcb.btBack.AddComponent<UISprite>();
+			mcb.btBack.AddComponent<UILabel>();
+			mcb.btBack.AddComponent<CraftyLocalize>().key = "text_back";
+			Sends(mcb.btBack, mcb.gameObject, "onBackClick");
+			Button("onCloseClick", box, mcb.gameObject, "onCloseClick", "text_close");
+			MultiChoiceBoxChoice row = Prefab<MultiChoiceBoxChoice>(mcb, "prefabSinglechoice");
+			None(row, "mcb", "lblCaption");
+			row.lblCaption = row.gameObject.AddComponent<UILabel>();
+			row.gameObject.AddComponent<BoxCollider>();
+			row.defaultColor = Color.white;
+			row.highlightColor = Color.yellow;
+			mcb.pnlBox.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The choice of heroes: its text and okButton in its hidden panel; the heroes are clicked
+		/// in the portrait bar.
+		/// </summary>
+		static void CharChoice()
+		{
+			CharChoiceBox ccb = Add<CharChoiceBox>("CharChoiceBox");
+			ccb.choiceText.gameObject.AddComponent<UIAnchor>();
+			ccb.choiceText.transform.parent = ccb.boxPanel.transform;
+			ccb.okButton.transform.parent = ccb.boxPanel.transform;
+			None(ccb.okButton, "targetLabel");
+			ccb.okButton.targetLabel = ccb.okButton.gameObject.AddComponent<UILabel>();
+			ccb.okButton.gameObject.AddComponent<CraftyLocalize>().key = "text_ok";
+			Sends(ccb.okButton.gameObject, ccb.gameObject, "confirmSelection");
+			ccb.boxPanel.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// The dialog: text, headline, picture, and the choice buttons choice1..choice6 under its
+		/// choice panel, each showing its caption and telling the dialog that it was clicked.
+		/// </summary>
+		static void Dialog()
+		{
+			Dialog dlg = Add<Dialog>("Dialog");
+			dlg._text.gameObject.AddComponent<UIAnchor>();
+			dlg.btChoice = new UIImageButton[6];
+			dlg.btChoiceText = new UILabel[6];
+			for (int i = 0; i < 6; i++) {
+				dlg.btChoiceText[i] = Add<UILabel>("choice" + (i + 1), dlg.pnlChoice.transform);
+				dlg.btChoice[i] = dlg.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
+				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
+			}
+			// a dialog without buttons closes with a click on it
+			Sends(dlg.pnlMain.gameObject, dlg.gameObject, "cancelDialog");
+		}
+
+		/// <summary>
+		/// The divided party: the marker of a group that stands apart, with the trigger that tells
+		/// the location when the walking group comes within reach of it.
+		/// </summary>
+		static void MultiParty()
+		{
+			MultiPartyHandling mph = Add<MultiPartyHandling>("MultiParty");
+			SphereCollider reach = Prefab<OtherPartyBehaviour>(mph, "otherPartyPrefab").gameObject.AddComponent<SphereCollider>();
+			reach.isTrigger = true;
+			reach.radius = 2f;
+		}
+
+		/// <summary>
+		/// The questbook: its window holds the category buttons (named after their category, the
+		/// caption its first letter), the list of headlines and entries (rows clicked by their
+		/// name, their text on the row), the entry's text, the main quest map button and close.
+		/// </summary>
+		static void Questbook()
+		{
+			QuestbookControl qb = Add<QuestbookControl>("Questbook");
+			None(qb, "questbook");
+			qb.questbook = qb.window;
+			foreach (string cat in new string[] { "quests", "tips", "help", "places" }) {
+				GameObject bt = Add<UILabel>("questbook_cat_" + cat, qb.window.transform).gameObject;
+				bt.AddComponent<UICraftyTooltipEvent>().tipHeadline = bt.name;
+				bt.AddComponent<UIButton>().tweenTarget = bt;
+				bt.tag = "oneLetterButton";
+				Sends(bt, qb.gameObject, "selectArea");
+			}
+			None(qb.csList, "panel");
+			qb.csList.panel = qb.listPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			None(qb.csContent, "panel");
+			qb.csContent.panel = qb.contentPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			Prefab<UILabel>(qb, "prefabHeadline");
+			QuestbookEntry entry = Prefab<QuestbookEntry>(qb, "prefabEntry");
+			None(entry, "lbl");
+			entry.lbl = entry.gameObject.AddComponent<UILabel>();
+			entry.gameObject.AddComponent<BoxCollider>();
+			entry.selected = Color.yellow;
+			qb.mainquestMap.AddComponent<UILabel>();
+			qb.mainquestMap.AddComponent<CraftyLocalize>().key = "text_mainquestmap";
+			Sends(qb.mainquestMap, qb.gameObject, "openMainquestMap");
+			Button("closeQuestbook", qb.transform, qb.gameObject, "close", "text_close");
+		}
+
+		/// <summary>
+		/// The main quest map: the nine pieces and the false one, each a sprite of its piece, and
+		/// the close button closeMapdisp.
+		/// </summary>
+		static void MainquestMap()
+		{
+			MainquestMapDisplay map = Add<MainquestMapDisplay>("MainquestMap");
+			map.realpiece = Cells<UISprite>(map.transform, "piece1", "piece2", "piece3", "piece4", "piece5", "piece6", "piece7", "piece8", "piece9");
+			foreach (UISprite piece in map.realpiece)
+				piece.spriteName = "mappiece" + piece.name.Substring(5);
+			map.falsepiece.spriteName = "mappiece_false";
+			Button("closeMapdisp", map.transform, map.gameObject, "closeMapdisp", "text_close");
 		}
 
 		/// <summary>
@@ -255,16 +539,88 @@ namespace Start
 			return StandInHook.SceneRoots.SelectMany(root => root.GetComponentsInChildren<T>(true)).ToList();
 		}
 
-		static T[] Cells<T>(int n, Transform parent) where T : Component
+		static T[] Cells<T>(Transform parent, params string[] names) where T : Component
 		{
-			T[] cells = new T[n];
-			for (int i = 0; i < n; i++)
-				cells[i] = Add<T>(typeof(T).Name + i, parent);
-			return cells;
+			return names.Select(name => Add<T>(name, parent)).ToArray();
 		}
 
 		/// <summary>
-		/// The walking party with its camera, kept across level loads.
+		/// The character generator: the fourteen cells named after their attributes, the base values,
+		/// the buttons, the class list and the name inputs reporting to it, and the language's
+		/// broadcast that names the cells.
+		/// </summary>
+		static void CharacterGenerator()
+		{
+			CharacterGenerator cg = Add<CharacterGenerator>("CharacterGenerator");
+			Transform w = cg.window.transform;
+			cg.positiveVals = Cells<oneEntry>(w, "MU", "KL", "CH", "FF", "GE", "IN", "KK");
+			cg.negativeVals = Cells<oneEntry>(w, "AG", "HA", "RA", "GG", "TA", "NG", "JZ");
+			foreach (oneEntry cell in cg.positiveVals.Concat(cg.negativeVals))
+				cell.gameObject.AddComponent<BoxCollider>();
+			cg.baseValues = Cells<UILabel>(w, "sizeWeight", "energies", "money", "birthdayGifts");
+			cg.baseCaptions = Cells<UILabel>(w, "sizeCaption", "energyCaption", "moneyCaption", "godGifts");
+			cg.classDD.textLabel = cg.classDD.gameObject.AddComponent<UILabel>();
+			cg.classDD.gameObject.AddComponent<BoxCollider>();
+			cg.classDD.eventReceiver = cg.gameObject;
+			cg.classDD.functionName = "OnClassChange";
+			foreach (UIInput name in new UIInput[] { cg.shortName, cg.longName }) {
+				name.label = name.gameObject.AddComponent<UILabel>();
+				name.eventReceiver = cg.gameObject;
+				name.functionName = "OnNameTyped";
+			}
+			Sends(cg.btGender.gameObject, cg.gameObject, "OnToggleGender");
+			Sends(cg.btRoll.gameObject, cg.gameObject, "OnRoll");
+			Sends(cg.btExchange.gameObject, cg.gameObject, "OnExchange");
+			Sends(cg.btSave.gameObject, cg.gameObject, "OnSave");
+			// the gender button's caption is the gender, which the generator writes
+			foreach (UICraftyImageButton b in new UICraftyImageButton[] { cg.btRoll, cg.btExchange, cg.btSave })
+				b.targetLabel.gameObject.AddComponent<CraftyLocalize>().key = "chartext_" + b.name.Substring(2).ToLower();
+			Button("BtPrevious", w, cg.gameObject, "changeImage", "chartext_previous");
+			Button("BtNext", w, cg.gameObject, "changeImage", "chartext_next");
+			Button("btName", w, cg.gameObject, "regenName", "chartext_newname");
+			Button("btNew", w, cg.gameObject, "OnNew", "chartext_new");
+			Button("btHeroes", w, cg.gameObject, "OnLoad", "chartext_load");
+			Button("btCloseGenerator", w, cg.gameObject, "close", "text_close");
+			Add<CraftyLocaBroadcast>("LocaBroadcast").additionalReceivers = new GameObject[] { cg.gameObject };
+		}
+
+		/// <summary>
+		/// The list of saved heroes at the temple: its rows in a table inside the scrolled panel, the
+		/// window's anchor, the close button.
+		/// </summary>
+		static void CharLoadScreen()
+		{
+			CharLoadScreen cls = Add<CharLoadScreen>("CharLoadScreen");
+			cls.window.AddComponent<UIAnchor>();
+			cls.tbl.transform.parent = cls.scroller.transform;
+			None(cls.scrollbarControl, "panel");
+			cls.scrollbarControl.panel = cls.scroller;
+			Prefab<oneLoadableChar>(cls, "charPrefab").gameObject.AddComponent<BoxCollider>();
+			Button("btCloseList", cls.transform, cls.gameObject, "closeLoadScreen", "text_close");
+		}
+
+		/// <summary>
+		/// The portrait bar: seven portraits side by side as DDCharacters lays them out, each clicked
+		/// and dragged on its collider, with its state icons (state1..) and its remove button
+		/// (remove0..) shown in party edit mode.
+		/// </summary>
+		static void Partybar()
+		{
+			DDCharacters dd = Add<DDCharacters>("Partybar");
+			for (int i = 0; i < 7; i++) {
+				CharacterView cv = Add<CharacterView>("char" + i, dd.transform);
+				cv.transform.localPosition = new Vector3(i * (dd.width + dd.spacing), dd.fixedTop, 0f);
+				cv.gameObject.AddComponent<BoxCollider>();
+				cv.gameObject.AddComponent<UICraftyColorTint>();
+				cv.statDisplay = Cells<UISprite>(cv.transform, "state1", "state2", "state3", "state4");
+				Button("remove" + i, cv.peMode.transform, cv.gameObject, "PartyRemove", "chartext_removebt");
+			}
+		}
+
+
+		/// <summary>
+		/// The walking party with its camera, kept across level loads: the party turns with the
+		/// mouse and the Horizontal axis, its camera tilts.
 		/// </summary>
 		static void Party(MCP mcp)
 		{
@@ -272,12 +628,12 @@ namespace Start
 			party.transform.parent = null;
 			party.AddComponent<CharacterController>();
 			party.AddComponent<CharacterMotor>();
-			party.AddComponent<CraftyMouseLook>();
-			party.AddComponent<CraftyInputController>();
+			party.AddComponent<CraftyMouseLook>().axes = CraftyMouseLook.RotationAxes.MouseX;
+			party.AddComponent<CraftyInputController>().rotationSpeed = 90f;
 			mcp.partycam.transform.SetParent(party.transform, false);
 			mcp.partycam.tag = "MainCamera";
 			mcp.partycam.AddComponent<Camera>();
-			mcp.partycam.AddComponent<CraftyMouseLook>();
+			mcp.partycam.AddComponent<CraftyMouseLook>().axes = CraftyMouseLook.RotationAxes.MouseY;
 			mcp.partycam.AddComponent<MotionBlur>();
 			mcp.partycam.AddComponent<Vignetting>();
 			mcp.partycam.AddComponent<DepthOfFieldScatter>();
@@ -358,63 +714,6 @@ namespace Start
 			mpv.gameObject.AddComponent<HighlightableObject>();
 			mpv.gameObject.AddComponent<StrudeMeshCreate>();
 			return mpv;
-		}
-
-		/// <summary>
-		/// The dialog's choice buttons (choice1..6) answer it with themselves; its text is anchored.
-		/// </summary>
-		static void Dialog()
-		{
-			Dialog d = Add<Dialog>("Dialog");
-			d._text.gameObject.AddComponent<UIAnchor>();
-			d.btChoice = new UIImageButton[6];
-			d.btChoiceText = new UILabel[6];
-			for (int i = 0; i < 6; i++) {
-				d.btChoiceText[i] = Add<UILabel>("choice" + (i + 1), d.pnlChoice.transform);
-				d.btChoice[i] = d.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
-				Sends(d.btChoice[i].gameObject, d.gameObject, "closeDialog");
-			}
-			// a dialog without buttons closes with a click on it
-			Sends(d.pnlMain.gameObject, d.gameObject, "cancelDialog");
-		}
-
-		/// <summary>
-		/// The choice box's rows are copies of a row template, each telling the box its index; the
-		/// box is hidden until it asks.
-		/// </summary>
-		static void MultiChoiceBox()
-		{
-			MultiChoiceBox mcb = Add<MultiChoiceBox>("MultiChoiceBox");
-			None(Prefab<MultiChoiceBoxChoice>(mcb, "prefabSinglechoice"), "mcb");
-			foreach (Transform t in mcb.transform.Cast<Transform>().ToList())
-				if (t != mcb.pnlBox.transform)
-					t.parent = mcb.pnlBox.transform;
-			mcb.pnlBox.gameObject.SetActive(false);
-		}
-
-		/// <summary>
-		/// The choice box's question and its OK button lie in its panel, hidden until it asks; a
-		/// portrait clicked meanwhile is the answer.
-		/// </summary>
-		static void CharChoiceBox()
-		{
-			CharChoiceBox ccb = Add<CharChoiceBox>("CharChoiceBox");
-			ccb.choiceText.transform.parent = ccb.boxPanel.transform;
-			ccb.choiceText.gameObject.AddComponent<UIAnchor>();
-			ccb.okButton.transform.parent = ccb.boxPanel.transform;
-			Sends(ccb.okButton.gameObject, ccb.gameObject, "confirmSelection");
-			ccb.boxPanel.gameObject.SetActive(false);
-		}
-
-		/// <summary>
-		/// The confirm box's text and its OK and cancel buttons lie in its window.
-		/// </summary>
-		static void Confirmbox()
-		{
-			Confirmbox cb = Add<Confirmbox>("Confirmbox");
-			cb.text.transform.parent = cb.confirmWindow.transform;
-			Button("btOk", cb.confirmWindow.transform, cb.gameObject, "confirmOk", "text_ok");
-			Button("btCancel", cb.confirmWindow.transform, cb.gameObject, "confirmCancel", "text_cancel");
 		}
 
 		/// <summary>

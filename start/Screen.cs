@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -7,18 +8,31 @@ namespace Start
 {
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
-	/// with something to show) is printed with the labels it shows, its menu buttons with their
-	/// tooltips, the icons of its map, and what a light or a glow marks.
+	/// with something to show) is printed with the labels and pictures (textures and sprites, by
+	/// name) it shows, in reading order (top to bottom, left to right), its menu buttons with their
+	/// tooltips, the icons of its map and what a light or a glow marks. What is faded out is left out, a label drawn faint is
+	/// marked (faded). A label of a repeated name that is not itself clicked goes by its parent
+	/// too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is off is marked
+	/// (off). Then the party's view: where it stands and faces, and what of the place (each object
+	/// with a collider) lies within reach, a door or chest with its state.
 	/// </summary>
 	public static class Screen
 	{
 		public static void Print()
 		{
 			foreach (GameObject root in StandInHook.SceneRoots) {
-				List<string> lines = new List<string>();
+				List<KeyValuePair<Component, string>> shown = new List<KeyValuePair<Component, string>>();
 				foreach (UILabel l in root.GetComponentsInChildren<UILabel>())
-					if (l.enabled && l.text.Trim() != string.Empty)
-						lines.Add("  " + l.name + ": " + UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Off(l) ? " (off)" : string.Empty));
+					if (l.enabled && l.text.Trim() != string.Empty && Alpha(l) > 0f)
+						shown.Add(new KeyValuePair<Component, string>(l, UILabel.StripCodes(l.text).Trim().Replace("\n", " | ") + (Off(l) ? " (off)" : string.Empty) + (Alpha(l) < 0.5f ? " (faded)" : string.Empty)));
+				foreach (UITexture t in root.GetComponentsInChildren<UITexture>())
+					if (t.enabled && t.mainTexture != null)
+						shown.Add(new KeyValuePair<Component, string>(t, "[" + t.mainTexture.name + "]"));
+				foreach (UISprite sp in root.GetComponentsInChildren<UISprite>())
+					if (sp.enabled && !string.IsNullOrEmpty(sp.spriteName) && Alpha(sp) > 0f)
+						shown.Add(new KeyValuePair<Component, string>(sp, "[" + sp.spriteName + "]"));
+				List<string> lines = shown.OrderBy(s => -s.Key.transform.position.y).ThenBy(s => s.Key.transform.position.x)
+					.Select(s => "  " + ShownName(s.Key) + ": " + s.Value).ToList();
 				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
 					lines.Add("  " + b.name + ": " + CraftyLocalization.instance.Get(b.buttonHelptext) + (b.disabled ? " (off)" : string.Empty));
 				foreach (KGFMapIcon icon in root.GetComponentsInChildren<KGFMapIcon>())
@@ -27,31 +41,87 @@ namespace Start
 				// what a light or an outline glow marks, in its colour
 				foreach (Light li in root.GetComponentsInChildren<Light>())
 					if (li.enabled)
-						lines.Add("  " + (li.transform.parent ?? li.transform).name + ": lit " + Name(li.color));
+						lines.Add("  " + (li.transform.parent ?? li.transform).name + ": lit " + ColorName(li.color));
 				foreach (HighlightableObject h in root.GetComponentsInChildren<HighlightableObject>())
 					if (h.constantly)
-						lines.Add("  " + h.name + ": glows " + Name(h.constantColor));
+						lines.Add("  " + h.name + ": glows " + ColorName(h.constantColor));
 				if (lines.Count > 0) {
 					Console.WriteLine("[" + root.name + "]");
 					foreach (string l in lines)
 						Console.WriteLine(l);
 				}
 			}
+			Camera cam = Camera.main;
+			if (cam == null || MCP.mInst == null || MCP.mInst.currentLocation == null)
+				return;
+			Vector3 at = cam.transform.root.position;
+			List<string> near = new List<string>();
+			foreach (Collider c in MCP.mInst.currentLocation.GetComponentsInChildren<Collider>())
+				if (c.enabled && Vector3.Distance(c.transform.position, at) < Reach) {
+					DungeonInteractionObject dio = c.GetComponent<DungeonInteractionObject>();
+					near.Add(c.name + " (" + Vector3.Distance(c.transform.position, at).ToString("0.#") + " m" + (dio != null ? ", " + dio.lockstate : string.Empty) + ")");
+				}
+			Console.WriteLine("[view] at " + at.x.ToString("0.#") + ", " + at.y.ToString("0.#") + ", " + at.z.ToString("0.#") + " facing " + cam.transform.eulerAngles.y.ToString("0") + (near.Count > 0 ? "; in reach: " + string.Join(", ", near) : string.Empty));
 		}
 
-		// a button whose collider is off takes no click
-		static bool Off(Component c)
+		/// <summary>
+		/// How opaque a widget is drawn: its alpha with that of its panels.
+		/// </summary>
+		static float Alpha(UIWidget w)
 		{
-			Collider hit = c.GetComponent<Collider>();
-			return hit != null && !hit.enabled;
+			float a = w.alpha;
+			for (UIPanel p = w.panel; p != null; p = p.transform.parent != null ? UIPanel.Find(p.transform.parent) : null)
+				a *= p.alpha;
+			return a;
 		}
 
-		static string Name(Color c)
+		/// <summary>
+		/// The name by which `click` finds an object: its name, or NAME#n for the n-th of several
+		/// active objects of that name (the rows of a list).
+		/// </summary>
+		public static string Name(GameObject go)
+		{
+			List<GameObject> same = Named(go.name);
+			return same.Count > 1 ? go.name + "#" + (same.IndexOf(go) + 1) : go.name;
+		}
+
+		static string ShownName(Component c)
+		{
+			Transform parent = c.transform.parent;
+			if (parent == null || c.GetComponent<Collider>() != null || Named(c.name).Count < 2)
+				return Name(c.gameObject);
+			return Name(parent.gameObject) + "/" + c.name;
+		}
+
+		static bool Off(UILabel l)
+		{
+			Collider c = l.GetComponent<Collider>();
+			if (c == null && l.transform.parent != null)
+				c = l.transform.parent.GetComponent<Collider>();
+			return c != null && !c.enabled;
+		}
+
+		/// <summary>
+		/// The active objects of that name, in the order the screen shows them.
+		/// </summary>
+		public static List<GameObject> Named(string name)
+		{
+			List<GameObject> found = new List<GameObject>();
+			foreach (GameObject root in StandInHook.SceneRoots)
+				foreach (Transform t in root.GetComponentsInChildren<Transform>())
+					if (t.name == name)
+						found.Add(t.gameObject);
+			return found;
+		}
+
+		static string ColorName(Color c)
 		{
 			foreach (PropertyInfo p in typeof(Color).GetProperties(BindingFlags.Public | BindingFlags.Static))
 				if (p.PropertyType == typeof(Color) && (Color)p.GetValue(null) == c)
 					return p.Name;
 			return c.ToString();
 		}
+
+		const float Reach = 5f;
 	}
 }

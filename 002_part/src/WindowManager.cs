@@ -4,8 +4,9 @@ using System.Collections.Generic;
 /// <summary>
 /// Keeps the focus stack of the open windows (WindowControl): the window shown last is on top and
 /// has the focus; Escape closes it. While any window is open the party cannot walk and game time
-/// stands still; once the last window is closed movement is as it was before and time runs unless
-/// a scene holds it (MCP.lockMovementScene).
+/// stands still; once the last window is closed the party walks again, as after the other boxes
+/// (Confirmbox, CharChoiceBox, the loot window), and the time runs again unless it stood still
+/// before and a scene in front still holds it.
 /// </summary>
 public class WindowManager : MonoBehaviour {
 
@@ -29,7 +30,7 @@ public class WindowManager : MonoBehaviour {
 	/// </summary>
 	private List<WindowControl> focusStack = new List<WindowControl>();
 
-	private bool movementWasLocked;
+	private bool timeWasPaused;
 
 	/// <summary>
 	/// The window that had the focus at the end of the last frame.
@@ -81,7 +82,7 @@ public class WindowManager : MonoBehaviour {
 	internal void focus(WindowControl w) {
 		focusStack.RemoveAll(x => x == null || x == w);
 		if (focusStack.Count == 0) {
-			movementWasLocked = MCP.lockMovement;
+			timeWasPaused = TimeController.timePaused;
 			MCP.lockMovement = true;
 			TimeController.timePaused = true;
 		}
@@ -99,9 +100,9 @@ public class WindowManager : MonoBehaviour {
 	}
 
 	private void releaseLocks() {
-		MCP.lockMovement = movementWasLocked;
-		// Time runs again unless a scene holds it; the scene may have let go meanwhile.
-		TimeController.timePaused = MCP.lockMovementScene;
+		MCP.lockMovement = false;
+		// a scene that held the time when the first window opened may have gone meanwhile
+		TimeController.timePaused = timeWasPaused && MCP.lockMovementScene;
 	}
 
 	/// <summary>

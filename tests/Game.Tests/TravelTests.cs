@@ -129,7 +129,7 @@ namespace Game.Tests
 			Run("click hafen_2", "click tv_prem");
 			int price = new Harbor("thorwal").getShipCost("thorwal-prem-sea");
 			Assert.Contains(CraftyLocalization.LocaPrice(price), One<Confirmbox>().text.text);
-			Run("click btOk");
+			Run("click confirmOk");
 			Assert.Equal(wealth - price, MCP.cp.ap.totalWealth);
 			Assert.Equal(TimeController.Mode.seatravel, TimeController.timeMode);
 
@@ -151,7 +151,7 @@ namespace Game.Tests
 			World.NewGameWithParty();
 			Hero(0).attribs["Geld"].val = Hero(1).attribs["Geld"].val = 5;
 			StandBy("hafen_2");
-			Run("click hafen_2", "click tv_prem", "click btOk");
+			Run("click hafen_2", "click tv_prem", "click confirmOk");
 			Assert.Null(MCP.cp.journey);
 			Assert.Equal(10, MCP.cp.ap.totalWealth);
 			Assert.StartsWith("Das kostet", One<Messagebox>().text.text);
@@ -205,7 +205,7 @@ namespace Game.Tests
 			World.NewGameWithParty();
 			typeof(GlobalSettings.CampSettings).GetProperty("attackProb").SetValue(GlobalSettings.camp, 0);
 			SetOff("click wegweiser_1", "click tv_prem");
-			Run("wait 10", "click btPause", "click choice3");
+			Run("wait 8", "click btPause", "click choice3");
 			Assert.IsType<CampController>(MCP.mInst.currentControl);
 			Run("click menu_19", "click char1", "click char1", "click char1");
 			Assert.Equal(new int[] { -2, -2, -2 }, MCP.cp.guardlist);
@@ -266,7 +266,7 @@ namespace Game.Tests
 		{
 			World.NewGameWithParty();
 			MCP.cp.guardlist = new int[] { -2, -2, -2 };
-			Run("click menu_23", "click menu_19", "click btOk");
+			Run("click menu_23", "click menu_19", "click confirmOk");
 			Assert.Equal("guard", Hero(1).campDuty);
 		}
 
