@@ -5,8 +5,8 @@ using System.Collections.Generic;
 /// Keeps the focus stack of the open windows (WindowControl): the window shown last is on top and
 /// has the focus; Escape closes it. While any window is open the party cannot walk and game time
 /// stands still; once the last window is closed the party walks again, as after the other boxes
-/// (Confirmbox, CharChoiceBox, the loot window), and the time runs again unless it stood still
-/// before and a scene in front still holds it.
+/// (Confirmbox, CharChoiceBox, the loot window), and the time runs again unless a scene in front
+/// holds it (MCP.lockMovementScene), also when a passing of time opened the window.
 /// </summary>
 public class WindowManager : MonoBehaviour {
 
@@ -30,7 +30,6 @@ public class WindowManager : MonoBehaviour {
 	/// </summary>
 	private List<WindowControl> focusStack = new List<WindowControl>();
 
-	private bool timeWasPaused;
 
 	/// <summary>
 	/// The window that had the focus at the end of the last frame.
@@ -82,7 +81,6 @@ public class WindowManager : MonoBehaviour {
 	internal void focus(WindowControl w) {
 		focusStack.RemoveAll(x => x == null || x == w);
 		if (focusStack.Count == 0) {
-			timeWasPaused = TimeController.timePaused;
 			MCP.lockMovement = true;
 			TimeController.timePaused = true;
 		}
@@ -101,8 +99,8 @@ public class WindowManager : MonoBehaviour {
 
 	private void releaseLocks() {
 		MCP.lockMovement = false;
-		// a scene that held the time when the first window opened may have gone meanwhile
-		TimeController.timePaused = timeWasPaused && MCP.lockMovementScene;
+		// the time runs unless a scene holds it; one that held it may have gone meanwhile
+		TimeController.timePaused = MCP.lockMovementScene;
 	}
 
 	/// <summary>

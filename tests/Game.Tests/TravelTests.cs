@@ -211,8 +211,13 @@ namespace Game.Tests
 			Assert.Equal(new int[] { -2, -2, -2 }, MCP.cp.guardlist);
 			Run("click menu_16", "click char0", "type input 1", "wait 8");
 			Assert.StartsWith("Thorn findet", One<Messagebox>().text.text);
+			// the camp holds the time again once the message is read
+			Run("key Escape");
+			float t = MCP.currentTime;
+			Run("wait 2");
+			Assert.Equal(t, MCP.currentTime);
 			// each hero has one duty
-			Run("key Escape", "click menu_17", "click char0");
+			Run("click menu_17", "click char0");
 			Assert.Equal("camp_justoneoption", One<Messagebox>().text.text);
 
 			int au = Hero(0).attr("cAU");
