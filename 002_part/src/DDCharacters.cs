@@ -64,11 +64,11 @@ public class DDCharacters : MonoBehaviour {
 		List<CharacterView> cvlist = new List<CharacterView>(cslist);
 		
 		cvl = new Dictionary<int, CharacterView>();
-		// Hands child views out in order across the party parts. Leftover views get keys -1, -2
-		// and so on, passing over the ids of the heroes, who took theirs from such a key.
+		// Hands child views out in order across the party parts. Leftover views get keys -2, -3
+		// and so on (-1 is no hero to the camp), passing over the ids of the heroes, who took theirs from such a key.
 		int pos=0;
 		int pointer=0;
-		int npcid = -1;
+		int npcid = -2;
 		for(int viewid = 0;viewid<cvlist.Count;viewid++) {
 			if(cp.partypart.Count>pos&&cp.partypart[pos].character.Count<=pointer) {
 				pos++;

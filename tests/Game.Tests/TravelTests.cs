@@ -207,17 +207,17 @@ namespace Game.Tests
 			SetOff("click wegweiser_1", "click tv_prem");
 			Run("wait 8", "click btPause", "click choice3");
 			Assert.IsType<CampController>(MCP.mInst.currentControl);
-			Run("click menu_19", "click char1", "click char1", "click char1");
+			Run("click menu_19", "click char0", "click char0", "click char0");
 			Assert.Equal(new int[] { -2, -2, -2 }, MCP.cp.guardlist);
-			Run("click menu_16", "click char0", "type input 1", "wait 8");
-			Assert.StartsWith("Thorn findet", One<Messagebox>().text.text);
+			Run("click menu_16", "click char1", "type input 1", "wait 8");
+			Assert.StartsWith("Alrik findet", One<Messagebox>().text.text);
 			// the camp holds the time again once the message is read
 			Run("key Escape");
 			float t = MCP.currentTime;
 			Run("wait 2");
 			Assert.Equal(t, MCP.currentTime);
 			// each hero has one duty
-			Run("click menu_17", "click char0");
+			Run("click menu_17", "click char1");
 			Assert.Equal("camp_justoneoption", One<Messagebox>().text.text);
 
 			int au = Hero(0).attr("cAU");
@@ -272,7 +272,7 @@ namespace Game.Tests
 			World.NewGameWithParty();
 			MCP.cp.guardlist = new int[] { -2, -2, -2 };
 			Run("click menu_23", "click menu_19", "click confirmOk");
-			Assert.Equal("guard", Hero(1).campDuty);
+			Assert.Equal("guard", Hero(0).campDuty);
 		}
 
 		[Fact]
