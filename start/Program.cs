@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 
 namespace Start
@@ -104,7 +103,11 @@ namespace Start
 				StandInHook.Press(w[1]);
 				break;
 			case "hold":
-				StandInHook.Hold(w[1], float.Parse(w[2].Split(' ')[0]), int.Parse(w[2].Split(' ')[1]));
+				// the axis name may hold a space ("Mouse X"); the frames held run at once
+				string[] h = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				int held = int.Parse(h[h.Length - 1]);
+				StandInHook.Hold(string.Join(" ", h, 1, h.Length - 3), float.Parse(h[h.Length - 2]), held);
+				Frames(held);
 				return;
 			case "screen":
 				Screen.Print();
@@ -115,10 +118,6 @@ namespace Start
 			Frames(FramesPerCommand);
 		}
 
-		/// <summary>
-		/// NAME#N is the N-th of the active objects that share that name, in the order the screen
-		/// shows them.
-		/// </summary>
 		static GameObject Find(string name)
 		{
 			int hash = name.LastIndexOf('#'), n;
@@ -130,12 +129,6 @@ namespace Start
 			if (go == null)
 				throw new ArgumentException("no active object " + name);
 			return go;
-		}
-
-		public static List<GameObject> Named(string name)
-		{
-			return StandInHook.SceneRoots.SelectMany(r => r.GetComponentsInChildren<Transform>())
-				.Select(t => t.gameObject).Where(go => go.name == name).ToList();
 		}
 
 		static object Argument(string arg)

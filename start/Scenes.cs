@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using PRIVIVAN.Model;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -169,6 +170,7 @@ namespace Start
 			None(mcp.battle, "scene", "bav");
 			Battle(mcp);
 			Party(mcp);
+			TravelMap(mcp);
 
 			Messagebox();
 			Confirmbox();
@@ -179,8 +181,8 @@ namespace Start
 			Dialog();
 			CharacterGenerator();
 			CharLoadScreen();
-			Add<CharacterScreen>("CharacterScreen");
-			Add<ItemInfo>("ItemInfo");
+			CharacterScreen();
+			ItemInfo();
 			Loot();
 			Questbook();
 			MainquestMap();
@@ -194,7 +196,9 @@ namespace Start
 			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
 			Console();
 			Add<TimeController>("Time");
+			Clock(mcp);
 			Partybar();
+			PortraitDrops();
 			MultiParty();
 			Add<UICraftyTooltip>("Tooltip");
 
@@ -211,7 +215,7 @@ namespace Start
 			ChooseItem();
 			TempleScene ts = Add<TempleScene>("temple", mcp.insideScenes);
 			ts.flagmat = Resources.Load<Material>("godflag");
-			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_room1", "rest_room2", "rest_room3" })
+			foreach (string scene in new string[] { "tavern", "hostel", "healer", "simple_house", "trader_gen", "trader_weap", "trader_herbs", "rest_town", "rest_nature", "rest_dungeon", "rest_room1", "rest_room2", "rest_room3" })
 				Add<InsideScene>(scene, mcp.insideScenes);
 			// a controller's scene is the one it is opened with; the flights are left out
 			foreach (InsideSceneController c in All<InsideSceneController>())
@@ -381,6 +385,7 @@ namespace Start
 		{
 			Confirmbox box = Add<Confirmbox>("Confirmbox");
 			box.text.transform.parent = box.confirmWindow.transform;
+			box.background.transform.parent = box.confirmWindow.transform;
 			Button("confirmOk", box.confirmWindow.transform, box.gameObject, "confirmOk", "text_yes");
 			Button("confirmCancel", box.confirmWindow.transform, box.gameObject, "confirmCancel", "text_no");
 		}
@@ -475,6 +480,131 @@ namespace Start
 				dlg.btChoice[i] = dlg.btChoiceText[i].gameObject.AddComponent<UIImageButton>();
 				Sends(dlg.btChoice[i].gameObject, dlg.gameObject, "closeDialog");
 			}
+			// a dialog without buttons closes with a click on it
+			Sends(dlg.pnlMain.gameObject, dlg.gameObject, "cancelDialog");
+		}
+
+		/// <summary>
+		/// The character screen: the inventory panel (tabs[0]) with a slot named after each inventory
+		/// key, the five tab pages, their tab captions, the hero switch, the close and level-up buttons
+		/// and the level-up's raise buttons; the item icon and the skill and spell rows as prefabs.
+		/// </summary>
+		static void CharacterScreen()
+		{
+			CharacterScreen cs = Add<CharacterScreen>("CharacterScreen");
+			CharScreenLevelup lu = cs.gameObject.AddComponent<CharScreenLevelup>();
+			StandInHook.Populate(lu);
+			cs.tabs = new UIPanel[6];
+			cs.tabs[0] = Add<UIPanel>("inventory", cs.transform);
+			CharScreenPage[] pages = { cs.basevals, cs.fightvals, cs.stats, cs.skills, cs.spells };
+			for (int i = 1; i <= 5; i++) {
+				cs.tabs[i] = Add<UIPanel>("tab" + i, cs.transform);
+				pages[i - 1].transform.parent = cs.tabs[i].transform;
+				Button("chartab_" + i, cs.tabspanel.transform, cs.gameObject, "tabClick", "chartab_" + i);
+			}
+			for (int i = 0; i < 21; i++)
+				Slot(cs.tabs[0], string.Format("inventory{0:D2}", i + 1), Item.EquipType.inventory, new Vector3(i % 7 * 40, -100 - i / 7 * 40, 0));
+			for (int i = 0; i < PlayerCharacter.equipslots.Length; i++) {
+				string key = PlayerCharacter.equipslots[i];
+				Slot(cs.tabs[0], "et_" + key, (Item.EquipType)Enum.Parse(typeof(Item.EquipType), key.Replace("left", "").Replace("right", "")), new Vector3(-300, -100 - i * 40, 0));
+			}
+			CraftyDDItem item = Prefab<CraftyDDItem>(cs, "ItemPrefab");
+			item.gameObject.AddComponent<BoxCollider>();
+			None(item, "texImage");
+			item.texImage = item.gameObject.AddComponent<UITexture>();
+			Button("BtPrev", cs.header.switchButtons.transform, cs.gameObject, "showNextCharacter", "<");
+			Button("BtNext", cs.header.switchButtons.transform, cs.gameObject, "showNextCharacter", ">");
+			Caption(cs.closeButton, cs.gameObject, "closeCharScreen", "text_close");
+			Caption(lu.levelupBT.gameObject, cs.gameObject, "startLevelup", "chartext_levelupbutton");
+			cs.header.labelClass.gameObject.AddComponent<CraftyLocalize>();
+			cs.header.labelState.gameObject.AddComponent<CraftyMultiLocalize>();
+			lu.levelupBG.gameObject.AddComponent<UIAnchor>();
+			lu.levelupText.transform.parent = lu.levelupHL.transform.parent = lu.levelupTextObject.transform;
+			CharScreenBasevals bv = cs.basevals;
+			bv.levelupPos.transform.parent = bv.levelupNeg.transform.parent = bv.levelupParent.transform;
+			foreach (string a in new string[] { "MU", "KL", "CH", "FF", "GE", "IN", "KK" })
+				Button("bt" + a, bv.levelupPos.transform, cs.gameObject, "levelupPosAttribute", "+");
+			foreach (string a in new string[] { "AG", "HA", "RA", "GG", "TA", "NG", "JZ" })
+				Button("bt" + a, bv.levelupNeg.transform, cs.gameObject, "levelupNegAttribute", "-");
+			cs.fightvals.loc_skills.gameObject.AddComponent<UILabel>();
+			cs.fightvals.loc_skills.key = new string[] { "text_waffenlos", "text_hiebwaffen", "text_stichwaffen", "text_schwerter", "text_aexte", "text_speere", "text_zweihaender" };
+			cs.fightvals.loc_farskills.gameObject.AddComponent<UILabel>();
+			cs.fightvals.loc_farskills.key = new string[] { "text_schusswaffen", "text_wurfwaffen" };
+			CraftyListingGroup[] groups = new CraftyListingGroup[][] {
+				cs.skills.group1 = Groups(cs.skills, 0, 100, 101, 105), cs.skills.group2 = Groups(cs.skills, 300, 102, 104, 103, 106),
+				cs.spells.group1 = Groups(cs.spells, 0, 192, 195, 198, 200), cs.spells.group2 = Groups(cs.spells, 300, 193, 197, 202)
+			}.SelectMany(g => g).ToArray();
+			OneListingLine row = Prefab<OneListingLine>(groups[0], "oneLinePrefab");
+			None(row, "slc");
+			row.btLevelup.transform.localPosition = new Vector3(180, 0, 0);
+			row.atpa.transform.localPosition = new Vector3(260, 0, 0);
+			Caption(row.btLevelup.gameObject, row.gameObject, "doLevelup", "+");
+			foreach (CraftyListingGroup g in groups)
+				g.oneLinePrefab = row.gameObject;
+		}
+
+		static void Slot(UIPanel inventory, string name, Item.EquipType type, Vector3 at)
+		{
+			CraftyDDContainer slot = Add<CraftyDDContainer>(name, inventory.transform);
+			slot.type = type;
+			slot.transform.localPosition = at;
+			slot.gameObject.AddComponent<BoxCollider>();
+		}
+
+		/// <summary>
+		/// A column (at x) of listing groups of a tab, one per group id, each filled with rows of the
+		/// row prefab.
+		/// </summary>
+		static CraftyListingGroup[] Groups(Component page, float x, params int[] ids)
+		{
+			CraftyListingGroup[] groups = new CraftyListingGroup[ids.Length];
+			for (int i = 0; i < ids.Length; i++) {
+				groups[i] = Add<CraftyListingGroup>("group" + ids[i], page.transform);
+				groups[i].transform.localPosition = new Vector3(x, 0, 0);
+				groups[i].headline.gameObject.AddComponent<CraftyLocalize>();
+				None(groups[i], "oneLinePrefab", "slc");
+				groups[i].slc = page.GetComponentInChildren<CraftyScroll>();
+			}
+			return groups;
+		}
+
+		/// <summary>
+		/// A button object that shows the text of captionKey and sends functionName to target.
+		/// </summary>
+		static void Caption(GameObject button, GameObject target, string functionName, string captionKey)
+		{
+			button.AddComponent<UILabel>();
+			button.AddComponent<CraftyLocalize>().key = captionKey;
+			Sends(button, target, functionName);
+		}
+
+		/// <summary>
+		/// The item popup: its widgets in its window, which is hidden until an item is clicked; the
+		/// three buttons, named as ExecAction reads them, show their caption themselves.
+		/// </summary>
+		static void ItemInfo()
+		{
+			ItemInfo ii = Add<ItemInfo>("ItemInfo");
+			foreach (Transform t in ii.transform.Cast<Transform>().ToList())
+				if (t != ii.window.transform)
+					t.parent = ii.window.transform;
+			UICraftyImageButton[] bts = { ii.bt1, ii.bt2, ii.bt3 };
+			for (int i = 0; i < 3; i++) {
+				bts[i].name = "btAction" + (i + 1);
+				None(bts[i], "targetLabel");
+				bts[i].targetLabel = bts[i].gameObject.AddComponent<UILabel>();
+				Sends(bts[i].gameObject, ii.gameObject, "ExecAction");
+			}
+			ii.window.gameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// A portrait takes items dropped on it.
+		/// </summary>
+		static void PortraitDrops()
+		{
+			foreach (CharacterView cv in All<CharacterView>())
+				cv.gameObject.AddComponent<CraftyDDCharacter>();
 		}
 
 		/// <summary>
@@ -643,7 +773,8 @@ namespace Start
 
 
 		/// <summary>
-		/// The walking party with its camera, kept across level loads.
+		/// The walking party with its camera, kept across level loads: the party turns with the
+		/// mouse and the Horizontal axis, its camera tilts.
 		/// </summary>
 		static void Party(MCP mcp)
 		{
@@ -651,16 +782,92 @@ namespace Start
 			party.transform.parent = null;
 			party.AddComponent<CharacterController>();
 			party.AddComponent<CharacterMotor>();
-			party.AddComponent<CraftyMouseLook>();
-			party.AddComponent<CraftyInputController>();
+			party.AddComponent<CraftyMouseLook>().axes = CraftyMouseLook.RotationAxes.MouseX;
+			party.AddComponent<CraftyInputController>().rotationSpeed = 90f;
 			mcp.partycam.transform.SetParent(party.transform, false);
 			mcp.partycam.tag = "MainCamera";
 			mcp.partycam.AddComponent<Camera>();
-			mcp.partycam.AddComponent<CraftyMouseLook>();
+			mcp.partycam.AddComponent<CraftyMouseLook>().axes = CraftyMouseLook.RotationAxes.MouseY;
 			mcp.partycam.AddComponent<MotionBlur>();
 			mcp.partycam.AddComponent<Vignetting>();
 			mcp.partycam.AddComponent<DepthOfFieldScatter>();
 			mcp.partycam.AddComponent<BobCamera>();
+		}
+
+		/// <summary>
+		/// The clock shows the time of day as a frame of its atlas (8 by 8 frames), and the time
+		/// and date as its tooltip.
+		/// </summary>
+		static void Clock(MCP mcp)
+		{
+			TimeDisplaySprite clock = Add<TimeDisplaySprite>("Clock", mcp.transform);
+			clock.width = clock.height = 512;
+			clock.basewidth = clock.baseheight = 64;
+			clock.gameObject.AddComponent<BoxCollider>();
+		}
+
+		/// <summary>
+		/// The travel map: a lit marker per town (tv_&lt;town&gt;), a road per route of routes.xml
+		/// named after it, with its way (iTweenPath) and outline glow, the avatars by land and by
+		/// sea; its buttons (forced march, pause, close) lie in the travel map's interface.
+		/// </summary>
+		static void TravelMap(MCP mcp)
+		{
+			MapController mc = mcp.map;
+			MapView mv = mc.mv;
+			None(mv, "mc", "cp", "ms");
+			// the towns are pointed at through the map's camera, which is on while the map is open
+			mv.mapCam.gameObject.AddComponent<UICamera>();
+			mv.mapCam.gameObject.SetActive(false);
+			Vector3 thorwal = new Vector3(-120f, 0f, 420f), prem = new Vector3(150f, 0f, 250f);
+			MapTown(mv, "thorwal", thorwal);
+			MapTown(mv, "prem", prem);
+			mv.mappaths = new MapPathView[] {
+				MapPath(mv, "thorwal-prem", PRIVIVAN.RouteType.land, thorwal, new Vector3(10f, 0f, 360f), prem),
+				MapPath(mv, "thorwal-prem-sea", PRIVIVAN.RouteType.sea, thorwal, new Vector3(-60f, 0f, 200f), new Vector3(80f, 0f, 150f), prem)
+			};
+			mv.landChar.AddComponent<TrailRenderer>();
+			mv.seaChar.AddComponent<TrailRenderer>();
+			MapButton(mc.btForcedMarch, mcp, "maptext_forcedmarch").AddComponent<ForcedMarchButton>();
+			MapButton(mc.btPause, mcp, "maptext_pause").AddComponent<MapPauseButton>();
+			UIButtonMessage close = MapButton(mc.btClose, mcp, "text_close").AddComponent<UIButtonMessage>();
+			close.target = mc.gameObject;
+			close.functionName = "closeMap";
+		}
+
+		static GameObject MapButton(Component bt, MCP mcp, string captionKey)
+		{
+			bt.transform.parent = mcp.uiTravelmap.transform;
+			bt.gameObject.AddComponent<UILabel>();
+			bt.gameObject.AddComponent<CraftyLocalize>().key = captionKey;
+			bt.gameObject.AddComponent<BoxCollider>();
+			return bt.gameObject;
+		}
+
+		static void MapTown(MapView mv, string town, Vector3 at)
+		{
+			MapTownView tv = Add<MapTownView>("tv_" + town, mv.transform);
+			None(tv, "mv");
+			tv.mv = mv;
+			tv.intname = town;
+			tv.isReady = true;
+			tv.transform.localPosition = at;
+			tv.selLight.AddComponent<Light>();
+			tv.gameObject.AddComponent<BoxCollider>();
+		}
+
+		static MapPathView MapPath(MapView mv, string route, PRIVIVAN.RouteType type, params Vector3[] nodes)
+		{
+			MapPathView mpv = Add<MapPathView>(route, mv.transform);
+			None(mpv, "route", "spline");
+			mpv.townFrom = route.Split('-')[0];
+			mpv.townTo = route.Split('-')[1];
+			mpv.type = type;
+			mpv.gameObject.AddComponent<iTweenPath>().nodes.AddRange(nodes);
+			mpv.gameObject.AddComponent<MeshRenderer>().enabled = false;
+			mpv.gameObject.AddComponent<HighlightableObject>();
+			mpv.gameObject.AddComponent<StrudeMeshCreate>();
+			return mpv;
 		}
 
 		/// <summary>

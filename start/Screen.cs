@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using PRIVIVAN.Model;
 using UnityEngine;
 
@@ -9,11 +10,14 @@ namespace Start
 	/// <summary>
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
 	/// with something to show) is printed with the labels and pictures (textures and sprites, by
-	/// name) it shows, in reading order (top to bottom, left to right), its menu buttons with their
-	/// tooltips, the icons of its map and a battle board with its fighters. What is faded out is
-	/// left out, a label drawn faint is marked (faded). A label of a repeated name that is not
-	/// itself clicked goes by its parent too (char0/cname, charPrefab(Clone)#2/lblName). A button
-	/// whose collider is off is marked (off).
+	/// name) and the values of bars it shows, in reading order (top to bottom, left to right), its
+	/// menu buttons with their tooltips, the icons of its map, what a light or a glow marks and a
+	/// battle board with its fighters. What is faded out is left out, a label drawn faint is marked
+	/// (faded). A label of a repeated name that is not itself clicked goes by its parent too
+	/// (char0/cname, charPrefab(Clone)#2/lblName).
+	/// A button whose collider is off is marked (off). Then the party's view: where it stands and
+	/// faces, and what of the place (each object with a collider) lies within reach, a door or chest
+	/// with its state.
 	/// </summary>
 	public static class Screen
 	{
@@ -30,6 +34,9 @@ namespace Start
 				foreach (UISprite sp in root.GetComponentsInChildren<UISprite>())
 					if (sp.enabled && !string.IsNullOrEmpty(sp.spriteName) && Alpha(sp) > 0f)
 						shown.Add(new KeyValuePair<Component, string>(sp, "[" + sp.spriteName + "]"));
+				if (shown.Count > 0)
+					foreach (UISlider s in root.GetComponentsInChildren<UISlider>())
+						shown.Add(new KeyValuePair<Component, string>(s, s.sliderValue.ToString("0.00")));
 				List<string> lines = shown.OrderBy(s => -s.Key.transform.position.y).ThenBy(s => s.Key.transform.position.x)
 					.Select(s => "  " + ShownName(s.Key) + ": " + s.Value).ToList();
 				foreach (CraftyMenuButton b in root.GetComponentsInChildren<CraftyMenuButton>())
@@ -37,6 +44,13 @@ namespace Start
 				foreach (KGFMapIcon icon in root.GetComponentsInChildren<KGFMapIcon>())
 					if (icon.enabled && icon.itsDataMapIcon.itsCategory != string.Empty)
 						lines.Add("  " + icon.name + " [" + icon.itsDataMapIcon.itsCategory + "]: " + icon.itsDataMapIcon.itsToolTipText);
+				// what a light or an outline glow marks, in its colour
+				foreach (Light li in root.GetComponentsInChildren<Light>())
+					if (li.enabled)
+						lines.Add("  " + (li.transform.parent ?? li.transform).name + ": lit " + ColorName(li.color));
+				foreach (HighlightableObject h in root.GetComponentsInChildren<HighlightableObject>())
+					if (h.constantly)
+						lines.Add("  " + Name(h.gameObject) + ": glows " + ColorName(h.constantColor));
 				Board(root, lines);
 				if (lines.Count > 0) {
 					Console.WriteLine("[" + root.name + "]");
@@ -44,6 +58,17 @@ namespace Start
 						Console.WriteLine(l);
 				}
 			}
+			Camera cam = Camera.main;
+			if (cam == null || MCP.mInst == null || MCP.mInst.currentLocation == null)
+				return;
+			Vector3 at = cam.transform.root.position;
+			List<string> near = new List<string>();
+			foreach (Collider c in MCP.mInst.currentLocation.GetComponentsInChildren<Collider>())
+				if (c.enabled && Vector3.Distance(c.transform.position, at) < Reach) {
+					DungeonInteractionObject dio = c.GetComponent<DungeonInteractionObject>();
+					near.Add(c.name + " (" + Vector3.Distance(c.transform.position, at).ToString("0.#") + " m" + (dio != null ? ", " + dio.lockstate : string.Empty) + ")");
+				}
+			Console.WriteLine("[view] at " + at.x.ToString("0.#") + ", " + at.y.ToString("0.#") + ", " + at.z.ToString("0.#") + " facing " + cam.transform.eulerAngles.y.ToString("0") + (near.Count > 0 ? "; in reach: " + string.Join(", ", near) : string.Empty));
 		}
 
 		/// <summary>
@@ -78,8 +103,8 @@ namespace Start
 		/// <summary>
 		/// A battle board (tiles coll_XX_YY) as a grid, x across and y down: each fighter standing
 		/// on it by its letter, a drawn path by *, blocked tiles by #; then the fighters with their
-		/// life (and astral) points and their glow (blue: whose turn it is), and the initiative row
-		/// from left to right.
+		/// life (and astral) points, and the initiative row from left to right. Whose turn it is
+		/// glows blue.
 		/// </summary>
 		static void Board(GameObject root, List<string> lines)
 		{
@@ -99,11 +124,8 @@ namespace Start
 				char letter = (char)('A' + i);
 				if (!bc.grounded)
 					grid[bc.position.X, bc.position.Y] = letter;
-				HighlightableObject ho = fighters[i].GetComponent<HighlightableObject>();
-				Color c = ho.constantColor;
-				string glow = !ho.constantly ? string.Empty : c.b > c.r && c.b > c.g ? " (glows blue)" : c.g > c.r ? " (glows green)" : " (glows red)";
 				rows.Add("  " + letter + " " + Name(fighters[i].gameObject) + ": " + bc.cname + " " + bc.position + " LE " + bc.chara.attr("cLE") + "/" + bc.chara.attr("LE")
-					+ (bc.chara.canDoMagic ? " AE " + bc.chara.attr("cAE") + "/" + bc.chara.attr("AE") : string.Empty) + (bc.grounded ? " down" : string.Empty) + glow);
+					+ (bc.chara.canDoMagic ? " AE " + bc.chara.attr("cAE") + "/" + bc.chara.attr("AE") : string.Empty) + (bc.grounded ? " down" : string.Empty));
 			}
 			lines.Add("  board (x across, y down):");
 			for (int y = 0; y < h; y++)
@@ -134,5 +156,15 @@ namespace Start
 						found.Add(t.gameObject);
 			return found;
 		}
+
+		static string ColorName(Color c)
+		{
+			foreach (PropertyInfo p in typeof(Color).GetProperties(BindingFlags.Public | BindingFlags.Static))
+				if (p.PropertyType == typeof(Color) && (Color)p.GetValue(null) == c)
+					return p.Name;
+			return c.ToString();
+		}
+
+		const float Reach = 5f;
 	}
 }
