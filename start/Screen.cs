@@ -157,10 +157,13 @@ namespace Start
 			return found;
 		}
 
+		/// <summary>
+		/// The name of the colour, whatever its transparency; else its values.
+		/// </summary>
 		static string ColorName(Color c)
 		{
 			foreach (PropertyInfo p in typeof(Color).GetProperties(BindingFlags.Public | BindingFlags.Static))
-				if (p.PropertyType == typeof(Color) && (Color)p.GetValue(null) == c)
+				if (p.PropertyType == typeof(Color) && (Color)p.GetValue(null) == new Color(c.r, c.g, c.b))
 					return p.Name;
 			return c.ToString();
 		}

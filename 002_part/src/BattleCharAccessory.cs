@@ -429,10 +429,10 @@ public class BattleCharAccessory : MonoBehaviour {
 		}
 	}
 	
-	public void setHero(Item weap, Item shld) {
-		// generate draws a random body first; the hand slots are then overwritten by the hero's
-		// actual items.
-		generate();
+	public void setHero(Item weap, Item shld, List<string> look) {
+		// The body is the look stored with the hero (serializeSetup), the rest drawn anew; the hand
+		// slots are then overwritten by the hero's actual items.
+		generateWithSanityAndForced(look.ToArray());
 		// set body material
 		chooseTexture(mainmats, mainmatstag);
 		setItem(weap, rightHand);

@@ -653,7 +653,7 @@ public class BattleCharBehaviour : MonoBehaviour {
 			PlayerCharacter pc = data.chara as PlayerCharacter;
 			Item weapon = pc.inventory["weapon"];
 			Item shield = pc.inventory["shield"];
-			bca.setHero(weapon, shield);
+			bca.setHero(weapon, shield, pc.charsetup.acc);
 		}
 		else {
 			// generate random equipment.

@@ -675,6 +675,8 @@ public class CharacterGenerator: WindowControl {
         pc.attribs["cLE"].val = pc.attribs["LE"].val;
         pc.attribs["cAE"].val = pc.attribs["AE"].val;
         pc.attribs["cAU"].val = pc.attribs["AU"].val;
+        // The battle figure keeps the look drawn here.
+        pc.charsetup = bca.serializeSetup();
 
         try {
             pc.saveCharacter();

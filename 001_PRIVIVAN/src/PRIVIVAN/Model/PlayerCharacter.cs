@@ -268,6 +268,7 @@ namespace PRIVIVAN.Model
 			_name = n;
 			_invweight = 0;
 			avatarSetup = new List<string>( );
+			charsetup = new BCAData( );
 		}
 
 		public PlayerCharacter( string sn, string n ) : base( false )
