@@ -682,7 +682,8 @@ public class BattleController : MonoBehaviour, IBattleController
             if (MCP.mInst.currentControl == null)
             {
                 Debug.Log("Currentcontrol is null");
-                MCP.mInst.currentParty.SetActive(true);
+                // On the travel map the walking party stays hidden.
+                MCP.mInst.currentParty.SetActive(!(MCP.mInst.currentLocation is MapView));
                 MCP.mInst.currentLocation.gameObject.SetActive(true);
                 MCP.lockMovementScene = false;
             }

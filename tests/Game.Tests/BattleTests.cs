@@ -32,13 +32,15 @@ namespace Game.Tests
 		static bool LootShown { get { return GameObject.Find("BtCloseLoot") != null; } }
 
 		/// <summary>
-		/// The viking Thorn and the magician Alrik in thorwal start the fight thorwal_fight (a
-		/// skeleton and an orc) from the console. The monsters hit nothing and fall at one blow, or
-		/// they stay where they are and do nothing.
+		/// The viking Thorn and the magician Alrik in thorwal (or where the lines take them) start
+		/// the fight thorwal_fight (a skeleton and an orc) from the console. The monsters hit
+		/// nothing and fall at one blow, or they stay where they are and do nothing.
 		/// </summary>
-		static void StartFight(bool monstersStay = false)
+		static void StartFight(bool monstersStay = false, string fight = "thorwal_fight", params string[] lines)
 		{
 			World.NewGameWithParty();
+			foreach (string line in lines)
+				Run(line);
 			foreach (NPCDefinition m in NPCDefinition.repo.Values) {
 				m.fixedAttribs["AT"] = 0;
 				if (monstersStay)
@@ -46,13 +48,13 @@ namespace Game.Tests
 				else
 					m.rolledAttribs["cLE"] = new PRIVIVAN.Dice("1");
 			}
-			Fight();
+			Fight(fight);
 		}
 
-		static void Fight()
+		static void Fight(string fight = "thorwal_fight")
 		{
 			Run("key ToggleConsole");
-			Run("type consolein startBattle(\"thorwal_fight\")");
+			Run("type consolein startBattle(\"" + fight + "\")");
 			Run("key ToggleConsole");
 		}
 
@@ -91,9 +93,9 @@ namespace Game.Tests
 		/// The heroes strike a monster beside them (the magician with its weapon), or wait, until
 		/// the monsters are down and the loot window shows.
 		/// </summary>
-		static void WinFight()
+		static void WinFight(string fight = "thorwal_fight", params string[] lines)
 		{
-			StartFight();
+			StartFight(false, fight, lines);
 			for (int i = 0; i < 100 && HeroTurn(); i++) {
 				BattleCharacter cur = Bs.curChar;
 				BattleCharacter foe = Bs.chars.FirstOrDefault(c => c.isnpc && !c.grounded && cur.canAttack(c) && (c.position.X - cur.position.X) * (c.position.X - cur.position.X) + (c.position.Y - cur.position.Y) * (c.position.Y - cur.position.Y) == 1);
@@ -268,6 +270,17 @@ namespace Game.Tests
 			Assert.True(foe.grounded);
 			Assert.True(Bs.round > round);
 			Assert.NotNull(Bs.curChar);
+		}
+
+		[Fact]
+		public void AFightOnTheRoadEndsOnTheMapWithTheJourneyGoingOn()
+		{
+			WinFight("route_ambush", "click wegweiser_1", "click tv_prem");
+			Run("click closeMessageBox");
+			Run("click BtAutoLoot");
+			Assert.IsType<MapView>(MCP.mInst.currentLocation);
+			Assert.False(MCP.mInst.currentParty.activeSelf);
+			Assert.True(MCP.cp.journey.moving);
 		}
 
 		[Fact]
