@@ -16,6 +16,11 @@ namespace Start
 
 		public static int Main(string[] args)
 		{
+			// --editor: the game runs as in the engine's editor, where it turns its debug mode on
+			if (args.Length > 0 && args[0] == "--editor") {
+				StandInHook.RunAsEditor();
+				args = args[1..];
+			}
 			Setup();
 			TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
 			string line;

@@ -108,18 +108,49 @@ namespace Start
 			}
 		}
 
+		/// <summary>
+		/// The music: a clip per list, on two sources that repeat their song until the next.
+		/// </summary>
 		static void Music()
 		{
 			MusicControl music = Add<MusicControl>("Music");
+			music.audio1.loop = music.audio2.loop = true;
 			foreach (FieldInfo f in typeof(MusicControl).GetFields())
 				if (f.FieldType == typeof(AudioClip[]))
 					f.SetValue(music, new AudioClip[] { Resources.Load<AudioClip>("music/" + f.Name) });
+		}
+
+		/// <summary>
+		/// The main menu's hidden click target, which stops the music and plays its own sound.
+		/// </summary>
+		static void Easteregg()
+		{
+			GameObject egg = Add<PlayEastereggSound>("Easteregg").gameObject;
+			egg.AddComponent<BoxCollider>();
+			egg.AddComponent<AudioSource>().clip = Resources.Load<AudioClip>("sound/easteregg");
+		}
+
+		/// <summary>
+		/// The sounds of the game scene besides music and voice: the party's footsteps, a town's
+		/// random sound (every 10 to 20 s), and one each signpost and harbour plays when the party
+		/// comes within reach of it.
+		/// </summary>
+		static void Sounds(MCP mcp)
+		{
+			FootstepSoundControl steps = Add<FootstepSoundControl>("Footsteps");
+			steps.walksteps = Resources.Load<AudioClip>("sound/walksteps");
+			steps.runsteps = Resources.Load<AudioClip>("sound/runsteps");
+			Add<RandomAudio>("RandomAudio", mcp.townPrefab.transform).choice = new AudioClip[] { Resources.Load<AudioClip>("sound/town") };
+			SphereCollider reach = Add<SphereCollider>("TriggeredAudio", mcp.signpostPrefab.transform);
+			reach.radius = 2f;
+			reach.gameObject.AddComponent<TriggeredAudio>().audio.clip = Resources.Load<AudioClip>("sound/signpost");
 		}
 
 		static void Menu()
 		{
 			Add<CraftyLocalization>("Localization");
 			Music();
+			Easteregg();
 			Messagebox();
 			Confirmbox();
 			Add<LoadGameComm>("LoadGameComm").tag = "LoadGameComm";
@@ -135,16 +166,25 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The save and load window: one row per game, the chosen game's info, the action button.
+		/// The save and load window: one row per game (its name on the row, which is clicked), the
+		/// chosen game's info (hidden with its holder), the name input showing its text, the action
+		/// button.
 		/// </summary>
 		static void SaveLoad(SaveLoadControl slc)
 		{
 			slc.window.SetActive(false);
-			Prefab<SaveGameEntry>(slc, "gamePrefab");
+			SaveGameEntry row = Prefab<SaveGameEntry>(slc, "gamePrefab");
+			None(row, "entryname");
+			row.entryname = row.gameObject.AddComponent<UILabel>();
+			row.gameObject.AddComponent<BoxCollider>();
 			Prefab<UISprite>(slc, "sepPrefab");
 			slc.content.transform.parent = slc.window.transform;
 			slc.selGameInfo.transform.parent = slc.window.transform;
+			SaveGameInfo info = slc.selGameInfo;
+			foreach (UILabel l in new UILabel[] { info.sgName, info.sgTime, info.members, info.location, info.igTime })
+				l.transform.parent = info.all.transform;
 			slc.saveGameName.transform.parent = slc.window.transform;
+			slc.saveGameName.label = slc.saveGameName.gameObject.AddComponent<UILabel>();
 			slc.action.transform.parent = slc.window.transform;
 			Sends(slc.action.gameObject, slc.gameObject, "OnActionClick");
 			slc.scrollContent.transform.parent = slc.window.transform;
@@ -166,6 +206,7 @@ namespace Start
 			Prefab<BuildingData>(mcp, "buildingPrefab").gameObject.AddComponent<KGFMapIcon>();
 			Prefab<Signpost>(mcp, "signpostPrefab").gameObject.AddComponent<KGFMapIcon>();
 			Prefab<Temple>(mcp, "templePrefab").gameObject.AddComponent<KGFMapIcon>();
+			Sounds(mcp);
 			None(mcp.map, "currentPath", "currentRoad");
 			None(mcp.battle, "scene", "bav");
 			Party(mcp);
@@ -185,13 +226,8 @@ namespace Start
 			Questbook();
 			MainquestMap();
 			SaveLoad(Add<SaveLoadControl>("SaveLoad"));
-			foreach (CraftySlider slider in Add<SettingsScreen>("Settings").GetComponentsInChildren<CraftySlider>())
-				slider.gameObject.AddComponent<UISlider>();
-			PauseMenu pause = Add<PauseMenu>("PauseMenu");
-			Sends(pause.btSave.gameObject, pause.gameObject, "OnButtonClick");
-			Button("btSettings", pause.transform, pause.gameObject, "OnButtonClick", "text_settings");
-			Button("btLoad", pause.transform, pause.gameObject, "OnButtonClick", "text_loadgame");
-			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
+			Settings(mcp);
+			PauseMenu();
 			Console();
 			Add<TimeController>("Time");
 			Partybar();
@@ -338,6 +374,71 @@ namespace Start
 		}
 
 		/// <summary>
+		/// The pause menu: btSave (its caption on its label), btSettings, btLoad and btExit tell the
+		/// menu that they were clicked.
+		/// </summary>
+		static void PauseMenu()
+		{
+			PauseMenu pause = Add<PauseMenu>("PauseMenu");
+			pause.btSave.targetLabel.gameObject.AddComponent<CraftyLocalize>().key = "text_savegame";
+			Sends(pause.btSave.gameObject, pause.gameObject, "OnButtonClick");
+			Button("btSettings", pause.transform, pause.gameObject, "OnButtonClick", "text_settings");
+			Button("btLoad", pause.transform, pause.gameObject, "OnButtonClick", "text_loadgame");
+			Button("btExit", pause.transform, pause.gameObject, "OnButtonClick", "text_exit");
+		}
+
+		/// <summary>
+		/// The settings in their hidden panel: the volumes 0..10, each a slider with its input (showing
+		/// the value, reporting to the slider) and its buttons ButtonDown and ButtonUp (pressed and
+		/// let go); the resolution and quality lists showing their choice; the checkboxes for full
+		/// screen (telling the settings) and mouse look, each with its caption and check mark;
+		/// btSettingsOk and btCloseSettings. The quality list holds its entries as set in the scene,
+		/// and the town's weather its sun, which the quality switches with the shadows.
+		/// </summary>
+		static void Settings(MCP mcp)
+		{
+			SettingsScreen ss = Add<SettingsScreen>("Settings");
+			Transform panel = ss.mainPanel.transform;
+			foreach (CraftySlider slider in new CraftySlider[] { ss.volMaster, ss.volMusic, ss.volSound }) {
+				slider.transform.parent = panel;
+				slider.max = 10;
+				slider.gameObject.AddComponent<UISlider>();
+				slider.input.label = slider.input.gameObject.AddComponent<UILabel>();
+				slider.input.eventReceiver = slider.gameObject;
+				foreach (string bt in new string[] { "ButtonDown", "ButtonUp" }) {
+					GameObject b = Add<UILabel>(bt, slider.transform).gameObject;
+					b.GetComponent<UILabel>().text = bt == "ButtonDown" ? "-" : "+";
+					Sends(b, slider.gameObject, "OnButtonPress");
+					b.GetComponent<UIButtonMessage>().trigger = UIButtonMessage.Trigger.OnPress;
+					UIButtonMessage release = b.AddComponent<UIButtonMessage>();
+					release.target = slider.gameObject;
+					release.functionName = "OnButtonRelease";
+					release.trigger = UIButtonMessage.Trigger.OnRelease;
+				}
+			}
+			foreach (UICraftyPopupList list in new UICraftyPopupList[] { ss.ddRes, ss.ddQuality }) {
+				list.transform.parent = panel;
+				list.textLabel = list.gameObject.AddComponent<UILabel>();
+				list.gameObject.AddComponent<BoxCollider>();
+			}
+			foreach (UICheckbox cb in new UICheckbox[] { ss.cbFull, ss.cbAdsini }) {
+				cb.transform.parent = panel;
+				cb.gameObject.AddComponent<UILabel>();
+				cb.gameObject.AddComponent<CraftyLocalize>().key = cb == ss.cbFull ? "text_fullscreen" : "text_mouselook";
+				cb.gameObject.AddComponent<BoxCollider>();
+				cb.checkSprite = Add<UISprite>("check", cb.transform);
+				cb.checkSprite.spriteName = "check";
+				cb.checkSprite.alpha = 0f;
+			}
+			ss.ddQuality.items = new List<string> { "text_qualityauto", "text_quality1", "text_quality2", "text_quality3", "text_quality4" };
+			mcp.townPrefab.usws.sun = Add<Light>("sun", mcp.townPrefab.usws.transform);
+			ss.cbFull.eventReceiver = ss.gameObject;
+			ss.cbFull.functionName = "OnFullscreenSwitch";
+			Button("btSettingsOk", panel, ss.gameObject, "OnButtonClick", "text_ok");
+			Button("btCloseSettings", panel, ss.gameObject, "OnClose", "text_close");
+		}
+
+		/// <summary>
 		/// The message box: its text and the button that closes it, in its hidden window.
 		/// </summary>
 		static void Messagebox()
@@ -355,6 +456,7 @@ namespace Start
 		{
 			Confirmbox box = Add<Confirmbox>("Confirmbox");
 			box.text.transform.parent = box.confirmWindow.transform;
+			box.background.transform.parent = box.confirmWindow.transform;
 			Button("confirmOk", box.confirmWindow.transform, box.gameObject, "confirmOk", "text_yes");
 			Button("confirmCancel", box.confirmWindow.transform, box.gameObject, "confirmCancel", "text_no");
 		}

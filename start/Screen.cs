@@ -13,7 +13,8 @@ namespace Start
 	/// label drawn faint is marked (faded). A label of a repeated name that is not itself clicked
 	/// goes by its parent too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is
 	/// off is marked (off). Then the party's view: where it stands and faces, and what of the place
-	/// (each object with a collider) lies within reach, a door or chest with its state.
+	/// (each object with a collider) lies within reach, a door or chest with its state. Before it,
+	/// what is heard: each sound playing, its clip and volume.
 	/// </summary>
 	public static class Screen
 	{
@@ -46,6 +47,10 @@ namespace Start
 						Console.WriteLine(l);
 				}
 			}
+			List<string> heard = StandInHook.SceneRoots.SelectMany(r => r.GetComponentsInChildren<AudioSource>())
+				.Where(a => a.enabled && a.isPlaying && a.volume > 0f).Select(a => "  " + Name(a.gameObject) + ": " + a.clip.name + " (volume " + a.volume.ToString("0.00") + ")").ToList();
+			if (heard.Count > 0)
+				Console.WriteLine("[sound]\n" + string.Join("\n", heard));
 			Camera cam = Camera.main;
 			if (cam == null || MCP.mInst == null || MCP.mInst.currentLocation == null)
 				return;

@@ -8,6 +8,7 @@ using UnityEngine;
 public class MainMenuControl : MonoBehaviour {
 
 	void Start() {
+		MCP.setVolumes();
 		MusicControl.PlayAmbient("menu");
 	}
 

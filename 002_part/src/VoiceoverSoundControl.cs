@@ -76,9 +76,9 @@ public class VoiceoverSoundControl : MonoBehaviour
 		if (state == PRIVIVAN.EVOState.no || state == PRIVIVAN.EVOState.check ) return;
 		string cultureCode = loca.currentLanguage;
 		// The text before the first underscore names the folder, e.g. "abc_12" loads
-		// {dataPath}/data/voiceover/{language}/abc/abc_12.ogg.
+		// {dataPath}/Data/voiceover/{language}/abc/abc_12.ogg.
 		string[] tok = code.Split('_');
-		string path = string.Format("file:///{3}/data/voiceover/{0}/{1}/{2}.ogg", cultureCode,
+		string path = string.Format("file:///{3}/Data/voiceover/{0}/{1}/{2}.ogg", cultureCode,
 			tok[0], code, Application.dataPath);
 		StartCoroutine( playVoiceover(path, code, logerr) );
 	}
@@ -94,7 +94,7 @@ public class VoiceoverSoundControl : MonoBehaviour
 		string cultureCode = loca.currentLanguage;
 		// Throws when the code has no underscore, because IndexOf returns -1.
 		string CN = code.Substring(0, code.IndexOf("_"));
-		string path = string.Format("file:///{3}/data/voiceover/{0}/{1}/{2}.ogg", cultureCode,
+		string path = string.Format("file:///{3}/Data/voiceover/{0}/{1}/{2}.ogg", cultureCode,
 			CN, code, Application.dataPath);
 		StartCoroutine( playVoiceover(path, code, logerr) );
 	}

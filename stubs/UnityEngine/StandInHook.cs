@@ -18,6 +18,8 @@
 //                                              3 levels); an array or List an empty one; a string "";
 //                                              a [Serializable] class a new instance, filled the same way
 //   static bool quitRequested                  set by Application.Quit
+//   static void RunAsEditor()                  the game runs in the editor: Application.isEditor answers
+//                                              true from now on
 //   static void Press(string keyOrButton)      a key (KeyCode name, e.g. "Escape", "A", "Mouse0") or a
 //                                              virtual button (e.g. "toggleMouselook") is down for the
 //                                              next frame and released in the one after
@@ -134,6 +136,8 @@ namespace UnityEngine
 				}
 			}
 		}
+
+		public static void RunAsEditor() { Application.isEditor = true; }
 
 		public static void Press(string keyOrButton) { Input.Press(keyOrButton); }
 		public static void Hold(string axisName, float value, int frames) { Input.Hold(axisName, value, frames); }

@@ -17,7 +17,7 @@ namespace Game.Tests
 		/// </summary>
 		static void InTown()
 		{
-			UnityEngine.Random.seed = 7;
+			UnityEngine.Random.seed = 1;
 			World.NewGameWithParty();
 			Run("click tempel_9");
 			Run("click menu_57");
