@@ -168,7 +168,7 @@ namespace Start
 		/// <summary>
 		/// The save and load window: one row per game (its name on the row, which is clicked), the
 		/// chosen game's info (hidden with its holder), the name input showing its text, the action
-		/// button.
+		/// button showing its caption.
 		/// </summary>
 		static void SaveLoad(SaveLoadControl slc)
 		{
@@ -186,6 +186,8 @@ namespace Start
 			slc.saveGameName.transform.parent = slc.window.transform;
 			slc.saveGameName.label = slc.saveGameName.gameObject.AddComponent<UILabel>();
 			slc.action.transform.parent = slc.window.transform;
+			None(slc.action, "targetLabel");
+			slc.action.targetLabel = slc.action.gameObject.AddComponent<UILabel>();
 			Sends(slc.action.gameObject, slc.gameObject, "OnActionClick");
 			slc.scrollContent.transform.parent = slc.window.transform;
 			None(slc.scrollContent, "panel");
@@ -374,13 +376,15 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The pause menu: btSave (its caption on its label), btSettings, btLoad and btExit tell the
-		/// menu that they were clicked.
+		/// The pause menu: btSave (showing its caption), btSettings, btLoad and btExit tell the menu
+		/// that they were clicked.
 		/// </summary>
 		static void PauseMenu()
 		{
 			PauseMenu pause = Add<PauseMenu>("PauseMenu");
-			pause.btSave.targetLabel.gameObject.AddComponent<CraftyLocalize>().key = "text_savegame";
+			None(pause.btSave, "targetLabel");
+			pause.btSave.targetLabel = pause.btSave.gameObject.AddComponent<UILabel>();
+			pause.btSave.gameObject.AddComponent<CraftyLocalize>().key = "text_savegame";
 			Sends(pause.btSave.gameObject, pause.gameObject, "OnButtonClick");
 			Button("btSettings", pause.transform, pause.gameObject, "OnButtonClick", "text_settings");
 			Button("btLoad", pause.transform, pause.gameObject, "OnButtonClick", "text_loadgame");
@@ -837,6 +841,7 @@ namespace Start
 				cv.gameObject.AddComponent<UICraftyColorTint>();
 				cv.statDisplay = Cells<UISprite>(cv.transform, "state1", "state2", "state3", "state4");
 				Button("remove" + i, cv.peMode.transform, cv.gameObject, "PartyRemove", "chartext_removebt");
+				cv.peMode.SetActive(false);
 			}
 		}
 

@@ -154,7 +154,7 @@ public class CraftyConsole : MonoBehaviour {
 		int itemid = System.Convert.ToInt32(inputdata);
 
 		MCP.cp.active().character[0].addToInventory(new Item(itemid));
-		if (CharacterScreen.mInst.gameObject.activeSelf) {
+		if (CharacterScreen.mInst.visible) {
 			CharacterScreen.mInst.syncInventory();
 		}
 	}

@@ -185,6 +185,7 @@ namespace Game.Tests
 				int ropes = MCP.cp.ap.character[0].getItemCount(121, false);
 				Console("spawnItem 121");
 				Assert.Equal(ropes + 1, MCP.cp.ap.character[0].getItemCount(121, false));
+				Assert.DoesNotContain("spawnItem", CraftyConsole.inst.consoleout.text);
 				Console("weaponCheck 0 AT");
 				Assert.StartsWith("Thorn check Weapon AT", LastLog);
 				Console("skillCheck x Klettern");
