@@ -91,6 +91,22 @@ namespace Game.Tests
 			Assert.False(SaveLoadControl.i.window.activeSelf);
 		}
 
+		[Fact]
+		public void AGameSavedInTheCryptLoadsBackIntoItWithItsSpentTrigger()
+		{
+			World.NewGameWithParty();
+			Run("click tempel_9", "click menu_57", "click menu_57", "hold Vertical -1 30", "click haus_16", "frames 10", "click closeMessageBox");
+			Run("hold Vertical 1 30", "click closeMessageBox");
+			MCP.mInst.SaveGame("crypt");
+			Run("hold Vertical -1 30", "click entrance", "frames 10");
+			Assert.IsType<TownView>(MCP.mInst.currentLocation);
+
+			Run("key Escape", "click btLoad", "click gamePrefab(Clone)#1", "click action", "frames 20");
+			DungeonView dv = Assert.IsType<DungeonView>(MCP.mInst.currentLocation);
+			Assert.Equal(TriggerState.inactive, dv.ds.trigger["0_hall"]);
+			File.Delete(GlobalSettings.SavegamePath + "crypt.privivan1save");
+		}
+
 		/// <summary>
 		/// Saving is refused in battle (and with no one alive); the script's autosave is listed
 		/// first, however new the others.
