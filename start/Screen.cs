@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace Start
@@ -9,12 +10,12 @@ namespace Start
 	/// The renderer's stand-in: what the screen shows, as text. Each active window (a scene root
 	/// with something to show) is printed with the labels and pictures (textures and sprites, by
 	/// name) and the values of bars it shows, in reading order (top to bottom, left to right), its
-	/// menu buttons with their tooltips, and the icons of its map. What is faded out is left out, a
-	/// label drawn faint is marked (faded). A label of a repeated name that is not itself clicked
-	/// goes by its parent too (char0/cname, charPrefab(Clone)#2/lblName). A button whose collider is
-	/// off is marked (off). Then the party's view: where it stands and faces, and what of the place
-	/// (each object with a collider) lies within reach, a door or chest with its state. Before it,
-	/// what is heard: each sound playing, its clip and volume.
+	/// menu buttons with their tooltips, the icons of its map and what a light or a glow marks. What
+	/// is faded out is left out, a label drawn faint is marked (faded). A label of a repeated name
+	/// that is not itself clicked goes by its parent too (char0/cname, charPrefab(Clone)#2/lblName).
+	/// A button whose collider is off is marked (off). Then the party's view: where it stands and
+	/// faces, and what of the place (each object with a collider) lies within reach, a door or chest
+	/// with its state. Before it, what is heard: each sound playing, its clip and volume.
 	/// </summary>
 	public static class Screen
 	{
@@ -41,6 +42,13 @@ namespace Start
 				foreach (KGFMapIcon icon in root.GetComponentsInChildren<KGFMapIcon>())
 					if (icon.enabled && icon.itsDataMapIcon.itsCategory != string.Empty)
 						lines.Add("  " + icon.name + " [" + icon.itsDataMapIcon.itsCategory + "]: " + icon.itsDataMapIcon.itsToolTipText);
+				// what a light or an outline glow marks, in its colour
+				foreach (Light li in root.GetComponentsInChildren<Light>())
+					if (li.enabled)
+						lines.Add("  " + (li.transform.parent ?? li.transform).name + ": lit " + ColorName(li.color));
+				foreach (HighlightableObject h in root.GetComponentsInChildren<HighlightableObject>())
+					if (h.constantly)
+						lines.Add("  " + h.name + ": glows " + ColorName(h.constantColor));
 				if (lines.Count > 0) {
 					Console.WriteLine("[" + root.name + "]");
 					foreach (string l in lines)
@@ -112,6 +120,14 @@ namespace Start
 					if (t.name == name)
 						found.Add(t.gameObject);
 			return found;
+		}
+
+		static string ColorName(Color c)
+		{
+			foreach (PropertyInfo p in typeof(Color).GetProperties(BindingFlags.Public | BindingFlags.Static))
+				if (p.PropertyType == typeof(Color) && (Color)p.GetValue(null) == c)
+					return p.Name;
+			return c.ToString();
 		}
 
 		const float Reach = 5f;

@@ -64,7 +64,7 @@ namespace Game.Tests
 			Assert.False(Saved("ab"));
 			Run("type saveGameName older", "click action", "wait 1");
 			Assert.Equal("text_gamesaved", Message());
-			Run("click closeMessageBox", "click btClose#2");
+			Run("click closeMessageBox", "click SaveLoad/window/btClose");
 			Assert.True(PauseMenu.inst.visible);
 			Run("key Escape");
 			int money = MCP.cp.ap.totalWealth;
@@ -82,7 +82,7 @@ namespace Game.Tests
 			Run("click confirmOk", "wait 1");
 			Assert.Equal("text_gamesaved", Message());
 
-			Run("click closeMessageBox", "click btClose#2", "click btLoad", "click gamePrefab(Clone)#2", "click action", "frames 10");
+			Run("click closeMessageBox", "click SaveLoad/window/btClose", "click btLoad", "click gamePrefab(Clone)#2", "click action", "frames 10");
 			Assert.Equal("older", MCP.mInst.loadGameName);
 			Assert.Equal(money, MCP.cp.ap.totalWealth);
 			Assert.Equal(new[] { "Thorn", "Alrik" }, MCP.cp.ap.character.Select(c => c.shortname));
