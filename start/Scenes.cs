@@ -949,13 +949,15 @@ namespace Start
 		}
 
 		/// <summary>
-		/// The console's output and input lie in its window; the input submits to the console.
+		/// The console's output and input (showing its text) lie in its window; the input submits to
+		/// the console.
 		/// </summary>
 		static void Console()
 		{
 			CraftyConsole con = Add<CraftyConsole>("Console");
 			con.consoleout.transform.parent = con.igconsole.transform;
 			con.consolein.transform.parent = con.igconsole.transform;
+			con.consolein.label = con.consolein.gameObject.AddComponent<UILabel>();
 			con.consolein.eventReceiver = con.gameObject;
 			con.consolein.functionName = "OnConsoleSubmit";
 		}
