@@ -204,7 +204,7 @@ namespace Game.Tests
 			Assert.Throws<RPGException>(() => dv.startBattle("nosuch"));
 			Run("hold Horizontal 1 30", "hold Vertical 1 45");
 			BattleController bc = MCP.mInst.battle;
-			Assert.True(bc.data != null && bc.data.name == "crypt" || CraftyConsole.inst.consoleout.text.Contains("Battle arena road_1 not found"));
+			Assert.Equal("crypt", bc.data.name);
 		}
 
 		[Fact]

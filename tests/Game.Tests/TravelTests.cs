@@ -118,6 +118,7 @@ namespace Game.Tests
 				System.Console.SetOut(stdout);
 			}
 			Assert.Single(Regex.Matches(log.ToString(), "HandleEvent: event, , random"));
+			Assert.True(MCP.cp.inBattle);
 		}
 
 		[Fact]
@@ -286,6 +287,7 @@ namespace Game.Tests
 			// the battle takes the party; the camp is neither regenerated nor left
 			Assert.IsType<CampController>(MCP.mInst.currentControl);
 			Assert.Equal(0, GlobalFight.repo["camp_ambush"].awakechars);
+			Assert.Equal("camp_ambush", MCP.mInst.battle.data.name);
 		}
 
 		[Fact]
