@@ -2,6 +2,7 @@ using System.Linq;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.World;
 
 namespace Game.Tests
 {
@@ -10,8 +11,6 @@ namespace Game.Tests
 	/// </summary>
 	public class BattleTests : System.IDisposable
 	{
-		static void Run(string line) { Start.Program.Run(line); }
-
 		static BattleState Bs { get { return MCP.cp.bs; } }
 
 		/// <summary>

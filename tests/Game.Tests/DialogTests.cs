@@ -1,17 +1,12 @@
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.World;
 
 namespace Game.Tests
 {
 	public class DialogTests
 	{
-		static void Run(params string[] lines)
-		{
-			foreach (string line in lines)
-				Start.Program.Run(line);
-		}
-
 		/// <summary>
 		/// A script line typed into the console, as a player does.
 		/// </summary>

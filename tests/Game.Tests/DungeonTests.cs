@@ -1,6 +1,7 @@
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.World;
 
 namespace Game.Tests
 {
@@ -10,12 +11,6 @@ namespace Game.Tests
 	/// </summary>
 	public class DungeonTests
 	{
-		static void Run(params string[] lines)
-		{
-			foreach (string line in lines)
-				Start.Program.Run(line);
-		}
-
 		static Transform party { get { return MCP.mInst.currentPartyTrans; } }
 		static PlayerCharacter thorn { get { return MCP.cp.ap.character[0]; } }
 		static PlayerCharacter alrik { get { return MCP.cp.ap.character[1]; } }

@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.World;
 
 namespace Game.Tests
 {
@@ -13,8 +14,6 @@ namespace Game.Tests
 	/// </summary>
 	public class HeroesTests
 	{
-		static void Run(string line) { Start.Program.Run(line); }
-
 		static CharacterGenerator Generator()
 		{
 			World.NewGame();

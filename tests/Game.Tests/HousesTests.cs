@@ -4,6 +4,7 @@ using PRIVIVAN;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.World;
 
 namespace Game.Tests
 {
@@ -12,12 +13,6 @@ namespace Game.Tests
 	/// </summary>
 	public class HousesTests
 	{
-		static void Run(params string[] lines)
-		{
-			foreach (string line in lines)
-				Start.Program.Run(line);
-		}
-
 		/// <summary>
 		/// A new game with a party that leaves the temple, walks up the street for frames and enters
 		/// the house.

@@ -4,6 +4,7 @@ using PRIVIVAN;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.World;
 
 namespace Game.Tests
 {
@@ -13,12 +14,6 @@ namespace Game.Tests
 	/// </summary>
 	public class InGameTests
 	{
-		static void Run(params string[] lines)
-		{
-			foreach (string line in lines)
-				Start.Program.Run(line);
-		}
-
 		static void Console(string line)
 		{
 			if (!CraftyConsole.inst.igconsole.activeSelf)

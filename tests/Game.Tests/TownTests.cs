@@ -2,16 +2,12 @@ using System.Linq;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.World;
 
 namespace Game.Tests
 {
 	public class TownTests
 	{
-		static void Run(string line)
-		{
-			Start.Program.Run(line);
-		}
-
 		/// <summary>
 		/// A new game with a viking and a magician, who walk once they have left the temple.
 		/// </summary>

@@ -4,17 +4,12 @@ using System.Text.RegularExpressions;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.World;
 
 namespace Game.Tests
 {
 	public class TravelTests
 	{
-		static void Run(params string[] lines)
-		{
-			foreach (string l in lines)
-				Start.Program.Run(l);
-		}
-
 		static T One<T>() where T : UnityEngine.Object
 		{
 			return (T)UnityEngine.Object.FindObjectOfType(typeof(T));

@@ -62,6 +62,15 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// Lines of the start's commands, run one after another as a player gives them.
+		/// </summary>
+		public static void Run(params string[] lines)
+		{
+			foreach (string line in lines)
+				Start.Program.Run(line);
+		}
+
+		/// <summary>
 		/// A new game from the main menu of the start, standing in thorwal.
 		/// </summary>
 		public static void NewGame()
