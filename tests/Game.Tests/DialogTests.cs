@@ -7,16 +7,6 @@ namespace Game.Tests
 {
 	public class DialogTests
 	{
-		/// <summary>
-		/// A script line typed into the console, as a player does.
-		/// </summary>
-		static void Script(string line)
-		{
-			if (!CraftyConsole.inst.igconsole.activeSelf)
-				Run("key ToggleConsole");
-			Run("type consolein " + line);
-		}
-
 		static object Js(string expression)
 		{
 			return MCP.mInst.currentLocation.engine.Evaluate(expression);
@@ -69,7 +59,7 @@ namespace Game.Tests
 		public void ScriptStartedDialogGoesOnWithTheNumberBoxAnswer()
 		{
 			World.NewGameWithParty();
-			Script("startdlg('olvir')");
+			Console("startdlg('olvir')");
 			Run("click choice1", "type input 7");
 			Assert.Equal("\"7 Heringe? Nein, es waren zwölf.\"", Text("_text"));
 			Run("click choice1", "click choice1", "type input 12");
@@ -81,23 +71,23 @@ namespace Game.Tests
 		public void ScriptDialogMessageAndNumberAnswerTheScript()
 		{
 			World.NewGameWithParty();
-			Script("var res = ''; function OnDialogResult(c, r) { res += c + r; }; function got(v) { res += 'n' + v; }; function who(i) { res += 'c' + i; };");
-			Script("showDialogue('way', {text: 'Wohin?', btcap1: 'Links', btcap2: 'Rechts'})");
+			Console("var res = ''; function OnDialogResult(c, r) { res += c + r; }; function got(v) { res += 'n' + v; }; function who(i) { res += 'c' + i; };");
+			Console("showDialogue('way', {text: 'Wohin?', btcap1: 'Links', btcap2: 'Rechts'})");
 			Assert.Equal("Rechts", Text("choice2"));
 			Assert.Null(GameObject.Find("choice3"));
 			Run("click choice2");
 
-			Script("showMessage('text_hello')");
+			Console("showMessage('text_hello')");
 			Assert.Equal("text_hello", Text("Messagebox/window/text"));
 			Run("click closeMessageBox");
 
-			Script("getNumber({message: 'text_howmany', callback: 'got', min: 2, max: 10, step: 2})");
+			Console("getNumber({message: 'text_howmany', callback: 'got', min: 2, max: 10, step: 2})");
 			Run("type input 99");
 			Assert.Equal("10", GameObject.Find("InputBox/window/input").GetComponent<UIInput>().text);
 			Run("type input 4");
 			Assert.Null(GameObject.Find("InputBox/window"));
 
-			Script("chooseSingleCharacter('text_who', 'who')");
+			Console("chooseSingleCharacter('text_who', 'who')");
 			Run("click char1");
 			Assert.Equal("way1n4c1", Js("res"));
 			Assert.False(CharChoiceBox.isActive);
@@ -128,7 +118,7 @@ namespace Game.Tests
 			Assert.Contains("Fähre Tjoila", Rows());
 			Assert.Null(GameObject.Find("mainquestMap"));
 
-			Script("addMappiece(3)");
+			Console("addMappiece(3)");
 			Run("click closeMapdisp", "click closeQuestbook", "click menu_45", "click mainquestMap");
 			Assert.NotNull(GameObject.Find("MainquestMap/window/piece3"));
 			Assert.Null(GameObject.Find("MainquestMap/window/piece1"));
@@ -186,7 +176,7 @@ namespace Game.Tests
 		public void UniteIsRefusedApartAfterASwitchAndTheScriptSplitsOneOff()
 		{
 			Party p = PartyOfThree();
-			Script("splitLeaveCharacter(0)");
+			Console("splitLeaveCharacter(0)");
 			Run("key ToggleConsole");
 			Assert.Equal(new string[] { "Alrik", "Hjalf" }, Names(p.ap));
 			Run("hold Vertical 1 60", "frames 60", "click menu_53");

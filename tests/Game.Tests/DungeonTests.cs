@@ -15,18 +15,6 @@ namespace Game.Tests
 		static PlayerCharacter thorn { get { return MCP.cp.ap.character[0]; } }
 		static PlayerCharacter alrik { get { return MCP.cp.ap.character[1]; } }
 
-		static string Message()
-		{
-			Messagebox box = GameObject.Find("Messagebox").GetComponent<Messagebox>();
-			return box.window.activeSelf ? box.text.text : null;
-		}
-
-		static string Question()
-		{
-			Confirmbox box = GameObject.Find("Confirmbox").GetComponent<Confirmbox>();
-			return box.confirmWindow.gameObject.activeSelf ? box.text.text : null;
-		}
-
 		/// <summary>
 		/// The new party leaves the temple: it stands at the signpost, facing north.
 		/// </summary>

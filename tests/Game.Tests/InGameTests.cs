@@ -14,26 +14,7 @@ namespace Game.Tests
 	/// </summary>
 	public class InGameTests
 	{
-		static void Console(string line)
-		{
-			if (!CraftyConsole.inst.igconsole.activeSelf)
-				Run("key ToggleConsole");
-			Run("type consolein " + line);
-		}
-
 		static string LastLog { get { string[] l = CraftyConsole.inst.consoleout.text.Trim().Split('\n'); return UILabel.StripCodes(l[l.Length - 1]); } }
-
-		static string Message()
-		{
-			Messagebox box = GameObject.Find("Messagebox").GetComponent<Messagebox>();
-			return box.window.activeSelf ? box.text.text : null;
-		}
-
-		static string Question()
-		{
-			Confirmbox box = GameObject.Find("Confirmbox").GetComponent<Confirmbox>();
-			return box.confirmWindow.gameObject.activeSelf ? box.text.text : null;
-		}
 
 		static string[] Rows { get { return SaveLoadControl.i.content.GetComponentsInChildren<SaveGameEntry>().Select(r => r.entryname.text).ToArray(); } }
 

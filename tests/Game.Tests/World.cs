@@ -71,6 +71,34 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A line typed into the console, opened first as a player opens it.
+		/// </summary>
+		public static void Console(string line)
+		{
+			if (!CraftyConsole.inst.igconsole.activeSelf)
+				Run("key ToggleConsole");
+			Run("type consolein " + line);
+		}
+
+		/// <summary>
+		/// The text of the message box, or null while it is closed.
+		/// </summary>
+		public static string Message()
+		{
+			Messagebox box = GameObject.Find("Messagebox").GetComponent<Messagebox>();
+			return box.window.activeSelf ? box.text.text : null;
+		}
+
+		/// <summary>
+		/// The question of the confirm box, or null while it is closed.
+		/// </summary>
+		public static string Question()
+		{
+			Confirmbox box = GameObject.Find("Confirmbox").GetComponent<Confirmbox>();
+			return box.confirmWindow.gameObject.activeSelf ? box.text.text : null;
+		}
+
+		/// <summary>
 		/// A new game from the main menu of the start, standing in thorwal.
 		/// </summary>
 		public static void NewGame()
