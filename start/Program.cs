@@ -52,7 +52,7 @@ namespace Start
 			while (!File.Exists(Path.Combine(dir, "Game.slnx")))
 				dir = Path.GetDirectoryName(dir);
 			Application.dataPath = Path.Combine(dir, "002_part");
-			Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
+			Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "Documents"));
 			Scenes.Register();
 			StandInHook.LoadScene("menu");
 			Frames(FramesPerCommand);
