@@ -755,7 +755,9 @@ public class MCP : MonoBehaviour {
 
 	#region Battle
 	/// <summary>
-	/// The arena is the prefab battle/arena/&lt;arena&gt; in Resources.
+	/// The arena is the prefab battle/arena/&lt;arena&gt; in Resources. The battle screen takes
+	/// over in the next frame, as a loaded arena would, after what called for the fight is done
+	/// (a route's event goes on its way first, and the battle then holds it).
 	/// </summary>
 	public static void startBattle(string arena, FightDefinition fd) {
 		GameObject prefab = Resources.Load("battle/arena/" + arena, typeof(GameObject)) as GameObject;
@@ -768,6 +770,11 @@ public class MCP : MonoBehaviour {
 		bc.data = fd;
 		bc.isNewBattle = true;
 		MusicControl.PlayAmbient("battle");
+		mInst.StartCoroutine(initBattleNextFrame(bc));
+	}
+
+	private static IEnumerator initBattleNextFrame(BattleController bc) {
+		yield return null;
 		bc.initBattleScreen();
 	}
 	#endregion

@@ -46,7 +46,7 @@ namespace Game.Tests
 		static Journey SetOff(params string[] lines)
 		{
 			Run(lines);
-			MCP.cp.journey.nextRandomCheck = float.MaxValue;
+			MCP.cp.journey.nextRandomCheck = MCP.cp.journey.nextRandomTime = float.MaxValue;
 			return MCP.cp.journey;
 		}
 
@@ -114,6 +114,11 @@ namespace Game.Tests
 			}
 			Assert.Single(Regex.Matches(log.ToString(), "HandleEvent: event, , random"));
 			Assert.True(MCP.cp.inBattle);
+			// the battle holds the journey and the clock
+			float at = j.percOnRoute, t = MCP.currentTime;
+			Run("wait 2");
+			Assert.Equal(at, j.percOnRoute);
+			Assert.Equal(t, MCP.currentTime);
 		}
 
 		[Fact]
