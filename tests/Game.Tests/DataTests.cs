@@ -21,7 +21,7 @@ namespace Game.Tests
 			Assert.Equal(3, TraderData.market.Count);
 			Assert.NotEmpty(WonderDefinition.repo);
 			Assert.NotEmpty(BuildingEvent.repo["thorwal"]);
-			Assert.Equal(29, SkillDefinition.skills.Count);
+			Assert.Equal(33, SkillDefinition.skills.Count);
 			Assert.True(SkillDefinition.magicskills.ContainsKey("foramen"));
 			Assert.Equal(DurableEffectBase.Type.poison, DurableEffect.repo["spinnengift"].type);
 			Assert.NotEmpty(QuestDefinition.quest);

@@ -283,10 +283,12 @@ namespace Game.Tests
 			SetOff("click wegweiser_1", "click tv_prem");
 			Run("click btPause", "click choice3");
 			MCP.cp.journey.currentevent.forcecampfight = "camp_ambush";
+			// the watch falls to Thorn, whose check (its skills named by the camp) wakes 0 to 2
+			Run("click menu_19", "click char0", "click char0", "click char0");
 			Run("click menu_49", "type input 2", "wait 14");
 			// the battle takes the party; the camp is neither regenerated nor left
 			Assert.IsType<CampController>(MCP.mInst.currentControl);
-			Assert.Equal(0, GlobalFight.repo["camp_ambush"].awakechars);
+			Assert.InRange(GlobalFight.repo["camp_ambush"].awakechars, 0, 2);
 			Assert.Equal("camp_ambush", MCP.mInst.battle.data.name);
 		}
 
