@@ -860,8 +860,8 @@ namespace Start
 
 		/// <summary>
 		/// The portrait bar: seven portraits side by side as DDCharacters lays them out, each clicked
-		/// and dragged on its collider, with its state icons (state1..) and its remove button
-		/// (remove0..) shown in party edit mode.
+		/// and dragged on its collider, with its state icons (state1..) on its foreground, which an
+		/// empty slot hides, and its remove button (remove0..) shown in party edit mode.
 		/// </summary>
 		static void Partybar()
 		{
@@ -871,7 +871,7 @@ namespace Start
 				cv.transform.localPosition = new Vector3(i * (dd.width + dd.spacing), dd.fixedTop, 0f);
 				cv.gameObject.AddComponent<BoxCollider>();
 				cv.gameObject.AddComponent<UICraftyColorTint>();
-				cv.statDisplay = Cells<UISprite>(cv.transform, "state1", "state2", "state3", "state4");
+				cv.statDisplay = Cells<UISprite>(cv.charfg.transform, "state1", "state2", "state3", "state4");
 				Button("remove" + i, cv.peMode.transform, cv.gameObject, "PartyRemove", "chartext_removebt");
 				cv.peMode.SetActive(false);
 			}

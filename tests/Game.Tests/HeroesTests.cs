@@ -168,9 +168,13 @@ namespace Game.Tests
 			Assert.True(Portrait("Yrsa").transform.localPosition.x < Portrait("Sven").transform.localPosition.x);
 
 			int files = Directory.GetFiles(GlobalSettings.CharacterPath).Length;
-			Run("click remove" + Portrait("Yrsa").name.Substring(4));
+			CharacterView slot = Portrait("Yrsa");
+			slot.basechar.awardXP("test", 100);
+			slot.updateView();
+			Run("click remove" + slot.name.Substring(4));
 			Run("click confirmCancel");
 			Assert.Equal(new[] { "Sven" }, Party());
+			Assert.False(slot.statDisplay[0].gameObject.activeInHierarchy);
 			Run("click " + Row("Yrsa the Bold"));
 			Run("wait 1");
 			Assert.Equal(new[] { "Sven", "Yrsa" }, Party());
