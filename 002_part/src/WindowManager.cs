@@ -30,7 +30,6 @@ public class WindowManager : MonoBehaviour {
 	/// </summary>
 	private List<WindowControl> focusStack = new List<WindowControl>();
 
-
 	/// <summary>
 	/// The window that had the focus at the end of the last frame.
 	/// </summary>
