@@ -727,7 +727,8 @@ namespace Start
 		/// <summary>
 		/// The questbook: its window holds the category buttons (named after their category, the
 		/// caption its first letter), the list of headlines and entries (rows clicked by their
-		/// name, their text on the row), the entry's text, the main quest map button and close.
+		/// name, their text on the row), the entry's text in the content panel that the code fades
+		/// out when the category changes, the main quest map button and close.
 		/// </summary>
 		static void Questbook()
 		{
@@ -745,6 +746,8 @@ namespace Start
 			qb.csList.panel = qb.listPanel.gameObject.AddComponent<CraftyDraggablePanel>();
 			None(qb.csContent, "panel");
 			qb.csContent.panel = qb.contentPanel.gameObject.AddComponent<CraftyDraggablePanel>();
+			foreach (UILabel l in new UILabel[] { qb.contentFirstletter, qb.contentFirstpara, qb.contentText })
+				l.transform.parent = qb.contentPanel.transform;
 			Prefab<UILabel>(qb, "prefabHeadline");
 			QuestbookEntry entry = Prefab<QuestbookEntry>(qb, "prefabEntry");
 			None(entry, "lbl");
@@ -860,8 +863,8 @@ namespace Start
 
 		/// <summary>
 		/// The portrait bar: seven portraits side by side as DDCharacters lays them out, each clicked
-		/// and dragged on its collider, with its state icons (state1..) and its remove button
-		/// (remove0..) shown in party edit mode.
+		/// and dragged on its collider, with its state icons (state1..), its highlight (charhl, shown
+		/// while the hero is chosen) and its remove button (remove0..) shown in party edit mode.
 		/// </summary>
 		static void Partybar()
 		{
@@ -871,6 +874,8 @@ namespace Start
 				cv.transform.localPosition = new Vector3(i * (dd.width + dd.spacing), dd.fixedTop, 0f);
 				cv.gameObject.AddComponent<BoxCollider>();
 				cv.gameObject.AddComponent<UICraftyColorTint>();
+				cv.charhl.gameObject.AddComponent<UISprite>().spriteName = "charhl";
+				cv.charhl.gameObject.SetActive(false);
 				cv.statDisplay = Cells<UISprite>(cv.transform, "state1", "state2", "state3", "state4");
 				Button("remove" + i, cv.peMode.transform, cv.gameObject, "PartyRemove", "chartext_removebt");
 				cv.peMode.SetActive(false);
