@@ -315,6 +315,20 @@ namespace Start
 		}
 
 		/// <summary>
+		/// The item list of a trading window (ItemRows), its pages given to the owner, its row tinted
+		/// when chosen; the owner's widgets lie in the window.
+		/// </summary>
+		static ItemTradeView TradeRows(Component owner, GameObject window, CraftyDraggablePanel itemParent, List<Transform> ownerPages)
+		{
+			Into(owner, window);
+			Transform[] pages;
+			ItemTradeView row = ItemRows<ItemTradeView>(owner, itemParent, out pages);
+			ownerPages.AddRange(pages);
+			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			return row;
+		}
+
+		/// <summary>
 		/// The buttons that page through an item list and choose the party member who deals.
 		/// </summary>
 		static void Paging(Transform window, GameObject target)
@@ -343,11 +357,7 @@ namespace Start
 		{
 			GameObject w = t.tradeWindow.gameObject;
 			w.AddComponent<TraderWindow>();
-			Into(t, w);
-			Transform[] pages;
-			ItemTradeView row = ItemRows<ItemTradeView>(t, t.itemParent, out pages);
-			t.pages.AddRange(pages);
-			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			TradeRows(t, w, t.itemParent, t.pages);
 			t.numOfItems.eventReceiver = t.gameObject;
 			Caption(t.btStartBarter, w, "initiateBarter");
 			Button("BtLess", t.panelCount.transform, w, "changeItemCount", "-");
@@ -362,12 +372,7 @@ namespace Start
 		static void Blacksmith()
 		{
 			BlacksmithController b = Add<BlacksmithController>("Blacksmith");
-			Into(b, b.tradeWindow.gameObject);
-			Transform[] pages;
-			ItemTradeView row = ItemRows<ItemTradeView>(b, b.itemParent, out pages);
-			b.pages.AddRange(pages);
-			row.isBlacksmith = true;
-			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			TradeRows(b, b.tradeWindow.gameObject, b.itemParent, b.pages).isBlacksmith = true;
 			Paging(b.tradeWindow.transform, b.gameObject);
 		}
 
@@ -377,11 +382,7 @@ namespace Start
 		static void ChooseItem()
 		{
 			ChooseItem c = Add<ChooseItem>("ChooseItem");
-			Into(c, c.window.gameObject);
-			Transform[] pages;
-			ItemTradeView row = ItemRows<ItemTradeView>(c, c.itemParent, out pages);
-			c.pages.AddRange(pages);
-			row.gameObject.AddComponent<UICraftyColorTint>().target = row.tex;
+			TradeRows(c, c.window.gameObject, c.itemParent, c.pages);
 			Caption(c.buttonChoose, c.gameObject, "chooseItem");
 			c.buttonChoose.gameObject.AddComponent<CraftyLocalize>().key = "text_choose";
 			Button("BtCancel", c.window.transform, c.gameObject, "CancelChooseItem", "text_cancel");
