@@ -141,6 +141,7 @@ namespace Game.Tests
 			Assert.Equal("movingSea", MCP.mInst.map.mapmode);
 			j.percOnRoute = 0.95f;
 			TravelOn(() => MCP.cp.journey == null);
+			Run("wait 2");
 			Assert.Equal("prem", MCP.mInst.currentLocation.intname);
 			Vector3 harbour = GameObject.Find("hafen_2").GetComponent<Signpost>().getStartPos(false);
 			Assert.True((MCP.cp.ap.loc.coords - harbour).magnitude < 0.01f);
