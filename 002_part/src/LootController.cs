@@ -35,6 +35,12 @@ public class LootController : MonoBehaviour {
     public static ItemSet remainder {
         get { return mInst.loot; }
     }
+    /// <summary>
+    /// True while the loot window is shown.
+    /// </summary>
+    public static bool isOpen {
+        get { return mInst != null && mInst.lootWindow.gameObject.activeSelf; }
+    }
     public void Awake() {
         mInst = this;
     }
@@ -232,18 +238,18 @@ public class LootController : MonoBehaviour {
 				ItemSet.ItemEntry ie = loot.entry[loot.entry.Count - 1];
 				
 				Item it = new Item(ie.item);
-				int take = it.isStackable ? Mathf.Min(ie.item.count, it.baseitem.itemsPerStack) : 1;
+				int take = Mathf.Min(ie.item.count, it.isStackable ? it.baseitem.itemsPerStack : 1);
 				it.count = take;
 				// A full party throws here, before the entry is counted down, so the item stays
 				// in the loot; only what went onto stacks before is taken from it.
 				try {
-					MCP.cp.active().addToInventory(it);
+					if (take > 0) MCP.cp.active().addToInventory(it);
 				} catch (NotImplementedException) {
 					ie.item.count -= take - it.count;
 					throw;
 				}
 				ie.item.count -= take;
-				if (ie.item.count == 0) loot.entry.RemoveAt(loot.entry.Count - 1);
+				if (ie.item.count <= 0) loot.entry.RemoveAt(loot.entry.Count - 1);
 			}
 		} catch (Exception) {}
         

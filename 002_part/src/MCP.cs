@@ -34,10 +34,16 @@ public class MCP : MonoBehaviour {
 	/// </summary>
 	public static bool partyReady;
 
+	private static bool _lockMovement;
+
 	/// <summary>
-	/// Blocks walking while a dialog or box is open or a game loads.
+	/// Blocks walking while a dialog or box is open or a game loads; an open loot window holds it
+	/// until the window is closed (LootController.closeLoot), whatever box closed meanwhile.
 	/// </summary>
-	public static bool lockMovement;
+	public static bool lockMovement {
+		get { return _lockMovement || LootController.isOpen; }
+		set { _lockMovement = value; }
+	}
 
 	private static bool _lockScene;
 

@@ -280,6 +280,7 @@ public class Trader : InsideSceneController,ITrader {
 	public void itemSetCount(int count) {
 		citem.count = count;
 		cart.SetItemEntry(citem.origitem, citem.count, citem.origitem.price);
+		if (count == 0) cart.entry.Remove(cart.GetItemEntry(citem.origitem));
 		numOfItems.text = citem.count.ToString();
 		updateCart();
 	}

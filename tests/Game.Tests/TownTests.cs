@@ -142,6 +142,51 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ARowSetBackToZeroIsNotBoughtNorHandedOutByTheAutoloot()
+		{
+			InTown();
+			Walk(8);
+			Run("click handel_gemischt_3");
+			Run("click menu_14");
+			Run("click itemPrefab(Clone)#3");
+			Run("type numOfItems 2");
+			Run("type numOfItems 0");
+			Run("click itemPrefab(Clone)#1");
+			Run("click BtMore");
+			int ropes = MCP.cp.ap.getItemCount(121);
+			Run("click btStartBarter");
+			Run("type input 0");
+			Run("key Escape");
+			Run("click BtAutoLoot");
+			Assert.Equal(ropes, MCP.cp.ap.getItemCount(121));
+		}
+
+		[Fact]
+		public void TheLootOfATradeHoldsThePartyAndEscapeUntilItIsTaken()
+		{
+			InTown();
+			Walk(8);
+			Run("click handel_gemischt_3");
+			Run("click menu_14");
+			Run("click itemPrefab(Clone)#3");
+			Run("click BtMore");
+			Run("click btStartBarter");
+			Run("type input 0");
+			Run("click closeMessageBox");
+			Run("click menu_57");
+			Run("click menu_57");
+			Vector3 at = MCP.mInst.currentParty.transform.position;
+			Walk(4);
+			Run("key Escape");
+			Assert.Equal(at, MCP.mInst.currentParty.transform.position);
+			Assert.Null(GameObject.Find("btSettings"));
+
+			Run("click BtAutoLoot");
+			Walk(4);
+			Assert.NotEqual(at, MCP.mInst.currentParty.transform.position);
+		}
+
+		[Fact]
 		public void AHaggleThatSucceedsLowersThePriceAndFailuresEndTheTradeAfterTheRetries()
 		{
 			InTown();
