@@ -319,6 +319,7 @@ namespace Game.Tests
 			PlayerCharacter thorn = Hero(0);
 			thorn.attribs["hunger"].val = 45;
 			thorn.attribs["thirst"].val = 95;
+			thorn.inventory[thorn.getWithItemeffect("drink", "modifyattr", "thirst")] = null;
 			thorn.addDurableEffect("betrunken").effectStart = MCP.currentTime;
 			Console("passTime('night', 9);");
 			Run("wait 60");
@@ -327,6 +328,20 @@ namespace Game.Tests
 			Assert.False(thorn.hasDurableEffect("betrunken"));
 			Assert.Contains("Thorn verdurstet fast", One<Messagebox>().text.text);
 			thorn.modifyThirst(-100);
+			Assert.False(thorn.hasDurableEffect("eff_thirst"));
+		}
+
+		[Fact]
+		public void AThirstyHeroDrinksFromHisWaterskin()
+		{
+			World.NewGameWithParty();
+			PlayerCharacter thorn = Hero(0);
+			Item skin = thorn.inventory[thorn.getWithItemeffect("drink", "modifyattr", "thirst")];
+			Console("setThirst(95)");
+			Console("passTime('x', 9)");
+			Run("wait 30");
+			Assert.Equal(3, skin.uses);
+			Assert.True(thorn.attr("thirst") < 50);
 			Assert.False(thorn.hasDurableEffect("eff_thirst"));
 		}
 

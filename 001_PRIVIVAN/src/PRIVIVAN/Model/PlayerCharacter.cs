@@ -1487,7 +1487,8 @@ namespace PRIVIVAN.Model
 			if( hungriness >= max/2f )
 			{
 				log += "Trying to consume something\n";
-				string pos = getWithItemeffect( "eat", "modifyattr", which );
+				string on = which == "thirst" ? "drink" : "eat";
+				string pos = getWithItemeffect( on, "modifyattr", which );
 				if( pos != "" )
 				{
 					log += "Found something consumable at " + pos + "\n";
@@ -1498,7 +1499,7 @@ namespace PRIVIVAN.Model
 					consumeItem( pos, true );
 					// A second lookup after eating tells the caller whether this was the last
 					// matching ration, reported as "lastration".
-					pos = getWithItemeffect( "eat", "modifyattr", which );
+					pos = getWithItemeffect( on, "modifyattr", which );
 					if( pos == "" )
 						ret = "lastration";
 				}
