@@ -416,7 +416,7 @@ public abstract class LocationView : MonoBehaviour {
 	}
 
 	public virtual void jumpToLocation(ObjectInstance param) {
-		if(param["where"]==null) {
+		if(!param.HasProperty("where")) {
 			errorLog("jumpToLocation: 'where' must be given");
 			return;
 		}
@@ -424,7 +424,7 @@ public abstract class LocationView : MonoBehaviour {
 		// All three of x, y and z must be given to jump to exact coordinates. Any that fails to
 		// parse becomes 0, a missing or unparsable rot keeps the party's current facing, and lvl
 		// defaults to level 0.
-		if(param["x"] != null && param["y"] != null && param["z"] != null) {
+		if(param.HasProperty("x") && param.HasProperty("y") && param.HasProperty("z")) {
 			LocationState ls = new LocationState();
 			float x, y, z;
 			if(float.TryParse(param["x"].ToString(), out x)==false)
@@ -434,13 +434,13 @@ public abstract class LocationView : MonoBehaviour {
 			if(float.TryParse(param["z"].ToString(), out z)==false)
 				z = 0;
 			ls.coords = new Vector3(x, y, z);
-			if(param["rot"]==null || float.TryParse(param["rot"].ToString(), out x)==false)
+			if(!param.HasProperty("rot") || float.TryParse(param["rot"].ToString(), out x)==false)
 				ls.rotation = cp.ap.loc.rotation;
 			else
 				ls.rotation = x;
 			ls.dungeon = where;
 			int lvl;
-			if(param["lvl"]==null || int.TryParse(param["lvl"].ToString(), out lvl)==false)
+			if(!param.HasProperty("lvl") || int.TryParse(param["lvl"].ToString(), out lvl)==false)
 				ls.dlevel = 0;
 			else
 				ls.dlevel = lvl;
@@ -564,7 +564,7 @@ public abstract class LocationView : MonoBehaviour {
 	/// wraps onto one character. Other negative values change nothing but still refresh the view.
 	/// </summary>
 	public virtual void addEffect(ObjectInstance param) {
-		if(param["which"]==null || param["who"]==null) {
+		if(!param.HasProperty("which") || !param.HasProperty("who")) {
 			errorLog("addEffect: 'which' and 'who' must be given");
 			return;
 		}
@@ -582,7 +582,7 @@ public abstract class LocationView : MonoBehaviour {
 	}
 
 	public virtual void removeEffect(ObjectInstance param) {
-		if(param["which"]==null || param["who"]==null) {
+		if(!param.HasProperty("which") || !param.HasProperty("who")) {
 			errorLog("removeEffect: 'which' and 'who' must be given");
 			return;
 		}
@@ -606,24 +606,24 @@ public abstract class LocationView : MonoBehaviour {
 	/// </summary>
 	public virtual void releaseTrap(ObjectInstance param) {
 		Dice amount = new Dice(6,0,1);
-		if(param["amount"]==null) {
+		if(!param.HasProperty("amount")) {
 			errorLog("releaseTrap: Either amount Code (amount) must be given");
 			return;
 		}
 		amount.parse(param["amount"].ToString());
-		if(param["reason"]==null) {
+		if(!param.HasProperty("reason")) {
 			errorLog("releaseTrap: reason is null, but mandatory");
 			return;
 		}
 		var reason = param["reason"].ToString();
 		int mod = -2;
-		if(param["preventmod"]!=null)
+		if(param.HasProperty("preventmod"))
 			try {
 				mod = Convert.ToInt32(param["preventmod"].ToString());
 			} catch (Exception) {
 			}
 		Damagetype dmg = Damagetype.physical;
-		if(param["type"]!=null)
+		if(param.HasProperty("type"))
 			try {
 				dmg = (Damagetype)Enum.Parse(typeof(Damagetype), param["type"].ToString());
 			} catch (Exception) {
@@ -633,7 +633,7 @@ public abstract class LocationView : MonoBehaviour {
 			showMessage(CraftyLocalization.Loca("text_preventtrap", cp.ap.character[0].shortname));
 		} else {
 			// if we have a custom caption, the msg should be in a dialog
-			if(param["caption"]!=null) {
+			if(param.HasProperty("caption")) {
 				var caption = param["caption"].ToString();
 				Dialog.show(reason, string.Empty, caption);
 			} else {
@@ -767,23 +767,23 @@ public abstract class LocationView : MonoBehaviour {
 		// Convert.ToBoolean result is compared to a typed bool local rather than to a literal.
 		bool trueval = true; // for unboxing at comparison "true"
 		Dice amount = new Dice(6,0,1);
-		if(param["amount"]==null) {
+		if(!param.HasProperty("amount")) {
 			errorLog("dealDamage: Amount-code (amount) must be given");
 			return;
 		}
 		amount.parse(param["amount"].ToString());
 		string reason = "Trap";
-		if(param["reason"]!=null)
+		if(param.HasProperty("reason"))
 			reason = param["reason"].ToString();
 		Damagetype dmg = Damagetype.physical;
-		if(param["type"]!=null)
+		if(param.HasProperty("type"))
 			try {
 				dmg = (Damagetype)Enum.Parse(typeof(Damagetype), param["type"].ToString());
 			} catch (Exception) {
 			}
 		// Defaults to -1, the active party. A missing or non-boolean "mandatory" leaves it false.
 		int who = -1;
-		if(param["who"]!=null)
+		if(param.HasProperty("who"))
 			try {
 				who = Convert.ToInt32(param["who"]);
 			} catch (Exception) {
@@ -913,17 +913,17 @@ public abstract class LocationView : MonoBehaviour {
 	/// attributes return a Dings with ok false. Spell errors return null instead.
 	/// </summary>
 	public virtual Dings rollCheck(ObjectInstance param) {
-		if(param["which"]==null) {
+		if(!param.HasProperty("which")) {
 			errorLog("rollCheck: Missing Parameter which");
 			return null;
 		}
 		string which = param["which"].ToString();
-		string who = param["who"]!=null ? param["who"].ToString() : "0";
+		string who = param.HasProperty("who") ? param["who"].ToString() : "0";
 		string type = "skill";
 		int mod = 0;
-		if(param["type"]!=null)
+		if(param.HasProperty("type"))
 			type = param["type"].ToString();
-		if(param["mod"]!=null)
+		if(param.HasProperty("mod"))
 			mod = Convert.ToInt32(param["mod"]);
 
 		//"result", "ok", "name", "id", "resrem"
@@ -983,8 +983,8 @@ public abstract class LocationView : MonoBehaviour {
 					return null;
 				}
 				int aecost = -1;
-				if(param["cost"]==null || int.TryParse(param["cost"].ToString(), out aecost)==false) {
-					if(param["cost"]!=null)
+				if(!param.HasProperty("cost") || int.TryParse(param["cost"].ToString(), out aecost)==false) {
+					if(param.HasProperty("cost"))
 						errorLog("rollCheck: type spell needs parameter cost, failed to parse '"+ param["cost"].ToString() + "' can't");
 					else errorLog("rollCheck: type spell needs parameter 'cost'");
 					return null;
@@ -1207,7 +1207,7 @@ public abstract class LocationView : MonoBehaviour {
 
 	public virtual void setJourneyState(ObjectInstance param) {
 		chosenItem = null;
-		if(param["route"]==null) {
+		if(!param.HasProperty("route")) {
 			errorLog("setJourneyState: Missing Parameter route");
 			return;
 		}
@@ -1217,16 +1217,16 @@ public abstract class LocationView : MonoBehaviour {
 		}
 		var route = TravelRoute.repo[param["route"].ToString()];
 		bool dir = true;
-		if(param["dir"] != null)
+		if(param.HasProperty("dir"))
 			dir = (bool)param["dir"];
 		// float pos[0..1] (0=fromTown, 1=toTown), fromBeginning on reversed dir
 		float pos = dir ? 0 : 1;
-		if(param["pos"] != null)
+		if(param.HasProperty("pos"))
 			float.TryParse(param["pos"].ToString(), out pos);
 
 		// bool pause, true means start paused
 		bool pause = false;
-		if(param["pause"] != null)
+		if(param.HasProperty("pause"))
 			pause = (bool)param["pause"];
 
 		var startTown = dir ? route.fromTown : route.toTown;

@@ -93,6 +93,17 @@ namespace Game.Tests
 			Assert.False(CharChoiceBox.isActive);
 		}
 
+		[Fact]
+		public void ScriptCallsTakeTheDefaultsOfTheFieldsTheyLeaveOut()
+		{
+			World.NewGameWithParty();
+			Console("var check = rollCheck({which: 'wildnisleben', who: 0});");
+			Assert.IsType<bool>(Js("check.ok"));
+			Console("setJourneyState({route: 'thorwal-prem'});");
+			Run("frames 5");
+			Assert.Equal("thorwal", MCP.cp.journey.from);
+		}
+
 		static string[] Rows()
 		{
 			return System.Array.ConvertAll(QuestbookControl.mInst.listPanel.GetComponentsInChildren<UILabel>(), l => l.text);
