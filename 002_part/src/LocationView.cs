@@ -740,7 +740,7 @@ public abstract class LocationView : MonoBehaviour {
 		string res = CraftyLocalization.instance.Get(which);
 		List<object> args = new List<object>();
 		int c = 0;
-		while(param[c] != null) {
+		while(param.HasProperty(c.ToString())) {
 			args.Add(param[c++].ToString());
 		}
 		res = string.Format(res, args.ToArray());

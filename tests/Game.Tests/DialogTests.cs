@@ -102,6 +102,7 @@ namespace Game.Tests
 			Console("setJourneyState({route: 'thorwal-prem'});");
 			Run("frames 5");
 			Assert.Equal("thorwal", MCP.cp.journey.from);
+			Assert.Equal("Das kostet 5, ihr habt nur 7.", Js("getLangString('text_notenoughmoney', [5, 7])"));
 		}
 
 		static string[] Rows()
