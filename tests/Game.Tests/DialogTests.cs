@@ -93,6 +93,18 @@ namespace Game.Tests
 			Assert.False(CharChoiceBox.isActive);
 		}
 
+		[Fact]
+		public void ScriptCallsTakeTheDefaultsOfTheFieldsTheyLeaveOut()
+		{
+			World.NewGameWithParty();
+			Console("var check = rollCheck({which: 'wildnisleben', who: 0});");
+			Assert.IsType<bool>(Js("check.ok"));
+			Console("setJourneyState({route: 'thorwal-prem'});");
+			Run("frames 5");
+			Assert.Equal("thorwal", MCP.cp.journey.from);
+			Assert.Equal("Das kostet 5, ihr habt nur 7.", Js("getLangString('text_notenoughmoney', [5, 7])"));
+		}
+
 		static string[] Rows()
 		{
 			return System.Array.ConvertAll(QuestbookControl.mInst.listPanel.GetComponentsInChildren<UILabel>(), l => l.text);
