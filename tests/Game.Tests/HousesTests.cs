@@ -174,6 +174,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TavernMusicIsRolledOnTheAttributesItsFlyoverNames()
+		{
+			Enter("taverne_10", 240);
+			Hero(0).skills["musizieren"].val = 0;
+			Hero(0).attribs["CH"].val = 0;
+			Hero(0).attribs["KL"].val = Hero(0).attribs["IN"].val = Hero(0).attribs["FF"].val = 20;
+			UnityEngine.Random.seed = 1;
+			Run("click menu_51", "click prefabSinglechoice(Clone)#3", "click char0", "wait 8");
+			Assert.StartsWith("Thorn spielt auf und verdient", Message());
+		}
+
+		[Fact]
 		public void HostelFeedsThePartyRentsARoomAndLeadsToIt()
 		{
 			PartyPart party = Enter("herberge_11", 300);
