@@ -186,6 +186,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void HostelNewsGivesATownTipOnceTheQuestTipIsKnown()
+		{
+			Enter("herberge_11", 300);
+			Run("click menu_58", "click choice2", "click choice2", "click menu_58", "click choice2");
+			Assert.Contains(CraftyLocalization.Loca("thorwal_9"), GameObject.Find("_text").GetComponent<UILabel>().text);
+		}
+
+		[Fact]
 		public void HostelFeedsThePartyRentsARoomAndLeadsToIt()
 		{
 			PartyPart party = Enter("herberge_11", 300);
