@@ -287,6 +287,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheTownsScriptTakesPassedTimeIntervalsAndDialogResultsWithoutAnError()
+		{
+			InTown();
+			Console("activateInterval(\"tick\", 1)");
+			Console("passTime(\"wait\", 2)");
+			Run("wait 13");
+			Console("startdlg(\"hjalmar\")");
+			Run("click choice1", "frames 5");
+			Assert.DoesNotContain("not a function", CraftyConsole.inst.consoleout.text);
+			Assert.Null(MCP.mInst.currentControl);
+		}
+
+		[Fact]
 		public void AScriptsItemChoiceCallsBackWithTheItemAndACancelClosesTheWindow()
 		{
 			InTown();
