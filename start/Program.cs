@@ -76,6 +76,30 @@ namespace Start
 				while (Time.time < until && !StandInHook.quitRequested)
 					StandInHook.RunFrame();
 				return;
+			case "key":
+				StandInHook.Press(w[1]);
+				break;
+			case "hold":
+				// the axis name may hold a space ("Mouse X"); the frames held run at once
+				string[] h = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				int held = int.Parse(h[h.Length - 1]);
+				StandInHook.Hold(string.Join(" ", h, 1, h.Length - 3), float.Parse(h[h.Length - 2]), held);
+				Frames(held);
+				return;
+			case "screen":
+				Screen.Print();
+				return;
+			default:
+				// the pointer's and the keyboard's input is handled inside a frame, as in the engine
+				StandInHook.Deliver(() => Deliver(w, line));
+				break;
+			}
+			Frames(FramesPerCommand);
+		}
+
+		static void Deliver(string[] w, string line)
+		{
+			switch (w[0]) {
 			case "send":
 				string[] m = line.Split(new char[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
 				if (m.Length > 3)
@@ -104,23 +128,9 @@ namespace Start
 				ui.Type(w.Length > 2 ? w[2] : string.Empty);
 				ui.Submit();
 				break;
-			case "key":
-				StandInHook.Press(w[1]);
-				break;
-			case "hold":
-				// the axis name may hold a space ("Mouse X"); the frames held run at once
-				string[] h = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-				int held = int.Parse(h[h.Length - 1]);
-				StandInHook.Hold(string.Join(" ", h, 1, h.Length - 3), float.Parse(h[h.Length - 2]), held);
-				Frames(held);
-				return;
-			case "screen":
-				Screen.Print();
-				return;
 			default:
 				throw new ArgumentException("unknown command " + w[0]);
 			}
-			Frames(FramesPerCommand);
 		}
 
 		static GameObject Find(string name)

@@ -155,9 +155,11 @@ namespace Start
 			Confirmbox();
 			Add<LoadGameComm>("LoadGameComm").tag = "LoadGameComm";
 			SaveLoadControl slc = Add<SaveLoadControl>("MainMenu");
-			slc.gameObject.AddComponent<MainMenuControl>();
+			MainMenuControl mmc = slc.gameObject.AddComponent<MainMenuControl>();
 			Button("btNewGame", slc.transform, slc.gameObject, "OnButtonClick", "text_newgame");
-			Button("btContinue", slc.transform, slc.gameObject, "OnButtonClick", "text_continue");
+			mmc.btContinue = Add<UICraftyImageButton>("btContinue", slc.transform);
+			Caption(mmc.btContinue, slc.gameObject, "OnButtonClick");
+			mmc.btContinue.gameObject.AddComponent<CraftyLocalize>().key = "text_continue";
 			Button("btLoad", slc.transform, slc.gameObject, "OnButtonClick", "text_loadgame");
 			Button("btExit", slc.transform, slc.gameObject, "OnButtonClick", "text_exit");
 			SaveLoad(slc);

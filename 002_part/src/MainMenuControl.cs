@@ -7,9 +7,13 @@ using UnityEngine;
 /// </summary>
 public class MainMenuControl : MonoBehaviour {
 
+	public UICraftyImageButton btContinue;
+
 	void Start() {
 		MCP.setVolumes();
 		MusicControl.PlayAmbient("menu");
+		// Continue loads the first listed save; without one it is switched off.
+		btContinue.isEnabled = GetComponent<SaveLoadControl>().hasGames();
 	}
 
 	void OnButtonClick(GameObject sender) {

@@ -262,6 +262,15 @@ public class SaveLoadControl : MonoBehaviour
 	}
 	
 	/// <summary>
+	/// Whether a save is listed, the new game's start file not counted.
+	/// </summary>
+	public bool hasGames ()
+	{
+		fillGameList ();
+		return games.Count > 0;
+	}
+	
+	/// <summary>
 	/// Loads the first sorted entry, the autosave or else the newest. Throws if no save exists.
 	/// </summary>
 	public static void continueMenuGame ()

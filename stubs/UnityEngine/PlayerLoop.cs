@@ -8,6 +8,7 @@
 //   each frame: Start, FixedUpdate, WaitForFixedUpdate coroutines, trigger events (Triggers.cs), Update, the other coroutines,
 //   the animators, LateUpdate, WaitForEndOfFrame coroutines, then the destroys that fell due, then a pending level load
 //   OnDestroy  when an object or component that was awake is destroyed
+// Input that the start delivers between frames ends as a frame does: the destroys that fell due, then a pending level load.
 // What a script throws is logged, and the loop goes on, as in the engine.
 using System.Collections.Generic;
 using System.Reflection;
@@ -193,6 +194,26 @@ namespace UnityEngine
 			} finally {
 				inFrame = false;
 			}
+			LoadPending();
+		}
+
+		// input that the start delivers between frames, handled as the engine handles input inside
+		// a frame: what it destroys and the level it loads take effect at that frame's end, so no
+		// script of the next frame meets them
+		internal static void Deliver(System.Action input)
+		{
+			inFrame = true;
+			try {
+				input();
+				DestroyDue();
+			} finally {
+				inFrame = false;
+			}
+			LoadPending();
+		}
+
+		static void LoadPending()
+		{
 			if (pendingLevel != null) {
 				string level = pendingLevel;
 				pendingLevel = null;

@@ -2,6 +2,9 @@
 // engine's part. Not an engine type of the scripts.
 //   static void RunFrame()                     one frame of the player loop (PlayerLoop.cs); the destroys
 //                                              that fell due happen at its end, a level load after them
+//   static void Deliver(Action input)          input (a click, a message, typed text) handled as inside a
+//                                              frame: the destroys it causes and the level it loads take
+//                                              effect at its end, as at a frame's end
 //   static void RegisterScene(string name, System.Action build)
 //                                              the builder of a scene: it makes the scene's objects
 //   static void LoadScene(string name)         what Application.LoadLevel does: every scene object not
@@ -44,6 +47,8 @@ namespace UnityEngine
 		public static bool quitRequested;
 
 		public static void RunFrame() { PlayerLoop.RunFrame(); }
+
+		public static void Deliver(Action input) { PlayerLoop.Deliver(input); }
 
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using PRIVIVAN.Model;
 using UnityEngine;
 using Xunit;
@@ -37,6 +39,47 @@ namespace Game.Tests
 			Start.Program.Frames(10);
 			Assert.Equal("mysave", MCP.mInst.loadGameName);
 			Assert.IsType<TownView>(MCP.mInst.currentLocation);
+		}
+
+		[Fact]
+		public void ContinueIsOffWhileNoSaveIsListed()
+		{
+			World.Prepare();
+			foreach (string save in Directory.GetFiles(GlobalSettings.SavegamePath))
+				File.Delete(save);
+			StandInHook.ClearScene();
+			Start.Program.Setup();
+
+			Assert.Throws<ArgumentException>(() => Start.Program.Run("click btContinue"));
+			Assert.Equal("menu", Application.loadedLevelName);
+		}
+
+		[Fact]
+		public void LeavingForTheMenuAfterALoadRunsNoScriptOfTheGame()
+		{
+			World.NewGameWithParty();
+			World.Run("click tempel_9", "click menu_57", "wait 6");
+			MCP.mInst.SaveGame("Morgen");
+			World.Run("key Escape", "click btLoad", "click gamePrefab(Clone)#1", "click action", "wait 2", "key Escape");
+
+			Assert.DoesNotContain("Exception", Logged("click btExit"));
+			Assert.Equal("menu", Application.loadedLevelName);
+		}
+
+		/// <summary>
+		/// What the game logs while the lines run.
+		/// </summary>
+		static string Logged(params string[] lines)
+		{
+			StringWriter log = new StringWriter();
+			TextWriter stdout = System.Console.Out;
+			System.Console.SetOut(log);
+			try {
+				World.Run(lines);
+			} finally {
+				System.Console.SetOut(stdout);
+			}
+			return log.ToString();
 		}
 
 		[Fact]
