@@ -62,24 +62,8 @@ namespace Game.Tests
 			MCP.mInst.SaveGame("Morgen");
 			World.Run("key Escape", "click btLoad", "click gamePrefab(Clone)#1", "click action", "wait 2", "key Escape");
 
-			Assert.DoesNotContain("Exception", Logged("click btExit"));
+			Assert.DoesNotContain("Exception", World.Logged("click btExit"));
 			Assert.Equal("menu", Application.loadedLevelName);
-		}
-
-		/// <summary>
-		/// What the game logs while the lines run.
-		/// </summary>
-		static string Logged(params string[] lines)
-		{
-			StringWriter log = new StringWriter();
-			TextWriter stdout = System.Console.Out;
-			System.Console.SetOut(log);
-			try {
-				World.Run(lines);
-			} finally {
-				System.Console.SetOut(stdout);
-			}
-			return log.ToString();
 		}
 
 		[Fact]

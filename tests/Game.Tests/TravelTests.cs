@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using PRIVIVAN.Model;
 using UnityEngine;
@@ -104,15 +103,7 @@ namespace Game.Tests
 				Run("frames 1");
 			}
 			j.nextRandomTime = MCP.currentTime;
-			StringWriter log = new StringWriter();
-			TextWriter stdout = System.Console.Out;
-			System.Console.SetOut(log);
-			try {
-				Run("wait 2");
-			} finally {
-				System.Console.SetOut(stdout);
-			}
-			Assert.Single(Regex.Matches(log.ToString(), "HandleEvent: event, , random"));
+			Assert.Single(Regex.Matches(Logged("wait 2"), "HandleEvent: event, , random"));
 			Assert.True(MCP.cp.inBattle);
 			// the battle holds the journey and the clock
 			float at = j.percOnRoute, t = MCP.currentTime;

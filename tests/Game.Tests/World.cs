@@ -71,6 +71,22 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// What the game logs while the lines run.
+		/// </summary>
+		public static string Logged(params string[] lines)
+		{
+			StringWriter log = new StringWriter();
+			TextWriter stdout = System.Console.Out;
+			System.Console.SetOut(log);
+			try {
+				Run(lines);
+			} finally {
+				System.Console.SetOut(stdout);
+			}
+			return log.ToString();
+		}
+
+		/// <summary>
 		/// A line typed into the console, opened first as a player opens it.
 		/// </summary>
 		public static void Console(string line)
