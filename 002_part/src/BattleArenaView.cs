@@ -201,7 +201,7 @@ public class BattleArenaView : MonoBehaviour {
 				// 0.1 under charparent.
 				bchar_obj = ((GameObject)Instantiate(bchar_prefab,new Vector3(bchar.position.X*1f,0f,bchar.position.Y*1f),Quaternion.identity));
 				bchar_obj.transform.parent = charparent.transform;
-				Vector3 locpos = bchar_obj.transform.localPosition;
+				Vector3 locpos = new Vector3(bchar.position.X*1f,0f,bchar.position.Y*1f);
 				locpos.y = 0.1f;
 				bchar_obj.transform.localPosition = locpos;
 				BattleCharAccessory bca = bchar_obj.GetComponent<BattleCharAccessory>();

@@ -163,8 +163,9 @@ public class BattleCharAccessory : MonoBehaviour {
 			// that no item is shown.
 			genCustomA = Random.Range(-1, lst.Count);// js port: nextCustomizeAccessoryElem
 		}
-		else if(cnt == AccessoryType.twoToOne) {
-			genCustomA = Random.Range(0, lst.Count);
+		else if(cnt == AccessoryType.twoToOne || cnt == AccessoryType.twoToNone) {
+			// twoToNone may also draw -1 for the first pick, so it shows two, one or no item.
+			genCustomA = Random.Range(cnt == AccessoryType.twoToNone ? -1 : 0, lst.Count);
 			if (lst.Count > 1) {
 				do {
 					// The second pick may be -1, so twoToOne shows one or two items; the loop only
@@ -172,7 +173,7 @@ public class BattleCharAccessory : MonoBehaviour {
 					// stays -1.
 					genCustomB = Random.Range(-1, lst.Count);
 				}
-				while (genCustomB == genCustomA);
+				while (genCustomB == genCustomA && genCustomB != -1);
 			}
 		}
 		for (int i = 0; i < lst.Count; i++) {
@@ -260,6 +261,22 @@ public class BattleCharAccessory : MonoBehaviour {
 	}
 
 	private bool sanityCheck() {
+		// Hands are cleared before the checks, so a hidden shield or weapon never counts for the
+		// pair rules below.
+		if (!hasShield) {
+			foreach (GameObject go in leftHand) {
+				if (go != null) {
+					go.SetActive(false);
+				}
+			}
+		}
+		if (!hasWeapon) {
+			foreach (GameObject go in rightHand) {
+				if (go != null) {
+					go.SetActive(false);
+				}
+			}
+		}
 		// abort if nogos match
 		for (int i = 0; i < nogoA.Count; i++) {
 			// nogoA and nogoB are read as pairs by index; nogoB must have at least as many entries
@@ -273,22 +290,6 @@ public class BattleCharAccessory : MonoBehaviour {
 			// mustA[i] shown requires mustB[i] shown; same pairing rule on counts.
 			if (mustA[i].activeInHierarchy == true && mustB[i].activeInHierarchy == false) {
 				return false;
-			}
-		}
-		// Hands are cleared after the checks pass, so a hidden shield or weapon never counts for
-		// the pair rules above.
-		if (!hasShield) {
-			foreach (GameObject go in leftHand) {
-				if (go != null) {
-					go.SetActive(false);
-				}
-			}
-		}
-		if (!hasWeapon) {
-			foreach (GameObject go in rightHand) {
-				if (go != null) {
-					go.SetActive(false);
-				}
 			}
 		}
 		return true;

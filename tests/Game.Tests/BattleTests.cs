@@ -177,6 +177,43 @@ namespace Game.Tests
 			Assert.InRange(hero.currBP, 0, 1);
 		}
 
+		/// <summary>
+		/// The arena made away from the origin: each figure stands on its tile of the board. A
+		/// figure whose special slot holds two parts shows two, one or none of them, as its
+		/// default count says.
+		/// </summary>
+		[Fact]
+		public void FiguresStandOnTheirTilesInAnArenaAwayFromTheOriginAndShowTwoOneOrNoSpecialParts()
+		{
+			World.Prepare();
+			Transform arena = (Resources.Load("battle/arena/road_1", typeof(GameObject)) as GameObject).transform;
+			arena.position = new Vector3(10f, 0f, 5f);
+			try {
+				StartFight(true);
+			} finally {
+				arena.position = Vector3.zero;
+			}
+			foreach (BattleCharacter c in Bs.chars) {
+				Vector3 at = MCP.mInst.battle.forvisual[c.uniqueid].transform.localPosition;
+				Assert.InRange(at.x, c.position.X - 0.5f, c.position.X + 0.5f);
+				Assert.InRange(at.z, c.position.Y - 0.5f, c.position.Y + 0.5f);
+			}
+
+			BattleCharBehaviour figure = MCP.mInst.battle.forvisual[Bs.chars.First(c => c.isnpc).uniqueid];
+			BattleCharAccessory look = figure.GetComponent<BattleCharAccessory>();
+			for (int i = 0; i < 2; i++) {
+				GameObject part = new GameObject("special" + i);
+				part.transform.parent = figure.transform;
+				look.special.Add(part);
+			}
+			System.Collections.Generic.HashSet<int> shown = new System.Collections.Generic.HashSet<int>();
+			for (int i = 0; i < 100; i++) {
+				figure.setEquipment(look);
+				shown.Add(look.special.Count(p => p.activeSelf));
+			}
+			Assert.Equal(new[] { 0, 1, 2 }, shown.OrderBy(n => n));
+		}
+
 		[Fact]
 		public void ABowShotUsesOneArrowAndAThrowLeavesTheKnifeInTheLoot()
 		{
