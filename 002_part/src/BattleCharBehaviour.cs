@@ -580,14 +580,14 @@ public class BattleCharBehaviour : MonoBehaviour {
 				particleOffset = new Vector3(0,1.3f,0.5f);
 				particleDelay = 0.3f;
 			}
-			StartCoroutine(InstantiateParticle());
+			StartCoroutine(InstantiateParticle(particle, particleOffset, particleDelay));
 		}
 	}
 	/// <summary>
-	/// This reads the particle fields when it runs. A second playGetHit during the sparks delay
-	/// replaces the prefab and offset that will be used.
+	/// Takes the particle, offset and delay of its own hit, so a second playGetHit during the
+	/// sparks delay does not change what this one spawns.
 	/// </summary>
-	private IEnumerator InstantiateParticle() {
+	private IEnumerator InstantiateParticle(GameObject particle, Vector3 particleOffset, float particleDelay) {
 		if (particleDelay>0) {
 			yield return new WaitForSeconds(particleDelay);
 		}

@@ -112,8 +112,7 @@ public class BattleCharUI : MonoBehaviour {
             InstanceModified(newle - leold, LEmod, "fighttxt_deltale");
         }
         if (newae != aeold) {
-            // The AE popup is offset by -35 so it does not overlap the LE popup. Note that
-            // InstanceModified never reads the offset.
+            // The AE popup is offset by -35 so it does not overlap the LE popup.
             InstanceModified(newae - aeold, AEmod, "fighttxt_deltaae", - 35f);
         }
 
@@ -126,7 +125,8 @@ public class BattleCharUI : MonoBehaviour {
         moddedLabel.transform.localScale = Vector3.one * 24;
         UILabel lbl = moddedLabel.GetComponent<UILabel>();
         lbl.text = CraftyLocalization.Loca(textbase,(diff>0) ? "+" : "-", Mathf.Abs(diff));
-        TweenPosition.Begin(moddedLabel, 2, Vector3.up * 50f);
+        moddedLabel.transform.localPosition = Vector3.up * offset;
+        TweenPosition.Begin(moddedLabel, 2, Vector3.up * (50f + offset));
         Color col = lbl.color; col.a = 0.6f;
         TweenColor btw = TweenColor.Begin(moddedLabel, 2, col);
 		dynWidgetList.Add(lbl);
