@@ -261,22 +261,6 @@ public class BattleCharAccessory : MonoBehaviour {
 	}
 
 	private bool sanityCheck() {
-		// Hands are cleared before the checks, so a hidden shield or weapon never counts for the
-		// pair rules below.
-		if (!hasShield) {
-			foreach (GameObject go in leftHand) {
-				if (go != null) {
-					go.SetActive(false);
-				}
-			}
-		}
-		if (!hasWeapon) {
-			foreach (GameObject go in rightHand) {
-				if (go != null) {
-					go.SetActive(false);
-				}
-			}
-		}
 		// abort if nogos match
 		for (int i = 0; i < nogoA.Count; i++) {
 			// nogoA and nogoB are read as pairs by index; nogoB must have at least as many entries
@@ -290,6 +274,22 @@ public class BattleCharAccessory : MonoBehaviour {
 			// mustA[i] shown requires mustB[i] shown; same pairing rule on counts.
 			if (mustA[i].activeInHierarchy == true && mustB[i].activeInHierarchy == false) {
 				return false;
+			}
+		}
+		// Hands are cleared after the checks pass, so a hidden shield or weapon never counts for
+		// the pair rules above.
+		if (!hasShield) {
+			foreach (GameObject go in leftHand) {
+				if (go != null) {
+					go.SetActive(false);
+				}
+			}
+		}
+		if (!hasWeapon) {
+			foreach (GameObject go in rightHand) {
+				if (go != null) {
+					go.SetActive(false);
+				}
 			}
 		}
 		return true;
