@@ -329,8 +329,9 @@ public class DungeonView : LocationView {
 	}
 
 	public override string getSpecialState(string valname) {
-		// Names containing a dot go to global state. All others belong to this dungeon.
-		if (valname.Contains(".")) {
+		// Names containing a dot go to global state, unless this dungeon stored them itself
+		// (setSpecialState stores every name here). All others belong to this dungeon.
+		if (valname.Contains(".") && !ds.specialstate.ContainsKey(valname)) {
 			return getGlobalSpecialState(valname);
 		}
 		if (ds.specialstate.ContainsKey(valname))

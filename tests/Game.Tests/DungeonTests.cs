@@ -191,6 +191,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AStateTheScriptSetsUnderADottedNameIsReadBack()
+		{
+			DungeonView dv = InCrypt();
+			World.Console("setSpecialState('dngcrypt.seen', '1')");
+			Assert.Equal("1", dv.engine.Evaluate<string>("getSpecialState('dngcrypt.seen')"));
+		}
+
+		[Fact]
 		public void TheCryptKeepsItsDoorsAndSpentTriggersInASave()
 		{
 			DungeonView dv = InCrypt();
