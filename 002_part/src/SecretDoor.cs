@@ -21,7 +21,9 @@ public class SecretDoor : Door {
 	//USE for initial states (applied immediatly withour playing turn animation)
 	public override void forceDoorState(PRIVIVAN.Model.LockableState which){
 		if (which==PRIVIVAN.Model.LockableState.opened){
-			// Jumps to the clip's end so the door shows open at once.
+			// Jumps to the clip's end so the door shows open at once; a shared clip may have been
+			// left at reverse speed by a close.
+			anim[toopen.name].speed = 1.0f;
 			anim[toopen.name].time = toopen.length;
 			anim.Play(toopen.name);				
 		}else{
@@ -30,8 +32,8 @@ public class SecretDoor : Door {
 				anim[toclose.name].time = 0.0f;
 				anim[toclose.name].speed = -1.0f;
 			}else{
-				// Separate close clip is placed at time 1 so it shows its end pose.
-				anim[toclose.name].time = 1;
+				// Separate close clip is placed at its end so it shows its end pose.
+				anim[toclose.name].time = toclose.length;
 			}
 			anim.Play(toclose.name);
 		}
@@ -60,8 +62,8 @@ public class SecretDoor : Door {
 			
 		}else{ // locked - close
 			if (toclose.name==toopen.name){
-				// Reverse playback of a shared clip starts at time 1 and runs back to 0.
-				anim[toclose.name].time = 1;
+				// Reverse playback of a shared clip starts at its end and runs back to 0.
+				anim[toclose.name].time = toclose.length;
 				anim[toclose.name].speed = -1.0f;
 			}else{
 				anim[toclose.name].time = 0;
