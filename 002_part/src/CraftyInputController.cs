@@ -45,6 +45,7 @@ public class CraftyInputController : MonoBehaviour {
 	}
 	
 	void OnEnable() {
+		mtrans = transform; // OnEnable runs before Start, and the coroutine's first pass at once
 		StartCoroutine(UpdatePartyPosition());
 	}
 	
