@@ -671,6 +671,10 @@ public abstract class LocationView : MonoBehaviour {
 				}
 				++i;
 			}
+			// A list purged empty ends the loop now, so an interval activated meanwhile starts a
+			// new one instead of running beside this one.
+			if(intervals.Count == 0)
+				yield break;
 			// Checks once per frame; an interval shorter than a frame still fires at most once per
 			// frame.
 			yield return new WaitForEndOfFrame();
@@ -1221,8 +1225,9 @@ public abstract class LocationView : MonoBehaviour {
 			dir = (bool)param["dir"];
 		// float pos[0..1] (0=fromTown, 1=toTown), fromBeginning on reversed dir
 		float pos = dir ? 0 : 1;
-		if(param.HasProperty("pos"))
-			float.TryParse(param["pos"].ToString(), out pos);
+		float parsedpos;
+		if(param.HasProperty("pos") && float.TryParse(param["pos"].ToString(), out parsedpos))
+			pos = parsedpos;
 
 		// bool pause, true means start paused
 		bool pause = false;
