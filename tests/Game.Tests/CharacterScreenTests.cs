@@ -110,6 +110,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ItemsTakenFromThePartyIncludingWornOnesCountAndTakeTheWornToo()
+		{
+			World.NewGameWithParty();
+			Assert.Equal(1, Thorn.inventory["weapon"].itemid);
+			MCP.cp.ap.removeInventoryItem(1, 1, true);
+			Assert.Null(Thorn.inventory["weapon"]);
+		}
+
+		[Fact]
 		public void AGiftNeedsRoomAndAStackStaysWhenNoneOfItIsGiven()
 		{
 			World.NewGameWithParty();

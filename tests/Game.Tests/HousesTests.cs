@@ -124,6 +124,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PhexsTempleRepairsABrokenWeaponForTheGrace()
+		{
+			World.NewGameWithParty();
+			Run("click tempel_9", "wait 2", "click menu_57", "wait 6");
+			GameObject.Find("tempel_9").GetComponent<Temple>().templeGod = GodChoice.Phex;
+			Run("click tempel_9", "wait 2");
+			MCP.cp.getGodState(GodChoice.Phex).val = 10;
+			Hero(0).inventory["weapon"].isBroken = true;
+
+			Run("click menu_37");
+			Assert.False(Hero(0).inventory["weapon"].isBroken);
+			Assert.NotEqual("", Message());
+			Assert.Equal(0, MCP.cp.getGodState(GodChoice.Phex).val);
+		}
+
+		[Fact]
+		public void APaymentSplitOverThreeHeroesTakesThePriceAndNoMore()
+		{
+			World.NewGameWithParty();
+			DDCharacters.AddCharacter(World.Hero("viking", "Sven"));
+			Run("frames 5");
+			Hero(0).attribs["Geld"].val = 17;
+			Hero(1).attribs["Geld"].val = 110;
+			Hero(2).attribs["Geld"].val = 241;
+			Console("changeWealth(-50)");
+			Assert.Equal(368 - 50, MCP.cp.ap.totalWealth);
+		}
+
+		[Fact]
 		public void TempleKeepsAnEmptyPartyInside()
 		{
 			World.NewGame();

@@ -84,6 +84,10 @@ namespace PRIVIVAN.Model
 
 							// Must have money to pay that much, avoid negative numbers
 							if (pc.attribs["Geld"].val > 0 && amount < 0) {
+								// The share never exceeds what is still owed.
+								if (_cash < amount) {
+									_cash = amount;
+								}
 								// A character who cannot cover the share pays all they have and
 								// drops out of the count.
 								if (pc.attribs["Geld"].val + _cash <= 0) {
@@ -227,8 +231,7 @@ namespace PRIVIVAN.Model
 		{
 			int _fc;
 			
-			// The total check ignores includeWorn, while removal below uses it.
-			_fc = getItemCount(itemid);
+			_fc = getItemCount(itemid, includeWorn);
 			
 			Item _tmp = new Item(itemid);
 			
@@ -251,7 +254,7 @@ namespace PRIVIVAN.Model
 					count = count - _fc;
 				}
 				
-				pc.removeItemFromInventory(itemid,_fc, true);
+				pc.removeItemFromInventory(itemid,_fc, !includeWorn);
 				if (count == 0) {
 					break;
 				}
