@@ -992,7 +992,8 @@ namespace PRIVIVAN.Model
 			if( invcount < count )
 				throw new RPGException( CraftyLocalization.Loca( "text_notenoughitems", tmpitem.name, invcount, count ) );
 
-			foreach( string key in inventory.Keys )
+			// Walks a copy of the keys, since emptied slots are set while walking.
+			foreach( string key in new List<string>( inventory.Keys ) )
 			{
 				if( notequipped && !key.Contains( "inventory" ) )
 					continue;
@@ -1016,6 +1017,7 @@ namespace PRIVIVAN.Model
 					}
 				}
 			}
+			updateInventoryWeight( );
 		}
 
 		public void breakItem( string itemSlot )
@@ -1347,18 +1349,20 @@ namespace PRIVIVAN.Model
 
 			try
 			{
-				StreamWriter writer = new StreamWriter( chname );
-
-				// doSave must run before serializing so the durable effects are copied into the
-				// stored field.
-				doSave( );
-				XmlSerializer ser = new XmlSerializer( typeof( PlayerCharacter ) );
-				ser.Serialize( writer, this );
-
-				writer.Close( );
+				using( StreamWriter writer = new StreamWriter( chname ) )
+				{
+					// doSave must run before serializing so the durable effects are copied into the
+					// stored field.
+					doSave( );
+					XmlSerializer ser = new XmlSerializer( typeof( PlayerCharacter ) );
+					ser.Serialize( writer, this );
+				}
 			}
 			catch( Exception e )
 			{
+				// the file was new, so a partly written one is removed
+				if( File.Exists( chname ) )
+					File.Delete( chname );
 				throw new RPGException( "Speichern fehlgeschlagen: " + e.Message );
 			}
 		}
