@@ -257,6 +257,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ArmatrutzCostsTheSquareOfItsStrengthLessHalfTheSpellPointsLeft()
+		{
+			World.NewGameWithParty();
+			// as the battle casts the spell: prepared, set to strength 3, a check with 5 points left
+			MagicSkill ms = Hero(1).magicskills["armatrutz"];
+			ms.prepare(10, Hero(1));
+			ms.setSpellSetting(3);
+			ms.exec(new PRIVIVAN.Dice.SkillRoll { restskill = 5, res = PRIVIVAN.Dice.RollResult.success }, Hero(0), Hero(1));
+			Assert.Equal(9 - 3, ms.eff.effectiveCost);
+		}
+
+		[Fact]
 		public void AFighterFallingLastInTheRoundBeginsTheNextRound()
 		{
 			BattleCharacter foe = MonsterBesideAlrik(6), alrik = Bs.curChar;

@@ -98,14 +98,14 @@ namespace PRIVIVAN.Model.MagicEffect{
         /// </summary>
         public override int setMax { get {return Mathf.Max(1, Mathf.CeilToInt(Mathf.Sqrt(caster.attr("cAE"))));} }
         public override string settingsText { get{return "spelltxt_armatrutz";} }
-        public override int effectiveCost{ get{ base.effectiveCost = setting*setting; return base.effectiveCost;} protected set{base.effectiveCost = value;} }
+        public override int effectiveCost{ get{ return base.effectiveCost;} protected set{base.effectiveCost = value;} }
         
         public override void applyEffect(Dice.SkillRoll res, Character chara){ 
             casterDamage = 0;
             isPositive = true;
             targetDamage = 0;
             // Cost is setting squared, less half the points rounded up. For example, setting 3 and
-            // ZfP* 5 gives 9-3=6. The getter ignores this value and returns setting*setting again.
+            // ZfP* 5 gives 9-3=6.
             effectiveCost = setting*setting - Mathf.CeilToInt(res.restskill/2f);
             logDice(String.Format("Casting Armatrutz with Strength setting {0}, Cost is {1} - ZfP* {2} = {3}", setting, (setting*setting), res.restskill, effectiveCost));
             // AE is never subtracted in this effect.
