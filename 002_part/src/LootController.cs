@@ -154,9 +154,9 @@ public class LootController : MonoBehaviour {
             il.ddRoot = lootWindow.transform;
             
             cnt++;
-            // After every 14th slot, output moves on to the next page transform. More items than
-            // pages times 14 runs past the end of the pages array.
-            if (cnt % perPage == 0) {
+            // After every 14th slot, when more items follow, output moves on to the next page
+            // transform. More items than pages times 14 runs past the end of the pages array.
+            if (cnt % perPage == 0 && cnt < theitems.entry.Count) {
                 current.GetComponent<CSUITable>().Reposition();
                 if (go.GetComponent<UIPanel>() != null) Debug.Log("Panel after Reposition");
 				// switch to next page

@@ -142,6 +142,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void GoodsThatFillEveryPageOfTheLootWindowAreAllShown()
+		{
+			InTown();
+			Walk(8);
+			Run("click handel_gemischt_3", "click menu_14", "click itemPrefab(Clone)#2", "type numOfItems 56", "click btStartBarter");
+			// 56 waterskins fill the window's four pages of 14 to the end
+			Assert.DoesNotContain("Exception", Logged("type input 0"));
+			Run("key Escape");
+			Assert.True(LootController.isOpen);
+			Assert.Equal(56, GameObject.Find("Loot").GetComponentsInChildren<ItemLootView>().Length);
+		}
+
+		[Fact]
 		public void ARowSetBackToZeroIsNotBoughtNorHandedOutByTheAutoloot()
 		{
 			InTown();
