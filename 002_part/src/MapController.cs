@@ -82,12 +82,12 @@ public class MapController : MonoBehaviour {
             }
             
             // Each path is listed under both of its towns. A path whose two ends are the same town
-            // is listed twice under it.
+            // is listed once under it.
             if (!pbn.ContainsKey(mpv.townFrom)) pbn.Add(mpv.townFrom, new List<MapPathView>());
             pbn[mpv.townFrom].Add(mpv);
 
             if (!pbn.ContainsKey(mpv.townTo)) pbn.Add(mpv.townTo, new List<MapPathView>());
-            pbn[mpv.townTo].Add(mpv);
+            if (mpv.townTo != mpv.townFrom) pbn[mpv.townTo].Add(mpv);
         }
         foreach (string key in pbn.Keys) {
             pathbyname.Add(key, pbn[key].ToArray());
@@ -96,10 +96,11 @@ public class MapController : MonoBehaviour {
 
     /// <summary>
     /// Expects names of the form town-..., with the part before the first dash being a key in
-    /// pathbyname. A name without a dash makes Substring throw. It relies on pathbyname already
-    /// being built.
+    /// pathbyname. A name without a dash makes Substring throw. Builds pathbyname when it is not
+    /// built yet.
     /// </summary>
     private MapPathView FindPathByname(string pathname) {
+        if (pathbyname == null) initPathByName();
         string town = pathname.Substring(0,pathname.IndexOf("-"));
         MapPathView[] vi = pathbyname[town];
         foreach (MapPathView mpv in vi) {
@@ -433,7 +434,7 @@ public class MapController : MonoBehaviour {
     private void handleEvent(RouteEvent ev) {
         if (ev == null) {
             Debug.LogWarning("MapController: journey says breakreason event, but event is null");
-            journey.continueJourney();
+            startMoving();
             return;
         }
         Debug.Log("HandleEvent: " + ev.type+", "+ev.hint+", "+ev.route+", "+ev.script);

@@ -400,13 +400,11 @@ public class MapView : LocationView {
             // Zoom 0 sets the height to 700 and zoom 1 sets it to minHeight.
             this.camTarget.y = Mathf.Lerp(700, minHeight, zoomLevel);
 
+            clampCurrent = getClampRect();
+
             // make sure we are inside
             camTarget.x = Mathf.Clamp(camTarget.x, clampCurrent.x, clampCurrent.xMax);
-            // Clamps against the previous rectangle, and the rectangle for the new zoom is only
-            // computed afterwards.
             camTarget.z = Mathf.Clamp(camTarget.z, clampCurrent.y, clampCurrent.yMax);
-
-            clampCurrent = getClampRect();
         }
     }
 
@@ -448,8 +446,8 @@ public class MapView : LocationView {
       // Both the standalone mode ("") and directfly show land routes in blue and sea routes in
       // red.
       if (mapmode == "directfly" || mapmode == string.Empty) {
-        MapPathView[] land = mc.getDestinationsMPV(town, true);
-        MapPathView[] sea = mc.getDestinationsMPV(town, false);
+        MapPathView[] land = mc.getDestinationsMPV(town, false);
+        MapPathView[] sea = mc.getDestinationsMPV(town, true);
 
         if (isIn) {
           foreach (MapPathView mpv in land) {
@@ -474,8 +472,7 @@ public class MapView : LocationView {
         if (mapmode == string.Empty)
           dbgtext.text = CraftyLocalization.Loca(town + "_0");
       } else if (mapmode == "landroutes") {
-        // getDestinationsMPV is called with false here and with true in the sea branch, the
-        // reverse of the flag used above.
+        // getDestinationsMPV is called with false here and with true in the sea branch, as above.
         MapPathView[] land = mc.getDestinationsMPV(town, false);
 
         if (isIn) {
