@@ -128,7 +128,7 @@ public class MusicControl : MonoBehaviour {
     private void updateVolume()
     {
 	    if (playing && current && current.enabled) {
-		    current.volume = vol;
+		    current.volume = tuneddown ? Mathf.Min(vol, tunedownvolume) : vol;
 	    }
     }
 
@@ -136,9 +136,9 @@ public class MusicControl : MonoBehaviour {
     {
         if (playing)
         {
-            // Divided by timeScale so music timing follows real time when the game is slowed; a
-            // timeScale of 0 would make this infinite.
-            playNextSong -= Time.deltaTime / Time.timeScale;
+            // Divided by timeScale so music timing follows real time when the game is slowed; at a
+            // timeScale of 0 no time passes, so the timer waits.
+            if (Time.timeScale > 0f) playNextSong -= Time.deltaTime / Time.timeScale;
             if (playNextSong <= 0f || forceNextSong)
             {
                 forceNextSong = false;
@@ -156,6 +156,7 @@ public class MusicControl : MonoBehaviour {
                     TweenVolume tv = TweenVolume.Begin(last.gameObject, 4f, 0f);
                     tv.method = UITweener.Method.Linear;
                 }
+                savedImmediate = false;
             }
         }
     }
@@ -212,5 +213,6 @@ public class MusicControl : MonoBehaviour {
     {
         mInst.current.Stop();
         mInst.playing = false;
+        mInst.currentAmbient = string.Empty;
     }
 }
