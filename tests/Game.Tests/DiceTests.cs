@@ -60,11 +60,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void BattleRollFailsOnNineteenAndConfirmsWithoutTheModifier()
+		public void BattleRollFailsOnlyOnTwentyAndConfirmsWithoutTheModifier()
 		{
 			Func<SingleRoll> roll = () => Dice.rollBattle(10, 5);
-			Assert.Equal(RollResult.criticalfailure, Find(roll, r => r.roll == 19 && r.confirm == 11).res);
+			Assert.Equal(RollResult.criticalfailure, Find(roll, r => r.roll == 20 && r.confirm == 11).res);
 			Assert.Equal(RollResult.autofailure, Find(roll, r => r.roll == 20 && r.confirm == 10).res);
+			// a 19 hits a target of 19 or more
+			Assert.Equal(RollResult.success, Find(() => Dice.rollBattle(15, 4), r => r.roll == 19).res);
 			Assert.Equal(RollResult.criticalsuccess, Find(roll, r => r.roll == 1 && r.confirm == 10).res);
 			Assert.Equal(RollResult.autosuccess, Find(roll, r => r.roll == 1 && r.confirm == 11).res);
 			Assert.Equal(RollResult.success, Find(roll, r => r.roll == 15).res);

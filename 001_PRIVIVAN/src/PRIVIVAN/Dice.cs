@@ -378,9 +378,9 @@ namespace PRIVIVAN
 
 			//1 - Crit
 			//20 - Auto
-			if (result.roll >= 19) {
-				// Reached on 19 as well as 20. This confirmation compares against basetgt without
-				// mod, whereas rollAttribute adds mod.
+			if (result.roll == 20) {
+				// Only a natural 20 fails automatically. This confirmation compares against basetgt
+				// without mod, whereas rollAttribute adds mod.
 				result.confirm = d20.roll();
 
 				if (result.confirm > basetgt) {
