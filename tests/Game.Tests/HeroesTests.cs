@@ -149,6 +149,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AClassWithAMinimumAndAMaximumForOneAttributeStillLoads()
+		{
+			World.Load();
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.Load(GlobalSettings.DataFilePath("classdefinition.xml"));
+			System.Xml.XmlNode prereq = doc.SelectSingleNode("//class[id='viking']/prereq");
+			prereq.InnerXml += "<max attrib=\"KK\">18</max>";
+			CharacterClass viking = new CharacterClass(prereq.ParentNode);
+			Assert.Equal(new[] { "AG", "KK" }, viking.prerequisites.Keys.OrderBy(k => k));
+			Assert.Equal(12, viking.prerequisites["KK"].val);
+		}
+
+		[Fact]
 		public void SavedHeroesJoinThePartyAtTheTempleMoveAndLeaveIt()
 		{
 			World.NewGame();

@@ -259,9 +259,9 @@ namespace PRIVIVAN.Model{
           foreach (XmlNode skill in skills){
             if (skill.Name == "min" || skill.Name == "max") {
                 PreReq preq = new PreReq(skill);
-                // A second min or max for the same attrib makes Add throw. Other child element
-                // names are ignored.
-                prerequisites.Add(preq.attrib, preq);
+                // One bound is kept per attrib: for a second min or max of the same attrib, the
+                // first wins. Other child element names are ignored.
+                if (!prerequisites.ContainsKey(preq.attrib)) prerequisites.Add(preq.attrib, preq);
             }
           }
           
