@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
 using PRIVIVAN.Model;
@@ -51,6 +52,18 @@ namespace Game.Tests
 			Assert.Equal(110.5f, back.currentTime);
 			Assert.Equal("thorwal-prem", back.journey.route.name);
 			Assert.Equal(0.25f, back.journey.percOnRoute);
+		}
+
+		[Fact]
+		public void ADataItemGoesThroughARuntimeFormatter()
+		{
+			DataContractSerializer dcs = new DataContractSerializer(typeof(PRIVIVAN.DataItem<int>));
+			MemoryStream ms = new MemoryStream();
+			dcs.WriteObject(ms, new PRIVIVAN.DataItem<int>("gold", 42));
+			ms.Position = 0;
+			PRIVIVAN.DataItem<int> back = (PRIVIVAN.DataItem<int>)dcs.ReadObject(ms);
+			Assert.Equal("gold", back.Key);
+			Assert.Equal(42, back.Value);
 		}
 
 		[Fact]

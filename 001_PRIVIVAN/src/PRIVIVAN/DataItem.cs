@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 
 namespace PRIVIVAN
 {
+    [Serializable]
     public class DataItem<Type> : ISerializable
     {
         public string Key;
