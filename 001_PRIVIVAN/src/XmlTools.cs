@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -48,9 +49,8 @@ public static class XmlTools
         var temp = tryGetAttribute(x);
         if (temp == "")
             return defaultvalue;
-        // Convert.ToSingle uses the current culture, so "1.5" may fail or misparse where the
-        // decimal separator is a comma.
-        try { return Convert.ToSingle(temp); }
+        // The data files write a dot as decimal separator, whatever the system's culture.
+        try { return Convert.ToSingle(temp, CultureInfo.InvariantCulture); }
         catch (Exception)
         {
             if (dolog)
@@ -94,7 +94,7 @@ public static class XmlTools
         if (child == null)
             return defaultvalue;
         var current = child.InnerText;
-        try { return Convert.ToSingle(current); }
+        try { return Convert.ToSingle(current, CultureInfo.InvariantCulture); }
         catch (Exception)
         {
             if (dolog) 
@@ -131,8 +131,8 @@ public static class XmlTools
         if (x == null)
             return defaultvalue;
         var current = x.InnerText;
-        // Parsing depends on the current culture, as in tryGetAttributeFloat.
-        try { return Convert.ToSingle(current); }
+        // A dot is the decimal separator, as in tryGetAttributeFloat.
+        try { return Convert.ToSingle(current, CultureInfo.InvariantCulture); }
         catch (Exception)
         {
             if (dolog)

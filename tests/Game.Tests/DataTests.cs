@@ -1,5 +1,9 @@
+using System.Globalization;
+using System.IO;
+using System.Xml;
 using PRIVIVAN;
 using PRIVIVAN.Model;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -28,6 +32,29 @@ namespace Game.Tests
 			Assert.Equal(RouteType.land, TravelRoute.repo["thorwal-prem"].type);
 			Assert.Equal(RouteType.sea, TravelRoute.repo["thorwal-prem-sea"].type);
 			Assert.Equal("unbekannter_text", CraftyLocalization.Loca("unbekannter_text"));
+		}
+
+		[Fact]
+		public void DotDecimalsOfTheDataReadAlikeUnderACommaCulture()
+		{
+			string town = Path.GetTempFileName();
+			File.WriteAllText(town, File.ReadAllText(GlobalSettings.DataFilePath("thorwal.xml")).Replace("x=\"-3\" y=\"32\"", "x=\"-3.5\" y=\"32.25\""));
+			XmlDocument route = new XmlDocument();
+			route.LoadXml("<route name=\"thorwal-prem\" distance=\"40.5\"/>");
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try {
+				GlobalSettings.load();
+				Assert.Equal(103.375f, GlobalSettings.time.starttime);
+				Assert.Equal(0.5f, GlobalSettings.harbor.ships[0].costpermile);
+				Assert.Equal(40.5f, new TravelRoute(route.DocumentElement).distance);
+				Towndefinition td = new Towndefinition();
+				td.load(town);
+				Assert.Equal("hafen", td.bld[new Vector2(-3.5f, 32.25f)].type);
+			} finally {
+				CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+				GlobalSettings.load();
+				File.Delete(town);
+			}
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Xml;
 using System;
+using System.Globalization;
 
 namespace PRIVIVAN.Model
 {
@@ -30,8 +31,8 @@ namespace PRIVIVAN.Model
 				trigger = rd.GetAttribute("trigger");
 				door = Convert.ToInt32(rd.GetAttribute("door"));
 				loc = new Vector2();
-				loc.x = (float) Convert.ToDouble(rd.GetAttribute("x"));
-				loc.y = (float) Convert.ToDouble(rd.GetAttribute("y"));
+				loc.x = (float) Convert.ToDouble(rd.GetAttribute("x"), CultureInfo.InvariantCulture);
+				loc.y = (float) Convert.ToDouble(rd.GetAttribute("y"), CultureInfo.InvariantCulture);
 				logo = Convert.ToInt32( rd.GetAttribute("logo") );
 			    langid = Convert.ToInt32(rd.GetAttribute("langid"));
 			}
