@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using PRIVIVAN;
 using PRIVIVAN.Model;
@@ -54,6 +55,24 @@ namespace Game.Tests
 				CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 				GlobalSettings.load();
 				File.Delete(town);
+			}
+		}
+
+		[Fact]
+		public void AnEffectReadsEachModInARowAndPassesOverAModWithoutKey()
+		{
+			XmlReaderSettings settings = new XmlReaderSettings { IgnoreWhitespace = true };
+			using (XmlReader rd = XmlReader.Create(GlobalSettings.DataFilePath("effects.xml"), settings)) {
+				while (rd.ReadToFollowing("effect") && rd.GetAttribute("intname") != "betrunken") { }
+				GenericEffect drunk = new GenericEffect(rd);
+				Assert.Equal(new[] { "GE", "IN", "KL" }, drunk.mods.Keys.OrderBy(k => k));
+				Assert.Equal(-1, drunk.mods["IN"]);
+				// the reader stands on the next effect
+				Assert.Equal("healattempt", rd.GetAttribute("intname"));
+			}
+			using (XmlReader rd = XmlReader.Create(new StringReader("<effect intname=\"x\"><mod>1</mod><mod key=\"MU\">2</mod></effect>"), settings)) {
+				rd.MoveToContent();
+				Assert.Equal(2, new GenericEffect(rd).mods["MU"]);
 			}
 		}
 	}

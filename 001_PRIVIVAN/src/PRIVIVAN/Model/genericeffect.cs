@@ -26,12 +26,13 @@ namespace PRIVIVAN.Model {
 				mods = new SerializableStringDictionary<int>();
 
 				// Expects the first child to be a mod; anything else is passed over and
-				// ReadToNextSibling looks for the next mod.
+				// ReadToNextSibling looks for the next mod. ReadString stops on the mod's end tag,
+				// so the search starts right after it. A mod without a key is passed over.
 				do {
 					if(rd.Name == "mod") {
 						string k = rd.GetAttribute("key");
-						if (k != "")
-							mods[k] = rd.ReadElementContentAsInt();
+						if (!string.IsNullOrEmpty(k))
+							mods[k] = XmlConvert.ToInt32(rd.ReadString());
 					}
 				}while (rd.ReadToNextSibling("mod"));
 
