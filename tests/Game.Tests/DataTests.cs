@@ -1,7 +1,9 @@
+using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using DebugTools;
 using PRIVIVAN;
 using PRIVIVAN.Model;
 using UnityEngine;
@@ -74,6 +76,33 @@ namespace Game.Tests
 				rd.MoveToContent();
 				Assert.Equal(2, new GenericEffect(rd).mods["MU"]);
 			}
+		}
+
+		class Node
+		{
+			public string name;
+			public Node parent;
+			public Node[] children;
+		}
+
+		class Row : IEnumerable
+		{
+			int[] cells = { 4, 7 };
+			[DumpMember(IsEnumerable = true)]
+			public int this[int i] { get { return cells[i]; } }
+			public IEnumerator GetEnumerator() { return cells.GetEnumerator(); }
+		}
+
+		[Fact]
+		public void TheDebugDumperEndsAtParentLinksAndEnumeratesAMarkedIndexer()
+		{
+			Node root = new Node { name = "root" };
+			root.children = new[] { new Node { name = "child", parent = root } };
+			string dump = DebugDumper.Dump(root, "root");
+			Assert.Contains("root : children : [0] : name", dump);
+			Assert.Contains("root : children : [0] : parent : name", dump);
+
+			Assert.Equal(new[] { "row : Item : [0]  = 4", "row : Item : [1]  = 7" }, DebugDumper.DumpList(new Row(), "row"));
 		}
 	}
 }

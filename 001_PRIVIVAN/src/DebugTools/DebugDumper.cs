@@ -163,8 +163,11 @@ namespace DebugTools
             RecursionCount++;
             if (RecursionCount > 5)
             {
-                // Past depth 5 this only signals a debugger; enumeration still continues.
+                // Past depth 5 this signals a debugger and descends no further, so cyclic links
+                // end here.
                 Debugger.Break();
+                RecursionCount--;
+                return new Dictionary<string, string>();
             }
 
             var members = new Dictionary<string, string>();
@@ -249,13 +252,13 @@ namespace DebugTools
                     // property is indexed.
                     indexerParameterCount = p.GetIndexParameters().Count();
                     // An indexer needs arguments for GetValue, so it is skipped unless marked
-                    // IsEnumerable.
+                    // IsEnumerable; then the object it indexes is enumerated.
                     if (indexerParameterCount == 0 || attribute != null && attribute.IsEnumerable)
                     {
                         try
                         {
                             // A getter that throws is omitted silently.
-                            ProcessMember(members, attribute, p.Name, p.GetValue(o, null), baseName);
+                            ProcessMember(members, attribute, p.Name, indexerParameterCount == 0 ? p.GetValue(o, null) : o, baseName);
                         }
                         catch (TargetInvocationException)
                         {
