@@ -76,9 +76,9 @@ namespace PRIVIVAN.Model
 			public CampSettings(XmlNode x) {
 				XmlNodeList xnl = x.SelectNodes ("herbsearch/find");
 				findableHerbs = new Dictionary<LandRouteType, HerbList> (6);
-				// SelectNodes returns an empty list rather than null, so this branch leaves
-				// findableHerbs empty when there are no entries.
-				if (xnl != null) {
+				// SelectNodes returns an empty list rather than null; without entries the failsafe
+				// list below is used.
+				if (xnl.Count > 0) {
 					HerbList hl;
 					foreach (XmlNode xn in xnl) {
 						hl = new HerbList (xn);

@@ -27,13 +27,13 @@ namespace PRIVIVAN.Model
 			BuildingState bstate = p.getBuildingState(currentTown, bname);
 			if (bstate.expires == null || bstate.expires < p.ctime)
 			{
-				// Floor gives the start of the day, so the offer lasts into the following morning,
-				// 33 hours after midnight.
-				bstate.expires = new PRIVIVANTime(Mathf.Floor(p.currentTime) + PRIVIVANTime.oneHour * 33f); //expires 33 hours after the start of the current day
 				if (!TravelRoute.repo.ContainsKey(passage))
 				{
 					throw new RPGException("Route " + passage + " unknown!");
 				}
+				// Floor gives the start of the day, so the offer lasts into the following morning,
+				// 33 hours after midnight.
+				bstate.expires = new PRIVIVANTime(Mathf.Floor(p.currentTime) + PRIVIVANTime.oneHour * 33f); //expires 33 hours after the start of the current day
 				TravelRoute route = TravelRoute.repo[passage];
 				// High-sea routes shift the index down by 3, clamped at 0. With 6 ships, rolls
 				// 0..3 all give ship 0.
