@@ -97,8 +97,8 @@ namespace PRIVIVAN.Model
 							do {
 								if (xmlr.Name == "prop") {
 									Vector2 _pr = new Vector2();
-									_pr.x = (float) Convert.ToDouble(xmlr.GetAttribute("x"));
-									_pr.y = (float) Convert.ToDouble(xmlr.GetAttribute("y"));
+									_pr.x = (float) Convert.ToDouble(xmlr.GetAttribute("x"), System.Globalization.CultureInfo.InvariantCulture);
+									_pr.y = (float) Convert.ToDouble(xmlr.GetAttribute("y"), System.Globalization.CultureInfo.InvariantCulture);
 									prop.Add(_pr, xmlr.GetAttribute("type"));
 								} else if (xmlr.NodeType == XmlNodeType.EndElement) {
 									break;
