@@ -230,9 +230,10 @@ public class TownView : LocationView
 	}
 
 	public override string getSpecialState(string valname) {
-		// Names containing a dot are looked up in the global state instead of this town's; unknown
-		// names yield an empty string.
-		if(valname.Contains("."))
+		// Names containing a dot are looked up in the global state instead of this town's, unless
+		// this town stored them itself (setSpecialState stores every name here); unknown names
+		// yield an empty string.
+		if(valname.Contains(".") && !ts.specialstate.ContainsKey(valname))
 			return getGlobalSpecialState(valname);
 		else if(ts.specialstate.ContainsKey(valname))
 			return ts.specialstate[valname];

@@ -358,6 +358,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AStateTheTownsScriptSetsUnderADottedNameIsReadBack()
+		{
+			InTown();
+			Console("setSpecialState('thorwal.seen', '1')");
+			Assert.Equal("1", MCP.mInst.currentLocation.getSpecialState("thorwal.seen"));
+		}
+
+		[Fact]
 		public void AScriptsItemChoiceCallsBackWithTheItemAndACancelClosesTheWindow()
 		{
 			InTown();
