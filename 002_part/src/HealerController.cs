@@ -132,9 +132,9 @@ public class HealerController : InsideSceneController {
             if (!ok)
                 return;
             bool success = true;
-            // The failure chance equals pricemult, so a dearer healer fails more often; a failure
-            // still costs half the price.
-            if (UnityEngine.Random.Range(0f, 1f) < pricemult) {
+            // The chance of success equals pricemult, so a dearer healer fails less often; a
+            // failure still costs half the price.
+            if (UnityEngine.Random.Range(0f, 1f) > pricemult) {
                 price /= 2;
                 success = false;
             }
@@ -175,7 +175,7 @@ public class HealerController : InsideSceneController {
                 return;
             bool success = true;
             // Failure costs half the price and leaves the poison in place.
-            if (UnityEngine.Random.Range(0f, 1f) < pricemult) {
+            if (UnityEngine.Random.Range(0f, 1f) > pricemult) {
                 price /= 2;
                 success = false;
             }

@@ -51,17 +51,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void HealerTreatsSicknessOrFailsAtHalfPriceAndTellsWhoHasNothingToHeal()
+		public void HealerCuresOnARollUnderHisPriceFactorOrFailsAtHalfPriceAndTellsWhoHasNothingToHeal()
 		{
 			PartyPart party = Enter("heiler_8", 180);
 			Hero(0).addDurableEffect("wundfieber");
 			int money = party.totalWealth;
 			Run("click menu_26", "click char0");
 			int price = Price(Question());
+			// the healer's chance is his price factor, here about 0.93: a roll of 0.25 heals
+			UnityEngine.Random.seed = 1;
 			Run("click confirmOk");
-			bool healed = !Hero(0).hasDurableEffect("wundfieber");
-			Assert.Equal(money - (healed ? price : price / 2), party.totalWealth);
-			Assert.Equal(healed ? "Thorn ist geheilt." : "text_healer_failed", Message());
+			Assert.False(Hero(0).hasDurableEffect("wundfieber"));
+			Assert.Equal(money - price, party.totalWealth);
+			Assert.Equal("Thorn ist geheilt.", Message());
+
+			// a roll of 0.95 fails the poison's cure at half the price
+			Hero(0).addDurableEffect("spinnengift");
+			money = party.totalWealth;
+			Run("click closeMessageBox", "click menu_25", "click char0");
+			price = Price(Question());
+			UnityEngine.Random.seed = 10;
+			Run("click confirmOk");
+			Assert.True(Hero(0).hasDurableEffect("spinnengift"));
+			Assert.Equal(money - price / 2, party.totalWealth);
+			Assert.Equal("Die Behandlung schlägt fehl.", Message());
 
 			foreach (string menu in new[] { "menu_27", "menu_25" }) {
 				Run("click closeMessageBox", "click " + menu, "click char1");
