@@ -13,6 +13,7 @@ public class CharChoiceBox : MonoBehaviour {
 	private CallbackSingle phonehomeSingle;
 	private CallbackMulti phonehomeMulti;
 	private int maxsel;
+	private bool multi;
 	private static CharChoiceBox mInst;
 	
 	public delegate void CallbackMulti(List<PlayerCharacter> choice);
@@ -41,6 +42,7 @@ public class CharChoiceBox : MonoBehaviour {
 		// showSingle or showMulti.
 		foData = null;
 		cbFly = null;
+		multi = isMulti;
 		// With offset the panel sits at x -140, without it at 0. The check against 140 never
 		// matches -140, so the value is written again on every call.
 		if (withoffset && pnla != null && pnla.absoluteOffset.x != 140) {
@@ -102,7 +104,7 @@ public class CharChoiceBox : MonoBehaviour {
 	/// refreshes them. In single mode a valid pick closes the box before the callback runs.
 	/// </summary>
 	private void toggleSel(PlayerCharacter pc) {
-		if (maxsel > 1) {
+		if (multi) {
 			if (pc != null && MCP.cp.ap.character.Contains(pc)) {
 				if (sel.Contains(pc)) sel.Remove(pc);
 				else if (sel.Count < maxsel)  sel.Add(pc);

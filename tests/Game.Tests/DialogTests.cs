@@ -138,6 +138,17 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("Questbook/window"));
 		}
 
+		[Fact]
+		public void AQuestAtStepNaughtShowsAnEmptyPage()
+		{
+			World.NewGameWithParty();
+			Run("click haus_15", "click choice2", "click choice1", "click choice3");
+			Console("setQuestState('thorwal_messenger', 0)");
+			Run("key ToggleConsole", "click menu_45", "click prefabEntry(Clone)", "wait 1");
+			Assert.Equal(string.Empty, Text("contentFirstletter") + Text("contentFirstpara") + Text("contentText"));
+			Assert.Equal(1f, QuestbookControl.mInst.contentPanel.alpha);
+		}
+
 		/// <summary>
 		/// A party of three out of the temple, walking in thorwal.
 		/// </summary>
@@ -182,6 +193,19 @@ namespace Game.Tests
 			Assert.Single(p.partypart);
 			Assert.Equal(3, p.ap.character.Count);
 			Assert.True(Off("menu_53"));
+		}
+
+		[Fact]
+		public void APartyOfTwoIsDividedByTheOneHeroChosen()
+		{
+			World.NewGameWithParty();
+			Party p = MCP.cp;
+			Run("click menu_54", "click char1");
+			Assert.True(CharChoiceBox.isActive);
+			Run("click okButton");
+			Assert.Equal(new string[] { "Alrik" }, Names(p.ap));
+			Assert.Equal(new string[] { "Thorn" }, Names(p.partypart[1 - p.activeParty]));
+			Assert.False(CharChoiceBox.isActive);
 		}
 
 		[Fact]
