@@ -441,8 +441,9 @@ public class QuestbookControl : WindowControl
         string text2 = completetext.Substring(pos);
 
         // display
-        contentFirstletter.text = text1.Substring(0, 1).ToUpper();
-        contentFirstpara.text = text1.Substring(1);
+        // An empty first paragraph (a quest at step 0, a tip area without tips) shows no letter.
+        contentFirstletter.text = text1.Substring(0, Mathf.Min(1, text1.Length)).ToUpper();
+        contentFirstpara.text = text1.Substring(Mathf.Min(1, text1.Length));
         Vector2 size = MeasureTools.LabelPixelSize(this.contentFirstletter);
 
         // adjust first paragraph so the other lines on the right start at same position
