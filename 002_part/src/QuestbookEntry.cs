@@ -13,6 +13,7 @@ public class QuestbookEntry : MonoBehaviour
     public UISprite selBg;          // hintergrund 
     public Color selected;          // farbe wenn selektiert
     Color def;                      // farbe beim "erstellen"
+    bool isSelected;                // selektiert, auch waehrend der Hintergrund noch ausblendet
 
     public string id;
 
@@ -33,9 +34,11 @@ public class QuestbookEntry : MonoBehaviour
     public void selectEntry(bool doit)
     {
         // Only acts when the state changes. The background is enabled for both tweens so it can
-        // fade out, and it is disabled again only after a deselect finishes.
-        if (selBg.gameObject.activeSelf != doit)
+        // fade out, and it is disabled again only after a deselect finishes; a select within that
+        // fade starts a new tween, which drops the pending disable.
+        if (isSelected != doit)
         {
+            isSelected = doit;
             Vector2 size = MeasureTools.LabelPixelSize(this.lbl);
             this.selBg.transform.localScale = new Vector3(size.x, size.y, 1);
             NGUITools.SetActive(selBg.gameObject, true);
