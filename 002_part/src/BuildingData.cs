@@ -74,8 +74,8 @@ public class BuildingData : MonoBehaviour {
                 }
                 icon.SetArrowUsage(true);
                 // Saves the color before tinting with the quest color so UpdateMapIcon can restore
-                // it.
-                if (origColor != icon.GetColor())
+                // it; an icon that already shows the quest color keeps the color saved before.
+                if (icon.GetColor() != MCP.mInst.questColor)
                 {
                     origColor = icon.GetColor();
                     icon.SetColor(MCP.mInst.questColor);

@@ -155,7 +155,7 @@ public class CSUITable : MyUITable
 			else
 			{
 				pos.y = yMax + b.extents.y - b.center.y;
-				pos.y += (b.max.y - b.min.y - c.max.y + c.min.y )* 0.5f -padding.y;
+				pos.y -= (b.max.y - b.min.y - c.max.y + c.min.y )* 0.5f -padding.y;
 			}
 			
 			// Column width is the widest child in that column plus padding.x plus padRight.

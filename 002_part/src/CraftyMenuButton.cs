@@ -71,15 +71,16 @@ public class CraftyMenuButton : MonoBehaviour {
         // - 0.125 = 0.5.
         offset.y = 1 - xs * buttonSize.y * 3 / textureSize.y - bSizeY;
 
+        // A hovered or disabled button keeps its state and shows that state's frame of the new id;
+        // offset.y stays at the normal frame, which Update steps from.
         if (cstate != -1 && gameObject.activeSelf && state != 0) {
-            offset.y += cstate * -bSizeY;
-            state = cstate;
+            cstate = state;
         } else {
             state = 0;
             cstate = 0;
         }
 
-        buttonSprite.uvRect = new Rect(offset.x, offset.y, buttonSize.x / textureSize.x, bSizeY);
+        buttonSprite.uvRect = new Rect(offset.x, offset.y + cstate * -bSizeY, buttonSize.x / textureSize.x, bSizeY);
     }
 
     // Update is called once per frame

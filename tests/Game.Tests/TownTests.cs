@@ -110,6 +110,65 @@ namespace Game.Tests
 			Assert.False(tip.headline.gameObject.activeSelf);
 		}
 
+		/// <summary>
+		/// The quest marker tints a building's map icon and keeps its own colour for the restore,
+		/// however often it is set.
+		/// </summary>
+		[Fact]
+		public void AQuestMarkerSetTwiceStillRestoresTheIconsColourAndTintsItAgain()
+		{
+			World.NewGame();
+			BuildingData bld = GameObject.Find("quest_12").GetComponent<BuildingData>();
+			KGFMapIcon icon = bld.GetComponentInChildren<KGFMapIcon>();
+			Color own = icon.GetColor();
+			bld.SetQuestMapIcon(true);
+			bld.SetQuestMapIcon(true);
+			Assert.Equal(MCP.mInst.questColor, icon.GetColor());
+			bld.UpdateMapIcon();
+			Assert.Equal(own, icon.GetColor());
+			bld.SetQuestMapIcon(true);
+			Assert.Equal(MCP.mInst.questColor, icon.GetColor());
+		}
+
+		/// <summary>
+		/// A menu button that was switched off shows the normal frame of the id the next menu gives
+		/// it: the same row of the texture as a button of that row that was on.
+		/// </summary>
+		[Fact]
+		public void AMenuButtonSwitchedOffBeforeShowsTheNormalFrameOfItsNewId()
+		{
+			World.NewGameWithParty();
+			Assert.True(GameObject.Find("menu_53").GetComponent<CraftyMenuButton>().disabled);
+			Run("click tempel_9", "frames 2");
+			// 41 takes the place of the switched-off 53; 37 lies in the same row of the texture
+			CraftyMenuButton b41 = GameObject.Find("menu_41").GetComponent<CraftyMenuButton>();
+			Assert.False(b41.disabled);
+			Assert.Equal(GameObject.Find("menu_37").GetComponent<CraftyMenuButton>().buttonSprite.uvRect.y, b41.buttonSprite.uvRect.y);
+		}
+
+		/// <summary>
+		/// A table growing upwards puts each row's padding below it and centres a lower child in
+		/// its row's height, above the row's bottom.
+		/// </summary>
+		[Fact]
+		public void ATableGoingUpPadsAndCentresItsChildrenUpwards()
+		{
+			World.NewGame();
+			CSUITable table = new GameObject("table").AddComponent<CSUITable>();
+			table.direction = MyUITable.Direction.Up;
+			table.padding = new Vector2(0f, 2f);
+			table.columnPadRight = new float[0];
+			Transform low = new GameObject("low").AddComponent<UISprite>().transform, high = new GameObject("high").AddComponent<UISprite>().transform;
+			low.parent = high.parent = table.transform;
+			low.localScale = new Vector3(10f, 10f, 1f);
+			high.localScale = new Vector3(10f, 20f, 1f);
+			Run("frames 2");
+			table.Reposition();
+			// the bottom edges: the padding, and for the low one half the difference above it
+			Assert.Equal(7f, low.localPosition.y - 5f, 3);
+			Assert.Equal(2f, high.localPosition.y - 10f, 3);
+		}
+
 		[Fact]
 		public void GoodsAreBoughtThroughTheLootWindowAndTheBowIsSoldAtHalfItsValue()
 		{
