@@ -33,7 +33,8 @@ public class SettingsScreen : MonoBehaviour
             MCP.setVolumes();
         }
 	    // Resolution is applied only in a built player; the editor keeps its own game view size.
-	    if (!Application.isEditor) {
+	    // Without a listed resolution the current one stays.
+	    if (!Application.isEditor && resAvail.Length > 0) {
 		    // resAvail order matches ddRes.items, since both are filled in the same loop.
 		    Resolution rs = resAvail[ddRes.items.IndexOf(ddRes.selection)];
 		    Screen.SetResolution(rs.width, rs.height, cbFull.isChecked);
@@ -54,8 +55,10 @@ public class SettingsScreen : MonoBehaviour
         if (MCP.mInst != null)
         {
             MCP.mInst.currentLocation.updateQuality();
-            // cbAdsini is checked for null above but not here.
-            CraftyInputController.cic.adsiniMouselook = cbAdsini.isChecked;
+            if (cbAdsini != null)
+            {
+                CraftyInputController.cic.adsiniMouselook = cbAdsini.isChecked;
+            }
         }
     }
 

@@ -156,6 +156,21 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A settings screen set up without the mouse look checkbox saves and closes on OK.
+		/// </summary>
+		[Fact]
+		public void SettingsWithoutTheMouselookBoxAreSavedAndClosedOnOk()
+		{
+			World.NewGameWithParty();
+			SettingsScreen ss = GameObject.Find("Settings").GetComponent<SettingsScreen>();
+			ss.cbAdsini = null;
+			Run("key Escape", "click btSettings", "click ddQuality", "click ddQuality_1", "click btSettingsOk");
+			Assert.Equal(0, QualitySettings.GetQualityLevel());
+			Assert.False(ss.mainPanel.gameObject.activeSelf);
+			Run("click btSettings", "click ddQuality", "click ddQuality_0", "click btSettingsOk");
+		}
+
+		/// <summary>
 		/// A question answered while the temple's party list stays open: Escape closes the list
 		/// and opens no pause menu.
 		/// </summary>
