@@ -115,8 +115,9 @@ public class SaveLoadControl : MonoBehaviour
 			// The new game's start file is not a save to continue or load.
 			if (path == GlobalSettings.DataPath + "start.privivan1save")
 				continue;
-			FileStream str = new FileStream (path, FileMode.Open, FileAccess.Read, FileShare.Read);
+			FileStream str = null;
 			try {
+				str = new FileStream (path, FileMode.Open, FileAccess.Read, FileShare.Read);
 				DateTime changed = File.GetLastWriteTime (path);
 				Game g = new Game (Path.GetFileNameWithoutExtension (path), path, changed, str);
 				games.Add (g);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using PRIVIVAN.Model;
@@ -51,6 +52,25 @@ namespace Game.Tests
 			Assert.Equal(110.5f, back.currentTime);
 			Assert.Equal("thorwal-prem", back.journey.route.name);
 			Assert.Equal(0.25f, back.journey.percOnRoute);
+		}
+
+		[Fact]
+		public void ASaveThatCannotBeOpenedIsLeftOutOfTheLoadList()
+		{
+			World.NewGameWithParty();
+			foreach (string f in Directory.GetFiles(GlobalSettings.SavegamePath))
+				File.Delete(f);
+			MCP.mInst.SaveGame("locked");
+			MCP.mInst.SaveGame("open");
+			try {
+				using (new FileStream(GlobalSettings.SavegamePath + "locked.privivan1save", FileMode.Open, FileAccess.ReadWrite, FileShare.None)) {
+					World.Run("key Escape", "click btLoad");
+					Assert.Equal(new[] { "open" }, SaveLoadControl.i.content.GetComponentsInChildren<SaveGameEntry>().Select(r => r.entryname.text));
+				}
+			} finally {
+				File.Delete(GlobalSettings.SavegamePath + "locked.privivan1save");
+				File.Delete(GlobalSettings.SavegamePath + "open.privivan1save");
+			}
 		}
 
 		[Fact]
