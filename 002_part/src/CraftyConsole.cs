@@ -77,6 +77,8 @@ public class CraftyConsole : MonoBehaviour {
 						inputstr = "debugLog("+inputstr+")";
 					}
 					engine.Execute(inputstr);
+				} else {
+					MCP.LogError("Unknown Command *"+cmd+"*: " + e.Message);
 				}
 			} catch (Exception e2) {
 				// Only reached when the method call and the script both failed, so both messages
@@ -111,10 +113,11 @@ public class CraftyConsole : MonoBehaviour {
 		}
 		if (consolein.selected && history.Count>0 && Input.GetKeyDown(KeyCode.DownArrow)) {
 			bool tst=false;
-			// Down past the newest entry clears the input but leaves historypos at the last index.
+			// Down past the newest entry clears the input and sets historypos one past the last
+			// index, so Up shows the newest entry again.
 			if (historypos==-1) { historypos=history.Count-1; } else
 			if (historypos<history.Count-1) { historypos++; } else
-			{ tst=true; }
+			{ tst=true; historypos=history.Count; }
 			if (tst) {
 				consolein.text = string.Empty;
 			} else {
