@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
@@ -64,6 +65,25 @@ namespace Game.Tests
 			PRIVIVAN.DataItem<int> back = (PRIVIVAN.DataItem<int>)dcs.ReadObject(ms);
 			Assert.Equal("gold", back.Key);
 			Assert.Equal(42, back.Value);
+		}
+
+		[Fact]
+		public void ASaveThatCannotBeOpenedIsLeftOutOfTheLoadList()
+		{
+			World.NewGameWithParty();
+			foreach (string f in Directory.GetFiles(GlobalSettings.SavegamePath))
+				File.Delete(f);
+			MCP.mInst.SaveGame("locked");
+			MCP.mInst.SaveGame("open");
+			try {
+				using (new FileStream(GlobalSettings.SavegamePath + "locked.privivan1save", FileMode.Open, FileAccess.ReadWrite, FileShare.None)) {
+					World.Run("key Escape", "click btLoad");
+					Assert.Equal(new[] { "open" }, SaveLoadControl.i.content.GetComponentsInChildren<SaveGameEntry>().Select(r => r.entryname.text));
+				}
+			} finally {
+				File.Delete(GlobalSettings.SavegamePath + "locked.privivan1save");
+				File.Delete(GlobalSettings.SavegamePath + "open.privivan1save");
+			}
 		}
 
 		[Fact]
