@@ -592,7 +592,10 @@ public class CampController : InsideSceneController
 							aggpc.addToInventory(rationitem);
 							restRations -= max;
 						}
-						catch (Exception) { }
+						catch (Exception)
+						{
+							msg += CraftyLocalization.Loca("text_inventoryfull", new object[] { aggpc.shortname });
+						}
 					}
 					// The remainder after the even split goes to the hunter, but in a stack of the
 					// per-character size rather than the actual remainder.
@@ -698,7 +701,9 @@ public class CampController : InsideSceneController
 			{
 				UnityEngine.Debug.LogError("LandRouteType " + lrt.ToString() + " not in findableHerbs Settings!");
 				displayLogMessage("LandRouteType " + lrt.ToString() + " not in findableHerbs Settings!");
-				Messagebox.show(CraftyLocalization.Loca("camp_herbsfailed", new object[] { pc.shortname }), false);
+				Messagebox.show(CraftyLocalization.Loca("camp_herbsfailed", new object[] { pc.shortname }), delegate {
+					TimeController.holdQueue = false;
+				}, false);
 				return;
 			}
 
@@ -1161,11 +1166,12 @@ public class CampController : InsideSceneController
 			}
 		}
 		
-		// The after-battle script runs once regeneration is done. The camp is left after every
-		// sleep.
+		// The after-battle script runs once regeneration is done, and only after the battle that
+		// set it. The camp is left after every sleep.
 		if (afterbattlescript != string.Empty)
 		{
 			MCP.mInst.currentLocation.engine.Execute(afterbattlescript);
+			afterbattlescript = string.Empty;
 		}
 		TimeController.holdQueue = false;
 		DDCharacters.updateCharacterView();

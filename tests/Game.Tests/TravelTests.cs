@@ -285,6 +285,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheScriptOfACampFightRunsAfterItAndNotAfterTheNextSleep()
+		{
+			World.NewGameWithParty();
+			System.Reflection.PropertyInfo attackProb = typeof(GlobalSettings.CampSettings).GetProperty("attackProb");
+			int prob = GlobalSettings.camp.attackProb;
+			attackProb.SetValue(GlobalSettings.camp, 0);
+			try {
+				SetOff("click wegweiser_1", "click tv_prem");
+				Run("click btPause", "click choice3");
+				// thorwal's fight, whose script tells the result
+				RouteEvent ev = MCP.cp.journey.currentevent;
+				ev.forcecampfight = "thorwal_fight";
+				Run("click menu_49", "type input 2", "wait 14");
+				ev.forcecampfight = string.Empty;
+				MCP.mInst.battle.debugCloseBattle();
+				Run("click closeMessageBox", "click BtCloseLoot", "click confirmOk");
+				Assert.StartsWith("Kampf: ", Message());
+
+				Run("key Escape", "wait 6", "click choice1", "wait 2", "click btPause", "click choice3");
+				Assert.IsType<CampController>(MCP.mInst.currentControl);
+				Run("click menu_49", "type input 2", "wait 14");
+				Assert.Null(MCP.mInst.currentControl);
+				Assert.Null(Message());
+			} finally {
+				attackProb.SetValue(GlobalSettings.camp, prob);
+			}
+		}
+
+		[Fact]
 		public void ClockRunsInTownFasterOnTheRoadAndTheWeatherReachesTheSky()
 		{
 			World.NewGameWithParty();
