@@ -41,6 +41,8 @@ public class TimeController : MonoBehaviour
 	private static Callback cbAdvanceDone;
 
 	private static bool wasPaused;
+	// The eased temperature keeps its fraction here; the weather system gets it in whole degrees.
+	private float temperature;
 	
 	public static void initTime (Party p)
 	{
@@ -168,11 +170,13 @@ public class TimeController : MonoBehaviour
 			
 			if (initial) {
 				tv.usws.updateWS (200);
-				tv.usws.temperature = Mathf.RoundToInt (f.getTempF (ct.timeFraction));
+				temperature = f.getTempF (ct.timeFraction);
+				tv.usws.temperature = Mathf.RoundToInt (temperature);
 			} else {
 				// Temperature eases toward the forecast at a rate that depends on frame time
 				// instead of jumping.
-				tv.usws.temperature = Mathf.RoundToInt (Mathf.Lerp (tv.usws.temperature, f.getTempF (ct.timeFraction), Time.deltaTime)); 
+				temperature = Mathf.Lerp (temperature, f.getTempF (ct.timeFraction), Time.deltaTime);
+				tv.usws.temperature = Mathf.RoundToInt (temperature); 
 			}
 		}
 	}

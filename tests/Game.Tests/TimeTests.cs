@@ -23,5 +23,19 @@ namespace Game.Tests
 			Assert.Equal("15.4.1 02:00", t.date + " " + t.time);
 			Assert.True(new PRIVIVANTime(1f) < t && t <= new PRIVIVANTime(t.timestamp));
 		}
+
+		[Fact]
+		public void TheTownsTemperatureFollowsAForecastAFewDegreesAway()
+		{
+			World.NewGameWithParty();
+			UniStormWeatherSystem sky = ((TownView)MCP.mInst.currentLocation).usws;
+			float before = sky.temperature;
+			MCP.cp.weather.tempDay += 3;
+			MCP.cp.weather.tempNight += 3;
+			World.Run("wait 5");
+			float forecast = MCP.cp.weather.getTempF(MCP.cTime.timeFraction);
+			Assert.True(sky.temperature >= before + 4, "the sky warms by 5.4 degrees");
+			Assert.InRange(sky.temperature, forecast - 1, forecast + 1);
+		}
 	}
 }
