@@ -126,7 +126,7 @@ public class CharScreenSkills : CharScreenPage {
                 WeaponSkill wsp = sp as WeaponSkill;
                 // Scaled by twenty, e.g. value 3 plus base 1 gives 80%.
                 int FK = (wsp.val + pc.fkbase) * 20;                 
-                details.text = string.Format("{0} ({1}%)", pc.atbase + wsp.atbonus, FK);                
+                details.text = string.Format("{0} ({1}%)", wsp.val + pc.fkbase, FK);                
             } else {
 				caps.text = cl.Get("chartext_skillinfo");
 		        string det = string.Empty;

@@ -89,6 +89,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ARangedSkillShowsTheRangedValueItsPercentageIsOf()
+		{
+			World.NewGameWithParty();
+			Run("click char0");
+			Run("click chartab_4");
+			foreach (OneListingLine row in CharacterScreen.mInst.skills.GetComponentsInChildren<OneListingLine>())
+				if (row.caption.text == "Schusswaffen")
+					Run("click " + Start.Screen.Name(row.gameObject));
+			int fk = Thorn.fkbase + Thorn.weaponskills["schusswaffen"].val;
+			Assert.Equal(fk + " (" + fk * 20 + "%)", CharacterScreen.mInst.skills.details.text);
+		}
+
+		[Fact]
 		public void ASlotTakesOnlyWhatFitsAndAStackFillsUpToItsSize()
 		{
 			World.NewGameWithParty();
