@@ -176,6 +176,7 @@ public class CharacterGenerator: WindowControl {
             regenName();
 
         updateClass(false);
+        pc.geschlecht = cGen;
     }
 
     public void OnClassChange() {
@@ -577,7 +578,7 @@ public class CharacterGenerator: WindowControl {
             rollResult.text = CraftyLocalization.Loca (locaid);
         } else {
             rollResult.text = string.Empty;
-            btExchange.isEnabled = true;
+            btExchange.isEnabled = false;
             btRoll.isEnabled = true;
             inExchangeState = -1;
             makeClickable (false, false);

@@ -90,22 +90,29 @@ namespace Game.Tests
 		/// <summary>
 		/// Raising: one positive and two negatives by one, a positive past 13 or a negative past 7
 		/// refused. Lowering: two negatives and one positive by one, a negative under 2 or a
-		/// positive under 8 refused. A refusal leaves the value and waits for another cell.
+		/// positive under 8 refused. A refusal leaves the value and waits for another cell. One
+		/// exchange a roll.
 		/// </summary>
 		[Fact]
 		public void AnExchangeMovesThreeValuesAndRefusesOnesPastTheLimits()
 		{
 			CharacterGenerator cg = Generator();
 			oneEntry[] pos = cg.positiveVals, neg = cg.negativeVals;
-			for (int i = 0; i < 100; i++) {
-				Roll(cg);
-				if (pos.Any(e => e.cVal == 13) && pos.Any(e => e.cVal == 8) && pos.Any(e => e.cVal > 8 && e.cVal < 13)
-					&& neg.Any(e => e.cVal == 7) && neg.Any(e => e.cVal == 2) && neg.Count(e => e.cVal > 2 && e.cVal < 7) >= 2)
-					break;
+			oneEntry top = null, low = null, mid = null, worst = null, best = null;
+			oneEntry[] others = null;
+			void RollForTheLimits()
+			{
+				for (int i = 0; i < 100; i++) {
+					Roll(cg);
+					if (pos.Any(e => e.cVal == 13) && pos.Any(e => e.cVal == 8) && pos.Any(e => e.cVal > 8 && e.cVal < 13)
+						&& neg.Any(e => e.cVal == 7) && neg.Any(e => e.cVal == 2) && neg.Count(e => e.cVal > 2 && e.cVal < 7) >= 2)
+						break;
+				}
+				top = pos.First(e => e.cVal == 13); low = pos.First(e => e.cVal == 8); mid = pos.First(e => e.cVal > 8 && e.cVal < 13);
+				worst = neg.First(e => e.cVal == 7); best = neg.First(e => e.cVal == 2);
+				others = neg.Where(e => e.cVal > 2 && e.cVal < 7).Take(2).ToArray();
 			}
-			oneEntry top = pos.First(e => e.cVal == 13), low = pos.First(e => e.cVal == 8), mid = pos.First(e => e.cVal > 8 && e.cVal < 13);
-			oneEntry worst = neg.First(e => e.cVal == 7), best = neg.First(e => e.cVal == 2);
-			oneEntry[] others = neg.Where(e => e.cVal > 2 && e.cVal < 7).Take(2).ToArray();
+			RollForTheLimits();
 			int m = mid.cVal, o0 = others[0].cVal, o1 = others[1].cVal;
 
 			Run("click btExchange");
@@ -118,8 +125,11 @@ namespace Game.Tests
 			Assert.False(cg.btExchange.isEnabled);
 			Run("click " + others[1].name);
 			Assert.Equal(new[] { 13, 7, m + 1, o0 + 1, o1 + 1 }, new[] { top.cVal, worst.cVal, mid.cVal, others[0].cVal, others[1].cVal });
-			Assert.True(cg.btExchange.isEnabled);
+			Assert.False(cg.btExchange.isEnabled);
 
+			RollForTheLimits();
+			o0 = others[0].cVal;
+			o1 = others[1].cVal;
 			Run("click btExchange");
 			Run("click " + best.name);
 			Assert.Equal("chartext_negmin", Message());
@@ -128,8 +138,8 @@ namespace Game.Tests
 			Run("click " + low.name);
 			Assert.Equal("chartext_posmin", Message());
 			Run("click " + top.name);
-			Assert.Equal(new[] { 2, 8, 12, o0, o1 }, new[] { best.cVal, low.cVal, top.cVal, others[0].cVal, others[1].cVal });
-			Assert.True(cg.btExchange.isEnabled);
+			Assert.Equal(new[] { 2, 8, 12, o0 - 1, o1 - 1 }, new[] { best.cVal, low.cVal, top.cVal, others[0].cVal, others[1].cVal });
+			Assert.False(cg.btExchange.isEnabled);
 		}
 
 		static string[] Party() { return MCP.cp.ap.character.Select(pc => pc.shortname).ToArray(); }
