@@ -220,9 +220,9 @@ public class CharacterScreen : WindowControl {
         {
             if (pc.inventory[idx] != null)
             {
+                GameObject gobj = null;
                 try
                 {
-                GameObject gobj;
                 gobj = (GameObject)GameObject.Instantiate(ItemPrefab);
                     gobj.name = "item_"+pc.inventory[idx].itemid;
                 CraftyDDItem DDI;
@@ -238,8 +238,9 @@ public class CharacterScreen : WindowControl {
                 catch (KeyNotFoundException)
                 {
                     // An inventory key with no matching container is logged and skipped so the
-                    // other items still show.
+                    // other items still show; its icon goes again.
                     Debug.LogError("Slot " + idx + " not found in iconts array");   
+                    GameObject.Destroy(gobj);
                 }
             }
         }
