@@ -47,6 +47,10 @@ public class TimeController : MonoBehaviour
 	public static void initTime (Party p)
 	{
 		cp = p;
+		// A skip the game before left running ends here, and its callback is not called.
+		advanceTimeBy = 0f;
+		cbAdvanceDone = null;
+		holdQueue = false;
 		timePaused = true;
 		
 		settings = GlobalSettings.time;

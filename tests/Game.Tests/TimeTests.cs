@@ -25,6 +25,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASleepLeftForTheMainMenuDoesNotGoOnInTheNextGame()
+		{
+			World.NewGameWithParty();
+			World.Run("click menu_23", "click menu_49", "type input 10", "wait 3", "key Escape", "click btExit", "click btNewGame", "frames 10");
+			float t = MCP.currentTime;
+			World.Run("wait 10");
+			Assert.InRange(MCP.currentTime - t, 0f, 0.25f * PRIVIVANTime.oneHour);
+		}
+
+		[Fact]
 		public void TheTownsTemperatureFollowsAForecastAFewDegreesAway()
 		{
 			World.NewGameWithParty();

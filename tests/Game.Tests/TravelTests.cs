@@ -305,7 +305,7 @@ namespace Game.Tests
 
 				Run("key Escape", "wait 6", "click choice1", "wait 2", "click btPause", "click choice3");
 				Assert.IsType<CampController>(MCP.mInst.currentControl);
-				Run("click menu_49", "type input 2", "wait 14");
+				Run("click menu_49", "type input 2", "wait 24");
 				Assert.Null(MCP.mInst.currentControl);
 				Assert.Null(Message());
 			} finally {
