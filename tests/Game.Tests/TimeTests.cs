@@ -1,4 +1,5 @@
 using PRIVIVAN.Model;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -40,12 +41,11 @@ namespace Game.Tests
 			World.NewGameWithParty();
 			UniStormWeatherSystem sky = ((TownView)MCP.mInst.currentLocation).usws;
 			float before = sky.temperature;
-			MCP.cp.weather.tempDay += 3;
-			MCP.cp.weather.tempNight += 3;
+			// a forecast 3 degrees Celsius (5.4 Fahrenheit) warmer all day
+			MCP.cp.weather.tempDay = MCP.cp.weather.tempNight = MCP.cp.weather.getTemp(MCP.cTime.timeFraction) + 3;
 			World.Run("wait 5");
-			float forecast = MCP.cp.weather.getTempF(MCP.cTime.timeFraction);
 			Assert.True(sky.temperature >= before + 4, "the sky warms by 5.4 degrees");
-			Assert.InRange(sky.temperature, forecast - 1, forecast + 1);
+			Assert.Equal(Mathf.RoundToInt(MCP.cp.weather.getTempF(MCP.cTime.timeFraction)), sky.temperature);
 		}
 	}
 }
