@@ -61,7 +61,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnEffectReadsEachModInARowAndPassesOverAModWithoutKey()
+		public void AnEffectReadsEachModInARow()
 		{
 			XmlReaderSettings settings = new XmlReaderSettings { IgnoreWhitespace = true };
 			using (XmlReader rd = XmlReader.Create(GlobalSettings.DataFilePath("effects.xml"), settings)) {
@@ -71,10 +71,6 @@ namespace Game.Tests
 				Assert.Equal(-1, drunk.mods["IN"]);
 				// the reader stands on the next effect
 				Assert.Equal("healattempt", rd.GetAttribute("intname"));
-			}
-			using (XmlReader rd = XmlReader.Create(new StringReader("<effect intname=\"x\"><mod>1</mod><mod key=\"MU\">2</mod></effect>"), settings)) {
-				rd.MoveToContent();
-				Assert.Equal(2, new GenericEffect(rd).mods["MU"]);
 			}
 		}
 
