@@ -157,11 +157,8 @@ namespace PRIVIVAN
 
 		public static int roll(int xdt, int mod = 0, int count = 1)
 		{
-			int result;
 			Dice dice = new Dice(xdt, mod, count);
-			result = dice.roll();
-
-			return result;
+			return dice.roll();
 		}
 
 		public static int roll(XmlReader rd)
@@ -234,13 +231,13 @@ namespace PRIVIVAN
 			result.restskill = 0;
 
 			//--------------------------------
-			// 2. Counting Twe12s and Ones
+			// 2. Counting Twenties and Ones
 			//--------------------------------
 			int iOnes = 0;
-			int iTwe12 = 0;
-			if (result.r1 == 20) iTwe12++;
-			if (result.r2 == 20) iTwe12++;
-			if (result.r3 == 20) iTwe12++;
+			int iTwenties = 0;
+			if (result.r1 == 20) iTwenties++;
+			if (result.r2 == 20) iTwenties++;
+			if (result.r3 == 20) iTwenties++;
 
 			if (result.r1 == 1) iOnes++;
 			if (result.r2 == 1) iOnes++;
@@ -260,11 +257,11 @@ namespace PRIVIVAN
 				result.restskill =  Mathf.Max(0, skillvalue);
 				result.res = RollResult.criticalsuccess;
 
-			}else if (iTwe12 == 2) {
+			}else if (iTwenties == 2) {
 				result.restskill =  0;
 				result.res = RollResult.autofailure;
 
-			}else if (iTwe12 == 3) {
+			}else if (iTwenties == 3) {
 				result.restskill = 0;
 				result.res = RollResult.criticalfailure;
 			}else {
@@ -273,7 +270,7 @@ namespace PRIVIVAN
 				// Normal or modified success/failure
 				//--------------------------------
 				var aDice = new int[3]{result.r1, result.r2, result.r3};
-				var paDice = new int[3]{a1, a2, a3};
+				var aAttribs = new int[3]{a1, a2, a3};
 
 				// Shared pool of skill plus modifier. Each die that beats its attribute draws its
 				// shortfall from the pool. If the pool is at or below 0, any shortfall fails the
@@ -284,9 +281,9 @@ namespace PRIVIVAN
 
 				for (int i=0; i < 3; i++) {
 					int diceroll = aDice[i];
-					int skillval = paDice[i];
+					int attrval = aAttribs[i];
 
-					int remain_v = skillval - diceroll;
+					int remain_v = attrval - diceroll;
 
 					// With a negative pool (mod above skill), surplus from a passed attribute pays
 					// it back, capped at 0. The dice are taken in order, so surplus only helps
