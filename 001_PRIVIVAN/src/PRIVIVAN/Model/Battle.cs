@@ -253,8 +253,7 @@ namespace PRIVIVAN.Model {
             initiativequeue.Sort((a, b) => {
                 int result = chars[b].ini.CompareTo(chars[a].ini);
                 if (result == 0) {
-                    int initiativeBase = chars[b].chara.initiativeBase;
-                    result = initiativeBase.CompareTo(chars[a].chara.initiativeBase);
+                    result = chars[b].chara.initiativeBase.CompareTo(chars[a].chara.initiativeBase);
                 }
                 if (result == 0) {
                     result = chars[b].chara.attr("GE").CompareTo(chars[a].chara.attr("GE"));
@@ -454,27 +453,27 @@ namespace PRIVIVAN.Model {
         //check whether the battle is over, because one team of characters is dead.
         public bool battleOver() {
             // Index 0 counts standing monsters and index 1 counts standing party members.
-            int[] t = new int[] { 0, 0 };
+            int[] standing = new int[] { 0, 0 };
 
             foreach (var c in chars) {
                 if (c.isnpc && !c.grounded) {
-                    t[0] += 1;
+                    standing[0] += 1;
                 } else if (!c.isnpc && !c.grounded) {
-                    t[1] += 1;
+                    standing[1] += 1;
                 }
             }
 
             // If both sides are down at once, victory wins. While the battle is still running,
             // result keeps its previous value.
-            if (t[0] == 0) {
+            if (standing[0] == 0) {
                 result = BattleResult.victory;
             } else {
-                if (t[1] == 0) {
+                if (standing[1] == 0) {
                     result = BattleResult.fleeordie;
                 }
             }
 
-            return (t[0] == 0 || t[1] == 0);
+            return (standing[0] == 0 || standing[1] == 0);
         }
 
         //the current BattleCharacter that turn it is, or null
@@ -702,20 +701,20 @@ namespace PRIVIVAN.Model {
         }
 
         private List<targetDist> findAttackPositions(int oppid) {
-            List<targetDist> targhetComparer = new List<targetDist>();
+            List<targetDist> attackPositions = new List<targetDist>();
             BattleCharacter tgt = opponentList[oppid];
             //just check the four free places around to walk
             for (int i = -1; i <= 1; i += 2) {
                 Point posp = new Point(tgt.position.X + i, tgt.position.Y);
                 if (bs.board.ContainsKey(posp) && bs.board[posp].Passable) {
-                    targhetComparer.Add(new targetDist(posp, 9999, oppid));
+                    attackPositions.Add(new targetDist(posp, 9999, oppid));
                 }
                 posp = new Point(tgt.position.X, tgt.position.Y + i);
                 if (bs.board.ContainsKey(posp) && bs.board[posp].Passable) {
-                    targhetComparer.Add(new targetDist(posp, 9999, oppid));
+                    attackPositions.Add(new targetDist(posp, 9999, oppid));
                 }
             }
-            return targhetComparer;
+            return attackPositions;
         }
 
         private void findDistances(ref List<targetDist> targets, Point pos) {
@@ -807,16 +806,16 @@ namespace PRIVIVAN.Model {
                     } else {
                         //walk closer
                         thinkLog("out of range, walking to it");
-                        List<targetDist> targhetComparer = new List<targetDist>();
-                        targhetComparer.AddRange(findAttackPositions(lastTarget[wid]));
-                        if (targhetComparer.Count > 0) {
-                            findDistances(ref targhetComparer, who.position);
+                        List<targetDist> attackPositions = new List<targetDist>();
+                        attackPositions.AddRange(findAttackPositions(lastTarget[wid]));
+                        if (attackPositions.Count > 0) {
+                            findDistances(ref attackPositions, who.position);
                         }
-                        if (targhetComparer.Count > 0) {
-                            sortTarget(targhetComparer);
-                            targetDist r = targhetComparer[0];
+                        if (attackPositions.Count > 0) {
+                            sortTarget(attackPositions);
+                            targetDist r = attackPositions[0];
                             bc.execMoveCharacterTo(bs.board[r.tgt]);
-                            thinkLog("found " + targhetComparer.Count + " valid attack positions, closest at " + r.dist + " (" + r.tgt + "), moving --- done");
+                            thinkLog("found " + attackPositions.Count + " valid attack positions, closest at " + r.dist + " (" + r.tgt + "), moving --- done");
                             return null;
                         } else {
                             thinkLog("No attack positions, looking for another target");
@@ -837,22 +836,22 @@ namespace PRIVIVAN.Model {
                     }
                 }
                 //next: evaluate which target is the closest to walk to
-                List<targetDist> targhetComparer = new List<targetDist>();
+                List<targetDist> attackPositions = new List<targetDist>();
                 for (int i = 0; i < opponentList.Count; i++) {
                     BattleCharacter tgt = opponentList[i];
                     if (!tgt.grounded) {
-                        targhetComparer.AddRange(findAttackPositions(i));
+                        attackPositions.AddRange(findAttackPositions(i));
                     }
                 }
                 // Otherwise the AI moves toward the cheapest attack position over all standing
                 // opponents, and that opponent becomes the new target.
-                findDistances(ref targhetComparer, who.position);
-                if (targhetComparer.Count > 0) {
-                    sortTarget(targhetComparer);
-                    targetDist r = targhetComparer[0];
+                findDistances(ref attackPositions, who.position);
+                if (attackPositions.Count > 0) {
+                    sortTarget(attackPositions);
+                    targetDist r = attackPositions[0];
                     bc.execMoveCharacterTo(bs.board[r.tgt]);
                     lastTarget[wid] = r.targetid;
-                    thinkLog("found " + targhetComparer.Count + " valid attack positions, closest at " + r.tgt + " (dist: " + r.dist + "), moving --- done");
+                    thinkLog("found " + attackPositions.Count + " valid attack positions, closest at " + r.tgt + " (dist: " + r.dist + "), moving --- done");
                     return null;
                 } else {
                     thinkLog("No attack positions, waiting --- done");
