@@ -193,7 +193,7 @@ public abstract class Character : ISaveLoad
 		get{
             // Rounded average, e.g. MU 8, IN 8, GE 8 gives (16+8+8)/5 = 6.4, so 6, minus BE.
             return Mathf.RoundToInt(
-                                (float)(attr("MU") * 2 + attr("IN") + attr("GE")) / 5.0f)
+                                (attr("MU") * 2 + attr("IN") + attr("GE")) / 5.0f)
                     - attr("BE");
         }
     }

@@ -69,7 +69,7 @@ namespace PRIVIVAN.Model {
 			langid = XmlTools.tryGetAttribute(n.Attributes["langid"],"");
 			// The attribute is read in hours and stored in days, so duration="36" gives 1.5 days;
 			// a missing attribute gives 0, meaning permanent.
-			duration = (float)XmlTools.tryGetAttributeInt(n.Attributes["duration"],0) / 24.0f;
+			duration = XmlTools.tryGetAttributeInt(n.Attributes["duration"],0) / 24.0f;
 			followup = XmlTools.tryGetAttribute(n.Attributes["followup"],"");
 			isBattleEffect = XmlTools.tryGetAttribute(n.Attributes["battle"],"") == "true";
 			// Defaults to 1 when the healdifficulty child is absent.
