@@ -181,8 +181,8 @@ namespace PRIVIVAN.Model{
             //Load starting skill sets and equipment
           startskill = new Dictionary<string, int>(51);
           
-          XmlNodeList skills = x.SelectNodes("startskill/skill");
-          foreach (XmlNode skill in skills){
+          XmlNodeList nodes = x.SelectNodes("startskill/skill");
+          foreach (XmlNode skill in nodes){
             string skillname = XmlTools.tryGetAttribute(skill.Attributes["id"], "");
             // -99 marks an unreadable value. Entries with it, with no id, or with an id already
             // seen are skipped, so the first entry for a skill wins.
@@ -218,8 +218,7 @@ namespace PRIVIVAN.Model{
             // Items without an itemid are dropped. For a duplicate key, the first item wins.
             if (itemid != -1){
                 Item itobj = new Item(itemid);
-                int count = XmlTools.tryGetChildInt(item, "count", 1, true);
-                itobj.count = count;
+                itobj.count = XmlTools.tryGetChildInt(item, "count", 1, true);
                 
                 if (!startequip.ContainsKey(invkey)) startequip.Add(invkey, itobj);
             }
@@ -229,8 +228,8 @@ namespace PRIVIVAN.Model{
               startspell = new Dictionary<string, int>(35);
               if (hasschool) startspellschool = new Dictionary<string, int>(35);
               
-              skills = magicnode.SelectNodes("startspell/spell");
-              foreach (XmlNode skill in skills){
+              nodes = magicnode.SelectNodes("startspell/spell");
+              foreach (XmlNode skill in nodes){
                 string skillname = XmlTools.tryGetAttribute(skill.Attributes["id"], "");
                 int skillval = XmlTools.tryGetInnertextInt(skill, -99, true);
                 
@@ -255,10 +254,10 @@ namespace PRIVIVAN.Model{
           }//end if candomagic
           prerequisites = new Dictionary<string, PreReq>();
           
-          skills = x.SelectNodes("prereq/*");
-          foreach (XmlNode skill in skills){
-            if (skill.Name == "min" || skill.Name == "max") {
-                PreReq preq = new PreReq(skill);
+          nodes = x.SelectNodes("prereq/*");
+          foreach (XmlNode prereqnode in nodes){
+            if (prereqnode.Name == "min" || prereqnode.Name == "max") {
+                PreReq preq = new PreReq(prereqnode);
                 // One bound is kept per attrib: for a second min or max of the same attrib, the
                 // first wins. Other child element names are ignored.
                 if (!prerequisites.ContainsKey(preq.attrib)) prerequisites.Add(preq.attrib, preq);
@@ -267,9 +266,9 @@ namespace PRIVIVAN.Model{
           
           //Load namesets. If no available nameset is specified, use the generic "thorwal" set.
           nameset = new List<string>();
-          skills = x.SelectNodes("nameset/set");
-          foreach (XmlNode skill in skills){
-              if(!nameset.Contains(skill.InnerText)) nameset.Add(skill.InnerText);
+          nodes = x.SelectNodes("nameset/set");
+          foreach (XmlNode setnode in nodes){
+              if(!nameset.Contains(setnode.InnerText)) nameset.Add(setnode.InnerText);
           }
           // With no nameset entries, the "thorwal" set is used. Duplicates are kept only once.
           if (nameset.Count == 0) nameset.Add("thorwal");
@@ -285,11 +284,11 @@ namespace PRIVIVAN.Model{
           charimgs = new Dictionary<Gender, List<string>>(2);
           charimgs[Gender.m] = new List<string>();
           charimgs[Gender.w] = new List<string>();
-          skills = x.SelectNodes("charimg/*");
-          foreach (XmlNode skill in skills){
+          nodes = x.SelectNodes("charimg/*");
+          foreach (XmlNode imgnode in nodes){
             // Any child element not named "m" is filed under Gender.w.
-            Gender g = (skill.Name=="m") ? Gender.m : Gender.w;
-            if(skill.InnerText != "") charimgs[g].Add(skill.InnerText);
+            Gender g = (imgnode.Name=="m") ? Gender.m : Gender.w;
+            if(imgnode.InnerText != "") charimgs[g].Add(imgnode.InnerText);
           }
 
           XmlNode battle = x.SelectSingleNode("battle/char");
