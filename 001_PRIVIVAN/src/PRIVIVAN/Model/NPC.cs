@@ -96,8 +96,7 @@ namespace PRIVIVAN.Model
         public override SkillRoll checkSpell(string which, int mod = 0)
         {
             // NPCs cannot cast, so an empty roll is returned.
-            SkillRoll dummy = new SkillRoll();
-            return dummy;
+            return new SkillRoll();
         }
 
         public override RollResult checkWeapon(string which, int mod = 0)
@@ -202,8 +201,8 @@ namespace PRIVIVAN.Model
             }
 
             // Every child of attributes becomes a dice stat named after its element.
-            var df = rd.SelectNodes("attributes/*");
-            foreach (XmlNode xe in df)
+            var attribnodes = rd.SelectNodes("attributes/*");
+            foreach (XmlNode xe in attribnodes)
             {
                 try
                 {

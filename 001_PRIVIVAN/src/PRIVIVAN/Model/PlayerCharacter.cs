@@ -1485,10 +1485,9 @@ namespace PRIVIVAN.Model
 			// never reads above 100, whatever the configured max is.
 			attribs[ which ].val = Mathf.Min( attr( which ), 100 );
 			log += "Effective value now " + attr( which ) + "\n";
-			int hungriness = attr( which );
 
 			// If too high, trigger auto-consume.
-			if( hungriness >= max/2f )
+			if( attr( which ) >= max/2f )
 			{
 				log += "Trying to consume something\n";
 				string on = which == "thirst" ? "drink" : "eat";

@@ -143,18 +143,16 @@ public class Tile : IHasNeighbours
     /// </summary>
     public void FindNeighbours( Dictionary<Point,Tile> Board )
     {
-        List<Tile> la = new List<Tile>();
+        List<Tile> neighbours = new List<Tile>();
         foreach ( Point shift in NeighbourShift )
         {
-            int _x = X + shift.X;
-            int _y = Y + shift.Y;
-            Point target = new Point(_x,_y);
+            Point target = new Point(X + shift.X, Y + shift.Y);
             if ( Board.ContainsKey( target ) )
             {
-                la.Add( Board[ target ] );
+                neighbours.Add( Board[ target ] );
             }
         }
-        AllNeighbours = la;
+        AllNeighbours = neighbours;
     }
 }
 
