@@ -1256,10 +1256,10 @@ namespace PRIVIVAN.Model
 		//overwrite for caching
 		public override DurableEffect addDurableEffect( string intname, bool isunique = true )
 		{
-			DurableEffect tmp = base.addDurableEffect( intname, isunique );
+			DurableEffect added = base.addDurableEffect( intname, isunique );
 			_partyCanmoveCached = -1;
 			_partyNeedcarryCached = -1;
-			return tmp;
+			return added;
 		}
 
 		//overwrite for caching
