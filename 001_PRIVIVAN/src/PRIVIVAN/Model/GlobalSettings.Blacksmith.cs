@@ -22,12 +22,12 @@ namespace PRIVIVAN.Model
 			/// </summary>
 			public float openFromFrac {
 				get {
-					return (float)openFromHour * PRIVIVANTime.oneHour;
+					return openFromHour * PRIVIVANTime.oneHour;
 				}
 			}
 			public float openToFrac {
 				get {
-					return (float)openToHour * PRIVIVANTime.oneHour;
+					return openToHour * PRIVIVANTime.oneHour;
 				}
 			}
 

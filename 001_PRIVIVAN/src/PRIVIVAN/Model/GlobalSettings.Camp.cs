@@ -103,9 +103,9 @@ namespace PRIVIVAN.Model
 			public void testrun(LandRouteType lrt) {
 				Dictionary<int,int> rr = new Dictionary<int, int>();
 				HerbList hl = findableHerbs[lrt];
-				int whoa;
+				int i;
 				int hid;
-				for (whoa = 0; whoa < 10; whoa++) {
+				for (i = 0; i < 10; i++) {
 					hid = hl.getWeightedItemid ();
 					if (! rr.ContainsKey (hid)) {
 						rr.Add (hid, 1);

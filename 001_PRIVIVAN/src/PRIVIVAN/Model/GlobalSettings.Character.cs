@@ -144,12 +144,12 @@ namespace PRIVIVAN.Model
 					if (difference > apmult[0].diff) {
 						return apmult[0].mult;
 					}
-					var keich = apmult[0];
-					int kk = 0;
-					while (keich.diff > difference && kk + 1 < apmult.Count) {
-						keich = apmult [++kk];
+					var entry = apmult[0];
+					int index = 0;
+					while (entry.diff > difference && index + 1 < apmult.Count) {
+						entry = apmult [++index];
 					}
-					return keich.mult;
+					return entry.mult;
 				}
 			}
 		}

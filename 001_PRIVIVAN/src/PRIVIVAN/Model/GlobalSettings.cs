@@ -29,8 +29,8 @@ namespace PRIVIVAN.Model
 		/// </summary>
 		private static int findLastKeyId(string prefix) {
 			int result = 0;
-			var locig = CraftyLocalization.instance;
-			while (locig.KeyExists (prefix + result)) {
+			var loc = CraftyLocalization.instance;
+			while (loc.KeyExists (prefix + result)) {
 				result++;
 			}
 			return result - 1;
