@@ -233,12 +233,11 @@ namespace DebugTools
             foreach (var p in pi)
             {
                 // A property without an attribute is visible whatever its access level.
-                var dmAttr = GetDebugDumpAttribute(p) ?? new DumpMemberAttribute()
+                attribute = GetDebugDumpAttribute(p) ?? new DumpMemberAttribute()
                 {
                     MemberName = p.Name,
                     IsVisible = true
                 };
-                attribute = dmAttr;
 
                 // When the object implements IDebugDumpMask, a member is dumped only if GetMask
                 // returns true for its name.
@@ -288,12 +287,11 @@ namespace DebugTools
             {
                 //
                 // Process objects tagged with DbgDump
-                var dmAttr = GetDebugDumpAttribute(f) ?? new DumpMemberAttribute()
+                attribute = GetDebugDumpAttribute(f) ?? new DumpMemberAttribute()
                 {
                     MemberName = f.Name,
                     IsVisible = f.IsPublic
                 };
-                attribute = dmAttr;
 
                 publicMask = rowMask == null || rowMask.GetMask(f.Name);
 
@@ -404,13 +402,13 @@ namespace DebugTools
                 var fauxName = String.Format("[{0}]", idx);
                 // Each element gets a fresh attribute, so the parent member's EscapeString and
                 // ForceUseToString do not carry over to elements.
-                var memberName = new DumpMemberAttribute()
+                var attribute = new DumpMemberAttribute()
                 {
                     IsVisible = true,
                     MemberName = fauxName
                 };
 
-                ProcessMember(members, memberName, fauxName, o, name);
+                ProcessMember(members, attribute, fauxName, o, name);
                 idx++;
             }
         }
