@@ -4,19 +4,19 @@ using System.Runtime.Serialization;
 namespace PRIVIVAN
 {
     [Serializable]
-    public class DataItem<Type> : ISerializable
+    public class DataItem<T> : ISerializable
     {
         public string Key;
 
-        public Type Value;
+        public T Value;
 
         public DataItem()
         {
             Key = "";
-            Value = default(Type);
+            Value = default(T);
         }
 
-        public DataItem(string k, Type v)
+        public DataItem(string k, T v)
         {
             Key = k;
             Value = v;
@@ -27,8 +27,8 @@ namespace PRIVIVAN
 
             // The names "Key" and "Value" must match those written in GetObjectData, or
             // deserialization fails.
-            Key = (string)info.GetString("Key");
-            Value = (Type)info.GetValue("Value", typeof(Type));
+            Key = info.GetString("Key");
+            Value = (T)info.GetValue("Value", typeof(T));
 
 
         }
