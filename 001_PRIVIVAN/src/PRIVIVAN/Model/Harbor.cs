@@ -43,10 +43,10 @@ namespace PRIVIVAN.Model
 				// Rounded to tens. For example, 4 characters × 0.5 × 120 miles = 240, × 1.1 = 264,
 				// which becomes 260.
 				bstate.val2 = Mathf.RoundToInt((price*settings.randompricemult)/10.0f)*10;
-				float bt = route.distance*1f/si.basespeed*1f;
+				float baseDuration = route.distance/si.basespeed;
 				// Duration in days. Journey.travelSpeed later turns this back into speed.
-				bstate.val3 = bt/settings.randomspeedmult;
-				Debug.Log("Journey distance: "+route.distance+", base speed "+si.basespeed+", baseduration: "+bt+", final duration (in Days)"+bstate.val3); 
+				bstate.val3 = baseDuration/settings.randomspeedmult;
+				Debug.Log("Journey distance: "+route.distance+", base speed "+si.basespeed+", baseduration: "+baseDuration+", final duration (in Days)"+bstate.val3); 
 				bstate.valname = settings.randomshipname;
 			}
 			return bstate;
