@@ -318,7 +318,7 @@ namespace PRIVIVAN.Model
 
 			if (moving)
 			{
-				float oContinent = percOnRoute;
+				float oldPercOnRoute = percOnRoute;
 				// delta is in route distance units, and dividing by distance turns it into a
 				// fraction. percOnRoute may overshoot past 0 or 1, which is why the arrival check
 				// uses >= and <=.
@@ -350,7 +350,7 @@ namespace PRIVIVAN.Model
 					return true; // error condition, no AU left
 				}
 				// first we find out if we need to trigger a random event - we remember the random event so at the next random event opportunity we don't need to roll it again
-				var evs = route.getEventsByPos(oContinent*100,percOnRoute*100);
+				var evs = route.getEventsByPos(oldPercOnRoute*100,percOnRoute*100);
 				foreach (RouteEvent ev in evs)
 				{
 					if (checkRestEvent(ev)) return true;
