@@ -88,13 +88,13 @@ namespace PRIVIVAN.Model
 			pp1.character.Add(pc1);
 			pp1.character.Add(pc2);
 			
-			Vector3 _x;
-			_x = new Vector3();
-			_x.x = 58;
-			_x.y = 1;
-			_x.z = 13;
+			Vector3 _pos;
+			_pos = new Vector3();
+			_pos.x = 58;
+			_pos.y = 1;
+			_pos.z = 13;
 
-            pp1.setLocation(_x, 0, "Thorwal");
+            pp1.setLocation(_pos, 0, "Thorwal");
 			
 			partypart.Add(pp1);
 		}
