@@ -138,15 +138,15 @@ namespace PRIVIVAN.Model
                 restXP = amount % _charcnt;
             }
 
-            bool _leveldone = true;
+            bool _giverest = true;
             foreach (PlayerCharacter pc in character) 
             {
                 if (pc.canAct == false && needcanact) {
                     continue;
                 }
-                if (_leveldone) {
+                if (_giverest) {
                     pc.awardXP(reason, advXP + restXP);
-                    _leveldone = false;
+                    _giverest = false;
                 } else {
                     pc.awardXP(reason, advXP);
                 }
