@@ -36,13 +36,13 @@ public class BuildingEvent
                 // at that town.
                 if (intname != "")
                 {
-                    List<BuildingEvent> las = new List<BuildingEvent>();
-                    XmlNodeList buildings = town.SelectNodes("event");
-                    foreach ( XmlNode building in buildings )
+                    List<BuildingEvent> events = new List<BuildingEvent>();
+                    XmlNodeList eventnodes = town.SelectNodes("event");
+                    foreach ( XmlNode eventnode in eventnodes )
                     {
-                        las.Add(new BuildingEvent(building));
+                        events.Add(new BuildingEvent(eventnode));
                     }
-                    repo.Add(intname,las);
+                    repo.Add(intname,events);
                 }
             }
         }
