@@ -102,8 +102,8 @@ namespace PRIVIVAN.Model
 				var isnodes = root.SelectNodes("itemsets/itemset");
 				foreach (XmlNode node in isnodes)
 				{
-					var i = new ItemSet();
-					i.read(node,defaultcount:1);
+					var iset = new ItemSet();
+					iset.read(node,defaultcount:1);
 					String key = XmlTools.tryGetAttribute(node.Attributes["id"],"--none--");
 					if (key == "--none--")
 					{
@@ -113,7 +113,7 @@ namespace PRIVIVAN.Model
 						Debug.LogError("Error Reading Itemsets, id "+key+" is already in the list");
 					} else
 					{
-						itemset.Add(key,i);
+						itemset.Add(key,iset);
 					}
 				}
 
