@@ -29,16 +29,16 @@ namespace PRIVIVAN.Model {
 
 		public override void load(XmlNode oneitem) {
 			base.load(oneitem);
-			XmlNode arm=oneitem.SelectSingleNode("weapon");
-			_skill=XmlTools.tryGetAttribute(arm.Attributes["skill"], "");
-			_bf=XmlTools.tryGetAttributeInt(arm.Attributes["bf"], 0);
-			_at=XmlTools.tryGetAttributeInt(arm.Attributes["at"], 0);
-			_pa=XmlTools.tryGetAttributeInt(arm.Attributes["pa"], 0);
-			_minkk=XmlTools.tryGetAttributeInt(arm.Attributes["minkk"], 0);
-			_kkfrom=XmlTools.tryGetAttributeInt(arm.Attributes["kkfrom"], 0);
-			_kkevery=XmlTools.tryGetAttributeInt(arm.Attributes["kkevery"], 0);
+			XmlNode weapon=oneitem.SelectSingleNode("weapon");
+			_skill=XmlTools.tryGetAttribute(weapon.Attributes["skill"], "");
+			_bf=XmlTools.tryGetAttributeInt(weapon.Attributes["bf"], 0);
+			_at=XmlTools.tryGetAttributeInt(weapon.Attributes["at"], 0);
+			_pa=XmlTools.tryGetAttributeInt(weapon.Attributes["pa"], 0);
+			_minkk=XmlTools.tryGetAttributeInt(weapon.Attributes["minkk"], 0);
+			_kkfrom=XmlTools.tryGetAttributeInt(weapon.Attributes["kkfrom"], 0);
+			_kkevery=XmlTools.tryGetAttributeInt(weapon.Attributes["kkevery"], 0);
 			// Damage dice are read from the weapon node itself.
-			_basedamage=new Dice(arm);
+			_basedamage=new Dice(weapon);
 			if  (_at!=0)
 				_effects.Add(new ItemEffect("equip","AT",_at,_origid));
 			if  (_pa!=0)
