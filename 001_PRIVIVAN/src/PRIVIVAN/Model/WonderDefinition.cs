@@ -46,25 +46,25 @@ namespace PRIVIVAN.Model {
 		/// positive threshold needs state at least that high: threshold 30 is dropped at state 25.
 		/// </summary>
 		public static List<WonderDefinition> byGodAndState(string god, int state, PartyPart pp){
-			var temp = new List<WonderDefinition>();
+			var candidates = new List<WonderDefinition>();
 			if ( repo.ContainsKey("all") ){
-				temp.AddRange(repo["all"]);
+				candidates.AddRange(repo["all"]);
 			}
 			if ( repo.ContainsKey(god) ){
-				temp.AddRange( repo[god]);
+				candidates.AddRange( repo[god]);
 			}
 			// Manual index, since entries are removed while walking the list. The index only
 			// advances when nothing was removed.
 			int index = 0;
 			int zerothresholds = 0;
-			while ( index < temp.Count ){
-				if ( temp[index].threshold == 0 ){
+			while ( index < candidates.Count ){
+				if ( candidates[index].threshold == 0 ){
 					zerothresholds++;
 					index ++;
 					continue;
 				}
-				if ( temp[index].threshold > state){
-					temp.RemoveAt(index);
+				if ( candidates[index].threshold > state){
+					candidates.RemoveAt(index);
 					continue;
 				}
 				index ++;
@@ -82,7 +82,7 @@ namespace PRIVIVAN.Model {
 			// threshold filter. Otherwise selection continues normally.
 			if ( foundDeadPlayer ){
 				var deadOnly = new List<WonderDefinition>();
-				foreach( var x in temp ){
+				foreach( var x in candidates ){
 					if ( x.type == "resurrect" ){
 						deadOnly.Add(x);
 					}
@@ -97,10 +97,10 @@ namespace PRIVIVAN.Model {
 			if ( zerothresholds > 1 ){
 				// remove all "none" if there are other blessings
 				index = 0;
-				while ( index < temp.Count ){
-					var bv = temp[index];
+				while ( index < candidates.Count ){
+					var bv = candidates[index];
 					if ( bv.threshold == 0 && bv.type == "none" ){
-						temp.RemoveAt(index);
+						candidates.RemoveAt(index);
 						continue;
 					}
 					index ++;
@@ -110,15 +110,15 @@ namespace PRIVIVAN.Model {
 			// remove inappropriate blessings
 			index = 0;
 			// The list returned may be empty.
-			while ( index < temp.Count ){
-				var bv = temp[index];
+			while ( index < candidates.Count ){
+				var bv = candidates[index];
 				if ( !bv.checkPossible(pp) ){
-					temp.RemoveAt(index);
+					candidates.RemoveAt(index);
 					continue;
 				}
 				index ++;
 			}
-			return temp;
+			return candidates;
 		}
 
 		public string god { get; private set; }
@@ -402,9 +402,9 @@ namespace PRIVIVAN.Model {
 				}
 			}
 			
-			var ru = havethese[UnityEngine.Random.Range(0, havethese.Count)];
-			ru.item.isMagical = true;
-			return CraftyLocalization.Loca(loctext, ru.item.name, p.character[ru.originpc].shortname);
+			var picked = havethese[UnityEngine.Random.Range(0, havethese.Count)];
+			picked.item.isMagical = true;
+			return CraftyLocalization.Loca(loctext, picked.item.name, p.character[picked.originpc].shortname);
 		}
 
 		private string modifyLE(PartyPart p){
@@ -429,14 +429,14 @@ namespace PRIVIVAN.Model {
 						havethese.Add(pc);
 					}
 				}
-				var u = havethese[UnityEngine.Random.Range(0, havethese.Count)];
+				var caster = havethese[UnityEngine.Random.Range(0, havethese.Count)];
 				// Magicians raise analues, and other casters raise odemarcanum.
-				if ( u.klasse.cclass == "magician" ){
-					u.magicskills["analues"].val += modifier;
+				if ( caster.klasse.cclass == "magician" ){
+					caster.magicskills["analues"].val += modifier;
 				}else{
-					u.magicskills["odemarcanum"].val += modifier;
+					caster.magicskills["odemarcanum"].val += modifier;
 				}
-				return CraftyLocalization.Loca(loctext, u.shortname);
+				return CraftyLocalization.Loca(loctext, caster.shortname);
 			}
 
 			foreach ( var pc in p.character ){
@@ -530,9 +530,9 @@ namespace PRIVIVAN.Model {
 					}
 				}
 				
-				var ru = havethese[UnityEngine.Random.Range(0, havethese.Count)];
-				ru.item.isBroken = false;
-				return CraftyLocalization.Loca(loctext, ru.item.name, p.character[ru.originpc].shortname);
+				var picked = havethese[UnityEngine.Random.Range(0, havethese.Count)];
+				picked.item.isBroken = false;
+				return CraftyLocalization.Loca(loctext, picked.item.name, p.character[picked.originpc].shortname);
 			}
 
 			// In this branch every broken weapon is repaired, not just one.
