@@ -81,12 +81,12 @@ public class BattleController : MonoBehaviour, IBattleController
         {
             MCP.mInst.currentControl.ins.gameObject.SetActive(false);
         }
-        Camera[] cks = scene.GetComponentsInChildren<Camera>(true);
-        foreach (Camera cciter in cks)
+        Camera[] cameras = scene.GetComponentsInChildren<Camera>(true);
+        foreach (Camera cam in cameras)
         {
-            if (cciter.tag == "MainCamera")
+            if (cam.tag == "MainCamera")
             {
-                fightcam = cciter.gameObject;
+                fightcam = cam.gameObject;
                 break;
             }
         }
@@ -136,14 +136,14 @@ public class BattleController : MonoBehaviour, IBattleController
         currentAttacker = null;
         currentTarget = null;
 
-        string stri = String.Empty;
+        string order = String.Empty;
         foreach (int ci in bs.initiativequeue)
         {
-            stri += ", " + bs.chars[ci].cname + "(" + bs.chars[ci].ini + ")";
+            order += ", " + bs.chars[ci].cname + "(" + bs.chars[ci].ini + ")";
         }
         // Each entry starts with ", ", so Substring(2) cuts off the first separator. If the
-        // initiative queue is empty, stri is empty and Substring(2) throws.
-        MCP.LogDiceroll("Initiative-Reihenfolge: " + stri.Substring(2));
+        // initiative queue is empty, order is empty and Substring(2) throws.
+        MCP.LogDiceroll("Initiative-Reihenfolge: " + order.Substring(2));
 
         StartCoroutine(delayedStart());
     }
@@ -158,11 +158,11 @@ public class BattleController : MonoBehaviour, IBattleController
         // Creates one HUD widget per character and links it to the character's visual both ways.
         foreach (var chara in bs.chars)
         {            
-              GameObject hch = NGUITools.AddChild(this.charHUD, this.prefabHUD);
-              BattleCharUI hid = hch.GetComponent<BattleCharUI>();
+              GameObject hudObject = NGUITools.AddChild(this.charHUD, this.prefabHUD);
+              BattleCharUI hud = hudObject.GetComponent<BattleCharUI>();
               BattleCharBehaviour bcb = forvisual[chara.uniqueid];
-              bcb.ui = hid;
-              hid.setBattleChar(bcb, UICamera.currentCamera, fightcam.camera);                    
+              bcb.ui = hud;
+              hud.setBattleChar(bcb, UICamera.currentCamera, fightcam.camera);                    
         }  
     }
 
@@ -328,16 +328,16 @@ public class BattleController : MonoBehaviour, IBattleController
             // The NGUI colour tag [FF80C0]…[-] marks the preview cost when it is higher than the
             // remaining BP. For example, with 2 BP left and a cost of 5, the label shows "2 (5)"
             // with the "(5)" coloured.
-            String blabla = bs.curChar.currBP.ToString();
+            String bpText = bs.curChar.currBP.ToString();
 
             if (this.cbpcost != 0)
             {
-                if (cbpcost > bs.curChar.currBP) { blabla += "[FF80C0]"; }
-                blabla += " (" + this.cbpcost.ToString() + ")";
-                if (cbpcost > bs.curChar.currBP) { blabla += "[-]"; }
+                if (cbpcost > bs.curChar.currBP) { bpText += "[FF80C0]"; }
+                bpText += " (" + this.cbpcost.ToString() + ")";
+                if (cbpcost > bs.curChar.currBP) { bpText += "[-]"; }
             }
 
-            bplabel.text = blabla;
+            bplabel.text = bpText;
         }
         else
         {
@@ -780,9 +780,7 @@ public class BattleController : MonoBehaviour, IBattleController
         // Places the battle result in front of the script as a JavaScript string literal.
         // Backslashes are escaped before quotes so the escapes added for quotes are not doubled.
         // For example, a'b becomes 'a\'b'. Newlines in the result are not escaped.
-        string postbattlescript = "var battleresult = '" + MCP.cp.bs.ToString().Replace("\\", "\\\\").Replace("'", "\\'") + "';\n" + data.script;
-
-        return postbattlescript;
+        return "var battleresult = '" + MCP.cp.bs.ToString().Replace("\\", "\\\\").Replace("'", "\\'") + "';\n" + data.script;
     }
 
     private void executePostBattleScript()
