@@ -165,7 +165,7 @@ public class BattleCharBehaviour : MonoBehaviour {
 		}
 		if (charState=="run") {
 			// we are turning at running.
-			Vector2 c = new Vector2(dest.X*1f, dest.Y*1f) - new Vector2(transform.localPosition.x,transform.localPosition.z);
+			Vector2 c = new Vector2(dest.X, dest.Y) - new Vector2(transform.localPosition.x,transform.localPosition.z);
 			float animspeed = 1f;
 			// The arrival radius is 0.75 for intermediate waypoints, so the character cuts
 			// corners. The last waypoint gets 1.5 so it can slow down on approach.
@@ -440,10 +440,10 @@ public class BattleCharBehaviour : MonoBehaviour {
 			// position sync is handled here assuming that no direct move is necessary.
 			if ((charState.Contains("attack") || charState.Contains("turn") || charState == "none")) {
 				// also false at this frame if we just finished.
-				Vector3 temppos = new Vector3(transform.localPosition.x-data.position.X*1f, 
-					0, transform.localPosition.z-data.position.Y*1f);
-				if (temppos.sqrMagnitude>0.001f) {
-					transform.localPosition -= (temppos * Time.deltaTime * 2f);
+				Vector3 offset = new Vector3(transform.localPosition.x-data.position.X, 
+					0, transform.localPosition.z-data.position.Y);
+				if (offset.sqrMagnitude>0.001f) {
+					transform.localPosition -= (offset * Time.deltaTime * 2f);
 				}
 			}
 		}
@@ -545,15 +545,15 @@ public class BattleCharBehaviour : MonoBehaviour {
 	private float facingToDestination(Point dest) { 
 		// Return the difference between the current facing and the direction to face the destination square. In Degree, (-180 ... 180)
 		Vector3 currdir = transform.localRotation * Vector3.forward * -1f;
-		Vector3 desdir = transform.localPosition - new Vector3(dest.X*1f, transform.localPosition.y, dest.Y*1f);
+		Vector3 desdir = transform.localPosition - new Vector3(dest.X, transform.localPosition.y, dest.Y);
 		Quaternion quat = Quaternion.identity;
 		quat.SetFromToRotation(desdir, currdir);
-		float num = quat.eulerAngles.y + facingDelta + tempDelta;
+		float angle = quat.eulerAngles.y + facingDelta + tempDelta;
 		// An euler y of 90 gives -90, and 270 gives 90.
-		if (num < 180) {
-			return -num;
+		if (angle < 180) {
+			return -angle;
 		}
-		return 360 - num;
+		return 360 - angle;
 	}
 
 	public void playGetHit(int gethit, bool grounded, bool useparticle = true) {
@@ -601,7 +601,7 @@ public class BattleCharBehaviour : MonoBehaviour {
 	public FaceDir angleToFacing(float angle) {
 		// Get the angle in character coordinates
 		float fmin = 360;
-		int imax = -1;
+		int imin = -1;
 		float charangle = transform.localRotation.eulerAngles.y - facingDelta;
 		if (charangle < 0) {
 			charangle += 360;
@@ -612,10 +612,10 @@ public class BattleCharBehaviour : MonoBehaviour {
 			float fdiff = Mathf.Abs(i*45f - charangle);
 			if (fdiff<fmin) {
 				fmin = fdiff;
-				imax = i;
+				imin = i;
 			}
 		}
-		return (FaceDir)imax;
+		return (FaceDir)imin;
 	}
 
 	public void syncFacing()  {
