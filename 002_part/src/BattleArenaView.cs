@@ -199,9 +199,9 @@ public class BattleArenaView : MonoBehaviour {
 				GameObject bchar_obj;
 				// Board coordinates map one to one onto local X and Z; the height is then set to
 				// 0.1 under charparent.
-				bchar_obj = ((GameObject)Instantiate(bchar_prefab,new Vector3(bchar.position.X*1f,0f,bchar.position.Y*1f),Quaternion.identity));
+				bchar_obj = ((GameObject)Instantiate(bchar_prefab,new Vector3(bchar.position.X,0f,bchar.position.Y),Quaternion.identity));
 				bchar_obj.transform.parent = charparent.transform;
-				Vector3 locpos = new Vector3(bchar.position.X*1f,0f,bchar.position.Y*1f);
+				Vector3 locpos = new Vector3(bchar.position.X,0f,bchar.position.Y);
 				locpos.y = 0.1f;
 				bchar_obj.transform.localPosition = locpos;
 				BattleCharAccessory bca = bchar_obj.GetComponent<BattleCharAccessory>();
@@ -440,7 +440,7 @@ public class BattleArenaView : MonoBehaviour {
 			pathparent.parent = pathholder;
 			pathparent.localPosition = Vector3.zero;
 			pathparent.localScale = Vector3.one;
-			Tile lastZoneO = finalmove.LastStep;	
+			Tile lastTile = finalmove.LastStep;	
 			m_TerrainToDecalsMatrix = decalsobj.transform.worldToLocalMatrix * Matrix4x4.TRS(terr.transform.position,Quaternion.identity,Vector3.one);
 			do {
 				Tile stnow = finalmove.LastStep;
@@ -464,21 +464,21 @@ public class BattleArenaView : MonoBehaviour {
 			
 			decalsobj.UpdateDecalsMeshes(decalsm);
 			           
-			Transform coked = tileparent.transform.Find(string.Format("coll_{0:d2}_{1:d2}",finaldest.X,finaldest.Y));
+			Transform tileColl = tileparent.transform.Find(string.Format("coll_{0:d2}_{1:d2}",finaldest.X,finaldest.Y));
 			// Endpoints sit one unit above each tile's collider height so the ray clears the
 			// terrain surface.
-			Vector3 fld = new Vector3(finaldest.X, coked.localPosition.y+1, finaldest.Y);
-			coked = tileparent.transform.Find(string.Format("coll_{0:d2}_{1:d2}",origin.X,origin.Y));
-			Vector3 origc = new Vector3(origin.X, coked.localPosition.y+1, origin.Y);
+			Vector3 destPos = new Vector3(finaldest.X, tileColl.localPosition.y+1, finaldest.Y);
+			tileColl = tileparent.transform.Find(string.Format("coll_{0:d2}_{1:d2}",origin.X,origin.Y));
+			Vector3 origc = new Vector3(origin.X, tileColl.localPosition.y+1, origin.Y);
 			
-			Vector3 vert = fld - origc;
+			Vector3 vert = destPos - origc;
 			float avlen = vert.magnitude;
 			// When blocked, the ray length runs to the tile at the last step's LocationStraight,
 			// but the direction still points toward finaldest.
 			if(isBlocked) {
-				coked = tileparent.transform.Find(string.Format("coll_{0:d2}_{1:d2}",lastZoneO.LocationStraight.X,lastZoneO.LocationStraight.Y));
-				Vector3 fdn = coked.localPosition + Vector3.up - origc;
-				avlen = fdn.magnitude;
+				tileColl = tileparent.transform.Find(string.Format("coll_{0:d2}_{1:d2}",lastTile.LocationStraight.X,lastTile.LocationStraight.Y));
+				Vector3 toBlock = tileColl.localPosition + Vector3.up - origc;
+				avlen = toBlock.magnitude;
 			}
 			vert.Normalize();
 			// Stretches the unit step so that floor(avlen) steps cover exactly avlen; e.g. avlen
