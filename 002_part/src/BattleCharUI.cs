@@ -41,12 +41,12 @@ public class BattleCharUI : MonoBehaviour {
 		// The starting values are cached so that checkValueModification only reports changes made
 		// after setup.
 		if (bcb.data.isnpc) {
-			leold = ((Character)bcb.data.npc).attr("cLE");
-			aeold = ((Character)bcb.data.npc).attr("cAE");
+			leold = bcb.data.npc.attr("cLE");
+			aeold = bcb.data.npc.attr("cAE");
 		}
 		else {
-			leold = ((Character)bcb.data.pc).attr("cLE");
-			aeold = ((Character)bcb.data.pc).attr("cAE");
+			leold = bcb.data.pc.attr("cLE");
+			aeold = bcb.data.pc.attr("cAE");
 		}
 		if (charname!=null) {
 			charname.text = bcb.data.cname;
@@ -101,12 +101,12 @@ public class BattleCharUI : MonoBehaviour {
         int newle = 0, newae = 0;
 
         if (bcb.data.isnpc) {
-            newle = ((Character)bcb.data.npc).attr("cLE");
-            newae = ((Character)bcb.data.npc).attr("cAE");
+            newle = bcb.data.npc.attr("cLE");
+            newae = bcb.data.npc.attr("cAE");
         }
         else {
-            newle = ((Character)bcb.data.pc).attr("cLE");
-            newae = ((Character)bcb.data.pc).attr("cAE");
+            newle = bcb.data.pc.attr("cLE");
+            newae = bcb.data.pc.attr("cAE");
         }
         if (newle != leold) {
             InstanceModified(newle - leold, LEmod, "fighttxt_deltale");
@@ -128,12 +128,12 @@ public class BattleCharUI : MonoBehaviour {
         moddedLabel.transform.localPosition = Vector3.up * offset;
         TweenPosition.Begin(moddedLabel, 2, Vector3.up * (50f + offset));
         Color col = lbl.color; col.a = 0.6f;
-        TweenColor btw = TweenColor.Begin(moddedLabel, 2, col);
+        TweenColor fade = TweenColor.Begin(moddedLabel, 2, col);
 		dynWidgetList.Add(lbl);
 
         // When the 2 second fade finishes, the label is removed from the list and destroyed, so
         // updateVisibility never touches a destroyed widget.
-        btw.onFinished = delegate(UITweener tw) {
+        fade.onFinished = delegate(UITweener tw) {
 			dynWidgetList.Remove(lbl);
 			Destroy(moddedLabel);
 		};
