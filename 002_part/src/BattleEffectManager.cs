@@ -15,14 +15,14 @@ static public class BattleEffectManager
         // RPGException instead of returning null. par is not used, so the instance is not attached
         // to any parent.
         string fullname = "battle/effect/" + effectName;
-        GameObject pf = (GameObject) Resources.Load(fullname, typeof(GameObject));
-        if (pf == null)
+        GameObject prefab = (GameObject) Resources.Load(fullname, typeof(GameObject));
+        if (prefab == null)
         {
             throw new RPGException("Failed loading Effect " + effectName + " from resources, Effect unknown");
         }
 
         // seems to have problems with resources without instantiating first:
-        return (GameObject) GameObject.Instantiate(pf);
+        return (GameObject) GameObject.Instantiate(prefab);
     }
 }
 
@@ -217,23 +217,23 @@ public class IniBattleCharView : MonoBehaviour
 
             if (charfg != null && !basechar.isnpc)
             {
-                int tmp_LE = basechar.pc.attr("LE");
-                int tmp_AE = basechar.pc.attr("AE");
+                int maxLE = basechar.pc.attr("LE");
+                int maxAE = basechar.pc.attr("AE");
 
                 // A maximum of 0 or less shows an empty bar instead of dividing by zero. For
                 // example, a current value of 15 out of 30 fills the bar halfway.
-                if (tmp_LE > 0)
+                if (maxLE > 0)
                 {
-                    health.fillAmount = ((float)basechar.pc.attr("cLE")) / ((float)tmp_LE);
+                    health.fillAmount = ((float)basechar.pc.attr("cLE")) / maxLE;
                 }
                 else
                 {
                     health.fillAmount = 0;
                 }
 
-                if (tmp_AE > 0)
+                if (maxAE > 0)
                 {
-                    magic.fillAmount = ((float)basechar.pc.attr("cAE")) / ((float)tmp_AE);
+                    magic.fillAmount = ((float)basechar.pc.attr("cAE")) / maxAE;
                 }
                 else
                 {
