@@ -38,7 +38,7 @@ public class DropCharView : MonoBehaviour {
 		int max = pc.maxCarryWeight;
 		// Fraction of the maximum carry weight, e.g. 30 of 60 gives 0.5; a max of zero gives
 		// infinity or NaN.
-		pbLoad.sliderValue = ((float)cur)/((float)max);
+		pbLoad.sliderValue = ((float)cur)/max;
 	}
 
 	public void addItemToPC( PRIVIVAN.Model.Item itm )

@@ -142,7 +142,7 @@ public class LootController : MonoBehaviour {
         ItemLootView il;
         
         foreach (ItemSet.ItemEntry ie in theitems.entry) {
-            go = (GameObject)NGUITools.AddChild(current.gameObject, itemPrefab);
+            go = NGUITools.AddChild(current.gameObject, itemPrefab);
             il = go.GetComponent<ItemLootView>();
 
             il.SetItem(ie);
