@@ -46,10 +46,10 @@ public class SpellSelection {
 			for (int i=0; i < categoryList.Length; ++i) {
 				spellsAvail.Add( categoryList[i], new List<string>());
 			}
-			foreach(MagicSkill gt in pc.magicskills.Values) {
-				MagicSkillType t = gt.type as MagicSkillType;
+			foreach(MagicSkill ms in pc.magicskills.Values) {
+				MagicSkillType t = ms.type as MagicSkillType;
 				// Same filter as chooseSpell, so the group counts match the spell lists.
-				if (t.isbattle == battle && gt.val >= -5) {
+				if (t.isbattle == battle && ms.val >= -5) {
 					try {
 						// Probe call with 0; a spell whose executor throws RPGException is not
 						// offered.
@@ -58,7 +58,7 @@ public class SpellSelection {
 						continue;
 					}
 					// groupid must be one of categoryList, or the lookup throws.
-					spellsAvail[t.groupid].Add(t.getLoca()+" ("+gt.val+")");
+					spellsAvail[t.groupid].Add(t.getLoca()+" ("+ms.val+")");
 				}
 			}
 		}
@@ -87,19 +87,18 @@ public class SpellSelection {
 		}
 		
 		private static void chooseSpell(int groupid) {
-			SpellEntry guid = catChoice[groupid];
-			category = System.Convert.ToInt32(guid.elid);
+			category = System.Convert.ToInt32(catChoice[groupid].elid);
 			spChoice = new List<SpellEntry>();
-			foreach(MagicSkill gt in pc.magicskills.Values) {
-				MagicSkillType t = gt.type as MagicSkillType;
+			foreach(MagicSkill ms in pc.magicskills.Values) {
+				MagicSkillType t = ms.type as MagicSkillType;
 				if (t.groupid != category) continue;
-				if (t.isbattle == battle && gt.val >= -5) {
+				if (t.isbattle == battle && ms.val >= -5) {
 					try {
 						t.executor(0,pc);
 					} catch (RPGException) {
 						continue;
 					}
-					spChoice.Add(new SpellEntry(t.getLoca(), t.intname, gt.val));
+					spChoice.Add(new SpellEntry(t.getLoca(), t.intname, ms.val));
 				}
 			}
 			string[] names = new string[spChoice.Count];
@@ -114,18 +113,17 @@ public class SpellSelection {
 		}
 		
 		private static string onSpellTooltip(int selid) {
-			SpellEntry guid = spChoice[selid];
 			string result;
 			// elid is intname, so magicskills must be keyed by intname.
-			MagicSkill gt = pc.magicskills[ guid.elid ];
-			result = gt.type.getCheck() +
-				string.Format("\n{0}: {1}\n",  CraftyLocalization.LocaAttrib(gt.type.attrib1), pc.attr(gt.type.attrib1) );
+			MagicSkill ms = pc.magicskills[ spChoice[selid].elid ];
+			result = ms.type.getCheck() +
+				string.Format("\n{0}: {1}\n",  CraftyLocalization.LocaAttrib(ms.type.attrib1), pc.attr(ms.type.attrib1) );
 			// Each distinct attribute is listed once, e.g. attributes A, A, B give two lines.
-			if (gt.type.attrib2 != gt.type.attrib1) {
-				result += string.Format("{0}: {1}\n",  CraftyLocalization.LocaAttrib(gt.type.attrib2), pc.attr(gt.type.attrib2) );
+			if (ms.type.attrib2 != ms.type.attrib1) {
+				result += string.Format("{0}: {1}\n",  CraftyLocalization.LocaAttrib(ms.type.attrib2), pc.attr(ms.type.attrib2) );
 			}
-			if (gt.type.attrib3 != gt.type.attrib1 && gt.type.attrib3 != gt.type.attrib2) {
-				result += string.Format("{0}: {1}\n",  CraftyLocalization.LocaAttrib(gt.type.attrib3), pc.attr(gt.type.attrib3) );
+			if (ms.type.attrib3 != ms.type.attrib1 && ms.type.attrib3 != ms.type.attrib2) {
+				result += string.Format("{0}: {1}\n",  CraftyLocalization.LocaAttrib(ms.type.attrib3), pc.attr(ms.type.attrib3) );
 			}
 			return result;
 		}
