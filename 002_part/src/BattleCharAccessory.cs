@@ -363,13 +363,13 @@ public class BattleCharAccessory : MonoBehaviour {
 		do {
 			generate();
 			foreach (string findme in forcedlist) {
-				GameObject putbackkey = findItemByName(findme);
+				GameObject forced = findItemByName(findme);
 				// Only forced names not already shown are restored; generating with the forced
 				// item keeps it active while the rest of its list is redrawn per its count.
-				if (putbackkey != null && putbackkey.activeInHierarchy == false) {
-					List<GameObject> lst = findListForItem(putbackkey);
+				if (forced != null && forced.activeInHierarchy == false) {
+					List<GameObject> lst = findListForItem(forced);
 					if (lst != null) {
-						generateFromList(lst, AccessoryType.exactSingle, putbackkey);
+						generateFromList(lst, AccessoryType.exactSingle, forced);
 					}
 				}
 			}
