@@ -12,12 +12,12 @@ public class RemovableWall : Door {
 		if (which==PRIVIVAN.Model.LockableState.opened){
 			foreach (var wall in wallTiles)
              {
-				((GameObject)wall).SetActive(false);
+				wall.SetActive(false);
              }
 		}else{
 			foreach (var wall in wallTiles)
              {
-				((GameObject)wall).SetActive(true);
+				wall.SetActive(true);
              }
 		}
 		lockstate=which;
@@ -35,25 +35,25 @@ public class RemovableWall : Door {
 				 // unlocked - 
 	             foreach (var wall in wallTiles)
 	             {
-					MeshRenderer mr=((GameObject)wall).GetComponent<MeshRenderer>();
+					MeshRenderer mr=wall.GetComponent<MeshRenderer>();
 					// Swapped to the transparent material first so the alpha tween is visible.
 					mr.material=TransparentMaterial;
 					Color col=mr.material.color;
 					col.a=0;
-	             	tc=TweenColor.Begin(((GameObject)wall), 2f, col);	
+	             	tc=TweenColor.Begin(wall, 2f, col);	
 	             }
 				// Only the last tween gets the callback, which hides every tile; all tweens share
 				// the 2s duration. With no tiles tc stays null.
 				tc.onFinished=delegate(UITweener tween) {             
 					foreach (var wall in wallTiles)
 					{
-						((GameObject)wall).SetActive(false);
+						wall.SetActive(false);
 					}
 				};
 			}
 			lockstate=which;
 			
-			((System.Collections.Generic.Dictionary<string, PRIVIVAN.Model.LockableState>)dds)[internalname] = which;
+			dds[internalname] = which;
 		}
 	}
 }

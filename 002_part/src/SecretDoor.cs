@@ -76,7 +76,7 @@ public class SecretDoor : Door {
 		}
 		lockstate=which;
 		
-		((System.Collections.Generic.Dictionary<string, PRIVIVAN.Model.LockableState>)dds)[internalname] = which;
+		dds[internalname] = which;
 	}
   }
 	public void OnClick(){
