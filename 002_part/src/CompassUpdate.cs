@@ -10,12 +10,12 @@ public class CompassUpdate : MonoBehaviour
 
 	private void Start()
 	{
-		if ((UnityEngine.Object)rotationCopy == (UnityEngine.Object)null)
+		if (rotationCopy == null)
 		{
-			GameObject gameObject = GameObject.FindGameObjectWithTag("Player");
-			if ((UnityEngine.Object)gameObject != (UnityEngine.Object)null)
+			GameObject player = GameObject.FindGameObjectWithTag("Player");
+			if (player != null)
 			{
-				rotationCopy = gameObject.transform;
+				rotationCopy = player.transform;
 			}
 		}
 	}
@@ -25,7 +25,7 @@ public class CompassUpdate : MonoBehaviour
 	/// </summary>
 	private void LateUpdate()
 	{
-		if ((UnityEngine.Object)rotationCopy != (UnityEngine.Object)null)
+		if (rotationCopy != null)
 		{
 			base.transform.eulerAngles = new Vector3(270f, 45f, rotationCopy.eulerAngles.y);
 		}
