@@ -305,8 +305,7 @@ public abstract class LocationView : MonoBehaviour {
 
 		public virtual int getQuestState(string questname)
 		{
-			var q = cp.getQuestState(questname);
-			return q.step;
+			return cp.getQuestState(questname).step;
 		}
 
 		/// <summary>
@@ -803,7 +802,7 @@ public abstract class LocationView : MonoBehaviour {
 			cp.ap.dealDamage(reason, amount, dmg, mandatory);
 		} else if(who>=0) {
 			who = who % cp.ap.character.Count;
-			((Character)cp.ap.character[who]).dealDamage(reason, amount, dmg, mandatory);
+			cp.ap.character[who].dealDamage(reason, amount, dmg, mandatory);
 		}
 		DDCharacters.updateCharacterView();
 	}
@@ -934,7 +933,7 @@ public abstract class LocationView : MonoBehaviour {
 
 		Dings d = new Dings(this.engine);
 		Dice.RollResult rr;
-		int id, i;
+		int chosenval, i;
 		if(type=="skill") {
 			if(SkillDefinition.skills.ContainsKey(which) == false) {
 				debugLog("rollCheck failed, unknown skill "+which);
@@ -944,14 +943,14 @@ public abstract class LocationView : MonoBehaviour {
 			}
 			if(who=="best" || who=="worst") {
 				bool doworst = who=="worst";
-				id = cp.ap.character[0].skillval(which);
+				chosenval = cp.ap.character[0].skillval(which);
 				i = 0;
 				for(int c=1; c<cp.ap.character.Count; ++c) {
 					if(cp.ap.character[c].canAct==false)
 						continue;
 					int otherval = cp.ap.character[c].skillval(which);
-					if(((doworst==false) && id<otherval) || (doworst && id>otherval)) {
-						id = otherval;
+					if(((doworst==false) && chosenval<otherval) || (doworst && chosenval>otherval)) {
+						chosenval = otherval;
 						i = c;
 					}
 				}
@@ -1029,14 +1028,14 @@ public abstract class LocationView : MonoBehaviour {
 			}
 			if(who=="best" || who=="worst") {
 				bool doworst = who=="worst";
-				id = cp.ap.character[0].attr(which);
+				chosenval = cp.ap.character[0].attr(which);
 				i = 0;
 				for(int c=1; c<cp.ap.character.Count; ++c) {
 					if(cp.ap.character[c].canAct==false)
 						continue;
 					int otherval = cp.ap.character[c].attr(which);
-					if(((doworst==false) && id<otherval) || (doworst && id>otherval)) {
-						id = otherval;
+					if(((doworst==false) && chosenval<otherval) || (doworst && chosenval>otherval)) {
+						chosenval = otherval;
 						i = c;
 					}
 				}
