@@ -34,8 +34,8 @@ public class DungeonView : LocationView {
 			if (!dd.level.ContainsKey(value))
 				throw new NotSupportedException("floor " + value + " not found in Dungeon!");
 			if (dd.intname == "dngship")
-				foreach (int level2 in golevel.Keys)
-					golevel[level2].SetActive(level2 == value);
+				foreach (int level in golevel.Keys)
+					golevel[level].SetActive(level == value);
 			_clevel = value;
 		}
 	}
@@ -252,11 +252,11 @@ public class DungeonView : LocationView {
 		} else {
 			location = currentLevelGO;
 		}
-		Door[] dts = location.GetComponentsInChildren<Door>();
+		Door[] doors = location.GetComponentsInChildren<Door>();
 
-		foreach (var dt in dts) {
-			if (dt.doorid == dooridint)
-				return dt;
+		foreach (var door in doors) {
+			if (door.doorid == dooridint)
+				return door;
 		}
 		return null;
 	}
@@ -290,10 +290,10 @@ public class DungeonView : LocationView {
 
 		Debug.Log("Trying to get DIO with name "+objectname+" from origin "+currentLocationGO.name);
 		DungeonInteractionObject[] objects = currentLocationGO.GetComponentsInChildren<DungeonInteractionObject>();
-		foreach (DungeonInteractionObject i in objects) {
-			if (i.name == cleanobjectname) {
-				Debug.Log("Found DIO " + i.name + ", returning");
-				return i;
+		foreach (DungeonInteractionObject candidate in objects) {
+			if (candidate.name == cleanobjectname) {
+				Debug.Log("Found DIO " + candidate.name + ", returning");
+				return candidate;
 			}
 		}
 		Debug.Log("Did not find DIO " + objectname);
@@ -381,11 +381,11 @@ public class DungeonView : LocationView {
 					}
 				}
 
-				GameObject trig1 = Instantiate(triggerprefab) as GameObject;
-				trig1.transform.parent = floor;
-				trig1.transform.localPosition = new Vector3(trigger.start.x * 3f, 0f, trigger.start.y * -3);
-				trig1.name = triggername;
-				TriggerView tv = trig1.GetComponent<TriggerView>();
+				GameObject triggerGO = Instantiate(triggerprefab) as GameObject;
+				triggerGO.transform.parent = floor;
+				triggerGO.transform.localPosition = new Vector3(trigger.start.x * 3f, 0f, trigger.start.y * -3);
+				triggerGO.name = triggername;
+				TriggerView tv = triggerGO.GetComponent<TriggerView>();
 				if (tv != null) {
 					tv.oneshot = trigger.oneshot;
 					if (!tv.oneshot) {
@@ -414,8 +414,8 @@ public class DungeonView : LocationView {
 					state.chest[levelname + c.chestid] = c.lockstate;
 				}
 
-				Door[] ds = floor.GetComponentsInChildren<Door>(true);
-				foreach (Door d in ds) {
+				Door[] doors = floor.GetComponentsInChildren<Door>(true);
+				foreach (Door d in doors) {
 					state.door[levelname + d.doorid] = d.lockstate;
 				}
 
@@ -469,13 +469,13 @@ public class DungeonView : LocationView {
 					}
 				}
 
-				GameObject trig1 = Instantiate(triggerprefab) as GameObject;
-				trig1.transform.parent = floor;
-				trig1.transform.localPosition = new Vector3(trigger.start.x, 0f, trigger.start.y);
-				BoxCollider bc = trig1.collider as BoxCollider;
+				GameObject triggerGO = Instantiate(triggerprefab) as GameObject;
+				triggerGO.transform.parent = floor;
+				triggerGO.transform.localPosition = new Vector3(trigger.start.x, 0f, trigger.start.y);
+				BoxCollider bc = triggerGO.collider as BoxCollider;
 				bc.size = new Vector3(trigger.size.x, bc.size.y, trigger.size.y);
-				trig1.name = triggername;
-				TriggerView tv = trig1.GetComponent<TriggerView>();
+				triggerGO.name = triggername;
+				TriggerView tv = triggerGO.GetComponent<TriggerView>();
 				if (tv != null) {
 					triggers.Add(triggername, tv);
 					tv.oneshot = trigger.oneshot;
@@ -536,8 +536,8 @@ public class DungeonView : LocationView {
 					}
 				}
 
-				Door[] ds = floor.GetComponentsInChildren<Door>(true);
-				foreach (Door d in ds) {
+				Door[] doors = floor.GetComponentsInChildren<Door>(true);
+				foreach (Door d in doors) {
 					string doorname = levelname + d.doorid;
 					if (dl.door.ContainsKey(d.doorid)) {
 						if (!state.door.ContainsKey(doorname)) {
@@ -595,8 +595,8 @@ public class DungeonView : LocationView {
 				c.internalname = chestname;
 			}
 
-			Door[] ds = floor.GetComponentsInChildren<Door>(true);
-			foreach (Door d in ds) {
+			Door[] doors = floor.GetComponentsInChildren<Door>(true);
+			foreach (Door d in doors) {
 				string doorname = levelname + d.doorid;
 				if (!state.door.ContainsKey(doorname)) {
 					Debug.LogError("DoorState for " + doorname + " missing!");
@@ -799,26 +799,25 @@ public class DungeonView : LocationView {
 	}
 
 	private bool checkLockpick(PlayerCharacter pc, DungeonInteractionObjectData diod) {
-		PlayerCharacter pc1 = pc;
-		if (!checkCanAct(pc1))
+		if (!checkCanAct(pc))
 			return false;
 		int lockpickmod = diod.lockpickmod;
-		if (pc1.hasItemEffect("enablelockpick").Count == 0) {
-			Messagebox.show(CraftyLocalization.Loca("text_nolockpicks", pc1.shortname), false);
+		if (pc.hasItemEffect("enablelockpick").Count == 0) {
+			Messagebox.show(CraftyLocalization.Loca("text_nolockpicks", pc.shortname), false);
 			return false;
 		}
-		Item bestlockpick = pc1.getBestWithEffect("enablelockpick", true);
+		Item bestlockpick = pc.getBestWithEffect("enablelockpick", true);
 		if (bestlockpick.isBroken) {
-			Messagebox.show(CraftyLocalization.Loca("text_lockpickbroken", pc1.shortname), false);
+			Messagebox.show(CraftyLocalization.Loca("text_lockpickbroken", pc.shortname), false);
 			return false;
 		}
 		Dice.SkillRoll lockpickroll;
 		if (MCP.isDebugMode) {
 			// Debug mode adds 100 to the check so the roll practically always succeeds. The same
 			// pattern appears in run-in and Foramen.
-			lockpickroll = pc1.checkSkill("schloesser", -lockpickmod + 100, bestlockpick);
+			lockpickroll = pc.checkSkill("schloesser", -lockpickmod + 100, bestlockpick);
 		} else {
-			lockpickroll = pc1.checkSkill("schloesser", -lockpickmod, bestlockpick);
+			lockpickroll = pc.checkSkill("schloesser", -lockpickmod, bestlockpick);
 		}
 		if (lockpickroll.isSuccess) {
 			if (diod is DungeonChestData) {
@@ -826,12 +825,12 @@ public class DungeonView : LocationView {
 				if (dcd.trapType != "none") {
 					// The trap is checked only on a successful lock pick, using the same modifier.
 					// On a failed pick the trap always triggers.
-					Dice.SkillRoll trapdetectroll = pc1.checkSkill("sinnensch", -lockpickmod, bestlockpick);
+					Dice.SkillRoll trapdetectroll = pc.checkSkill("sinnensch", -lockpickmod, bestlockpick);
 					if (trapdetectroll.isSuccess) {
 						Messagebox.show(CraftyLocalization.Loca("text_lockpicksucctrap", pc.shortname),false);
 					} else {
 						Messagebox.show(CraftyLocalization.Loca("text_lockpicksuccfailtrap", pc.shortname),false);
-						pc1.dealDamage("Lockpick Success Trap fail", dcd.trapDamage,Damagetype.physical);
+						pc.dealDamage("Lockpick Success Trap fail", dcd.trapDamage,Damagetype.physical);
 					}
 				}
 			}
@@ -852,17 +851,17 @@ public class DungeonView : LocationView {
 			}
 			string msg = string.Empty;
 			if (badfail) {
-				msg = CraftyLocalization.Loca("text_lockpickbreakfail", pc1.shortname);
-				pc1.breakItem(bestlockpick.hlpslot);
+				msg = CraftyLocalization.Loca("text_lockpickbreakfail", pc.shortname);
+				pc.breakItem(bestlockpick.hlpslot);
 			} else {
-				msg = CraftyLocalization.Loca("text_lockpickfail", pc1.shortname);
+				msg = CraftyLocalization.Loca("text_lockpickfail", pc.shortname);
 			}
 
 			if (diod is DungeonChestData) {
 				DungeonChestData dcd = diod as DungeonChestData;
 				if (dcd.trapType != "none") {
 					msg += CraftyLocalization.Loca("text_lockpickfailtrap", pc.shortname);
-					pc1.dealDamage("Lockpick Fail Trap", dcd.trapDamage, Damagetype.physical);
+					pc.dealDamage("Lockpick Fail Trap", dcd.trapDamage, Damagetype.physical);
 				}
 			}
 			Messagebox.show(msg, false);
@@ -1020,9 +1019,9 @@ public class DungeonView : LocationView {
 
 	IEnumerator switchTriggeredParty() {
 		// lock the triggers so that they can't handle party traps in the meantime
-		TriggerView[] dt = GetComponentsInChildren<TriggerView>(true);
-		foreach (TriggerView d in dt) {
-			d.collider.enabled = false;
+		TriggerView[] triggerViews = GetComponentsInChildren<TriggerView>(true);
+		foreach (TriggerView tv in triggerViews) {
+			tv.collider.enabled = false;
 		}
 
 		yield return new WaitForEndOfFrame();
@@ -1034,8 +1033,8 @@ public class DungeonView : LocationView {
 		yield return new WaitForEndOfFrame();
 
 		//... and unlock again
-		foreach (TriggerView d in dt) {
-			d.collider.enabled = true;
+		foreach (TriggerView tv in triggerViews) {
+			tv.collider.enabled = true;
 		}
 
 	}
@@ -1059,13 +1058,13 @@ public class DungeonView : LocationView {
 	private void executeLockpick(PlayerCharacter pc) {
 		DungeonInteractionObjectData diod = new DungeonInteractionObjectData();
 		if (dio is Chest) {
-			Chest ch1 = dio as Chest;
-			if (currentLevelData.chest.ContainsKey(ch1.chestid))
-				diod = currentLevelData.chest[ch1.chestid];
+			Chest ch = dio as Chest;
+			if (currentLevelData.chest.ContainsKey(ch.chestid))
+				diod = currentLevelData.chest[ch.chestid];
 		} else if (dio is DungeonDoor) {
-			DungeonDoor dd1 = dio as DungeonDoor;
-			if (currentLevelData.door.ContainsKey(dd1.doorid))
-				diod = currentLevelData.door[dd1.doorid];
+			DungeonDoor door = dio as DungeonDoor;
+			if (currentLevelData.door.ContainsKey(door.doorid))
+				diod = currentLevelData.door[door.doorid];
 		}
 		if (checkLockpick(pc, diod)) {
 			if (dio is Door) {
@@ -1100,13 +1099,13 @@ public class DungeonView : LocationView {
 	private void executeForamen(PlayerCharacter pc) {
 		int forcemod = 0;
 		if (dio is Chest) {
-			Chest ch1 = dio as Chest;
-			if (currentLevelData.chest.ContainsKey(ch1.chestid))
-				forcemod = currentLevelData.chest[ch1.chestid].foramenmod;
+			Chest ch = dio as Chest;
+			if (currentLevelData.chest.ContainsKey(ch.chestid))
+				forcemod = currentLevelData.chest[ch.chestid].foramenmod;
 		} else if (dio is DungeonDoor) {
-			DungeonDoor dd1 = dio as DungeonDoor;
-			if (currentLevelData.door.ContainsKey(dd1.doorid))
-				forcemod = currentLevelData.door[dd1.doorid].foramenmod;
+			DungeonDoor door = dio as DungeonDoor;
+			if (currentLevelData.door.ContainsKey(door.doorid))
+				forcemod = currentLevelData.door[door.doorid].foramenmod;
 		}
 		if (checkForamen(pc, forcemod)) {
 			if (dio is Door) {
@@ -1136,9 +1135,9 @@ public class DungeonView : LocationView {
 		// Default run-in difficulty 2 applies when the door has no definition entry.
 		int rundiff = 2;
 		if (dio is DungeonDoor) {
-			DungeonDoor dd1 = dio as DungeonDoor;
-			if (currentLevelData.door.ContainsKey(dd1.doorid))
-				rundiff = currentLevelData.door[dd1.doorid].runindiff;
+			DungeonDoor door = dio as DungeonDoor;
+			if (currentLevelData.door.ContainsKey(door.doorid))
+				rundiff = currentLevelData.door[door.doorid].runindiff;
 		} 
 		if (checkRunin(pcs, rundiff)) {
 			(dio as Door).setDoorState(LockableState.wedged,false);
@@ -1213,8 +1212,8 @@ public class DungeonView : LocationView {
 
 	public override void printSpecialStates() {
 		errorLog("Total " + ds.specialstate.Count + " keys");
-		foreach (var ss_k in ds.specialstate.Keys) {
-			errorLog(ss_k + " = " + ds.specialstate[ss_k]);
+		foreach (var key in ds.specialstate.Keys) {
+			errorLog(key + " = " + ds.specialstate[key]);
 		}
 	}
 	#endregion
