@@ -725,20 +725,20 @@ public class DungeonView : LocationView {
 	#region "Door and Chest Interaction"
 	/// <summary>
 	/// Context choice indexes follow the order of the labels passed to ContextAction.show in
-	/// setMenu. Doors offer run-in, lockpick and Foramen; chests offer lockpick and Foramen. The
-	/// numbers are menu event ids.
+	/// setMenu. Doors offer run-in, lockpick and Foramen; chests offer lockpick and Foramen. Each
+	/// choice is handed on as its menu event id.
 	/// </summary>
 	void handleDioContext(int choice) {
 		if (dio is DungeonDoor) {
 			switch (choice) {
 				case 0:
-					handleMenuClick(34);
+					handleMenuClick((int)FCEventId.DIO_RUNIN);
 					break;
 				case 1:
-					handleMenuClick(33);
+					handleMenuClick((int)FCEventId.DIO_LOCKPICK);
 					break;
 				case 2:
-					handleMenuClick(52);
+					handleMenuClick((int)FCEventId.DIO_FORAMEN);
 					break;
 				default:
 					break;
@@ -746,10 +746,10 @@ public class DungeonView : LocationView {
 		} else if (dio is Chest) {
 			switch (choice) {
 				case 0:
-					handleMenuClick(33);
+					handleMenuClick((int)FCEventId.DIO_LOCKPICK);
 					break;
 				case 1:
-					handleMenuClick(52);
+					handleMenuClick((int)FCEventId.DIO_FORAMEN);
 					break;
 				default:
 					break;
