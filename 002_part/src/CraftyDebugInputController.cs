@@ -7,8 +7,8 @@ using System.IO; // streamreader
 public class CraftyDebugInputController : MonoBehaviour {
 	
 	CharacterMotor motor;
-	CraftyMouseLook ml1;
-	CraftyMouseLook ml2;
+	CraftyMouseLook bodyLook;
+	CraftyMouseLook camLook;
 	
 	public float rotationSpeed;
 	public bool strafeActive;
@@ -27,7 +27,7 @@ public class CraftyDebugInputController : MonoBehaviour {
 	void Start () {
 		cic = this;
 		motor = GetComponent<CharacterMotor>();
-		ml1 = GetComponent<CraftyMouseLook>();
+		bodyLook = GetComponent<CraftyMouseLook>();
 	}
 	
 	// Update is called once per frame
@@ -110,19 +110,19 @@ public class CraftyDebugInputController : MonoBehaviour {
 	//
 	public static void setMouselook(bool enable) {
 		// Sets the opposite state first so the toggle below lands on the requested one.
-		cic.ml1.enabled = !enable;
+		cic.bodyLook.enabled = !enable;
 		cic.toggleMouselook();
 	}
 	
 	private void toggleMouselook() {
-		if (ml1.enabled) {
-			ml1.enabled = false;
-			Screen.showCursor = !ml1.enabled;
-			Screen.lockCursor = ml1.enabled;
+		if (bodyLook.enabled) {
+			bodyLook.enabled = false;
+			Screen.showCursor = !bodyLook.enabled;
+			Screen.lockCursor = bodyLook.enabled;
 		} else {
-			ml1.enabled = true;
-			Screen.showCursor = !ml1.enabled;
-			Screen.lockCursor = ml1.enabled;
+			bodyLook.enabled = true;
+			Screen.showCursor = !bodyLook.enabled;
+			Screen.lockCursor = bodyLook.enabled;
 		}
 	}
 }

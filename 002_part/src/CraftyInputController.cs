@@ -10,8 +10,8 @@ public class CraftyInputController : MonoBehaviour {
 	
 	CharacterMotor motor;
 	CharacterController cc;
-	CraftyMouseLook ml1;
-	CraftyMouseLook ml2;
+	CraftyMouseLook bodyLook;
+	CraftyMouseLook camLook;
 	
 	public float rotationSpeed;
 	public bool strafeActive;
@@ -36,7 +36,7 @@ public class CraftyInputController : MonoBehaviour {
 		cic = this;
 		motor = GetComponent<CharacterMotor>();
 		cc = GetComponent<CharacterController>();
-		ml1 = GetComponent<CraftyMouseLook>();
+		bodyLook = GetComponent<CraftyMouseLook>();
 		mtrans = transform;
 		DontDestroyOnLoad(gameObject); // cause: child of playercontainer.
 		waterlayer = LayerMask.NameToLayer("Water");
@@ -61,7 +61,7 @@ public class CraftyInputController : MonoBehaviour {
 		// When movement is locked, mouselook is turned off and movement input is cleared every
 		// frame until the lock lifts.
 		if (MCP.lockMovement || MCP.lockMovementScene || UICamera.inputHasFocus || !MCP.canMove) {
-				if (ml1.enabled) {
+				if (bodyLook.enabled) {
 					toggleMouselook();
 				}
 				motor.inputMoveDirection = Vector3.zero;
@@ -130,7 +130,7 @@ public class CraftyInputController : MonoBehaviour {
 			toggleMouselook();
 		}
 		// With this preference, mouselook stays on only while the toggle button is held.
-		if (Input.GetButtonUp("toggleMouselook") && adsiniMouselook && ml1.enabled) {
+		if (Input.GetButtonUp("toggleMouselook") && adsiniMouselook && bodyLook.enabled) {
 			toggleMouselook();
 		}
 		
@@ -186,7 +186,7 @@ public class CraftyInputController : MonoBehaviour {
 	void LateUpdate() {
 		if (MCP.mInst.partycam!=null) {
 			// Slope-detection-raycast / partyview-rotation
-			if (ml2==null || !ml2.enabled) {
+			if (camLook==null || !camLook.enabled) {
 				Vector3 odir = mtrans.position+mtrans.rotation*Vector3.forward*slopeDetectionDistance;
 				Ray ray = new Ray(odir,Vector3.down);
 				RaycastHit hit;
@@ -222,27 +222,27 @@ public class CraftyInputController : MonoBehaviour {
 	// Custom Functions
 	//
 	public static bool getMouselook() {
-		return cic.ml1.enabled;
+		return cic.bodyLook.enabled;
 	}
 	
 	public static void setMouselook(bool enable) {
 		// Inverted first so the toggle ends on the requested state.
-		cic.ml1.enabled = !enable;
+		cic.bodyLook.enabled = !enable;
 		cic.toggleMouselook();
 	}
 	
 	private void toggleMouselook() {
 		// The camera's mouselook is looked up again on every toggle and switched together with the
 		// body's one.
-		ml2 = MCP.mInst.partycam.GetComponent<CraftyMouseLook>();
-		if (ml1.enabled) {
-			ml1.enabled = false;
-			ml2.enabled = false;
+		camLook = MCP.mInst.partycam.GetComponent<CraftyMouseLook>();
+		if (bodyLook.enabled) {
+			bodyLook.enabled = false;
+			camLook.enabled = false;
 			MCP.toggleCursor(true);
 		} else {
-			ml2.resetRotationY();
-			ml1.enabled = true;
-			ml2.enabled = true;
+			camLook.resetRotationY();
+			bodyLook.enabled = true;
+			camLook.enabled = true;
 			MCP.toggleCursor(false);
 		}
 	}
