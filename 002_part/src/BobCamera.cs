@@ -48,8 +48,8 @@ public class BobCamera : MonoBehaviour {
 		// Offset = sin(timer) * amount * effect, e.g. 1 * 0.2 * 0.5 = 0.1 above midpoint.
 		if (waveslice != 0) {
 			float translateChange = waveslice * bobbingAmount;
-			float totalfloat = Mathf.Clamp(bobbingEffect, 0f, 1f);
-			translateChange = totalfloat * translateChange;
+			float effect = Mathf.Clamp(bobbingEffect, 0f, 1f);
+			translateChange = effect * translateChange;
 			newposition = midpoint + translateChange;
 		} 
 		

@@ -38,8 +38,8 @@ public class MiniTileView : MonoBehaviour {
 
             offset = new Vector3(0, 10, 0);
             dir = Vector3.up * -1;
-            Ray r3 = new Ray(transform.TransformPoint(offset), transform.TransformDirection(dir));
-            if (Physics.Raycast(r3, 8.5f, layerMask)) {
+            Ray sightRay = new Ray(transform.TransformPoint(offset), transform.TransformDirection(dir));
+            if (Physics.Raycast(sightRay, 8.5f, layerMask)) {
                 tile.hasSightblock = true;
             }
         }
