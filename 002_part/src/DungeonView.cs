@@ -1039,7 +1039,7 @@ public class DungeonView : LocationView {
 
 	}
 
-	string checkLockpicThere(PlayerCharacter pc) {
+	string checkLockpickThere(PlayerCharacter pc) {
 		if (pc.hasItemEffect("enablelockpick").Count == 0) {
 			return CraftyLocalization.Loca("text_nolockpicks", pc.shortname);
 		} else {
@@ -1052,7 +1052,7 @@ public class DungeonView : LocationView {
 		CharChoiceBox.showSingle("text_wholockpick", executeLockpick, true);
 		SkillType st = SkillDefinition.skills["schloesser"];
 		CharChoiceBox.setFlyoverInfo("schloesser", st.getCheck(), "IN", "FF");
-		CharChoiceBox.setFlyoverCB(checkLockpicThere);
+		CharChoiceBox.setFlyoverCB(checkLockpickThere);
 	}
 
 	private void executeLockpick(PlayerCharacter pc) {
