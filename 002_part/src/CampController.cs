@@ -61,7 +61,7 @@ public class CampController : InsideSceneController
 	private string hostelLocationName()
 	{
 		CraftyLocalization cl = CraftyLocalization.instance;
-		string hostelname, pricepart;
+		string hostelname, placepart;
 		string textlocaid = cl.Get("text_insidelocation");
 		BuildingState bstate;
 		if (MCP.mInst.currentLocation is TownView)
@@ -95,20 +95,20 @@ public class CampController : InsideSceneController
 			}
 
 			string locName = cl.Get(MCP.mInst.currentLocation.displayname);
-			pricepart = string.Format(textlocaid, hostelname, locName);
+			placepart = string.Format(textlocaid, hostelname, locName);
 		}
 		else
 		{
 			string hkey = MCP.mInst.map.getHostelname();
 			hostelname = cl.Get(hkey);
 			bstate = MCP.cp.getBuildingState("map", hkey);
-			pricepart = cl.Get(hkey);
+			placepart = cl.Get(hkey);
 		}
 		// val1 of the hostel state indexes the room category list, so it has to stay within
 		// GlobalSettings.hostel.rooms.
 		int irange = bstate.val1;
 		string rangeloca = cl.Get(GlobalSettings.hostel.rooms[irange].cap);
-		return string.Format(textlocaid, rangeloca, pricepart);
+		return string.Format(textlocaid, rangeloca, placepart);
 	}
 
 	public override string getLocationCap()
@@ -185,17 +185,17 @@ public class CampController : InsideSceneController
 		switch (tp)
 		{
 			case Type.nature:
-				MCP.setMenu(new int[] { 19, 17, 16, 51, 52, 49, 57 },
+				MCP.setMenu(new int[] { 19, 17, 16, 51, 52, 49, (int)CmdBasic.leave },
 							new string[] { "camp_guard", "camp_food", "camp_herbs", "text_useskill", "text_usemagic", "camp_sleep", "camp_cancel" });
 				break;
 			case Type.room_1:
 			case Type.room_2:
 			case Type.room_3:
-				MCP.setMenu(new int[] { 51, 52, 49, 57 },
+				MCP.setMenu(new int[] { 51, 52, 49, (int)CmdBasic.leave },
 					new string[] { "text_useskill", "text_usemagic", "camp_sleep", "camp_leaveroom" });
 				break;
 			default:
-				MCP.setMenu(new int[] { 19, 51, 52, 49, 57 },
+				MCP.setMenu(new int[] { 19, 51, 52, 49, (int)CmdBasic.leave },
 							new string[] { "camp_guard", "text_useskill", "text_usemagic", "camp_sleep", "camp_cancel" });
 				break;
 		}
@@ -256,7 +256,7 @@ public class CampController : InsideSceneController
 			case 49:
 				askSleep();
 				break;
-			case 57:
+			case (int)CmdBasic.leave:
 				Leave();
 				break;
 		}
@@ -674,8 +674,7 @@ public class CampController : InsideSceneController
 			PlayerCharacter pc = selectedChar;
 			herbsCnt++;
 			pc.campDuty = "herbs";
-			TimeController.Callback t = delegate { finalizeHerbs(howlong); };
-			TimeController.advanceTime(howlong * PRIVIVANTime.oneHour, t);
+			TimeController.advanceTime(howlong * PRIVIVANTime.oneHour, delegate { finalizeHerbs(howlong); });
 		}
 	}
 
@@ -924,18 +923,18 @@ public class CampController : InsideSceneController
 	private void askSleep()
 	{
 		Party p = MCP.cp;
-		// The default sleep length is the number of hours until the point the party time is
-		// compared against. If that point has already passed, the seconds are nudged up so the
+		// The default sleep length is the number of hours until five o'clock. If that point has
+		// already passed today, a day is added to it, so the
 		// suggestion stays at least 1 hour. The input box then limits the choice to 2 to 24 hours.
-		float secondsInFiveDays = PRIVIVANTime.oneHour * 5;
-		float realSecA = secondsInFiveDays + p.ctime.dateFraction - p.ctime.timestamp;
-		if (realSecA <= 0)
+		float fiveHours = PRIVIVANTime.oneHour * 5;
+		float timeToFive = fiveHours + p.ctime.dateFraction - p.ctime.timestamp;
+		if (timeToFive <= 0)
 		{
-			realSecA++;
+			timeToFive++;
 		}
-		int hoursA = UnityEngine.Mathf.CeilToInt(realSecA / PRIVIVANTime.oneHour);
+		int hoursToFive = UnityEngine.Mathf.CeilToInt(timeToFive / PRIVIVANTime.oneHour);
 		string question = CraftyLocalization.Loca("camp_confirmsleep") + "\n" + CraftyLocalization.Loca("camp_sleephowlong");
-		CraftyInputBox.Show(question, 2, 24, 1, hoursA, new CraftyInputBox.Callback(reallySleep));
+		CraftyInputBox.Show(question, 2, 24, 1, hoursToFive, new CraftyInputBox.Callback(reallySleep));
 	}
 
 	private void wakeup()
@@ -1034,8 +1033,7 @@ public class CampController : InsideSceneController
 		if (doit)
 		{
 			sleepTime = howlong;
-			TimeController.Callback waktup = delegate { wakeup(); };
-			TimeController.advanceTime(PRIVIVANTime.oneHour * sleepTime, waktup);
+			TimeController.advanceTime(PRIVIVANTime.oneHour * sleepTime, delegate { wakeup(); });
 		}
 	}
 
@@ -1060,7 +1058,7 @@ public class CampController : InsideSceneController
 			if (pc.attr("cLE") < pc.attr("LE") || (pc.canDoMagic && pc.attr("cAE") < pc.attr("AE"))
 				|| pc.attr("cAU") < pc.attr("AU"))
 			{
-				int effectle = 0, effectae = 0; ;
+				int effectle = 0, effectae = 0;
 				foreach (Effect ef in pc.effect)
 				{
 					if (ef.effects.ContainsKey("regeneratele"))
