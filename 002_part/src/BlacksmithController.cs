@@ -10,10 +10,10 @@ using PRIVIVAN.Model;
 /// </summary>
 public class BlacksmithController : NoSceneController, ITrader
 {
-  private const int MenuSpeak = 58;
+  private const int MenuSpeak = (int)CmdBasic.talk;
   private const int MenuChooseRepair = 24;
   private const int MenuRepair = 28;
-  private const int MenuLeave = 57;
+  private const int MenuLeave = (int)CmdBasic.leave;
 
   private static float moodmultiplier;
   private GlobalSettings.BlacksmithSettings bs;

@@ -35,7 +35,7 @@ public class HealerController : InsideSceneController {
 
     public override void setMenu() {
     	MCP.setMenu(
-    		new int[] { 27,26,25,57 },
+    		new int[] { 27,26,25,(int)CmdBasic.leave },
     		new string[] { "text_healer_wounds","text_healer_sickness","text_healer_poison","text_healer_leave"}
     	);
     }
@@ -61,7 +61,7 @@ public class HealerController : InsideSceneController {
         case 27: treatWounds(); break;
         case 26: treatSickness(); break;
         case 25: treatPoison(); break;
-        case 57: Leave(); break;
+        case (int)CmdBasic.leave: Leave(); break;
         }
     }
     

@@ -45,7 +45,7 @@ public class HostelController : InsideSceneController {
 
     public override void setMenu() {
         MCP.setMenu(
-            new int[] { 58, 22, 23, 34, 57 },
+            new int[] { (int)CmdBasic.talk, 22, 23, 34, (int)CmdBasic.leave },
             new string[] { "text_talkhostel", "text_eat", "text_rentroom", "text_gotoroom", "text_leavehostel" }
         );
     }
@@ -89,8 +89,8 @@ public class HostelController : InsideSceneController {
             case 34: EnterRooms(); break;
             case 22: EatSomething(); break;
             case 23: RentRoom(); break;
-            case 57: if (ins != null) Leave(); break;
-            case 58: StartDialog(); break;
+            case (int)CmdBasic.leave: if (ins != null) Leave(); break;
+            case (int)CmdBasic.talk: StartDialog(); break;
         }
     }
 

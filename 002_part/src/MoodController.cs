@@ -56,7 +56,7 @@ public class MoodController : InsideSceneController {
     
     public override void handleMenuClick(int clickid) {
         switch(clickid) {
-        case 57: Leave(); break;
+        case (int)CmdBasic.leave: Leave(); break;
         }
     }
     /// <summary>

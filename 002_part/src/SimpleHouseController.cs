@@ -17,7 +17,7 @@ public class SimpleHouseController : InsideSceneController {
     }
 
     public override void setMenu() {    	
-        MCP.setMenu(new int[] { 57 },new string[] { "text_leavestore" });
+        MCP.setMenu(new int[] { (int)CmdBasic.leave },new string[] { "text_leavestore" });
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ public class SimpleHouseController : InsideSceneController {
     
     public override void handleMenuClick(int clickid) {
         switch(clickid) {
-        case 57: Leave(); break;
+        case (int)CmdBasic.leave: Leave(); break;
         }
     }
     /// <summary>

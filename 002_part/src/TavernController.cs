@@ -32,7 +32,7 @@ public class TavernController : InsideSceneController {
 
     public override void setMenu() {
     	MCP.setMenu(
-    		new int[] { 58,51,57 },
+    		new int[] { (int)CmdBasic.talk,51,(int)CmdBasic.leave },
     		new string[] { "text_talk", "text_useskill","text_leavestore" }
     	);
     }
@@ -71,8 +71,8 @@ public class TavernController : InsideSceneController {
     public override void handleMenuClick(int clickid) {
         switch(clickid) {
         case 51: useSkill(); break;
-        case 58: startDialog(); break;
-        case 57: Leave(); break;
+        case (int)CmdBasic.talk: startDialog(); break;
+        case (int)CmdBasic.leave: Leave(); break;
         }
 
         UnityEngine.Debug.Log("TavernController handleMenuClick Buttonid "+clickid);

@@ -32,7 +32,7 @@ public class TempleController : InsideSceneController {
     }
 
     public override void setMenu() {
-        MCP.setMenu(new int[] { 41, 19, 13, 37, 57 },new string[] { "text_temple_chargen", "text_temple_partyman", "text_temple_give", "text_temple_pray", "text_temple_leave" });
+        MCP.setMenu(new int[] { 41, 19, 13, 37, (int)CmdBasic.leave },new string[] { "text_temple_chargen", "text_temple_partyman", "text_temple_give", "text_temple_pray", "text_temple_leave" });
     }
     public override void Open(GameObject scene) {
         music="temple";
@@ -52,7 +52,7 @@ public class TempleController : InsideSceneController {
             case 19: activatePartyMan(); break;
             case 37: prayForWonder(); break;
             case 41: CharacterGenerator.show(); break;
-            case 57: CheckToLeave(); break;
+            case (int)CmdBasic.leave: CheckToLeave(); break;
         }
     }
     private void CheckToLeave() {
