@@ -37,52 +37,52 @@ public class TraderTools : Object
  private void clearPages()
  {
  	itemParent.ResetPosition();
-	foreach( Transform i in pages)
+	foreach( Transform page in pages)
 	{
-	ItemTradeView[] v=i.GetComponentsInChildren<ItemTradeView>(true);
-	for( int e=0; e<v.Length; e++ )
+	ItemTradeView[] views=page.GetComponentsInChildren<ItemTradeView>(true);
+	for( int e=0; e<views.Length; e++ )
 	{
 			// Immediate destruction removes old entries before the new ones are added and laid out
 			// in the same call.
-			UnityEngine.Object.DestroyImmediate(v[e].gameObject);
+			UnityEngine.Object.DestroyImmediate(views[e].gameObject);
 	}
 	}
 	itemParent.ResetPosition();
  }
  
- public void fillItems(ItemSet theitems, ITrader ths )
+ public void fillItems(ItemSet theitems, ITrader trader )
  {
  	clearPages();
  	
   // There are 14 items per page. After every 14th item the page is laid out and filling moves on.
   // pages must hold count/14+1 entries, so 28 items need 3, or the indexing throws.
-  int colpp=14;
-  var ccnt=0;
-  var ctable=0;
+  int itemsPerPage=14;
+  var itemCount=0;
+  var pageIndex=0;
   GameObject go;		
-  Transform cur=pages[ctable];
+  Transform cur=pages[pageIndex];
 		foreach( ItemSet.ItemEntry it in theitems.entry)
 		{
 		go=NGUITools.AddChild(cur.gameObject,itemPrefab);
 		var iv=go.GetComponent<ItemTradeView>();
 		iv.SetItem(it);
-		iv.tr=ths;
-		ccnt++;
-		if( (ccnt%colpp)==0 )
+		iv.tr=trader;
+		itemCount++;
+		if( (itemCount%itemsPerPage)==0 )
 		{
 		cur.GetComponent<CSUITable>().Reposition();
 		if( go.GetComponent<UIPanel>() != null ) Debug.Log("Panel after Reposition");
-		ctable++;
-		cur=pages[ctable];
+		pageIndex++;
+		cur=pages[pageIndex];
 		}
 		
-       if( Mathf.Abs(itemParent.bounds.center.x)>5000 ) Debug.Log("Exceeding bounds at item "+ccnt);
+       if( Mathf.Abs(itemParent.bounds.center.x)>5000 ) Debug.Log("Exceeding bounds at item "+itemCount);
 		}
 		
 		// An exact multiple of 14 leaves an empty page open, which is not counted: 28 items give 2
 		// pages and 0 items give 0.
-		if( (ccnt%colpp)==0) ctable--;
-		ths.setPageCount(ctable+1);
+		if( (itemCount%itemsPerPage)==0) pageIndex--;
+		trader.setPageCount(pageIndex+1);
 		
        if( Mathf.Abs(itemParent.bounds.center.x)>5000 ) Debug.Log("Exceeding bounds before reposition");		
 		
@@ -92,10 +92,10 @@ public class TraderTools : Object
 		itemParent.ResetPosition();
 		forcePagePos(pages[0].position);
 		
-		Vector4 z=itemParent.panel.clipRange;
+		Vector4 clip=itemParent.panel.clipRange;
 		// The clip range's y is pinned to -80 after every refill.
-		z.y=-80f;
-		itemParent.panel.clipRange=z;
+		clip.y=-80f;
+		itemParent.panel.clipRange=clip;
 
  }
  
