@@ -53,7 +53,7 @@ public class HealerController : InsideSceneController {
         }
         hs = GlobalSettings.healer;
         // Example: seeded value 500, min 0.8, max 1.2 gives 0.5*0.4+0.8 = 1.0.
-        pricemult = (((float)GeneralTools.getSeededRandom(0,1000,subtype))/1000f)*(hs.maxmodifier-hs.minmodifier)+hs.minmodifier;
+        pricemult = (GeneralTools.getSeededRandom(0,1000,subtype)/1000f)*(hs.maxmodifier-hs.minmodifier)+hs.minmodifier;
     }
 
     public override void handleMenuClick(int clickid) {

@@ -577,7 +577,7 @@ public class TraderMarketplace : Trader {
 		if (bs.items == null || bs.expires == null || bs.expires < MCP.cTime) {
 			td.items.rollChanceAndPrice(ts.marketPriceMin, ts.marketPriceMax);
 			bs.items = td.items;
-			bs.expires = new PRIVIVANTime(Mathf.Floor((float)MCP.currentTime + 1));
+			bs.expires = new PRIVIVANTime(Mathf.Floor(MCP.currentTime + 1));
 		} else {
 			td.items = bs.items;
 		}
