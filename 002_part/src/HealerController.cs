@@ -157,19 +157,19 @@ public class HealerController : InsideSceneController {
     
     private void executePoison(PlayerCharacter pc) {
         // find poison
-        DurableEffect sickness = null;
+        DurableEffect poison = null;
         // Same scheme as for sickness: the last poison in the list is the one treated.
         foreach (DurableEffect de in pc.durableEffect) {
             if (de.type == DurableEffectBase.Type.poison)
-                sickness = de;
+                poison = de;
         }
 
         CraftyLocalization loc = CraftyLocalization.instance;
-        if (sickness == null) {
+        if (poison == null) {
             Messagebox.show(loc.Get("text_healer_nopoison", pc.shortname));
             return;
         }
-        int price = Mathf.RoundToInt(pricemult * sickness.healdiff * hs.basepricepoison);
+        int price = Mathf.RoundToInt(pricemult * poison.healdiff * hs.basepricepoison);
         Confirmbox.askNormal(loc.Get("text_healer_costpoison", pc.shortname, loc.GetPrice(price)), (bool ok) => {
             if (!ok)
                 return;
@@ -181,7 +181,7 @@ public class HealerController : InsideSceneController {
             }
             if (doPay(price)) {
                 if (success) {
-                    pc.effect.Remove(sickness);
+                    pc.effect.Remove(poison);
                     Messagebox.show(loc.Get("text_healer_success", pc.shortname));
                 } else {
                     Messagebox.show("text_healer_failed");
