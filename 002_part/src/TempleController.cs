@@ -44,7 +44,7 @@ public class TempleController : InsideSceneController {
         Temple tb = bd as Temple;
         godid = (int)tb.templeGod;
         godstate=MCP.cp.getGodState(tb.templeGod);
-    	(ins as TempleScene).setTempleType(godid-22);
+    	(ins as TempleScene).setTempleType(godid-(int)GodChoice.Praios);
     }
     public override void handleMenuClick(int clickid) {
         switch (clickid) {
