@@ -8,29 +8,29 @@ public class Temple : BuildingData {
     public void setTempleGod()
     {
         // Unknown enum values give null here, which falls back to rahja below.
-        string gs = System.Enum.GetName(typeof(PRIVIVAN.GodChoice), (int)templeGod);
-        string mn;
-        if (!string.IsNullOrEmpty(gs))
+        string godName = System.Enum.GetName(typeof(PRIVIVAN.GodChoice), (int)templeGod);
+        string materialName;
+        if (!string.IsNullOrEmpty(godName))
         {
             // Firun and Ifirn share a single flag material.
             if (templeGod == PRIVIVAN.GodChoice.Firun || templeGod == PRIVIVAN.GodChoice.Ifirn)
             {
-                mn = "godflag/fahne_firun_ifirn";
+                materialName = "godflag/fahne_firun_ifirn";
             }
             else
             {
-                mn = "godflag/fahne_" + gs.ToLower();
+                materialName = "godflag/fahne_" + godName.ToLower();
             }
         }
         else
         {
             //default is rahja
-            mn = "godflag/fahne_rahja";
+            materialName = "godflag/fahne_rahja";
             templeGod = PRIVIVAN.GodChoice.Rahja;
         }
         // Material is looked up in Resources by path; if missing, flags keep their old material
         // and a warning is logged.
-        Material mat = (Material)Resources.Load(mn, typeof(Material));
+        Material mat = (Material)Resources.Load(materialName, typeof(Material));
         if (mat != null)
         {
             foreach (MeshRenderer mr in templeFlags)
@@ -40,7 +40,7 @@ public class Temple : BuildingData {
         }
         else
         {
-            Debug.LogWarning(string.Format("Material {0} for God ID {1} not found!", mn, (int)templeGod));
+            Debug.LogWarning(string.Format("Material {0} for God ID {1} not found!", materialName, (int)templeGod));
         }
     }
 	

@@ -23,10 +23,10 @@ public class TempleScene : InsideScene
     public void setTempleType(int god)
     {
         // An id outside 0..13 throws here before the null check.
-        Texture2D text = Resources.Load(godtexResname[god], typeof(Texture2D)) as Texture2D;
+        Texture2D tex = Resources.Load(godtexResname[god], typeof(Texture2D)) as Texture2D;
 
-        if (text != null)
-            flagmat.mainTexture = text;
+        if (tex != null)
+            flagmat.mainTexture = tex;
         else
             Debug.LogWarning("Failed to load godtex for god id " + god + ", " + godtexResname[god]);
     }
