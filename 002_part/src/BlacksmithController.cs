@@ -48,10 +48,10 @@ public class BlacksmithController : NoSceneController, ITrader
 
   public override string getLocationCap()
   {
-    var coma = CraftyLocalization.instance;
+    var cl = CraftyLocalization.instance;
     string who = myname;
-    string inWhat = coma.Get("text_insidelocation");
-    string location = coma.Get(MCP.mInst.currentLocation.displayname);
+    string inWhat = cl.Get("text_insidelocation");
+    string location = cl.Get(MCP.mInst.currentLocation.displayname);
     return String.Format(inWhat, who, location);
   }
 
@@ -274,7 +274,7 @@ public class BlacksmithController : NoSceneController, ITrader
   /// <param name="itv"></param>
   public void ItemClicked(ItemTradeView itv)
   {
-    CraftyLocalization coma = CraftyLocalization.instance;
+    CraftyLocalization cl = CraftyLocalization.instance;
     // store reference to the selected item
     this.citem = itv;
 
@@ -286,16 +286,16 @@ public class BlacksmithController : NoSceneController, ITrader
 
     // set all texts
     textureCurrentItem.mainTexture = itv.item.image;
-    labelItem.text = coma.Get("item_" + itv.item.baseitem.id + "_sin");
+    labelItem.text = cl.Get("item_" + itv.item.baseitem.id + "_sin");
 
     int price = calcFinalPrice(itv.price);
 
-    labelPrice.text = coma.GetPrice(price, false);
+    labelPrice.text = cl.GetPrice(price, false);
     labelState.text = itv.item.bfcaption;
 
-    PRIVIVAN.Model.ItemSet.ItemEntry item = itv.origitem;
+    PRIVIVAN.Model.ItemSet.ItemEntry entry = itv.origitem;
     // This highlights the party member who owns the selected item.
-    MCP.HighlightCharacter(MCP.cp.ap.character[item.originpc]);
+    MCP.HighlightCharacter(MCP.cp.ap.character[entry.originpc]);
     MCP.disableMenuButton(0, false);
   }
 
@@ -316,10 +316,10 @@ public class BlacksmithController : NoSceneController, ITrader
   {
     tt.barterCount++;
     // message box about the barter
-    CraftyLocalization coma = CraftyLocalization.instance;
+    CraftyLocalization cl = CraftyLocalization.instance;
     // This is the same rounding as calcFinalPrice, so the asked price matches the price label.
     var price = Mathf.CeilToInt(citem.price * moodmultiplier / 10) * 10;
-    string message = coma.Get("text_askbarter_blacksmith", citem.item.name, coma.GetPrice(price, false));
+    string message = cl.Get("text_askbarter_blacksmith", citem.item.name, cl.GetPrice(price, false));
 
     // The party is refused only when its total wealth is below half the price. The input box
     // limits the haggle value to 50.
@@ -338,15 +338,15 @@ public class BlacksmithController : NoSceneController, ITrader
     string textsuffix = "_blacksmith";
     bool leave = false;
     string resulttext = string.Empty;
-    CraftyLocalization coma = CraftyLocalization.instance;
+    CraftyLocalization cl = CraftyLocalization.instance;
     if (success)
     {
       this.tt.lastBarter = val;
-      bool success2 = false;
+      bool dealDone = false;
       if (val == 0)
       {
-        resulttext = coma.Get("text_nobarter" + textsuffix);
-        success2 = true;
+        resulttext = cl.Get("text_nobarter" + textsuffix);
+        dealDone = true;
         // automatically leave when no barter
         leave = true;
       }
@@ -369,8 +369,8 @@ public class BlacksmithController : NoSceneController, ITrader
         {
           // This scales the price by (100 - val) / 100. For example, 60 with val 20 gives 48.
           price = Mathf.RoundToInt(price * ((100f - val) / 100f));
-          success2 = true;
-          resulttext = coma.Get("text_okbarter" + textsuffix);
+          dealDone = true;
+          resulttext = cl.Get("text_okbarter" + textsuffix);
           leave = true;
         }
         else if (skroll.res == PRIVIVAN.Dice.RollResult.criticalfailure || tt.barterCount >= bs.maxBarterRetry)
@@ -384,7 +384,7 @@ public class BlacksmithController : NoSceneController, ITrader
           Messagebox.show("text_failbarter" + textsuffix, () => { startBarter(); });
         }
       }
-      if (success2)
+      if (dealDone)
       {
         // The amount is negative, so this deducts from the wealth. If the payment throws, the
         // message is shown and the party stays.
@@ -399,14 +399,14 @@ public class BlacksmithController : NoSceneController, ITrader
           // timestamp at opening hour instead.
           if (newDate.timestamp > newtime.timestamp)
           {
-            resulttext += " " + coma.Get("text_takestomorrow");
+            resulttext += " " + cl.Get("text_takestomorrow");
             newtime.timestamp++;
             newtime.hour = bs.openFromHour;
             newDate.timestamp = newtime.timestamp;
           }
           else
           {
-            resulttext += " " + coma.Get("text_takesxhours", bs.standardtime);
+            resulttext += " " + cl.Get("text_takesxhours", bs.standardtime);
           }
           Messagebox.show(resulttext);
 
