@@ -72,15 +72,15 @@ public class HostelController : InsideSceneController {
             rentedUntil = bs.time;
         }
 
-        int tmp = 0;
+        int houseId = 0;
         if (bd != null) {
-            Int32.TryParse(bd.ut1, out tmp);
+            Int32.TryParse(bd.ut1, out houseId);
         } else {
-            tmp = 1;
+            houseId = 1;
         }
         // Maps ut1 into 1..qualityCount; example: ut1 7 and 3 qualities give 7%3+1 = 2. A ut1 that
         // does not parse counts as 0, which gives quality 1.
-        placeQuality = (tmp % hs.qualityCount) + 1;
+        placeQuality = (houseId % hs.qualityCount) + 1;
         updateRented();
     }
 
@@ -101,22 +101,22 @@ public class HostelController : InsideSceneController {
             if (act == "buy" || act == "bonusbuy")
                 RentRoom();
         });
-        string unique = String.Empty;
-        int tmp = 0;
+        string hostName = String.Empty;
+        int seed = 0;
         if (bd != null) {
-            Int32.TryParse(bd.ut1, out tmp);
+            Int32.TryParse(bd.ut1, out seed);
         } else {
             string name = MCP.mInst.map.getHostelname();
             // On the map, the last character of the hostel name seeds the host's name, so each map
             // hostel keeps the same host.
-            tmp = name.Substring(name.Length - 1, 1).ToCharArray()[0];
+            seed = name.Substring(name.Length - 1, 1).ToCharArray()[0];
         }
         
-        unique = RandomName.generateName(true, tmp);
+        hostName = RandomName.generateName(true, seed);
         if (MCP.mInst.currentLocation is TownView) {
-            rd.start(unique, MCP.mInst.currentLocation as TownView);
+            rd.start(hostName, MCP.mInst.currentLocation as TownView);
         } else {
-            rd.start(unique, String.Empty);
+            rd.start(hostName, String.Empty);
         }
     }
 
