@@ -22,9 +22,8 @@ public class TownCharBehaviour : MonoBehaviour {
 		if(motor==null || pt==null) return;
 
 		float face = facingToDestination(pt.nodes[currentWP]);
-		float turn = rotationSpeed;
 		// Turns at up to 45 degrees per second, clamped so it never turns past the waypoint.
-		float rotToFace = Mathf.Sign(face) * turn * Time.deltaTime;
+		float rotToFace = Mathf.Sign(face) * rotationSpeed * Time.deltaTime;
 
 		if(Mathf.Abs(face)<Mathf.Abs(rotToFace)) rotToFace=face;
 
@@ -44,7 +43,7 @@ public class TownCharBehaviour : MonoBehaviour {
 	/// </summary>
 	float facingToDestination(Vector3 dest) {
 		Vector3 fwd = transform.localRotation * Vector3.forward*(-1f);
-		Vector3 dirtotarg = transform.position - new Vector3(dest.x*1f,transform.localPosition.y,dest.z*1f);
+		Vector3 dirtotarg = transform.position - new Vector3(dest.x,transform.localPosition.y,dest.z);
 		Quaternion rot = Quaternion.identity;
 		rot.SetFromToRotation(dirtotarg,fwd);
 		float angle = rot.eulerAngles.y;
