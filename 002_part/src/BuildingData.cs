@@ -128,8 +128,8 @@ public class BuildingData : MonoBehaviour {
 
     private string getTranslationName()
     {
-        string intt = MCP.mInst.currentLocation.intname;
-        return CraftyLocalization.Loca(intt+"_"+ut2);
+        string townname = MCP.mInst.currentLocation.intname;
+        return CraftyLocalization.Loca(townname+"_"+ut2);
     } 
 
     private string getTranslationType() {

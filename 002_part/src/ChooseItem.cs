@@ -50,13 +50,13 @@ public class ChooseItem : MonoBehaviour, ITrader {
 	/// with nothing in it.
 	/// </summary>
 	private bool fillItemSelection(bool notequipped) {
-		ItemSet his=MCP.cp.ap.getInventorySelection(notequipped);
-		if(his.entry.Count==0) {
+		ItemSet selection=MCP.cp.ap.getInventorySelection(notequipped);
+		if(selection.entry.Count==0) {
 			Messagebox.show("text_noitemsavailable");
 			return false;
 		}
 		NGUITools.SetActive(window.gameObject,true);
-		tt.fillItems(his, this);
+		tt.fillItems(selection, this);
 
 		return true;
 	}

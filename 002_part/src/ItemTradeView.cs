@@ -61,16 +61,16 @@ public class ItemTradeView : MonoBehaviour {
 	
 	public void OnTooltip(bool show) {
 		if(show) {
-			var l = CraftyLocalization.instance;
+			var cl = CraftyLocalization.instance;
 			string txt;
 			if(!isBlacksmith) {
-				txt = string.Format(l.Get("text_traderiteminfo"),
-				                    l.GetPrice(price, false), l.GetWeight(item.baseitem.weight, false));
+				txt = string.Format(cl.Get("text_traderiteminfo"),
+				                    cl.GetPrice(price, false), cl.GetWeight(item.baseitem.weight, false));
 			}
 			else {
 				// The blacksmith tooltip shows the price after calcFinalPrice and the name of the
 				// character who owns the item.
-				txt = string.Format(l.Get("text_blacksmithiteminfo"), l.GetPrice(BlacksmithController.calcFinalPrice(price), false),
+				txt = string.Format(cl.Get("text_blacksmithiteminfo"), cl.GetPrice(BlacksmithController.calcFinalPrice(price), false),
 					item.bfcaption, item.quality, MCP.cp.ap.character[origitem.originpc].shortname);
 			}
 			UICraftyTooltip.ShowText(item.name, txt, collider.transform.position);
