@@ -184,41 +184,41 @@ public class TownView : LocationView
 		}
 	}
 
-	public void enteredTrigger(BuildingData obj) {
+	public void enteredTrigger(BuildingData building) {
 		// A trigger with a dialog partner opens the dialog; a result starting with "lh_" loads the
 		// house named by the rest, e.g. "lh_tavern" loads "tavern".
-		if(obj.trigger!=string.Empty && GeneralDialog.hasPartner(obj.trigger)) {
-			currentDlg=new GeneralDialog(obj.trigger,cp.ap,delegate(string act) {
+		if(building.trigger!=string.Empty && GeneralDialog.hasPartner(building.trigger)) {
+			currentDlg=new GeneralDialog(building.trigger,cp.ap,delegate(string act) {
 				if(act.StartsWith("lh_", StringComparison.Ordinal)) {
-					loadHouse(act.Substring(3),obj.gameObject);
+					loadHouse(act.Substring(3),building.gameObject);
 				}
 				currentDlg=null;
 			},this);
 			currentDlg.start("1");
 		} else {
 			bool handled=false;
-			if(obj!=null) {
-				handled=executeEvents(obj.ut1,obj.triggertyp);
+			if(building!=null) {
+				handled=executeEvents(building.ut1,building.triggertyp);
 			}
 			if(!handled)
-				startByTrigger(obj.triggertyp,obj.gameObject);
+				startByTrigger(building.triggertyp,building.gameObject);
 		}
 	}
 
 	public override void handleMenuClick(int id) {
-		bool handled=false;
+		bool passedOn=false;
 		switch(id) {
 		case (int)MenuControl.MenuButtons.TOWN_REST:
 			loadHouse("rest_town",null);
 		break;
 		default:
-			// Buttons not handled here go to the base class, and handled is set so that only
+			// Buttons not handled here go to the base class, and passedOn is set so that only
 			// TOWN_REST gets logged.
-			handled=true;
+			passedOn=true;
 			base.handleMenuClick(id);
 		break;
 		}
-		if(!handled)
+		if(!passedOn)
 			Debug.Log("TownView Menu Button "+id.ToString()+" clicked");
 	}
 
