@@ -536,9 +536,9 @@ public class CampController : InsideSceneController
 			msg = CraftyLocalization.Loca("camp_waterfound", new object[] { pc.shortname });
 			foreach (PartyPart ppart in MCP.cp.partypart)
 			{
-				foreach (PlayerCharacter aggpc in ppart.character)
+				foreach (PlayerCharacter member in ppart.character)
 				{
-					aggpc.modifyThirst(-GlobalSettings.charset.maxThirst);
+					member.modifyThirst(-GlobalSettings.charset.maxThirst);
 				}
 			}
 		}
@@ -567,9 +567,9 @@ public class CampController : InsideSceneController
 			msg = CraftyLocalization.Loca("camp_foodfound", new object[] { pc.shortname });
 			foreach (PartyPart ppart in MCP.cp.partypart)
 			{
-				foreach (PlayerCharacter aggpc in ppart.character)
+				foreach (PlayerCharacter member in ppart.character)
 				{
-					aggpc.modifyHunger(-GlobalSettings.charset.maxHunger);
+					member.modifyHunger(-GlobalSettings.charset.maxHunger);
 				}
 			}
 			if (food_result.restskill > 1)
@@ -583,18 +583,18 @@ public class CampController : InsideSceneController
 				if (restRations > MCP.cp.ap.character.Count)
 				{
 					int max = restRations / charCount;
-					foreach (PlayerCharacter aggpc in MCP.cp.ap.character)
+					foreach (PlayerCharacter member in MCP.cp.ap.character)
 					{
 						try
 						{
 							Item rationitem = new Item(GlobalSettings.camp.rationItemid);
 							rationitem.count = max;
-							aggpc.addToInventory(rationitem);
+							member.addToInventory(rationitem);
 							restRations -= max;
 						}
 						catch (Exception)
 						{
-							msg += CraftyLocalization.Loca("text_inventoryfull", new object[] { aggpc.shortname });
+							msg += CraftyLocalization.Loca("text_inventoryfull", new object[] { member.shortname });
 						}
 					}
 					// The remainder after the even split goes to the hunter, but in a stack of the
