@@ -300,9 +300,9 @@ public class TownView : LocationView
 		if(ttl.Length>0) {
 			// Quest tip triggers win over the generic tips, and one is picked at random and marked
 			// as quest state 1.
-			QuestDefinition.TipTrigger ut=ttl[UnityEngine.Random.Range(0,ttl.Length)];
-			cp.setQuestState(ut.triggers,1);
-			result=ut.id;
+			QuestDefinition.TipTrigger tip=ttl[UnityEngine.Random.Range(0,ttl.Length)];
+			cp.setQuestState(tip.triggers,1);
+			result=tip.id;
 		} else if(minTipsId()>-1 && maxTipsId()>-1)
 			result=UnityEngine.Random.Range(mintipsid,maxtipsid);
 		if(result>-1) {
