@@ -359,8 +359,8 @@ public class Trader : InsideSceneController,ITrader {
 	public void startBarter() {
 		tt.barterCount++;
 		CraftyLocalization cl = CraftyLocalization.instance;
-		string barFormat = tradewindowBuy? "_buy" : "_sell";
-		string barterText = String.Format(cl.Get("text_askbarter"+barFormat), cl.GetPrice(storedCartPrice, true));
+		string barSuffix = tradewindowBuy? "_buy" : "_sell";
+		string barterText = String.Format(cl.Get("text_askbarter"+barSuffix), cl.GetPrice(storedCartPrice, true));
 		// On buying, the party only needs half the cart price to be allowed to haggle. With a cart
 		// of 200 and 90 in hand the attempt is refused, while 100 in hand lets it go ahead.
 		if (tradewindowBuy && MCP.cp.active().totalWealth < storedCartPrice*0.5f) {
