@@ -35,7 +35,7 @@ public class HealerController : InsideSceneController {
 
     public override void setMenu() {
     	MCP.setMenu(
-    		new int[] { 27,26,25,57 },
+    		new int[] { 27,26,25,(int)CmdBasic.leave },
     		new string[] { "text_healer_wounds","text_healer_sickness","text_healer_poison","text_healer_leave"}
     	);
     }
@@ -53,7 +53,7 @@ public class HealerController : InsideSceneController {
         }
         hs = GlobalSettings.healer;
         // Example: seeded value 500, min 0.8, max 1.2 gives 0.5*0.4+0.8 = 1.0.
-        pricemult = (((float)GeneralTools.getSeededRandom(0,1000,subtype))/1000f)*(hs.maxmodifier-hs.minmodifier)+hs.minmodifier;
+        pricemult = (GeneralTools.getSeededRandom(0,1000,subtype)/1000f)*(hs.maxmodifier-hs.minmodifier)+hs.minmodifier;
     }
 
     public override void handleMenuClick(int clickid) {
@@ -61,7 +61,7 @@ public class HealerController : InsideSceneController {
         case 27: treatWounds(); break;
         case 26: treatSickness(); break;
         case 25: treatPoison(); break;
-        case 57: Leave(); break;
+        case (int)CmdBasic.leave: Leave(); break;
         }
     }
     
@@ -157,19 +157,19 @@ public class HealerController : InsideSceneController {
     
     private void executePoison(PlayerCharacter pc) {
         // find poison
-        DurableEffect sickness = null;
+        DurableEffect poison = null;
         // Same scheme as for sickness: the last poison in the list is the one treated.
         foreach (DurableEffect de in pc.durableEffect) {
             if (de.type == DurableEffectBase.Type.poison)
-                sickness = de;
+                poison = de;
         }
 
         CraftyLocalization loc = CraftyLocalization.instance;
-        if (sickness == null) {
+        if (poison == null) {
             Messagebox.show(loc.Get("text_healer_nopoison", pc.shortname));
             return;
         }
-        int price = Mathf.RoundToInt(pricemult * sickness.healdiff * hs.basepricepoison);
+        int price = Mathf.RoundToInt(pricemult * poison.healdiff * hs.basepricepoison);
         Confirmbox.askNormal(loc.Get("text_healer_costpoison", pc.shortname, loc.GetPrice(price)), (bool ok) => {
             if (!ok)
                 return;
@@ -181,7 +181,7 @@ public class HealerController : InsideSceneController {
             }
             if (doPay(price)) {
                 if (success) {
-                    pc.effect.Remove(sickness);
+                    pc.effect.Remove(poison);
                     Messagebox.show(loc.Get("text_healer_success", pc.shortname));
                 } else {
                     Messagebox.show("text_healer_failed");
