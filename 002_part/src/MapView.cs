@@ -204,9 +204,9 @@ public class MapView : LocationView {
     /// Setting the trail time to zero for two frames drops old trail points, so a jump or a
     /// turnaround draws no streak. The large value then keeps new points for good.
     /// </summary>
-    IEnumerator clearTrailCo(Transform go)
+    IEnumerator clearTrailCo(Transform character)
     {
-        TrailRenderer tr = go.GetComponentInChildren<TrailRenderer>();
+        TrailRenderer tr = character.GetComponentInChildren<TrailRenderer>();
         if (tr == null)
             yield break;
 
@@ -263,9 +263,9 @@ public class MapView : LocationView {
         if (journey.percOnRoute + delta <= 0 || journey.percOnRoute + delta >= 1)
         {
             // the other way around, hard to tell the difference :]
-            float tmp = (journey.travelDir == 1) ? 1 : 0;
-            Vector3 p1 = currentSpline.getPointOnPath((float)(tmp - delta));
-            Vector3 p2 = currentSpline.getPointOnPath(tmp);
+            float routeEnd = (journey.travelDir == 1) ? 1 : 0;
+            Vector3 p1 = currentSpline.getPointOnPath(routeEnd - delta);
+            Vector3 p2 = currentSpline.getPointOnPath(routeEnd);
             target = pos + ((p2 - p1) * 2);
         } else
             target = currentSpline.getPointOnPath(journey.percOnRoute + delta);
