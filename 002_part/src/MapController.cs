@@ -102,8 +102,8 @@ public class MapController : MonoBehaviour {
     private MapPathView FindPathByname(string pathname) {
         if (pathbyname == null) initPathByName();
         string town = pathname.Substring(0,pathname.IndexOf("-"));
-        MapPathView[] vi = pathbyname[town];
-        foreach (MapPathView mpv in vi) {
+        MapPathView[] paths = pathbyname[town];
+        foreach (MapPathView mpv in paths) {
             if (mpv.name == pathname) return mpv;
         }
         return null; 
@@ -443,10 +443,10 @@ public class MapController : MonoBehaviour {
         if (ev.type == "herb") {
             // The event id picks one of five text variants: id modulo 5, offset by the base key
             // number. For example, id 7 gives 2 + 3, so feature_5.
-            string target = cl.Get(String.Format("feature_{0}", (ev.id % 5) + 3));
+            string feature = cl.Get(String.Format("feature_{0}", (ev.id % 5) + 3));
             List<string> additionals = getAdditionals(ev, "herb");
             string additext = additionals.Count > 0 ? " " + KGFUtility.JoinToString(additionals, " ") : string.Empty;
-            Dialog.show(cl.Get("feature_0", target, cp.ap.character[0].shortname) + additext,
+            Dialog.show(cl.Get("feature_0", feature, cp.ap.character[0].shortname) + additext,
                                 string.Empty, string.Empty, new string[] { "feature_1", "feature_2" },
                                 handleChoiceCamp);
         }
@@ -454,19 +454,19 @@ public class MapController : MonoBehaviour {
             Debug.Log("executing Hunt Dialog");
             // Unlike herb and rest, the key is handed straight to cl.Get together with the
             // character's name.
-            string target = String.Format("feature_{0}", (ev.id % 5) + 16);
+            string feature = String.Format("feature_{0}", (ev.id % 5) + 16);
             List<string> additionals = getAdditionals(ev, "hunt");
             string additext = additionals.Count > 0 ? " " + KGFUtility.JoinToString(additionals, " ") : string.Empty;
-            Dialog.show(cl.Get(target, cp.ap.character[0].shortname)+ additext,
+            Dialog.show(cl.Get(feature, cp.ap.character[0].shortname)+ additext,
                                 string.Empty, string.Empty, new string[] { "feature_21", "feature_22" },
                                 handleChoiceCamp);
 
         }
         if (ev.type == "rest") {
-            string target = cl.Get(String.Format("feature_{0}", (ev.id % 5) + 11));
+            string feature = cl.Get(String.Format("feature_{0}", (ev.id % 5) + 11));
             List<string> additionals = getAdditionals(ev, "rest");
             string additext = additionals.Count > 0 ? " " + KGFUtility.JoinToString(additionals, " ") : string.Empty;
-            Dialog.show(cl.Get("feature_8", target, cp.ap.character[0].shortname) + additext,
+            Dialog.show(cl.Get("feature_8", feature, cp.ap.character[0].shortname) + additext,
                                 string.Empty, string.Empty, new string[] { "feature_9", "feature_10" },
                                 handleChoiceCamp);
         }
