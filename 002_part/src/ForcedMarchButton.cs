@@ -6,16 +6,16 @@ using UnityEngine;
 public class ForcedMarchButton : MonoBehaviour
 {
 	public MapView map;
-	private UIToggleButton tgt;
+	private UIToggleButton toggle;
 
 	private void Start()
 	{
-		this.tgt = base.GetComponent<UIToggleButton>();
+		this.toggle = base.GetComponent<UIToggleButton>();
 	}
 
 	private void OnClick()
 	{
-		this.map.setForcedMarch(this.tgt.down);
+		this.map.setForcedMarch(this.toggle.down);
 	}
 
 	private void OnTooltip(bool isIn)
