@@ -65,17 +65,16 @@ public class SettingsScreen : MonoBehaviour
     void fillResolution(bool fs)
     {
 	    int idx = 0;
-	    int cr = 0;
+	    int current = 0;
 	    List<string> dl = new List<string>();
 	    List<Resolution> resl = new List<Resolution>();
-		Resolution[] reslx = Screen.resolutions;
-		foreach (Resolution xx in reslx) {
+		foreach (Resolution res in Screen.resolutions) {
 			// Resolutions under 1024x600 are dropped; if none remain the list is empty and no
 			// selection is set.
-			if (xx.width < 1024 || xx.height < 600) {
+			if (res.width < 1024 || res.height < 600) {
 				continue;
 			}
-			resl.Add(xx);
+			resl.Add(res);
 		}
 		resAvail = resl.ToArray();
 	    foreach(Resolution r in resAvail)
@@ -84,14 +83,14 @@ public class SettingsScreen : MonoBehaviour
 		    // If the current size is not listed, the first entry stays selected.
 		    if (Screen.width == r.width && Screen.height == r.height)
 		    {
-			    cr = idx;
+			    current = idx;
 		    }
 		    idx++;
 	    }
         ddRes.items = dl;
         if (dl.Count > 0)
         {
-            ddRes.selection = dl[cr];
+            ddRes.selection = dl[current];
         }
     }
 
