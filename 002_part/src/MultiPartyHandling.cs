@@ -22,11 +22,11 @@ public class MultiPartyHandling : MonoBehaviour {
 	public void syncParties ()
 	{
 		if (oppList.Count > 0) {
-			foreach (string tk in oppList.Keys) {
+			foreach (string key in oppList.Keys) {
                 try
                 {
-				    if (oppList[tk].gameObject != null) {
-					    Destroy (oppList[tk].gameObject);
+				    if (oppList[key].gameObject != null) {
+					    Destroy (oppList[key].gameObject);
 				    }
                 }
                 catch(MissingReferenceException)
@@ -78,10 +78,10 @@ public class MultiPartyHandling : MonoBehaviour {
             OtherPartyBehaviour currOpp = instOpp.GetComponent<OtherPartyBehaviour>();
             // The new part's guid comes from the model, so dictionary key and model agree.
             currOpp.partyid = party.createPartyPart(newChars);
-            Transform party2t = mc.currentParty.transform;
+            Transform partyTrans = mc.currentParty.transform;
             oppList.Add(currOpp.partyid, currOpp);
-            instOpp.transform.position = party2t.position;
-            instOpp.transform.rotation = party2t.rotation;
+            instOpp.transform.position = partyTrans.position;
+            instOpp.transform.rotation = partyTrans.rotation;
             DDCharacters.reorganizeDDChars();
             // Called by hand with null because the marker spawns on top of the player and needs to
             // register as in range at once.
@@ -102,18 +102,18 @@ public class MultiPartyHandling : MonoBehaviour {
             Party party = MCP.cp;
             string curP = party.ap.guid;
             List<string> allInRange = mc.currentLocation.partiesInRange;
-            foreach (string xx in allInRange)
+            foreach (string guid in allInRange)
             {
-                if (xx == curP)
+                if (guid == curP)
                 {
                     continue;
                 }
                 // Every guid in range is expected to resolve to a part here; a null result would
                 // throw.
-                PartyPart other = party.byGUID(xx);
-                foreach (PlayerCharacter xc in other.character)
+                PartyPart other = party.byGUID(guid);
+                foreach (PlayerCharacter pc in other.character)
                 {
-                    party.ap.character.Add(xc);
+                    party.ap.character.Add(pc);
                 }
                 other.character.Clear();
             }
