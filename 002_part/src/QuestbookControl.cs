@@ -85,15 +85,15 @@ public class QuestbookControl : WindowControl
     {
         base.showWindow();
 
-        UICraftyTooltipEvent[] sprites = mInst.questbook.GetComponentsInChildren<UICraftyTooltipEvent>();
-        foreach (UICraftyTooltipEvent sprite in sprites)
+        UICraftyTooltipEvent[] tooltips = mInst.questbook.GetComponentsInChildren<UICraftyTooltipEvent>();
+        foreach (UICraftyTooltipEvent tooltip in tooltips)
         {
-            UIButton btn = sprite.GetComponent<UIButton>();
+            UIButton btn = tooltip.GetComponent<UIButton>();
             if (btn != null && btn.tag == "oneLetterButton")
             {
                 // Button caption is the first letter of the localized tooltip headline. An empty
                 // localized headline would make Substring throw.
-                btn.tweenTarget.GetComponent<UILabel>().text = mInst.Loca(sprite.tipHeadline).ToUpper().Substring(0, 1);
+                btn.tweenTarget.GetComponent<UILabel>().text = mInst.Loca(tooltip.tipHeadline).ToUpper().Substring(0, 1);
             }
         }
 
@@ -148,15 +148,15 @@ public class QuestbookControl : WindowControl
 
         csList.panel.ResetPosition();
 
-        QuestbookEntry[] deletesprites1 = listPanel.gameObject.GetComponentsInChildren<QuestbookEntry>();
-        foreach (QuestbookEntry sprite in deletesprites1)
+        QuestbookEntry[] entries = listPanel.gameObject.GetComponentsInChildren<QuestbookEntry>();
+        foreach (QuestbookEntry entry in entries)
         {
-            Destroy(sprite.gameObject);
+            Destroy(entry.gameObject);
         }
-        UILabel[] deletesprites2 = listPanel.gameObject.GetComponentsInChildren<UILabel>();
-        foreach (UILabel sprite in deletesprites2)
+        UILabel[] labels = listPanel.gameObject.GetComponentsInChildren<UILabel>();
+        foreach (UILabel label in labels)
         {
-            Destroy(sprite.gameObject);
+            Destroy(label.gameObject);
         }
         pos = 0;
     }
@@ -255,13 +255,13 @@ public class QuestbookControl : WindowControl
         SortedDictionary<string, string> tempsort = new SortedDictionary<string, string>();
         foreach (string key in MCP.cp.tips.Keys)
         {
-            string tip1 = Loca(key);
+            string title = Loca(key);
             // If the key has no translation, Loca returns the key itself, and the "_0" variant is
             // used as the display title instead.
-            if (tip1 == key) tip1 = Loca(key + "_0");
+            if (title == key) title = Loca(key + "_0");
             // The localized title is the sort key. Two tips with the same title would make Add
             // throw.
-            tempsort.Add(tip1, key);
+            tempsort.Add(title, key);
         }
 
         bool isfirst = true;
@@ -437,13 +437,13 @@ public class QuestbookControl : WindowControl
               if (pos == -1) pos = completetext.Length;
             }
         }
-        string text1 = completetext.Substring(0, pos);
-        string text2 = completetext.Substring(pos);
+        string firstPara = completetext.Substring(0, pos);
+        string rest = completetext.Substring(pos);
 
         // display
         // An empty first paragraph (a quest at step 0, a tip area without tips) shows no letter.
-        contentFirstletter.text = text1.Substring(0, Mathf.Min(1, text1.Length)).ToUpper();
-        contentFirstpara.text = text1.Substring(Mathf.Min(1, text1.Length));
+        contentFirstletter.text = firstPara.Substring(0, Mathf.Min(1, firstPara.Length)).ToUpper();
+        contentFirstpara.text = firstPara.Substring(Mathf.Min(1, firstPara.Length));
         Vector2 size = MeasureTools.LabelPixelSize(this.contentFirstletter);
 
         // adjust first paragraph so the other lines on the right start at same position
@@ -452,7 +452,7 @@ public class QuestbookControl : WindowControl
         // 40-pixel letter leaves 277.
         this.contentFirstpara.lineWidth = Mathf.RoundToInt((317 - size.x));
 
-        contentText.text = text2;
+        contentText.text = rest;
         csContent.panel.ResetPosition();
 
         StartCoroutine(scrollToTop(true));
