@@ -63,8 +63,7 @@ public class CraftyConsole : MonoBehaviour {
 
 		// A name that matches no method gives null here, so Invoke throws and the input falls
 		// through to the location's script engine instead.
-		Type myType = this.GetType();
-		MethodInfo command = myType.GetMethod(cmd);
+		MethodInfo command = this.GetType().GetMethod(cmd);
 		try {
 			command.Invoke(this, new object[]{par});
 		} catch (Exception e) {
@@ -112,13 +111,13 @@ public class CraftyConsole : MonoBehaviour {
 			consolein.text = history[historypos];
 		}
 		if (consolein.selected && history.Count>0 && Input.GetKeyDown(KeyCode.DownArrow)) {
-			bool tst=false;
+			bool pastNewest=false;
 			// Down past the newest entry clears the input and sets historypos one past the last
 			// index, so Up shows the newest entry again.
 			if (historypos==-1) { historypos=history.Count-1; } else
 			if (historypos<history.Count-1) { historypos++; } else
-			{ tst=true; historypos=history.Count; }
-			if (tst) {
+			{ pastNewest=true; historypos=history.Count; }
+			if (pastNewest) {
 				consolein.text = string.Empty;
 			} else {
 				consolein.text = history[historypos];
