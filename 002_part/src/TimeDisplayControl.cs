@@ -251,8 +251,7 @@ public class TimeDisplayControl : MonoBehaviour {
 			p += delta;
 			i++;
 		}
-		byte[] pnt = t.EncodeToPNG ();
-		File.WriteAllBytes (string.Format("D:\\temp\\timestuff_{0}_{1}.png", w, h), pnt);
+		File.WriteAllBytes (string.Format("D:\\temp\\timestuff_{0}_{1}.png", w, h), t.EncodeToPNG ());
 		
 	}
 	

@@ -65,9 +65,7 @@ public class TimeDisplaySprite : MonoBehaviour
 	{
 		if (ttActive) {
 			PRIVIVANTime dt = MCP.cTime;
-			string t = dt.time;
-			string d = dt.date;
-			UICraftyTooltip.UpdateText (t, d);
+			UICraftyTooltip.UpdateText (dt.time, dt.date);
 		}
 	}
 	
@@ -86,12 +84,10 @@ public class TimeDisplaySprite : MonoBehaviour
 	{
 		if (isIn) {
 			PRIVIVANTime dt = MCP.cp.ctime;
-			string t = dt.time;
-			string d = dt.date;
 			
 			ttActive = true;
 			
-			UICraftyTooltip.ShowText (t, d, (transform.position));
+			UICraftyTooltip.ShowText (dt.time, dt.date, (transform.position));
 		} else {
 			ttActive = false;
 			UICraftyTooltip.ShowText (null, string.Empty);
