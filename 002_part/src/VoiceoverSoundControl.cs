@@ -93,9 +93,9 @@ public class VoiceoverSoundControl : MonoBehaviour
 		}
 		string cultureCode = loca.currentLanguage;
 		// Throws when the code has no underscore, because IndexOf returns -1.
-		string CN = code.Substring(0, code.IndexOf("_"));
+		string folder = code.Substring(0, code.IndexOf("_"));
 		string path = string.Format("file:///{3}/Data/voiceover/{0}/{1}/{2}.ogg", cultureCode,
-			CN, code, Application.dataPath);
+			folder, code, Application.dataPath);
 		StartCoroutine( playVoiceover(path, code, logerr) );
 	}
 
