@@ -47,7 +47,7 @@ public class QuestbookEntry : MonoBehaviour
             // toward the target colour.
             lbl.color = doit ? def : selected;
             TweenAlpha ta = TweenAlpha.Begin(selBg.gameObject, 0.2f, doit ? 1f : 0f);
-            TweenColor tc = TweenColor.Begin(lbl.gameObject, 0.2f, doit ? selected : def);
+            TweenColor.Begin(lbl.gameObject, 0.2f, doit ? selected : def);
             ta.onFinished = delegate(UITweener tween)
             {
                 if (!doit) NGUITools.SetActive(selBg.gameObject, false);
