@@ -288,28 +288,27 @@ public class CharacterGenerator: WindowControl {
             if (sender != null && sender.name == "BtPrevious")
                 incDec = -1;
 
-            int oimg = imageIndex;
+            int startIndex = imageIndex;
             int newindex = imageIndex + incDec;
 
-            while (oimg != newindex) {
+            while (startIndex != newindex) {
                 if (newindex >= cClass.charimgs[cGen].Count)
                     newindex = 0;
                 if (newindex < 0)
                     newindex = cClass.charimgs[cGen].Count - 1;
-                if (oimg == newindex)
+                if (startIndex == newindex)
                     break;
 
                 if (updateImage(newindex))
                     break;
                 newindex += incDec;
             }
-            if (oimg == newindex)
+            if (startIndex == newindex)
                 updateImage(-1);
         }
     }
 
     void updateAvatar() {
-        CharacterClass k = cClass;
         if (vischar != null)
             Destroy(vischar);
         
@@ -445,7 +444,7 @@ public class CharacterGenerator: WindowControl {
                           defval(pc.attribs["MR"].val, -99, "?"));
 		baseValues[2].text = string.Format("{0}", pc.attribs["Geld"].val/100);
 
-        GodChoice gc = (GodChoice) (pc.attribs["Gottheit"].val + 22);
+        GodChoice gc = (GodChoice) (pc.attribs["Gottheit"].val + (int) GodChoice.Praios);
         List<GlobalSettings.GodGift.Gift> gifts = GlobalSettings.godgift.gifts[gc];
         string caption1 = string.Format("{0}.\n", pc.birthday);
         string caption2 = cl.Get("text_" + (int) gc) + "\n";
