@@ -183,18 +183,18 @@ public class CharacterScreen : WindowControl {
 
     public void enableTab(string name, bool enabled)
     {
-        GameObject GO = MCP.findInChildren(tabspanel.gameObject, name);
-        if (GO != null)
+        GameObject tab = MCP.findInChildren(tabspanel.gameObject, name);
+        if (tab != null)
         {
             if (!enabled)
             {
-                GO.GetComponent<UILabel>().color = new Color(0.39215687f, 0.39215687f, 0.39215687f);
-                GO.collider.enabled = false;
+                tab.GetComponent<UILabel>().color = new Color(0.39215687f, 0.39215687f, 0.39215687f);
+                tab.collider.enabled = false;
             }
             else
             {
-                GO.GetComponent<UILabel>().color = new Color(0.72941179f, 0.72941179f, 0.72941179f);
-                GO.collider.enabled = true;
+                tab.GetComponent<UILabel>().color = new Color(0.72941179f, 0.72941179f, 0.72941179f);
+                tab.collider.enabled = true;
             }
         }
     }
@@ -215,8 +215,7 @@ public class CharacterScreen : WindowControl {
             GameObject.Destroy(CDDI.gameObject);
         }
 
-        Dictionary<string, Item>.KeyCollection keys = pc.inventory.Keys;
-        foreach (string idx in keys)
+        foreach (string idx in pc.inventory.Keys)
         {
             if (pc.inventory[idx] != null)
             {
@@ -264,8 +263,8 @@ public class CharacterScreen : WindowControl {
         else
             fgLoad.spriteName = "progressbar_bar_red";
 
-        pbLoad.sliderValue = (float)pc.invweight / (float)pc.maxCarryWeight;
-        pbBP.sliderValue = (float)pc.attr("BP") / 8f;
+        pbLoad.sliderValue = (float)pc.invweight / pc.maxCarryWeight;
+        pbBP.sliderValue = pc.attr("BP") / 8f;
     }
     public void updateCharData()
     {
@@ -449,7 +448,7 @@ public class CharacterScreen : WindowControl {
         ie.originslot = pos;
         // The indexer throws on a missing key, and the copy constructor always yields an object,
         // so this null check never fails.
-        ie.item = new Item(((Dictionary<string, Item>)pc.inventory)[pos]);
+        ie.item = new Item(pc.inventory[pos]);
         if (ie.item != null) {
             // Stacks ask how many to remove; single items ask only for a yes or no.
             if (ie.item.count > 1) {
