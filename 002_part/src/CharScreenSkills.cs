@@ -33,10 +33,10 @@ public class CharScreenSkills : CharScreenPage {
             return;
 
         setCurrentSkill(null);
-        // Locals shadow the fields so the second pass of the loop can swap in the right column
-        // without touching the fields.
-        int[] group1list = this.group1list;
-        CraftyListingGroup[] group1 = this.group1;
+        // Column one's ids and groups; the second pass of the loop swaps in column two's without
+        // touching the fields.
+        int[] groupIds = group1list;
+        CraftyListingGroup[] groups = group1;
         if (!initialized)
         {
             // justification: col1.height == col2.height => scrollpanel height will be bigger than clipping area
@@ -48,27 +48,27 @@ public class CharScreenSkills : CharScreenPage {
             for (g = 1; g <= 2; g++)
             {
                 if (g == 2) {
-                    group1list = group2list;
-                    group1 = group2;
+                    groupIds = group2list;
+                    groups = group2;
                 }
 
                 float yp = pos;
-                for (i = 0; i < group1list.Length; i++)
+                for (i = 0; i < groupIds.Length; i++)
                 {
                     float height = 0;
-                    if (group1[i] != null)
+                    if (groups[i] != null)
                     {
-                        if (group1list[i] == 100)
-                            height = group1[i].initCaptions(pc.weaponskills, 100);
+                        if (groupIds[i] == 100)
+                            height = groups[i].initCaptions(pc.weaponskills, 100);
                         else
-                            height = group1[i].initCaptions(pc.skills, group1list[i]);
+                            height = groups[i].initCaptions(pc.skills, groupIds[i]);
                     }
 
                     // A null group is skipped for captions but still dereferenced here, so every
                     // slot covered by the id list must be assigned.
-                    var newpos = group1[i].transform.localPosition;
+                    var newpos = groups[i].transform.localPosition;
                     newpos.y = yp;
-                    group1[i].transform.localPosition = newpos;
+                    groups[i].transform.localPosition = newpos;
                     yp -= height;
 
                 }
@@ -84,18 +84,18 @@ public class CharScreenSkills : CharScreenPage {
             {
                 if (g == 2)
                 {
-                    group1list = group2list;
-                    group1 = group2;
+                    groupIds = group2list;
+                    groups = group2;
                 }
 
-                for (int i = 0; i < group1list.Length; i++)
+                for (int i = 0; i < groupIds.Length; i++)
                 {
-                    if (group1[i] != null)
+                    if (groups[i] != null)
                     {
-                        if (group1list[i] == 100)
-                            group1[i].initCaptions(pc.weaponskills, 100);
+                        if (groupIds[i] == 100)
+                            groups[i].initCaptions(pc.weaponskills, 100);
                         else
-                            group1[i].initCaptions(pc.skills, group1list[i]);
+                            groups[i].initCaptions(pc.skills, groupIds[i]);
                     }
                 }
             }

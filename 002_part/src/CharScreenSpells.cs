@@ -38,29 +38,29 @@ public class CharScreenSpells : CharScreenPage {
         // justification: col1.height == col2.height => scrollpanel height will be bigger than clipping area
         int i;
         int g;
-        // Locals shadow the fields so the second pass of the loop can lay out column two.
-        int[] group1list = this.group1list;
-        CraftyListingGroup[] group1 = this.group1;
+        // Column one's ids and groups; the second pass of the loop swaps in column two's.
+        int[] groupIds = group1list;
+        CraftyListingGroup[] groups = group1;
         const float pos = -112f;
         // Unlike the skills tab, the layout is rebuilt on every hero change because spell lists
         // differ per hero.
         for (g = 1; g <= 2; g++) {
             if (g == 2) {
-                group1list = group2list;
-                group1 = group2;
+                groupIds = group2list;
+                groups = group2;
             }
 
             float yp = pos;
-            for (i = 0; i < group1list.Length; i++) {
+            for (i = 0; i < groupIds.Length; i++) {
                 float height = 0;
-                if (group1[i] != null)
-                    height = group1[i].initCaptions(pc.magicskills, group1list[i]);
+                if (groups[i] != null)
+                    height = groups[i].initCaptions(pc.magicskills, groupIds[i]);
 
                 // This runs even for a null group, so each slot covered by the id list must be
                 // assigned.
-                var newpos = group1[i].transform.localPosition;
+                var newpos = groups[i].transform.localPosition;
                 newpos.y = yp;
-                group1[i].transform.localPosition = newpos;
+                groups[i].transform.localPosition = newpos;
                 yp -= height;
             }
         }
