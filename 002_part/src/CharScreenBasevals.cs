@@ -28,29 +28,29 @@ public class CharScreenBasevals : CharScreenPage {
     string makeList(string[] list, string pluscol, string minuscol, bool ispos) {
         string add = string.Empty;
         int ci;
-        int max;
+        int reference;
         var inc = CharScreenLevelup.mInst.levelupinfo;
         Transform t;
         for (int i = 0; i < list.Length; i++) {
             ci = pc.attr(list[i]);
-            max = pc.attribs[list[i]].val;
+            reference = pc.attribs[list[i]].val;
 
             // In level-up the reference is current minus the recorded increase, e.g. current 13
             // with increase 1 shows 13 / 12.
             if (levelupMode && inc != null && inc.incs.ContainsKey(list[i])) {
-                max = ci + inc.incs[list[i]] * -1;
+                reference = ci + inc.incs[list[i]] * -1;
             }
 
-            if (ci > max) {
+            if (ci > reference) {
                 add += colorize(ci.ToString(), pluscol);
-            } else if (ci < max) {
+            } else if (ci < reference) {
                 add += colorize(ci.ToString(), minuscol);
             } else {
                 add += colorize(ci.ToString(), "FFFFFF");
             }
             add += " / ";
 
-            add += max.ToString();
+            add += reference.ToString();
             if (i != list.Length - 1) {
                 add += "\n";
             }
@@ -78,13 +78,13 @@ public class CharScreenBasevals : CharScreenPage {
 
         string add = string.Empty;
 
-        int maxlep = pc.attr("cAE");
-        int lep = pc.attr("AE");
+        int currentAE = pc.attr("cAE");
+        int maxAE = pc.attr("AE");
 
         // Line order AU, LE, AE, MR, RS; the last line has no trailing newline.
         add += colorize(pc.attr("cAU").ToString(), "FFFFFF") + " / " + pc.attr("AU").ToString() + "\n";
         add += colorize(pc.attr("cLE").ToString(), "FFFFFF") + " / " + pc.attr("LE").ToString() + "\n";
-        add += colorize(maxlep.ToString(), "FFFFFF") + " / " + lep.ToString() + "\n";
+        add += colorize(currentAE.ToString(), "FFFFFF") + " / " + maxAE.ToString() + "\n";
         add += colorize(pc.attr("MR").ToString(), "FFFFFF") + "\n";
         add += colorize(pc.attr("RS").ToString(), "FFFFFF");
 

@@ -31,7 +31,7 @@ public class CharScreenFightvals : CharScreenPage {
     /// Each line is base value plus the skill's AT or PA bonus, e.g. base 8 and bonus 3 gives 11.
     /// </summary>
     string makeList(string[] list, int charbaseval, bool isAttack) {
-        string addAT = string.Empty;
+        string text = string.Empty;
         for (int i = 0; i < list.Length; i++) {
             int cv;
             WeaponSkill ws = pc.weaponskills[list[i]];
@@ -41,12 +41,12 @@ public class CharScreenFightvals : CharScreenPage {
                 cv = charbaseval + ws.pabonus;
             }
             
-            addAT += cv.ToString();
+            text += cv.ToString();
             if (i != list.Length - 1) {
-                addAT += "\n";
+                text += "\n";
             }
         }
-        return addAT;
+        return text;
     }
 
     public override void updatePC() {
