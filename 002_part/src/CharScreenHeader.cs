@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using PRIVIVAN;
 using PRIVIVAN.Model;
 
 public class CharScreenHeader : MonoBehaviour {
@@ -34,8 +35,6 @@ public class CharScreenHeader : MonoBehaviour {
     }
 
     public void updateChara() {
-        int godindex = 0;
-
         locClass.key = pc.class_langkey;
 
         locClass.Localize();
@@ -51,8 +50,7 @@ public class CharScreenHeader : MonoBehaviour {
 
         var langman = CraftyLocalization.instance;
         // God text key is "text_" plus Gottheit offset by 22, e.g. Gottheit 3 reads text_25.
-        godindex = 22;
-        labelGod.text = string.Format(langman.Get("chartext_god"), langman.Get("text_"+(pc.attr("Gottheit")+godindex)));
+        labelGod.text = string.Format(langman.Get("chartext_god"), langman.Get("text_"+(pc.attr("Gottheit")+(int)GodChoice.Praios)));
 
         texImage.mainTexture = pc.charpicTex;
 
@@ -61,8 +59,7 @@ public class CharScreenHeader : MonoBehaviour {
         // Hidden durable effects are left out; a null key clears the state label.
         if (pc.effect.Count > 0) {
             var listeffect = new System.Collections.Generic.List<string>();
-            var deffect = pc.durableEffect;
-            foreach (DurableEffect eff in deffect) {
+            foreach (DurableEffect eff in pc.durableEffect) {
                 if (eff.hidden) {
                     continue;
                 }
