@@ -25,15 +25,15 @@ public class CharacterView : CSDragDropItem
 
 	public bool dirty = true;
 	
-	private PlayerCharacter _bc;
+	private PlayerCharacter _basechar;
 	
 	private string curpic = string.Empty;
 	
 	private UICraftyColorTint tint;
 	
 	public PlayerCharacter basechar {
-		get { return _bc; }
-		set { _bc = value; }
+		get { return _basechar; }
+		set { _basechar = value; }
 	}
 	
 	public float dragdropZ = -100f;
@@ -170,25 +170,24 @@ public class CharacterView : CSDragDropItem
 				}
 				// Sorted by DisplayType, so icons keep a fixed order. Each type gets one icon, and
 				// its tooltip lists every effect of that type.
-				SortedDictionary<DurableEffectBase.DisplayType,List<string>> temp = new SortedDictionary<DurableEffectBase.DisplayType, List<string>>();
-				List<DurableEffect> l = basechar.durableEffect;
-				foreach(DurableEffect d in l) {
+				SortedDictionary<DurableEffectBase.DisplayType,List<string>> effectsByType = new SortedDictionary<DurableEffectBase.DisplayType, List<string>>();
+				foreach(DurableEffect d in basechar.durableEffect) {
 					if(!d.hidden) {
 						if(d.intname=="dead") NGUITools.SetActive(statDead.gameObject,true);
 
-						if(!temp.ContainsKey(d.disptype)) temp.Add(d.disptype,new List<string>());
-						temp[d.disptype].Add(d.langid);
+						if(!effectsByType.ContainsKey(d.disptype)) effectsByType.Add(d.disptype,new List<string>());
+						effectsByType[d.disptype].Add(d.langid);
 					}
 				}
 
 				int cid = 0;
-				foreach(DurableEffectBase.DisplayType type in temp.Keys) {
+				foreach(DurableEffectBase.DisplayType type in effectsByType.Keys) {
 					// Requires statDisplay to hold one sprite per distinct display type, plus one
 					// for level-up.
 					NGUITools.SetActive(statDisplay[cid].gameObject,true);
 					statDisplay[cid].spriteName = string.Format("state_{0}",type.ToString());
 					string tooltipstring = string.Empty;
-					foreach(string loca in temp[type]) {
+					foreach(string loca in effectsByType[type]) {
 						tooltipstring+=CraftyLocalization.Loca(loca)+", ";
 					}
 					// Strips the trailing ", ". Each list has at least one entry, so the string
