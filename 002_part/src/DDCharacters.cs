@@ -60,30 +60,29 @@ public class DDCharacters : MonoBehaviour {
 	public void connectPartyToUI(Party p) {
 		cp = p;
 		
-		CharacterView[] cslist = gameObject.GetComponentsInChildren<CharacterView>(true);
-		List<CharacterView> cvlist = new List<CharacterView>(cslist);
+		List<CharacterView> cvlist = new List<CharacterView>(gameObject.GetComponentsInChildren<CharacterView>(true));
 		
 		cvl = new Dictionary<int, CharacterView>();
 		// Hands child views out in order across the party parts. Leftover views get keys -2, -3
 		// and so on (-1 is no hero to the camp), passing over the ids of the heroes, who took theirs from such a key.
-		int pos=0;
-		int pointer=0;
+		int partIndex=0;
+		int memberIndex=0;
 		int npcid = -2;
 		for(int viewid = 0;viewid<cvlist.Count;viewid++) {
-			if(cp.partypart.Count>pos&&cp.partypart[pos].character.Count<=pointer) {
-				pos++;
-				pointer=0;
+			if(cp.partypart.Count>partIndex&&cp.partypart[partIndex].character.Count<=memberIndex) {
+				partIndex++;
+				memberIndex=0;
 			}
-			if(cp.partypart.Count<=pos||cp.partypart[pos].character.Count<=pointer) {
+			if(cp.partypart.Count<=partIndex||cp.partypart[partIndex].character.Count<=memberIndex) {
 				cvlist[viewid].basechar=null;
 				while(cvl.ContainsKey(npcid)) npcid--;
 				cvl.Add(npcid,cvlist[viewid]);
 				npcid--;
 			}else{
-				cvlist[viewid].basechar=cp.partypart[pos].character[pointer];
+				cvlist[viewid].basechar=cp.partypart[partIndex].character[memberIndex];
 				cvl.Add(cvlist[viewid].basechar.id,cvlist[viewid]);
 			}
-			pointer++;
+			memberIndex++;
 		}
 		reorga();
 	}
@@ -140,7 +139,7 @@ public class DDCharacters : MonoBehaviour {
 		int newpos = 0;
 
 		if(xpos>0 && xpos<(cp.ap.character.Count-1)*(width+spacing)-1f) {
-			newpos = (int)Mathf.FloorToInt(xpos/(width+spacing));
+			newpos = Mathf.FloorToInt(xpos/(width+spacing));
 		}else if(xpos>0) {
 			newpos = cp.ap.character.Count-1;
 		}
