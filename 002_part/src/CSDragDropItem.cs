@@ -25,7 +25,7 @@ public class CSDragDropItem : MyDragDropItem
 
 	protected override  void OnPress (bool isPressed)
 	{
-		bool wasd = mIsDragging;
+		bool wasDragging = mIsDragging;
 		mIsDragging = false;
 
 		// The collider is off while pressed, so raycasts during the drag hit what lies beneath the
@@ -34,7 +34,7 @@ public class CSDragDropItem : MyDragDropItem
 		if (c != null)
 			c.enabled = !isPressed;
 
-		if (!isPressed && wasd)
+		if (!isPressed && wasDragging)
 		{
 			Drop();
 		}

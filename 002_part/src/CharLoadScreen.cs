@@ -34,10 +34,10 @@ public class CharLoadScreen : WindowControl
    private void clearContent()
    {
 	oneLoadableChar[] old=tbl.GetComponentsInChildren<oneLoadableChar>(true);
-	for( int e=0; e<old.Length; e++)
+	for( int i=0; i<old.Length; i++)
 	{
 	// Destroy takes effect only at frame end, so old entries remain children until then.
-	Object.Destroy(old[e].gameObject);
+	Object.Destroy(old[i].gameObject);
 	}
    }
    

@@ -63,10 +63,10 @@ public class ItemInfo : MonoBehaviour {
 		itemdesc.text=itm.desc;
 		
 		// stats1
-		string islabel= itm.baseitem.hasStringData("usestype");
+		string usestype= itm.baseitem.hasStringData("usestype");
 		// Only items with a uses type get a uses line.
-		if (islabel!=string.Empty){
-			stats1.text=itm.uses+"x '"+islabel+"'";
+		if (usestype!=string.Empty){
+			stats1.text=itm.uses+"x '"+usestype+"'";
 		}else{
 			stats1.text=string.Empty;
 		}
