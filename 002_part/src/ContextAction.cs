@@ -86,15 +86,15 @@ public class ContextAction : MonoBehaviour
 		Vector3 position = Input.mousePosition;
 		Vector3 lossyScale = bg.transform.lossyScale;
 		// Pointer as a viewport fraction, 0 to 1.
-		position.x = Mathf.Clamp01(position.x / (float)Screen.width);
-		position.y = Mathf.Clamp01(position.y / (float)Screen.height);
-		float num = mainCamera.orthographicSize / win.transform.parent.lossyScale.y;
-		float num2 = ((float)Screen.height * 0.5f) / num;
-		Vector2 vector = new Vector2(num2 * lossyScale.x / (float)Screen.width, num2 * lossyScale.y / (float)Screen.height);
+		position.x = Mathf.Clamp01(position.x / Screen.width);
+		position.y = Mathf.Clamp01(position.y / Screen.height);
+		float halfViewHeight = mainCamera.orthographicSize / win.transform.parent.lossyScale.y;
+		float pixelsPerUnit = (Screen.height * 0.5f) / halfViewHeight;
+		Vector2 viewportSize = new Vector2(pixelsPerUnit * lossyScale.x / Screen.width, pixelsPerUnit * lossyScale.y / Screen.height);
 		// The centre is kept within [w/2, 1-w/2]. For example, w=0.2 gives 0.1 to 0.9, so the
 		// window stays fully on screen.
-		position.x = Mathf.Max(vector.x / 2f, Mathf.Min(position.x, 1f - vector.x / 2f));
-		position.y = Mathf.Max(vector.y / 2f, Mathf.Min(position.y, 1f - vector.y / 2f));
+		position.x = Mathf.Max(viewportSize.x / 2f, Mathf.Min(position.x, 1f - viewportSize.x / 2f));
+		position.y = Mathf.Max(viewportSize.y / 2f, Mathf.Min(position.y, 1f - viewportSize.y / 2f));
 		win.transform.position = mainCamera.ViewportToWorldPoint(position);
 		position = win.transform.localPosition;
 		// Local z is reset so the window lies in its parent's plane.
@@ -104,16 +104,16 @@ public class ContextAction : MonoBehaviour
 
 	public void ExecAction(GameObject sender)
 	{
-		bool flag = false;
+		bool matched = false;
 		for (int i = 0; i < bts.Length; i++)
 		{
 			if (bts[i].name == sender.name)
 			{
 				cb(i);
-				flag = true;
+				matched = true;
 			}
 		}
-		if (!flag)
+		if (!matched)
 		{
 			// -1 means the sender matched no button. The window closes either way.
 			cb(-1);
