@@ -45,7 +45,7 @@ public class MultiChoiceBox : MonoBehaviour
 				GameObject go = UnityEngine.Object.Instantiate(this.prefabSinglechoice) as GameObject;
 				go.transform.parent = this.choiceGrid.transform;
 				// Rows are stacked 24 units apart, matching the 24 used in setHeight.
-				go.transform.localPosition = new Vector3(0f, (float) (a * -24), -1f);
+				go.transform.localPosition = new Vector3(0f, a * -24, -1f);
 				go.transform.localScale = Vector2.one;
 				this.mcbc.Add(go.GetComponent<MultiChoiceBoxChoice>());
 				mcbc[mcbc.Count - 1].mcb = this;
@@ -66,16 +66,16 @@ public class MultiChoiceBox : MonoBehaviour
 	private void setHeight()
 	{
 		Vector3 s = this.spBackground.transform.localScale;
-		Vector2 tx = MeasureTools.LabelPixelSize(this.lblText);
+		Vector2 textSize = MeasureTools.LabelPixelSize(this.lblText);
 		// Background height is the larger of text height plus 100 (plus 41 when the back button
 		// shows) and 24 per choice plus 95; for example 3 choices give 167.
-		float txt = tx.y + 100f;
+		float textHeight = textSize.y + 100f;
 		if (this.btBack.activeSelf)
 		{
-			txt += 41f;
+			textHeight += 41f;
 		}
-		float calc = (float) (this.viscount * 24) + 95f;
-		s.y = Mathf.Max(txt, calc);
+		float choicesHeight = this.viscount * 24 + 95f;
+		s.y = Mathf.Max(textHeight, choicesHeight);
 		this.spBackground.transform.localScale = s;
 	}
 
@@ -84,8 +84,8 @@ public class MultiChoiceBox : MonoBehaviour
 		// Each show hides the back button and clears cancel and tooltip callbacks, so
 		// displayBackButton and setTooltipCallback must be called after show.
 		NGUITools.SetActive(this.btBack, false);
-		this.lblHeadline.text = CraftyLocalization.Loca(headline, new object[0]).ToUpper();
-		this.lblText.text = CraftyLocalization.Loca(message, new object[0]);
+		this.lblHeadline.text = CraftyLocalization.Loca(headline).ToUpper();
+		this.lblText.text = CraftyLocalization.Loca(message);
 		this.choiceCb = okcb;
 		this.cancelCb = null;
 		this.ttCb = null;
