@@ -14,9 +14,9 @@ public class MultiChoiceBoxChoice : MonoBehaviour
 	public Color defaultColor;
 	public Color highlightColor;
 	private int internalId;
-	private TweenColor c1;
-	private TweenColor c2;
-	private TweenScale c3;
+	private TweenColor captionTween;
+	private TweenColor valueTween;
+	private TweenScale backgroundTween;
 
 	private Transform bg;
 	private void Start()
@@ -46,9 +46,9 @@ public class MultiChoiceBoxChoice : MonoBehaviour
 		{
 			scale.y = 1f;
 		}
-		this.c1 = TweenColor.Begin(this.lblCaption.gameObject, 0.2f, col);
-		this.c2 = TweenColor.Begin(this.lblValue.gameObject, 0.2f, col);
-		this.c3 = TweenScale.Begin(this.spBackground.gameObject, 0.2f, scale);
+		this.captionTween = TweenColor.Begin(this.lblCaption.gameObject, 0.2f, col);
+		this.valueTween = TweenColor.Begin(this.lblValue.gameObject, 0.2f, col);
+		this.backgroundTween = TweenScale.Begin(this.spBackground.gameObject, 0.2f, scale);
 	}
 
 
@@ -62,17 +62,17 @@ public class MultiChoiceBoxChoice : MonoBehaviour
 		scale.y = 1f;
 		Color col = this.defaultColor;
 		// Stops running tweens first; otherwise they would overwrite the reset color and scale.
-		if (this.c1 != null)
+		if (this.captionTween != null)
 		{
-			this.c1.enabled = false;
+			this.captionTween.enabled = false;
 		}
-		if (this.c2 != null)
+		if (this.valueTween != null)
 		{
-			this.c2.enabled = false;
+			this.valueTween.enabled = false;
 		}
-		if (this.c3 != null)
+		if (this.backgroundTween != null)
 		{
-			this.c3.enabled = false;
+			this.backgroundTween.enabled = false;
 		}
 		this.lblCaption.color = col;
 		this.lblValue.color = col;
