@@ -33,7 +33,7 @@ public class Confirmbox : MonoBehaviour
 
 	private void basicshow(string txt, bool withoffset)
 	{
-		if (!(confirmWindow != null) || !(text != null))
+		if (confirmWindow == null || text == null)
 		{
 			return;
 		}
@@ -85,7 +85,7 @@ public class Confirmbox : MonoBehaviour
 
 	private void closeConfirmBox(bool ok)
 	{
-		if ((bool)confirmWindow)
+		if (confirmWindow)
 		{
 			// Hiding and unlocking happen before the callback, so the callback may open another
 			// box.
