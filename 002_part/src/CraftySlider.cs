@@ -41,10 +41,10 @@ public class CraftySlider : IgnoreTimeScale
 		// Guards the division below; with min == max the denominator would be zero.
 		if (this.min == this.max)
 		{
-			return (float) min;
+			return min;
 		}
 		// Inverse of sliderToInput: min 10, max 20, val 15 gives 0.5.
-		return (float) (val - this.min * 1f) / (float) (this.max - this.min * 1f);
+		return (val - this.min * 1f) / (this.max - this.min * 1f);
 	}
 
 	public int val
