@@ -52,8 +52,8 @@ public class GeneralDialog
 
 		xmlDoc.Load(string.Format(partnerfile, Application.dataPath));
 		XmlNode doc = xmlDoc.DocumentElement;
-		XmlNodeList list = doc.SelectNodes("partner");
-		foreach(XmlNode el in list) {
+		XmlNodeList partnerNodes = doc.SelectNodes("partner");
+		foreach(XmlNode el in partnerNodes) {
 			DialogPartner newEntry = new DialogPartner(el);
 			// Duplicate partner ids make Dictionary.Add throw and stop loading.
 			dialog.Add(newEntry.id, newEntry);
@@ -61,18 +61,18 @@ public class GeneralDialog
 
 		xmlDoc.Load(string.Format(datafile, Application.dataPath));
 		doc = xmlDoc.DocumentElement;
-		XmlNodeList list2 = doc.SelectNodes("text");
-		int c = 0;
-		foreach(XmlNode el in list2) {
+		XmlNodeList textNodes = doc.SelectNodes("text");
+		int textCount = 0;
+		foreach(XmlNode el in textNodes) {
 			DialogEntry newEntry = new DialogEntry(el);
 			if(dialog.ContainsKey(newEntry.partner)) {
 				if(!dialog[newEntry.partner].data.ContainsKey(newEntry.id)) {
 					dialog[newEntry.partner].data.Add(newEntry.id, newEntry);
-					c++;
+					textCount++;
 				} else MCP.LogError("Error loading " + newEntry.partner + ":" + newEntry.id + ", duplicate ID: " + el.OuterXml);
 			} else MCP.LogError("Error assigning " + newEntry.partner + ", it is unknown: " + el.OuterXml);
 		}
-		Debug.Log("Read " + list.Count + " Dialog Partners and " + c + " Dialog Texts");
+		Debug.Log("Read " + partnerNodes.Count + " Dialog Partners and " + textCount + " Dialog Texts");
 	}
 
 	public static bool hasPartner(string p)
@@ -220,9 +220,7 @@ public class GeneralDialog
 
 	protected virtual string addTip(string text, TownView tv)
 	{
-		string tip = tv.getTownTip();
-		text = string.Format(text, tip);
-		return text;
+		return string.Format(text, tv.getTownTip());
 	}
 
 	/// <summary>
@@ -271,15 +269,14 @@ public class GeneralDialog
 
 		// get according response
 		if(current.response.Count > which) {
-			DialogEntry.Response Er = current.response[which]; // user selected R
+			DialogEntry.Response chosen = current.response[which]; // user selected R
 			// An answer with empty text stands for a random pick among all answers of the entry.
-			if(Er.text == string.Empty) { // random reaction!
+			if(chosen.text == string.Empty) { // random reaction!
 				int pick = UnityEngine.Random.Range(0, current.response.Count);
-				Er = current.response[pick];
+				chosen = current.response[pick];
 			}
-			string re = Er.reaction;
 			// next Dialog or close dlg?
-			if(!doReaction(re)) execute(); else closeDialog();
+			if(!doReaction(chosen.reaction)) execute(); else closeDialog();
 		} else {
 			closeDialog(); // cancel because something went wrong!
 			cb("ERR: count " + current.response.Count + " < which " + which);
