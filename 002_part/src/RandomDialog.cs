@@ -36,21 +36,21 @@ public class RandomDialog
 	public static void load()
 	{
 		data = new Dictionary<string, Dictionary<string, RandomEntry>>();
-		int c = 0, d = 0;
+		int requestCount = 0, responseCount = 0;
 		List<XmlNode> waitingForRequest = new List<XmlNode>();
 
 		try {
 			XmlDocument xmlDoc = new XmlDocument(); // Create an XML document object
 			xmlDoc.Load(string.Format(datafile, Application.dataPath));
 			XmlNode doc = xmlDoc.DocumentElement;
-			XmlNodeList list2 = doc.SelectNodes("randomtext");
+			XmlNodeList textNodes = doc.SelectNodes("randomtext");
 
 			// Handle the directly passable parts
-			foreach(XmlNode el in list2)
+			foreach(XmlNode el in textNodes)
 			{
 				string areaname = XmlTools.tryGetChild(el, "area", string.Empty);
 				if(!data.ContainsKey(areaname)) data.Add(areaname, new Dictionary<string, RandomEntry>());
-				Dictionary<string, RandomEntry> list = data[areaname];
+				Dictionary<string, RandomEntry> areaEntries = data[areaname];
 				RandomEntry newEntry;
 				//If the type is a "request"
 				string id = XmlTools.tryGetChild(el, "id", string.Empty);
@@ -62,15 +62,15 @@ public class RandomDialog
 					newEntry = new RandomEntry(el);
 					// A duplicate request id within an area throws here and ends the whole load
 					// through the outer catch.
-					list.Add(newEntry.id, newEntry);
-					c++;
+					areaEntries.Add(newEntry.id, newEntry);
+					requestCount++;
 					continue;
 				}
 				// If the type is a "response"
-				if(list.ContainsKey(id)) { // update DB entry: find object and add RandomReaction
+				if(areaEntries.ContainsKey(id)) { // update DB entry: find object and add RandomReaction
 					// Therefore: Get the RandomEntry object for the specified ID and add the response data
-					list[id].addResponse(el);
-					d++;
+					areaEntries[id].addResponse(el);
+					responseCount++;
 					continue;
 				} else { // Error since the ID has not been defined
 					// Therefore: Queue it for later parsing
@@ -87,14 +87,14 @@ public class RandomDialog
 					Debug.LogWarning(string.Format("RandomDialog: Orphan Response Entry for area \"{0}\", skipping: {1}", areaname, el.OuterXml));
 					continue;
 				}
-				Dictionary<string, RandomEntry> list = data[areaname];
+				Dictionary<string, RandomEntry> areaEntries = data[areaname];
 				// Then get the id of the request (in most cases this is something like "01", "13", etc.) to finally access the object for that request
 				// Last but not least, add the response data to the object
 				string id = XmlTools.tryGetChild(el, "id", string.Empty);
-				if(list.ContainsKey(id)) {
+				if(areaEntries.ContainsKey(id)) {
 					// If the id was valid, add the response
-					list[id].addResponse(el);
-					d++;
+					areaEntries[id].addResponse(el);
+					responseCount++;
 				} else {
 					// Else, it's an error: No such ID has ever been parsed, so abort with an error
 					Debug.LogWarning(string.Format("RandomDialog: Request id \"{0}\" not defined, skipping entry: {1}", id, el.OuterXml));
@@ -104,7 +104,7 @@ public class RandomDialog
 		}		catch(Exception ex) {
 			Debug.LogError("Failed reading " + datafile + ": " + ex.ToString());
 		}
-		Debug.Log(string.Format("Read {0} random requests and {1} random responses", c, d));
+		Debug.Log(string.Format("Read {0} random requests and {1} random responses", requestCount, responseCount));
 	}
 
 	public void start(string dname, string tipsarea = "")
@@ -155,8 +155,7 @@ public class RandomDialog
 		VoiceoverSoundControl.Stop();
 		string re = string.Empty;
 		if(respset.Length > 0) {
-			RandomEntry.Response Er = respset[which]; // user selected R
-			re = Er.reaction;
+			re = respset[which].reaction; // user selected R
 		} else {
 			// Without answers the entry's selector names the next entry or the result.
 			re = current.selector; // static following
