@@ -55,8 +55,7 @@ public class Dialog : WindowControl {
 	}
 
 	private void setTexts(string normalText, string headline) {
-		CraftyLocalization loca;
-		loca = CraftyLocalization.instance;
+		CraftyLocalization loca = CraftyLocalization.instance;
 		
 		string resText = loca.Get(normalText);
 		resText = resText.Replace("[hl]","[FFFFFF]").Replace("[/hl]","[-]");
@@ -92,8 +91,7 @@ public class Dialog : WindowControl {
 	}
 
 	float displayButtons(string[] btcap) {
-		CraftyLocalization loca;
-		loca = CraftyLocalization.instance;
+		CraftyLocalization loca = CraftyLocalization.instance;
 
 		float hgt=0.0f;
 		for (int i=0;i<btChoice.Length;i++) {
