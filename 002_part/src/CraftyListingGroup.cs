@@ -90,14 +90,13 @@ public class CraftyListingGroup : MonoBehaviour {
         // The pool only grows. Each new line sits 24 units below the previous one, e.g. the fourth
         // at y = -72.
         while (lines.Count < sorting.Count) {
-            OneListingLine nnew;
-            GameObject gnnew = NGUITools.AddChild(lineParent, oneLinePrefab);
-            nnew = gnnew.GetComponent<OneListingLine>();
-            nnew.slc = slc;
-            nnew.setLevelupMode(_levelupMode, false);
-            gnnew.transform.localPosition = new Vector3(0, lines.Count * -24, 0);
+            GameObject lineObject = NGUITools.AddChild(lineParent, oneLinePrefab);
+            OneListingLine newLine = lineObject.GetComponent<OneListingLine>();
+            newLine.slc = slc;
+            newLine.setLevelupMode(_levelupMode, false);
+            lineObject.transform.localPosition = new Vector3(0, lines.Count * -24, 0);
 
-            lines.Add(nnew);
+            lines.Add(newLine);
         }
 
         int i = 0;
