@@ -65,11 +65,11 @@ public class CraftyMenuButton : MonoBehaviour {
         // 0.25.
         offset.x = Mathf.RoundToInt(buttonID * buttonSize.x) % Mathf.RoundToInt(textureSize.x) / textureSize.x;
         bSizeY = buttonSize.y / textureSize.y;
-        int xs = Mathf.FloorToInt(buttonID / (textureSize.x / buttonSize.x));
+        int row = Mathf.FloorToInt(buttonID / (textureSize.x / buttonSize.x));
         
         // Each row holds three frames, one per state. With id 5 in row 1 and height 512: 1 - 0.375
         // - 0.125 = 0.5.
-        offset.y = 1 - xs * buttonSize.y * 3 / textureSize.y - bSizeY;
+        offset.y = 1 - row * buttonSize.y * 3 / textureSize.y - bSizeY;
 
         // A hovered or disabled button keeps its state and shows that state's frame of the new id;
         // offset.y stays at the normal frame, which Update steps from.
