@@ -34,11 +34,11 @@ public class Messagebox : WindowControl
             {
                 pnla.absoluteOffset.x = 0f;
             }
-            string n = CraftyLocalization.Loca(txt);
+            string localized = CraftyLocalization.Loca(txt);
             // [hl] markup becomes an NGUI white color tag closed by [-], letting localized text
             // highlight words.
-            n = n.Replace("[hl]", "[FFFFFF]").Replace("[/hl]", "[-]");
-            text.text = n;
+            localized = localized.Replace("[hl]", "[FFFFFF]").Replace("[/hl]", "[-]");
+            text.text = localized;
         }
     }
 
