@@ -95,7 +95,7 @@ public class CSUITable : MyUITable
 		int cols = columns > 0 ? columns : children.Count;
 
 		Bounds[,] bounds = new Bounds[rows, cols];
-		Bounds[] cellBounds = new Bounds[cols];
+		Bounds[] columnBounds = new Bounds[cols];
 		Bounds[] rowBounds = new Bounds[rows];
 
 		int x = 0, y = 0;
@@ -113,8 +113,8 @@ public class CSUITable : MyUITable
 			// Store the bounds
 			bounds[y, x] = b;
 
-			// Calculates the maximum bounds size for both row and the cell
-			cellBounds[x].Encapsulate(b);
+			// Calculates the maximum bounds size for both row and the column
+			columnBounds[x].Encapsulate(b);
 			rowBounds[y].Encapsulate(b);
 
 			// Advance the column
@@ -134,8 +134,8 @@ public class CSUITable : MyUITable
 		{
 			Transform t = children[i];
 			Bounds b = bounds[y, x];
-			Bounds r = cellBounds[x];
-			Bounds c = rowBounds[y];
+			Bounds column = columnBounds[x];
+			Bounds row = rowBounds[y];
 
 			// columnPadRight overrides padding.x only for the gap after column x. padding.x is
 			// still added on the left.
@@ -143,23 +143,23 @@ public class CSUITable : MyUITable
 			Vector3 pos = t.localPosition;
 			if (columnPadRight.Length > x) padRight = columnPadRight[x];
 			pos.x = xMax + b.extents.x - b.center.x;
-			pos.x += b.min.x - r.min.x + padding.x;
+			pos.x += b.min.x - column.min.x + padding.x;
 			
 			if (direction == Direction.Down)
 			{
 				pos.y = -yMax - b.extents.y - b.center.y;
 				// This centres the child vertically within its row's height.
-				pos.y += (b.max.y - b.min.y - c.max.y + c.min.y )* 0.5f -padding.y;
+				pos.y += (b.max.y - b.min.y - row.max.y + row.min.y )* 0.5f -padding.y;
 			}
 
 			else
 			{
 				pos.y = yMax + b.extents.y - b.center.y;
-				pos.y -= (b.max.y - b.min.y - c.max.y + c.min.y )* 0.5f -padding.y;
+				pos.y -= (b.max.y - b.min.y - row.max.y + row.min.y )* 0.5f -padding.y;
 			}
 			
 			// Column width is the widest child in that column plus padding.x plus padRight.
-			xMax += r.max.x - r.min.x + padding.x + padRight;
+			xMax += column.max.x - column.min.x + padding.x + padRight;
 			
 			t.localPosition = pos;
 
@@ -172,7 +172,7 @@ public class CSUITable : MyUITable
 
 				xMax = 0;
 				// Row height is the tallest child plus padding.y above and below.
-				yMax += c.size.y + padding.y*2f; // finally spacing too!
+				yMax += row.size.y + padding.y*2f; // finally spacing too!
 			}
 		}
 	}
