@@ -10,7 +10,7 @@ using PRIVIVAN.Model;
 /// </summary>
 public class GeneralDialog
 {
-	public static Dictionary<string, DialogPartner> dialog;
+	public static Dictionary<string, DialogPartner> partners;
 
 	//instance
 	public DialogPartner dlg; // the partner related to this dialog
@@ -30,8 +30,8 @@ public class GeneralDialog
 	/// </summary>
 	public GeneralDialog(string partner, PartyPart activeParty, ResultCallback callback, LocationView loc)
 	{
-		if(dialog.ContainsKey(partner)) {
-			dlg = dialog[partner];
+		if(partners.ContainsKey(partner)) {
+			dlg = partners[partner];
 			ap = activeParty;
 			cb = callback;
 			location = loc;
@@ -47,7 +47,7 @@ public class GeneralDialog
 	/// </summary>
 	public static void load()
 	{
-		dialog = new Dictionary<string, DialogPartner>();
+		partners = new Dictionary<string, DialogPartner>();
 		XmlDocument xmlDoc = new XmlDocument(); // Create an XML document object
 
 		xmlDoc.Load(string.Format(partnerfile, Application.dataPath));
@@ -56,7 +56,7 @@ public class GeneralDialog
 		foreach(XmlNode el in partnerNodes) {
 			DialogPartner newEntry = new DialogPartner(el);
 			// Duplicate partner ids make Dictionary.Add throw and stop loading.
-			dialog.Add(newEntry.id, newEntry);
+			partners.Add(newEntry.id, newEntry);
 		}
 
 		xmlDoc.Load(string.Format(datafile, Application.dataPath));
@@ -65,9 +65,9 @@ public class GeneralDialog
 		int textCount = 0;
 		foreach(XmlNode el in textNodes) {
 			DialogEntry newEntry = new DialogEntry(el);
-			if(dialog.ContainsKey(newEntry.partner)) {
-				if(!dialog[newEntry.partner].data.ContainsKey(newEntry.id)) {
-					dialog[newEntry.partner].data.Add(newEntry.id, newEntry);
+			if(partners.ContainsKey(newEntry.partner)) {
+				if(!partners[newEntry.partner].data.ContainsKey(newEntry.id)) {
+					partners[newEntry.partner].data.Add(newEntry.id, newEntry);
 					textCount++;
 				} else MCP.LogError("Error loading " + newEntry.partner + ":" + newEntry.id + ", duplicate ID: " + el.OuterXml);
 			} else MCP.LogError("Error assigning " + newEntry.partner + ", it is unknown: " + el.OuterXml);
@@ -77,12 +77,12 @@ public class GeneralDialog
 
 	public static bool hasPartner(string p)
 	{
-		return dialog.ContainsKey(p);
+		return partners.ContainsKey(p);
 	}
 
 	public static string getName(string p)
 	{
-		if(hasPartner(p)) return dialog[p].name; else return "?";
+		if(hasPartner(p)) return partners[p].name; else return "?";
 	}
 
 	public string insideScene {
@@ -235,11 +235,11 @@ public class GeneralDialog
 		// switch dialog if ':'
 		if(reaction.Contains(":")) {
 			string[] rs = reaction.Split(new string[]{":"}, StringSplitOptions.None);
-			if(!dialog.ContainsKey(rs[0])) {
+			if(!partners.ContainsKey(rs[0])) {
 				MCP.LogError("Trying to switch to Dialogpartner " + rs[0] + ", but it is unknown");
 				abort = true;
 			} else {
-				dlg = dialog[rs[0]];
+				dlg = partners[rs[0]];
 				reaction = rs[1];
 			}
 		}
