@@ -14,7 +14,7 @@ public class TimeDisplaySprite : MonoBehaviour
 	public int baseheight;
 	public float leftoffset = 0f;
 	
-	public static List<TimeDisplaySprite> mInst;
+	public static List<TimeDisplaySprite> instances;
 	
 	public UITexture tgt;
 	
@@ -22,10 +22,10 @@ public class TimeDisplaySprite : MonoBehaviour
 	
 	void OnEnable ()
 	{
-		if (mInst == null) {
-			mInst = new List<TimeDisplaySprite> ();
+		if (instances == null) {
+			instances = new List<TimeDisplaySprite> ();
 		}
-		mInst.Add (this);
+		instances.Add (this);
 		
 		ttActive = false;
 		if (MCP.partyReady)
@@ -34,7 +34,7 @@ public class TimeDisplaySprite : MonoBehaviour
 	
 	void OnDisable ()
 	{
-		mInst.Remove (this);
+		instances.Remove (this);
 	}
 	
 	private void setTimeInternal (float t)
@@ -71,10 +71,10 @@ public class TimeDisplaySprite : MonoBehaviour
 	
 	public static void setDayTime (float t)
 	{
-		if (mInst == null)
+		if (instances == null)
 			return;
 		
-		foreach (TimeDisplaySprite tdr in mInst) {
+		foreach (TimeDisplaySprite tdr in instances) {
 			tdr.setTimeInternal (t);
 		}
 		
