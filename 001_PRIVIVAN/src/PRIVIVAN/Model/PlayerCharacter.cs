@@ -111,12 +111,12 @@ namespace PRIVIVAN.Model
 			{
 				// Gottheit is stored offset by 22 from the GodChoice enum value; the setter
 				// subtracts the same offset so both stay in step.
-				return (GodChoice)( attribs["Gottheit"].val + 22 );
+				return (GodChoice)( attribs["Gottheit"].val + (int)GodChoice.Praios );
 			}
 
 			set
 			{
-				attribs["Gottheit"].val = (int)value - 22;
+				attribs["Gottheit"].val = (int)value - (int)GodChoice.Praios;
 			}
 		}
 
